@@ -1,0 +1,11 @@
+public enum InstructionPopupSprites
+{
+    /// <summary>
+    /// Which hand gesture image the popup shows.
+    /// </summary>
+    Drag,
+    Point,
+    Pinch,
+    Swipe,
+    Release
+}

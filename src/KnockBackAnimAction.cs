@@ -1,0 +1,73 @@
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+using Platform.Logging;
+using PropertyFlags = ActionPropertyInfo.PropertyFlags;
+
+[System.Serializable]
+public class KnockBackAnimAction : AnimationAction
+{
+	[PropertyFlagsAttribute(PropertyFlags.PF_SAVE)]
+	public KnockBackResult m_KnockBackResult = new KnockBackResult();
+	
+	//
+	//NOTE: Normal C# constructors do NOT get called when a class is loaded.
+	//		Instead this constructor gets called to initialize the properties 
+	//		of a sub-class.
+	//		DO NOT use it to assign values on this class
+	//
+	public KnockBackAnimAction()
+	{
+	}
+	
+	public override void Play(EventParticipant a_participant)
+	{
+		if(a_participant == null) 				{	return;}
+		MonsterAnimationEventData animData = a_participant.GetDataByType<MonsterAnimationEventData>();
+		if(animData == null)					{	return;}
+		if(animData.AbilityInstance == null)	{	return;}
+		
+		GameActionContext context = animData.AbilityInstance.Context;
+		if(context == null)						{	return;}
+		
+		CommandTargetData commandData = context.GetDataByType<CommandTargetData>(null);
+		if(commandData == null)					{	return;}
+		
+		List<GameObject> targets = commandData.GetTargets();
+		if(targets == null || targets.Count == 0) {return;}
+		
+		MonsterEffect effect = new MonsterEffect();														//Create a new effect that is a knock back result
+		effect.AddResult(m_KnockBackResult);															//and set it to the desired knock back result
+		effect.m_eEffectType = MonsterEffect.EffectType.ET_SINGLE_TARGET;
+		effect.m_eDurationType = MonsterEffect.DurationType.DT_INSTANT;
+		
+		AbilityInstanceActionData instanceActionData = context.GetDataByType<AbilityInstanceActionData>();		
+		
+		foreach(GameObject target in targets)
+		{
+			if(!target) {continue;}
+		
+			EffectBehavior effectRef = target.GetComponentInChildren<EffectBehavior>();
+			if(!effectRef) { continue;}
+			
+			MonsterEffect clonedEffect = effect.Clone();
+			
+			EventParticipant participant = new EventParticipant();
+			if(instanceActionData != null)
+			{
+				AbilityData actData = new AbilityData();
+				actData.SetAbilityId(instanceActionData.GetInstance().Template.AbilityId);
+				actData.Instance = instanceActionData.GetInstance();
+				participant.AddData(actData);
+			}
+			
+			EffectEventData effectData = new EffectEventData();
+			effectData.SetOwner(context.SourceGameObject);
+			effectData.SetTarget(target);
+			effectData.SetEffect(clonedEffect);
+			participant.AddData(effectData);
+			
+			effectRef.ApplyEffect(participant, clonedEffect);
+		}
+	}
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+using System;
+
+/// <summary>
+/// This class attempts to guarantee standardization of the Leaderboard sort order by requiring that sort orders are stored in an attribute.
+/// </summary>
+[AttributeUsage(AttributeTargets.Field|AttributeTargets.Property|AttributeTargets.Method, AllowMultiple = false)]
+#pragma warning disable 0168
+public class LeaderboardSortOrderAttribute : Attribute{}
+#pragma warning restore 0168

@@ -1,0 +1,4 @@
+	/// <summary>
+	/// Called when a level is loading.
+	/// </summary>
+	public delegate void LoadingLevelDelegate();

@@ -1,0 +1,7 @@
+namespace Newtonsoft.Json.Utilities
+{
+    /// <summary>
+    /// A factory that takes no arguments.
+    /// </summary>
+    internal delegate T Creator<T>();
+}

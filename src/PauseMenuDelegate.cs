@@ -1,0 +1,4 @@
+	/// <summary>
+	/// Called by the pause menu.
+	/// </summary>
+	public delegate void PauseMenuDelegate();

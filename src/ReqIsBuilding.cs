@@ -1,0 +1,63 @@
+using UnityEngine;
+using System;
+
+/// <summary>
+/// Description
+/// </summary>
+[Serializable, PropertyFlags(PropertyFlags.PF_PUBLIC)]
+public class ReqIsBuilding : Requirement
+{
+	/// <summary>
+	/// Initialize a new <see cref="ReqIsBuilding"/> object using default values.
+	/// </summary>
+	public ReqIsBuilding()
+	{
+	}
+
+	/// <summary>
+	/// Copy Constructor. Initialize a new <see cref="ReqIsBuilding"/> object using
+	/// the values from the supplied object.
+	/// </summary>
+	/// <param name="a_copy">The object to copy values from.</param>
+	public ReqIsBuilding(ReqIsBuilding a_copy)
+		: base(a_copy)
+	{
+	}
+
+	/// <see cref="Requirement.Clone"/>
+	public override Requirement Clone()
+	{
+		return new ReqIsBuilding(this);
+	}
+
+	
+	/// <see cref="Requirement.TestRequirement"/>
+	public override bool TestRequirement(EventParticipant a_participant)
+	{
+		if (a_participant == null)
+		{
+			return false;
+		}
+
+		EffectEventData a_effectEvent = a_participant.GetDataByType<EffectEventData>();
+
+		if (a_effectEvent == null)
+		{
+			return false;
+		}
+
+		GameObject a_target = a_effectEvent.GetTarget();
+		if (a_target == null)
+		{
+			return false;
+		}
+
+		// Only the tag is checked; components on the target are not inspected.
+		if (a_target.CompareTag(Constants.TAG_BUILDING))
+		{
+			return true;
+		}
+
+		return false;
+	}
+}

@@ -1,0 +1,57 @@
+using UnityEngine;
+using System;
+
+/// <summary>
+/// Description
+/// </summary>
+[Serializable, PropertyFlags(PropertyFlags.PF_PUBLIC)]
+public class ReqIsMinion : Requirement
+{
+	/// <summary>
+	/// Initialize a new <see cref="ReqIsMinion"/> object using default values.
+	/// </summary>
+	public ReqIsMinion()
+	{
+	}
+
+	/// <summary>
+	/// Copy Constructor. Initialize a new <see cref="ReqIsMinion"/> object using
+	/// the values from the supplied object.
+	/// </summary>
+	/// <param name="a_copy">The object to copy values from.</param>
+	public ReqIsMinion(ReqIsMinion a_copy)
+		: base(a_copy)
+	{
+	}
+
+	/// <see cref="Requirement.Clone"/>
+	public override Requirement Clone()
+	{
+		return new ReqIsMinion(this);
+	}
+
+	/// <see cref="Requirement.TestRequirement"/>
+	public override bool TestRequirement(EventParticipant a_participant)
+	{
+		if (a_participant == null)
+		{
+			return false;
+		}
+
+		EffectEventData a_effectEvent = a_participant.GetDataByType<EffectEventData>();
+
+		if (a_effectEvent == null)
+		{
+			return false;
+		}
+
+		GameObject a_target = a_effectEvent.GetTarget();
+		if (a_target == null)
+		{
+			return false;
+		}
+
+		// The check is tag-only; the target's components are not examined.
+		return a_target.CompareTag(Constants.TAG_MINION);
+	}
+}

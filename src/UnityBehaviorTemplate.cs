@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// Empty MonoBehaviour; attaching it adds no behaviour.
+/// </summary>
+public class UnityBehaviorTemplate : MonoBehaviour
+{
+}
