@@ -2,10 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
-using Zenmetor.Localization;
-using Briredor.GlueKit.Game;
-using Briredor.GlueKit.Party;
-using Briredor.GlueKit.Behavior;
 using Platform.Logging;
 
 [AddComponentMenu("Game/Behaviors/Instances/AcquireTargetBehavior")]

@@ -523,7 +523,7 @@ public class AcquireTargetBehavior : BehaviorInstance
 		Reset();
 	}
 
-	public virtual void SetTargetObject(GameObject a_object, Vector3? a_objectLocation = null, Direction a_direction = Direction.Invalid, Vector3? a_attackPosition = null)
+	public virtual void SetTargetObject(GameObject a_object = null, Vector3? a_objectLocation = null, Direction a_direction = Direction.Invalid, Vector3? a_attackPosition = null)
 	{
 		// Runs only when the target object or the attack direction changes; re-setting the same
 		// pair sends no event and repeats no highlight.

@@ -12,7 +12,7 @@ public class AgentBehavior : BehaviorInstance, IRadarListener
 
 	protected bool m_bAgentEnabled = true;
 
-	[PropertyFlags(PropertyFlags.Hidden | PropertyFlags.ReadOnly)]
+	[PropertyFlags(PropertyFlags.PF_NOEDIT)]
 	public int m_skinTID;
 
 	public bool m_bBlockMovement;

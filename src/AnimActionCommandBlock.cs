@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using Platform.Logging;
-using PropertyFlags = ActionPropertyInfo.PropertyFlags;
 
 /// <summary>
 /// Holds an ordered list of actions that runs as one unit, such as the pass or fail branch of a

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using GameData;
 
 /// <summary>
 /// Binds an event object carrying an AnimationEventTemplate to an animator float parameter and the

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Platform.Logging;
-using GameData;
 
 /// <summary>
 /// Forwards animation clip events to an AnimationEventManager found at start, either under this

@@ -1,5 +1,4 @@
 using UnityEngine;
-using NorrorelConstants;
 
 /// <summary>
 /// Saved settings for an attack action; BehaviorName ties this template to AttackActionBehavior.

@@ -139,7 +139,7 @@ public class BlueprintAddedWindow : MonoBehaviour
 	{
 		foreach(GiftManager.GiftRewardData reward in a_gifts)
 		{
-			if(reward.GiftType == GiftManager.GiftType.Blueprint || reward.GiftType == GiftManager.GiftType.RareBluePrint)
+			if(reward.GiftType == GiftManager.GiftType.CommonBluePrint || reward.GiftType == GiftManager.GiftType.RareBluePrint)
 			{
 				CreeplingDataInstance creeplingId = reward.CreeplingData[0];
 				int rank = reward.CreeplingBlueprintIndex.First;

@@ -68,7 +68,7 @@ internal class BlueprintWindow : MonoBehaviour
 		m_currentRankShown = rank;
 	}
 
-	public static BlueprintWindow Open(CreeplingDataInstance creepling, int rankToShow, EventDelegate.Callback backCallback)
+	public static BlueprintWindow Open(CreeplingDataInstance creepling, int rankToShow, EventDelegate.Callback backCallback = null)
 	{
 		GameObject window = UIUtils.InstantiateFromString("UI/Cave/UI_Blueprint");
 		UIUtils.AttachToUICamera(window.transform);

@@ -212,7 +212,7 @@ public class CaveView : MonoBehaviour
         if (InputLocked)
             return;
 
-        if (MonsterClient.Instance.CaveMan.CaveInputHandler.CurrentState == CaveInputHandler.CaveInputState.NoFocus)
+        if (MonsterClient.Instance.CaveMan.CaveInputHandler.CurrentState == CaveInputHandler.CaveInputState.ZoomedOut)
         {
             MonsterClient.Instance.StartZone(Constants.MAIN_MENU);
         }
@@ -424,7 +424,7 @@ public class CaveView : MonoBehaviour
     /// </summary>
     public void OnZoomInEnd()
     {
-        if (MonsterClient.Instance.CaveMan.CaveInputHandler.CurrentState == CaveInputHandler.CaveInputState.NoFocus && m_currentEquipment)
+        if (MonsterClient.Instance.CaveMan.CaveInputHandler.CurrentState == CaveInputHandler.CaveInputState.ZoomedOut && m_currentEquipment)
         {
             m_currentEquipment.StopSound();
             m_currentEquipment = null;

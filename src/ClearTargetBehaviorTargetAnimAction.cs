@@ -1,5 +1,4 @@
 using UnityEngine;
-using PropertyFlags = ActionPropertyInfo.PropertyFlags;
 
 //This action will clear the target set in AcquireTargetBehavior
 

@@ -1,5 +1,4 @@
 using Accounting;
-using SollenexMicrotransactions;
 using Platform.Logging;
 using UnityEngine;
 using System.Collections.Generic;
@@ -253,6 +252,6 @@ public class CloningSlotEquipmentBehavior : GridEquipmentBehavior
 
         // update rollout window
         if (m_window.SelectedSlot.m_character == creepling)
-            m_window.OpenRollout(creepling, userControl: false);
+            m_window.OpenRollout(creepling);
     }
 }

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using NorrorelConstants;
 
 /// <summary>
 /// Saved collision settings; ValidCollisionType is read as bit flags for monster, human and

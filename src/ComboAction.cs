@@ -19,7 +19,7 @@ public class ComboAction : KeyFrameAction
 
 
     [PropertyFlagsAttribute( PropertyFlags.PF_SAVE )]
-    public DamageFlag m_eDamageFlags = DamageFlag.DF_RIGHT | DamageFlag.DF_NORMAL;
+    public DamageFlag m_eDamageFlags = DamageFlag.DF_RIGHT | DamageFlag.DF_NONE;
 
     [PropertyFlagsAttribute(PropertyFlags.PF_SAVE)]
     public bool m_bAlwaysApplyPattern = false;

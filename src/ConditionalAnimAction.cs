@@ -1,6 +1,5 @@
 using UnityEngine;
 using Platform.Logging;
-using PropertyFlags = ActionPropertyInfo.PropertyFlags;
 
 public class ConditionalAnimAction : AnimationAction
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using Platform.Logging;
-using PropertyFlags = ActionPropertyInfo.PropertyFlags;
 
 [System.Serializable]
 public class CreateWeaponAnimAction : AnimationAction

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using Platform.Utility;
 using Platform.Logging;
-using Platform.UI;
 using Store;
 
 /// <summary>
@@ -118,7 +117,6 @@ internal class CurrencyPurchaseMessageBox : MonoBehaviour
         if (!CanAfford(a_cost, a_resourceType))
         {
 
-            // These page names differ from the ones the Store.Item overload passes to OpenShop.
             string pageToOpen = a_resourceType != PlayerDataManager.ResourceType.RESOURCE_BASIC ? "PremiumCurrency" : "BasicCurrency";
 
             if (a_promptIfNotEnough)
@@ -163,7 +161,7 @@ internal class CurrencyPurchaseMessageBox : MonoBehaviour
     {
         if (!CanAfford(a_cost, a_resourceType))
         {
-            string pageToOpen = a_resourceType != PlayerDataManager.ResourceType.RESOURCE_BASIC ? "premium" : "basic";
+            string pageToOpen = a_resourceType != PlayerDataManager.ResourceType.RESOURCE_BASIC ? "PremiumCurrency" : "BasicCurrency";
 
             if (a_promptIfNotEnough)
             {

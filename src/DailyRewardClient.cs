@@ -127,7 +127,7 @@ public class DailyRewardClient
 	/// <param name="a_callback"> The callback with list of dailyrewards. </param>
 	/// <param name="a_allowDuplicates"> Indicate if you are ok with duplicate rewards. </param>
 	/// <param name="a_consumableRewardItems"> 1 = include lootDrop3 + consumable in rewardlist; 0 = don't include. </param>
-	public void GetDailyRewards( GetRewardsCallback a_callback, bool a_allowDuplicates, int a_consumableRewardItems)
+	public void GetDailyRewards( GetRewardsCallback a_callback, bool a_allowDuplicates = false, int a_consumableRewardItems = 0)
 	{
 		Runnable.Run( this.GetDailyRewardsWeb( a_callback, a_allowDuplicates, a_consumableRewardItems ), "DailyRewardClient");
 	}

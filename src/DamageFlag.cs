@@ -17,5 +17,11 @@ public enum DamageFlag
 	DF_KNOCKWALL       = 1 << 9,
 	DF_KNOCKGROUND     = 1 << 10,
 	DF_SELFDESTRUCT    = 1 << 11,
-	DF_INSTANTKILL     = 1 << 12
+	DF_INSTANTKILL     = 1 << 12,
+	DF_PERCENTAGE      = 1 << 13,
+	DF_RIGHT           = 1 << 14,
+	DF_IGNORERESIST    = 1 << 15,
+	DF_NOCRIT          = 1 << 16,
+	DF_DAMAGEOVERTIME  = 1 << 17,
+	DF_NOSCORE         = 1 << 18
 }

@@ -3,7 +3,6 @@ using System.Collections;
 
 using UnityEngine;
 
-using ProtocolDef;
 using Hashtable = System.Collections.Hashtable;
 
 /// <summary>

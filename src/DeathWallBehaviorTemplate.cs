@@ -1,6 +1,5 @@
 using UnityEngine;
 using Platform.Logging;
-using Behaviors;
 
 [AddComponentMenu("Game/Behaviors/Objectives/DeathWallBehaviorTemplate")]
 public class DeathWallBehaviorTemplate : BehaviorTemplate

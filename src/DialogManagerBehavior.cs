@@ -426,7 +426,7 @@ public class DialogManagerBehavior : BehaviorInstance
             switch (CurrentLine.cameraType)
             {
                 // explicitly assign the given values
-                case DialogLine.CameraMotionType.Explicit:
+                case DialogLine.CameraMotionType.FreeMotion:
                     // Backs the camera off the given point along its view direction by cameraZoom.
                     // For example, rotation (0,0,0) looks along (0,0,1), so position (0,2,0) with
                     // zoom 5 puts the camera at (0,2,-5), still facing the point.

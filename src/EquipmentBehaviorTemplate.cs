@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using System.Collections.Generic;
-using Fabric;
 
 /// <summary>
 /// Per-equipment save defaults for unlock state, starting rank and rank cap.
@@ -34,7 +33,7 @@ public class EquipmentRankData
     [PropertyFlagsAttribute(PropertyFlags.PF_SAVE)]
     public EquipmentUpgrade m_equipmentUpgrade = new EquipmentUpgrade();
     public int m_upgradeCost = 0;
-    public PlayerDataManager.ResourceType m_upgradeCurrency = PlayerDataManager.ResourceType.PWR;
+    public PlayerDataManager.ResourceType m_upgradeCurrency = PlayerDataManager.ResourceType.RESOURCE_BASIC;
 
     [AssetRef.SetAttribute(AssetType.Prefab)]
     public AssetRef m_rankPrefabRef = null;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Platform.Logging;
-using PropertyFlags = ActionPropertyInfo.PropertyFlags;
 
 
 public class FireDirectedProjectileAnimAction : FireProjectileAnimAction

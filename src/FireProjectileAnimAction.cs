@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using Platform;
-using Platform.Environment;
 using Platform.Logging;
 
 /// <summary>

@@ -406,7 +406,7 @@ public class FireRandomProjectileAction : FireProjectileActionBase
         {
             QuadNavTree nav = map.GetQuad(MoveToBehaviorTemplate.MovementLayer.Aerial);
             MoveToBehavior.Path path = new MoveToBehavior.Path();
-            path.FindPath(nav, a_startPos, a_endPos);
+            path.FindPath(nav, a_startPos, a_endPos, false);
             if (!path.PathValid())
                 return false;
             if (path.GetPathDistance() > m_fMaxTargetRange * 2.0f)

@@ -626,7 +626,7 @@ public class FollowCamera : MonoBehaviour {
 		EventDelegate.Execute(m_tweenPos.onFinished);
 	}
 
-	public void SetToMonsterStartPosition(bool a_transition, bool a_boundCamera) {
+	public void SetToMonsterStartPosition(bool a_transition, bool a_boundCamera = true) {
 		Vector3 monsterPos = MonsterClient.Instance.MonsterStartPosition;
 		if (a_transition == true) {
 			bool performBound = a_boundCamera;

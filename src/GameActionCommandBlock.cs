@@ -1,6 +1,5 @@
 using UnityEngine;
 using Platform.Logging;
-using Platform.Utilities;
 using System;
 
 /// <summary>
@@ -10,7 +9,7 @@ using System;
 [System.Serializable]
 public class GameActionCommandBlock
 {
-    [PropertyFlagsAttribute(PropertyFlags.PF_SAVE | PropertyFlags.PF_LOAD)]
+    [PropertyFlagsAttribute(PropertyFlags.PF_SAVE)]
     public SerializedList m_commandList = new SerializedList(typeof(KeyFrameAction));
 
     public void OnPostLoad()

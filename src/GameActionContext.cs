@@ -125,7 +125,7 @@ public class GameActionContext
 		actionList.Add( a_action );
 	}
 	
-	public void AddData( CommandActionData a_pData, KeyFrameAction a_pOwner )
+	public void AddData( CommandActionData a_pData, KeyFrameAction a_pOwner = null )
 	{
 		a_pData.SetOwner( a_pOwner );
 		
@@ -164,7 +164,7 @@ public class GameActionContext
     /// A null owner matches data added with no owner, as GetRequiredDataByType relies on. The first
     /// match in insertion order wins.
     /// </summary>
-    public T GetDataByType<T>(KeyFrameAction a_pOwner) where T : CommandActionData
+    public T GetDataByType<T>(KeyFrameAction a_pOwner = null) where T : CommandActionData
     {
         for (int i = 0; i < m_data.Count; i++)
         {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using PropertyFlags = ActionPropertyInfo.PropertyFlags;
 
 [System.Serializable]
 public class GatherTargetsAnimAction : AnimationAction

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using PropertyFlags = ActionPropertyInfo.PropertyFlags;
 
 /// <summary>
 /// This matches the base Play except that targets are gathered with the m_fOverrideValue distance

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Platform.Logging;
-using Web.Protocol;
 
 /// <summary>
 /// Grid of character slots; clicking one selects it and opens a rollout for that character.

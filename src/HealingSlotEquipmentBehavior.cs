@@ -1,5 +1,4 @@
 using Accounting;
-using SollenexMicrotransactions;
 using Platform.Logging;
 using UnityEngine;
 

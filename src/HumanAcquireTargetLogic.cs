@@ -1,6 +1,5 @@
 using UnityEngine;
 
-using Pathfinding;
 
 public class HumanAcquireTargetLogic : AcquireTargetBehavior.AcquireTargetLogic 
 {

@@ -14,5 +14,5 @@ public class IceElement : Element
 	/// The combo damage is flagged as a percentage, so the amount is read as a percentage rather
 	/// than flat damage.
 	/// </summary>
-	[PropertyFlags(PropertyFlags.PF_SAVE)] public DamageFlag m_eComboDamageFlags = (DamageFlag.Combo | DamageFlag.Percentage);
+	[PropertyFlags(PropertyFlags.PF_SAVE)] public DamageFlag m_eComboDamageFlags = (DamageFlag.DF_COMBO | DamageFlag.DF_PERCENTAGE);
 }

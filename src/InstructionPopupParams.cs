@@ -11,7 +11,7 @@ public class InstructionPopupParams
 	public InstructionPopupType GetPopupType()
 	{
 		// Sprite wins over Dialog when both flags are set; neither set means Message.
-		return m_imagePopup ? InstructionPopupType.Sprite : m_dialogPopup ? InstructionPopupType.Dialog : InstructionPopupType.Message;
+		return m_imagePopup ? InstructionPopupType.Sprite : m_dialogPopup ? InstructionPopupType.Dialog : InstructionPopupType.Text;
 	}
 
 	/// <summary>

@@ -3,7 +3,6 @@ using UnityEngine.SocialPlatforms;
 using UnityEngine.SocialPlatforms.Impl;
 using System.Reflection;
 
-using SaveData = Hydra.SaveData;
 
 //-----------------------------------------------------------------------------------------------------------------------------------
 public class KIWrapLocalUser : KIWrapUser, ILocalUser, UnityEngine.SocialPlatforms.IUserProfile

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 
 using UnityEngine;
 using Platform.Logging;
-using Platform.Utilities;
 
 /// <summary>
 /// Keyframe. The container for the command blocks that are executed within a gameAction at a certain time.

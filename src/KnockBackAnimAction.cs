@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Platform.Logging;
-using PropertyFlags = ActionPropertyInfo.PropertyFlags;
 
 [System.Serializable]
 public class KnockBackAnimAction : AnimationAction

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
  
-[Serializable()]
 public partial class LocalizationText
 {
 	public class Data

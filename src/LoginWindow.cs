@@ -362,7 +362,7 @@ public class LoginWindow : MonoBehaviour
         m_userLoginSubmitted = false;
 
         // Anonymous or unsubscribed success still counts as logged out for this window.
-        if (a_eResult == LoginResult.LR_SUCCESS && a_eProvider != AuthenProvider.AP_ANON && a_eProvider != AuthenProvider.AP_UNSUBSCRIBED)
+        if (a_eResult == LoginResult.LR_OK && a_eProvider != AuthenProvider.AP_ANON && a_eProvider != AuthenProvider.AP_UNSUBSCRIBED)
         {
             m_currentStatus = AccountLoginStatus.LoggedIn;
         }
@@ -382,7 +382,7 @@ public class LoginWindow : MonoBehaviour
 
         // The gem reward is given only when the Facebook login keeps the previous anonymous CID,
         // i.e. the same account was linked rather than switched.
-        if (m_wasAnon && a_eProvider == AuthenProvider.AP_FACEBOOK && a_eResult == LoginResult.LR_SUCCESS && a_sCID == m_previousCID)
+        if (m_wasAnon && a_eProvider == AuthenProvider.AP_FACEBOOK && a_eResult == LoginResult.LR_OK && a_sCID == m_previousCID)
         {
             int getGems = m_facebookGemCount;
             MailboxWindow.CreateLocalMessage(m_facebookGemsMessageTitle.Text, m_facebookGemsMessageBody.Text, 0, getGems);

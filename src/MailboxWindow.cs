@@ -240,9 +240,9 @@ public class MailboxWindow : MonoBehaviour
 
 	public static void CheckMail()
 	{
-		// Fetches every message and marks it read without deleting it. This check only drives the
-		// alert, while DoDownload does the real fetch.
-		Client.Instance().GetMail(OnCheckMail, string.Empty, a_markReadOnServer: true, a_archiveOnServer: false, a_deleteOnServer: false, a_getAll: true);
+		// Fetches every message without its content. This check only drives the alert, while
+		// DoDownload does the real fetch.
+		Client.Instance().GetMail(OnCheckMail);
 	}
 
 	private static void OnCheckMail(bool a_success, List<Message> a_mail)
@@ -475,7 +475,7 @@ public class MailboxWindow : MonoBehaviour
 								string name = item2.Name;
 								// Every property value must convert to int. Each one counts once
 								// toward its currency.
-								int num = item2.Value.Convert<JToken, int>();
+								int num = item2.Value.Value<int>();
 								if (name == "KI-RAD-BASIC-1")
 								{
 									mailData2.Gold += num;
@@ -582,9 +582,8 @@ public class MailboxWindow : MonoBehaviour
 
 	private static void DoDownload()
 	{
-		// Downloaded messages are deleted on the server. From then on, the local queue and the
-		// saved mailbox data are the only copy.
-		Client.Instance().GetMail(ProcessDownloadedMessages, string.Empty, a_markReadOnServer: false, a_archiveOnServer: false, a_deleteOnServer: true, a_getAll: false);
+		// Fetches every message with its content.
+		Client.Instance().GetMail(ProcessDownloadedMessages, string.Empty, a_includeContent: true);
 	}
 
 	private static void ProcessDownloadedMessages(bool a_success, List<Message> a_messages)

@@ -1,13 +1,9 @@
 using UnityEngine;
 
-using Zenmetor.Localization;
 
-using Zenmetor.Plugins.AGoogleAnalytics.CrossPlatform;
 
-using KI.AsyncCoroutine;
 
 using Platform;
-using Platform.Logging.CrossPlatform;
 
 /// <summary>
 /// Class used to hold the logic behind the buttons and UI on the Options screen.

@@ -2,11 +2,8 @@ using UnityEngine;
 
 using System.Collections;
 
-using Zenmetor.Localization;
-using Zenmetor.Plugins.AGoogleAnalytics.CrossPlatform;
 
 using Platform;
-using Platform.Logging.CrossPlatform;
 
 public class MainMenuScreen : MonoBehaviour
 {

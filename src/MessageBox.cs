@@ -57,7 +57,7 @@ public class MessageBox : MonoBehaviour
 	/// <summary>
 	/// Returns null when no box could be created, so callers must check before using it.
 	/// </summary>
-	public static MessageBox OpenOkMessageBox( string title, string message, EventDelegate.Callback callback, GameObject a_messageBoxPrefab = null )
+	public static MessageBox OpenOkMessageBox( string title, string message, EventDelegate.Callback callback = null, GameObject a_messageBoxPrefab = null )
 	{
 		MessageBox messageBox = CreateMessageBox( title, message, false, a_messageBoxPrefab );
 		if ( messageBox == null )
@@ -80,7 +80,7 @@ public class MessageBox : MonoBehaviour
 		return messageBox;
 	}
 
-	public static MessageBox OpenOkErrorMessageBox( string title, string message, EventDelegate.Callback callback, GameObject a_messageBoxPrefab = null )
+	public static MessageBox OpenOkErrorMessageBox( string title, string message, EventDelegate.Callback callback = null, GameObject a_messageBoxPrefab = null )
 	{
 		MessageBox messageBox = CreateMessageBox( title, message, false, a_messageBoxPrefab );
 		if ( messageBox == null )

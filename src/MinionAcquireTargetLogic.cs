@@ -106,9 +106,9 @@ public class MinionAcquireTargetLogic : AcquireTargetBehavior.AcquireTargetLogic
 					{
 						ActorData actorData = go.GetComponent<ActorData>();
 						// With a special type set, actors of that type and objects without
-						// ActorData are left out here; with AT_NONE, everything in range is a
+						// ActorData are left out here; with AT_Undefined, everything in range is a
 						// candidate.
-						if(template.m_specialAttackActorType == ActorType.AT_NONE || (actorData && actorData.m_ActorType != template.m_specialAttackActorType))
+						if(template.m_specialAttackActorType == ActorType.AT_Undefined || (actorData && actorData.m_ActorType != template.m_specialAttackActorType))
 							creeplingObjectsInRange.Add(go);
 					}
 				}

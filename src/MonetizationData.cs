@@ -77,7 +77,7 @@ public class MonetizationData
 		string path = FileFromCID(a_CID);
 		try
 		{
-			File.WriteAllText(path, JavaScriptConvert.SerializeObject(m_internal));
+			File.WriteAllText(path, JsonConvert.SerializeObject(m_internal));
 		}
 		catch (IOException ex)
 		{
@@ -105,7 +105,7 @@ public class MonetizationData
 		{
 			MissingMemberHandling = MissingMemberHandling.Ignore
 		};
-		monetizationData.m_internal = JavaScriptConvert.DeserializeObject<InternalData>(value, settings);
+		monetizationData.m_internal = JsonConvert.DeserializeObject<InternalData>(value, settings);
 		m_cache[a_CID] = monetizationData;
 		return monetizationData;
 	}

@@ -1679,7 +1679,7 @@ public class MonsterActorView : MonoBehaviour
 								// The damage value and the ignore flags are chosen so that the
 								// building is destroyed regardless of health or invulnerability.
 								attackData.SetDamage(100000000000.0f);
-								attackData.SetDamageFlags(DamageFlag._ignoreInvulnerable | DamageFlag._ignoreMonsterResist);
+								attackData.SetDamageFlags(DamageFlag.DF_LOSE | DamageFlag.DF_IGNORERESIST);
 								attackData.SetDamageDirection(Direction.North);
 
 								EffectResultData resultData = new EffectResultData();

@@ -232,13 +232,13 @@ public static class MonsterClientUtility
         if (a_countScore)
         {
             DamageObject(a_attacker, a_target, 99999999, 
-                DamageFlag.DAMAGE_FLAG_DAMAGE_OVER_TIME | DamageFlag.DAMAGE_FLAG_IGNORE_RESIST | DamageFlag.DAMAGE_FLAG_NO_CRIT, false, a_evisOverride);
+                DamageFlag.DF_DAMAGEOVERTIME | DamageFlag.DF_IGNORERESIST | DamageFlag.DF_NOCRIT, false, a_evisOverride);
         }
         else
         {
             DamageObject(a_attacker, a_target, 99999999,
-                DamageFlag.DAMAGE_FLAG_NO_SCORE | DamageFlag.DAMAGE_FLAG_DAMAGE_OVER_TIME |
-                DamageFlag.DAMAGE_FLAG_IGNORE_RESIST | DamageFlag.DAMAGE_FLAG_NO_CRIT, false, a_evisOverride);
+                DamageFlag.DF_NOSCORE | DamageFlag.DF_DAMAGEOVERTIME |
+                DamageFlag.DF_IGNORERESIST | DamageFlag.DF_NOCRIT, false, a_evisOverride);
         }
 	}
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using Wellezo.Core.Util;
 
 [System.Serializable]
 public class MonsterTierData

@@ -13,6 +13,7 @@ public class MonsterEffect
 		STACKING_NONE = 0,
 		STACKING_SINGLE,
 		STACKING_MULTI,
+		STACKING_NEWEST,
 	}
 	public enum ValidTarget
 	{

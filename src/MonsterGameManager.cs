@@ -1,5 +1,4 @@
 using UnityEngine;
-using Prime31;
 
 using Platform;
 using Platform.Logging;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 
 using UnityEngine;
 
-using Wellezo.Core.Util;
 
 /// <summary>
 /// Sets a monster's health, attack, defense, agility and speed from the level tables of its actor

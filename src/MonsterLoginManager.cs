@@ -400,7 +400,7 @@ public class MonsterLoginManager : MonoSingleton<MonsterLoginManager>
 		
 		// Failures not handled by the switch fall through, are logged, and still continue into the
 		// post-login setup below as if the login had succeeded.
-		if ( a_eResult != LoginResult.LR_SUCCESS )
+		if ( a_eResult != LoginResult.LR_OK )
         {
 			switch ( a_eResult )
             {

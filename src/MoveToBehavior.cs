@@ -442,7 +442,7 @@ public class MoveToBehavior : BehaviorInstance
 				}
 			}
 			QuadNode leafNode = quad.GetLeafNode(a_position);
-			if (leafNode == null || leafNode.Blocked)
+			if (leafNode == null || leafNode.Blocked != QuadNode.BlockState.Open)
 			{
 				return;
 			}
@@ -457,7 +457,7 @@ public class MoveToBehavior : BehaviorInstance
 				if (num < 2 && (double)(a_position.x - m_fMyPathingRadius) < (double)leafNode.Bounds.min.x)
 				{
 					QuadNode leafNode2 = quad.GetLeafNode(new Vector3(a_position.x - m_fMyPathingRadius, a_position.y, a_position.z));
-					if (leafNode2 == null || (bool)leafNode2.Blocked)
+					if (leafNode2 == null || (leafNode2.Blocked != QuadNode.BlockState.Open))
 					{
 						a_position.x += m_fMyPathingRadius - (float)Math.Abs((double)a_position.x - (double)leafNode.Bounds.min.x);
 						num++;
@@ -466,7 +466,7 @@ public class MoveToBehavior : BehaviorInstance
 				if (num < 2 && (double)(a_position.x + m_fMyPathingRadius) > (double)leafNode.Bounds.max.x)
 				{
 					QuadNode leafNode3 = quad.GetLeafNode(new Vector3(a_position.x + m_fMyPathingRadius, a_position.y, a_position.z));
-					if (leafNode3 == null || (bool)leafNode3.Blocked)
+					if (leafNode3 == null || (leafNode3.Blocked != QuadNode.BlockState.Open))
 					{
 						a_position.x -= m_fMyPathingRadius - (float)Math.Abs((double)leafNode.Bounds.max.x - (double)a_position.x);
 						// A correction on the min-x side does not set flag, so it alone does not
@@ -478,7 +478,7 @@ public class MoveToBehavior : BehaviorInstance
 				if (num2 < 2 && (double)(a_position.z - m_fMyPathingRadius) < (double)leafNode.Bounds.min.z)
 				{
 					QuadNode leafNode4 = quad.GetLeafNode(new Vector3(a_position.x, a_position.y, a_position.z - m_fMyPathingRadius));
-					if (leafNode4 == null || (bool)leafNode4.Blocked)
+					if (leafNode4 == null || (leafNode4.Blocked != QuadNode.BlockState.Open))
 					{
 						a_position.z += m_fMyPathingRadius - (float)Math.Abs((double)a_position.z - (double)leafNode.Bounds.min.z);
 						flag = true;
@@ -488,7 +488,7 @@ public class MoveToBehavior : BehaviorInstance
 				if (num2 < 2 && (double)(a_position.z + m_fMyPathingRadius) > (double)leafNode.Bounds.max.z)
 				{
 					QuadNode leafNode5 = quad.GetLeafNode(new Vector3(a_position.x, a_position.y, a_position.z + m_fMyPathingRadius));
-					if (leafNode5 == null || (bool)leafNode5.Blocked)
+					if (leafNode5 == null || (leafNode5.Blocked != QuadNode.BlockState.Open))
 					{
 						a_position.z -= m_fMyPathingRadius - (float)Math.Abs((double)leafNode.Bounds.max.z - (double)a_position.z);
 						flag = true;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Behaviors;
 using System;
 
 
@@ -36,6 +35,7 @@ public class MoveToBehaviorTemplate : BehaviorTemplate
 	[Flags, BitEnum]
 	public enum MovementLayer
 	{
+		Invalid 										= 0,
 		MoreThanOneLayerType 							= 1 << 0,
 		Underground 									= 1 << 1,
 		Ground 											= 1 << 2,
@@ -49,7 +49,7 @@ public class MoveToBehaviorTemplate : BehaviorTemplate
 	/// </summary>
 	public float		m_fSlerpSpeed		= 6;
 	//Flags to determine valid nodes for pathing
-	public NodeFlags 	m_eValidNodes		= NodeFlags.Prohibited | NodeFlags.Standard;
+	public NodeFlags 	m_eValidNodes		= NodeFlags.Prohibited | NodeFlags.Ground;
 	
 	public float 		m_fIndicatorPinRemoveDistance = 20;
 	

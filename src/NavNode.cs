@@ -1,4 +1,3 @@
-using GameData;
 using Platform.Logging;
 using Ionic.Zlib;
 using UnityEngine;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using PropertyFlags = ActionPropertyInfo.PropertyFlags;
 
 [PropertyFlagsAttribute(PropertyFlags.PF_PUBLIC)]
 public class NudgeAnimAction : AnimationAction

@@ -98,7 +98,7 @@ public static class PlayerAssessor
             recommendAvgLevelProblem = true;
 
         // An element of None means no element is recommended, so that check is skipped.
-        if (secRecData.m_useElement == Element.ElementsEnum.None)
+        if (secRecData.m_useElement == ElementType.ELEMENT_NONE)
             recommendElementProblem = false;
         else if ((usedMonsters[0] && usedMonsters[0].GetComponent<ElementBehaviorTemplate>().m_Element.GetComponent<Element>().ElementType == secRecData.m_useElement) || (usedMonsters[1] && usedMonsters[1].GetComponent<ElementBehaviorTemplate>().m_Element.GetComponent<Element>().ElementType == secRecData.m_useElement) || (usedMonsters[2] && usedMonsters[2].GetComponent<ElementBehaviorTemplate>().m_Element.GetComponent<Element>().ElementType == secRecData.m_useElement))
             recommendElementProblem = false;

@@ -20,6 +20,10 @@ public enum PropertyFlags
 	PF_WIDESTRING = 512,
     PF_REPLICATE = 1024,     //Replicate this variable to a remote client if it is the server
     PF_CLIENT = 2048,     //This variable will be replicated as local on the client
+	PF_INTERNAL = 4096,          // Framework data, not set up by hand
+	PF_AUTHOUR_DEFINED = 8192,   // Data an author builds in the editor
+	PF_EDITOR_VIEW = 16384,      // Shown in the editor
+	PF_EDIT_MODIFY = 32768,      // Can be changed in the editor
 
 	/// <summary>
 	/// The default is saved, copied and public.

@@ -3,12 +3,6 @@ using System.Collections.Generic;
 using UnityEngine;
 
 
-public interface IRadarListener
-{
-	void OnRadarEnter(Collider a_target, RadarTrigger a_radar);
-	void OnRadarExit(Collider a_target, RadarTrigger a_radar);
-}
-
 /// <summary>
 /// Polls a sphere at m_fCheckRate and notifies listeners once when a collider enters the range and
 /// once when it leaves.

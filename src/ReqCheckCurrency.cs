@@ -7,7 +7,7 @@ using UnityEngine;
 public class ReqCheckCurrency : ReqNumeric
 {
 	[PropertyFlags(PropertyFlags.PF_SAVE)]
-	public PlayerDataManager.ResourceType m_resourceType = PlayerDataManager.ResourceType.ATOMIUM;
+	public PlayerDataManager.ResourceType m_resourceType = PlayerDataManager.ResourceType.RESOURCE_BASIC;
 	
 	public ReqCheckCurrency() : base( OPERATOR_TYPE.OPERATOR_GREATER_THAN_EQ, 0.0f ) {}
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Packages;
 
 /// <summary>
 /// Passes unless the target tile fails one of the enabled checks. Missing participant, targeting

@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using Packages;
 
 [Serializable]
 public class ReqTargetPointNotBehindDeathwall : Requirement

@@ -6,7 +6,7 @@ using UnityEngine;
 public class ResourceConsumer : MonoBehaviour 
 {
 	[SerializeField]
-	public PlayerDataManager.ResourceType m_resourceType = PlayerDataManager.ResourceType.ATOMIUM;
+	public PlayerDataManager.ResourceType m_resourceType = PlayerDataManager.ResourceType.RESOURCE_BASIC;
 	[SerializeField]
 	public int m_resourceCount = 0;
 	#region tossing code
@@ -51,7 +51,7 @@ public class ResourceConsumer : MonoBehaviour
 		if(m_active && MonsterClient.Instance)
 		{
 			// Only ATOMIUM is credited; other resource types are dropped without effect.
-			if( m_resourceType == PlayerDataManager.ResourceType.ATOMIUM )
+			if( m_resourceType == PlayerDataManager.ResourceType.RESOURCE_BASIC )
 			{
 				if( MonsterClient.Instance.ScoringController != null )
 					MonsterClient.Instance.ScoringController.AddGatheredAtomium(m_resourceCount);

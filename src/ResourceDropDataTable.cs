@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using UnityEngine;
-using Packages;
 
 [Serializable]
 public class ResourceDropDataTableEntry

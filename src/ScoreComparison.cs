@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.SocialPlatforms;
-using Platform.API;
 using System;
 using System.Linq;
 
@@ -282,7 +281,7 @@ public class ScoreComparison : MonoBehaviour
 		UIUtils.SetGameObjectActive(a_parent, "sprite_overlay", a_player.isLocalPlayer);
 	}
 
-	public static ScoreComparison Open(SectorDataInstance a_sector, bool a_animate, int? a_currentScore = null)
+	public static ScoreComparison Open(SectorDataInstance a_sector, bool a_animate = false, int? a_currentScore = null)
 	{
 		GameObject io = UIUtils.InstantiateFromString("UI/UI_SocialCompare");
 

@@ -1,8 +1,5 @@
 using UnityEngine;
 using Platform.Logging;
-using Platform.Localization;
-using Platform.Environment;
-using Platform.Sound;
 
 public class ScoringController : MonoBehaviour
 {

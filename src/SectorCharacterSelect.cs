@@ -723,7 +723,7 @@ public class SectorCharacterSelect : MonoBehaviour
 			// When the second slot is empty, its empty icon is copied to the first slot before the
 			// second is filled, so the order of these calls matters.
 			var emptyIcon = NGUITexture.FromSprite(a_slot2, "sprite_character_icon");
-			CharacterSelectionWindow.ClearPortraitButton(a_slot1, emptyIcon);
+			CharacterSelectionWindow.ClearPortraitButton(a_slot1, emptyIcon, null);
 		}
 		else
 		{

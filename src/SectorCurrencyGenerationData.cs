@@ -1,5 +1,4 @@
 using UnityEngine;
-using SQLite4Unity3d;
 
 [System.Serializable]
 [PropertyFlags(Save = PropertyFlags.PF_SAVE)]

@@ -474,7 +474,7 @@ public class SectorDataInstance
                     //associated with this unlock is stored so that it can be unlocked later.
                     MonsterClient.SetPlayerPrefUnlockCode(zoneUnlockData.m_zoneIndex);
                 }
-                else if (payGateInstance.GateState == PayGateState.NOT_AVAILABLE)
+                else if (payGateInstance.GateState == PayGateDataInstance.PayGateState.Disabled)
                 {
                     anythingUnlocked = true;
                     payGateInstance.SetToPurchasable();

@@ -204,7 +204,7 @@ public class SerializerJSON : Serializer
 				JValue pValueNode = a_PropertyNode as JValue;
 				if (pValueNode != null)
 				{
-					string sTrim = pValueNode.Convert<JValue, string>();
+					string sTrim = pValueNode.Value<string>();
 					// Inactive children are included. The first Transform with a matching name
 					// wins, so duplicate names resolve to the earliest in hierarchy order.
 					Transform[] atTransforms = m_pGameObject.GetComponentsInChildren<Transform>(true);
@@ -235,7 +235,7 @@ public class SerializerJSON : Serializer
 		{
 			JValue pValueNode = a_PropertyNode as JValue;
 			// A non-value node is treated as ID "0", which leaves the field null.
-			string sInstanceID = pValueNode == null ? "0" : pValueNode.Convert<JValue, string>();
+			string sInstanceID = pValueNode == null ? "0" : pValueNode.Value<string>();
 			if (sInstanceID.StartsWith(TID_PREFIX))
 			{
 				// The prefix added on save is removed so the rest parses as an integer ID.
@@ -256,7 +256,7 @@ public class SerializerJSON : Serializer
 		{
 			JValue pValueNode = a_PropertyNode as JValue;
 			if (pValueNode == null) { throw new Exception("SerializerJSON -- Expected Value type for type:" + a_pType.Name); }
-			pData = CastPropertyToType(a_pType, pValueNode.Convert<JValue, string>());
+			pData = CastPropertyToType(a_pType, pValueNode.Value<string>());
 		}
 		else if (a_pType.IsClass)
 		{			

@@ -1,5 +1,4 @@
 using System;
-using Constants;
 using Platform;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Packages;
 using System.Collections.Generic;
 using System;
 using Store;

@@ -1,4 +1,3 @@
-using FacebookPost;
 using Platform;
 using Platform.Utility;
 using Platform.Logging;

@@ -11,7 +11,7 @@ public class ShowFacebookReminderAction : DialogAction
 	{
 		// The prompt opens only when the player has no login provider yet; already linked accounts
 		// see nothing.
-		if( LoginClient.Instance().GetAuthenProvider() == AuthenProvider.AP_NONE)
+		if( LoginClient.Instance().GetAuthenProvider() == AuthenProvider.AP_ANON)
 		{
 			LoginWindow.OpenLoginWindow(AuthenProvider.AP_FACEBOOK, true);
 		}

@@ -5,11 +5,11 @@ public class SkinBehaviorTemplate : BehaviorTemplate
     /// <summary>
     /// Obsolete fields still select the skin tier ids below.
     /// </summary>
-    [PropertyFlags(PropertyFlags.PF_OBSOLETE)]
+    [PropertyFlags(PropertyFlags.PF_DEPRECATED)]
     public int m_skinTID;
-    [PropertyFlags(PropertyFlags.PF_OBSOLETE)]
+    [PropertyFlags(PropertyFlags.PF_DEPRECATED)]
     public int m_tierTwoSkinTID;
-    [PropertyFlags(PropertyFlags.PF_OBSOLETE)]
+    [PropertyFlags(PropertyFlags.PF_DEPRECATED)]
     public int m_tierThreeSkinTID;
     [PropertyFlags(PropertyFlags.PF_SAVE)]
     public Material m_swapMaterial;

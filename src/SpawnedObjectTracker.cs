@@ -26,7 +26,7 @@ public class SpawnedObjectTracker : SpawnTracker
 			TemplateID templateId = a_object.GetComponent<TemplateID>();
 			if (templateId != null)
 			{
-				return templateId;
+				return (int)templateId;
 			}
 		}
 		
@@ -68,7 +68,7 @@ public class SpawnedObjectTracker : SpawnTracker
 		TemplateID templateId = m_trackedObject.GetComponent<TemplateID>();
 		if (templateId)
 		{
-			m_templateId = templateId;
+			m_templateId = (int)templateId;
 			m_trackerId = m_templateId;
 		}
 	}

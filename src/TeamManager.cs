@@ -7,6 +7,7 @@ public static class TeamManager
 	    /// </summary>
 	    NONE = 0,
 		Monsters,
-        Humans
+        Humans,
+        Spawn
     }
 }

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using Wellezo.Core.Util;
 
 /// <summary>
 /// Lifts caught objects to a ring above this object, spins them for m_fTimeRotating seconds, then

@@ -386,7 +386,7 @@ public class AffectMonsterStatModifier : EquipmentModifier
             {
                 // The global branch runs only when the owner has no matching element and the type
                 // is INVALID. Contains stops a monster from getting the same result twice.
-                if(m_elementType == ElementType.ELEMENT_TYPE_INVALID) // ALL
+                if(m_elementType == ElementType.ELEMENT_NONE) // ALL
                 {
                     // NOTE: ADD THIS STAT MODIFIER TO ALL MONSTERS GLOBALLY
                     foreach (MonsterDataInstance monsterInstance in MonsterClient.Instance.PlayerDataManager.MonsterDataMap.Values)

@@ -2,10 +2,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 
-using RennotoFacebookPlatform.BackendCommunication;
-using RennotoFacebookPlatform.FBClient;
-using RennotoFacebookPlatform.iOS;
-using RennotoFacebookPlatform.Wrapper;
 
 using UnityEngine;
 

@@ -371,7 +371,7 @@ public class WebViewWrapper
 			AddPostData(new PostData("screenWidth", Screen.width.ToString()));
 			AddPostData(new PostData("deviceDPI", ((int)Screen.dpi).ToString()));
 			
-			AddCookie("USER_PREFERRED_LOCALE", Singleton<FenneRo>.Instance().IsoCode);
+			AddCookie("USER_PREFERRED_LOCALE", Singleton<KILocale>.Instance().IsoCode);
 		}
 
 		public void AddURLSchemeData(string a_scheme)

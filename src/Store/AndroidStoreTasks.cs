@@ -194,7 +194,7 @@ namespace Store
 				{
 					JsonSerializerSettings settings = new JsonSerializerSettings();
 					settings.Converters.Add(new WebToPurchaseType());
-					m_storeData = JavaScriptConvert.DeserializeObject<List<StoreData>>(a_jsonList, settings);
+					m_storeData = JsonConvert.DeserializeObject<List<StoreData>>(a_jsonList, settings);
 					if(m_storeData != null)
 					{
 						Catalog.LogStatus("AndroidCatalog::onCatalogList skus-" + string.Join(", ", m_skuList));

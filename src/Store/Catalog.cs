@@ -4,12 +4,10 @@ using System.Linq;
 using System.Collections;
 using System.IO;
 using Platform;
-using Prime31;
 using UnityEngine;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Platform.Analytics;
-using Platform.Audio;
 using Platform.Logging;
 using Logger = Platform.Logging.Logger;
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using Platform.Math;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
@@ -88,7 +87,7 @@ namespace Store
             {
                 foreach ( JToken sku in skus.Children() )
                 {
-                    category.skus.Add(sku.Convert<JToken, string>());
+                    category.skus.Add(sku.Value<string>());
                 }
             }
             return category;

@@ -367,7 +367,7 @@ namespace Platform.Leaderboards
 						foreach(JObject jsonResult in resultObject.Values<JObject>())
 						{
 							JsonSerializer serializer = new JsonSerializer();
-		            		ChallengeResultData result = (ChallengeResultData)serializer.Deserialize(new JsonTokenReader(jsonResult), typeof(ChallengeResultData));
+		            		ChallengeResultData result = (ChallengeResultData)serializer.Deserialize(new JTokenReader(jsonResult), typeof(ChallengeResultData));
 		            		
 		            		m_results.Add(result);
 						}

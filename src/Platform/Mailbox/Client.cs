@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Platform;
 using Platform.Utility;
 using Platform.Logging;
-using Platform.Gui;
 
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 
 using Platform;
-using Platform.Gui;
 using Platform.Logging;
 using Platform.Utility;
 

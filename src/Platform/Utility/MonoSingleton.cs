@@ -5,6 +5,12 @@ namespace Platform.Utility
 	/// <summary>
 	/// The self-referencing constraint gives each concrete type its own Singleton&lt;T&gt; state.
 	/// </summary>
+	public enum SingletonBehavior
+	{
+		Default,
+		NoSaveOrEdit
+	}
+
 	public abstract class MonoSingleton<T> : MonoBehaviour where T : MonoSingleton<T>
 	{
 		public static bool HasInstance
@@ -27,7 +33,19 @@ namespace Platform.Utility
 			Singleton<T>.VerifyCreate(this as T);
 		}
 
-		protected abstract bool DestroyGameObjectOnQuit{ get; }
+		protected virtual bool DestroyGameObjectOnQuit{ get { return false; } }
+
+		/// <summary>
+		/// The hide flags the singleton's object gets when it wakes.
+		/// </summary>
+		protected virtual SingletonBehavior Behavior { get { return SingletonBehavior.Default; } }
+
+		/// <summary>
+		/// Runs once the component has verified itself as the instance.
+		/// </summary>
+		protected virtual void Init()
+		{
+		}
 
 		protected virtual void Awake()
 		{
@@ -41,6 +59,11 @@ namespace Platform.Utility
 				}
 				VerifyCreate();
 			}
+			if (Behavior == SingletonBehavior.NoSaveOrEdit)
+			{
+				gameObject.hideFlags = HideFlags.DontSave | HideFlags.NotEditable;
+			}
+			Init();
 		}
 
 		protected virtual void OnApplicationQuit()

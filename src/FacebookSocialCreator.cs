@@ -1,0 +1,67 @@
+using System;
+using UnityEngine;
+using UnityEngine.SocialPlatforms;
+using UnityEngine.SocialPlatforms.Impl;
+
+/// <summary>
+/// Creates the social wrapper used for Facebook logins: signing in goes through the Facebook
+/// plug-in, and the local user carries the Facebook id, name and access token to the login
+/// server.
+/// </summary>
+public class FacebookSocialCreator : LoginClient.ISocialCreator
+{
+	public KIWrapSocial Create(bool a_resetId)
+	{
+		return new KIWrapSocial("FACEBOOK", AuthenProvider.AP_FACEBOOK, new FacebookPlatform(), a_resetId);
+	}
+
+	public AuthenProvider GetSocialProvider()
+	{
+		return AuthenProvider.AP_FACEBOOK;
+	}
+
+	/// <summary>
+	/// The Facebook user; KIWrapLocalUser reads authToken from it by name.
+	/// </summary>
+	public class FacebookUser : LocalUser
+	{
+		public string authToken
+		{
+			get { return FB.AccessToken; }
+		}
+	}
+
+	/// <summary>
+	/// Signs in through the Facebook plug-in; everything else is Anon's: no friends, scores or
+	/// achievements of its own (scores go to the game's leaderboards through KIWrapSocial).
+	/// </summary>
+	public class FacebookPlatform : Anon, ISocialPlatform
+	{
+		private readonly FacebookUser m_localUser = new FacebookUser();
+
+		public new ILocalUser localUser
+		{
+			get { return m_localUser; }
+		}
+
+		void ISocialPlatform.Authenticate(ILocalUser a_user, Action<bool> a_callback)
+		{
+			if (!FB.IsInitialized)
+			{
+				FB.Init(null);
+			}
+			FB.Login("public_profile", delegate(bool a_success)
+			{
+				LocalUser user = (LocalUser)a_user;
+				user.SetAuthenticated(a_success);
+				user.SetUnderage(false);
+				user.SetUserID(a_success ? FB.UserId : string.Empty);
+				user.SetUserName(a_success ? FB.UserName : string.Empty);
+				if (a_callback != null)
+				{
+					a_callback(a_success);
+				}
+			});
+		}
+	}
+}

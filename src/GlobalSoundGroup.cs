@@ -1,0 +1,11 @@
+using System;
+
+/// <summary>
+/// A sound group picked in the editor, played by name through AudioManager.
+/// </summary>
+[Serializable]
+public class GlobalSoundGroup
+{
+	[PropertyFlags(PropertyFlags.PF_SAVE)]
+	public string m_soundGroup = string.Empty;
+}

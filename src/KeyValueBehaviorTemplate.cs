@@ -1,0 +1,11 @@
+using UnityEngine;
+
+[AddComponentMenu("Game/Behaviors/KeyValueBehaviorTemplate")]
+[PropertyFlags(PropertyFlags.PF_SAVE)]
+public class KeyValueBehaviorTemplate : BehaviorTemplate
+{
+	public override string BehaviorName()
+	{
+		return "KeyValueBehavior";
+	}
+}

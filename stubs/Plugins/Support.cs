@@ -1,0 +1,35 @@
+// Stand-in for the customer-support (help desk) plug-in: it keeps each ticket the game opens; the
+// ticket window closes at once, without error while Available is true.
+using System;
+using System.Collections.Generic;
+
+public static class SupportPlugin
+{
+	public static bool Available = true;
+
+	public class Ticket
+	{
+		public string UserId;
+		public Dictionary<string, string> Fields;
+	}
+
+	public static readonly List<Ticket> Tickets = new List<Ticket>();
+
+	/// <summary>
+	/// Returns false when the help desk cannot be opened; else a_onClosed(hasError) runs once the
+	/// ticket window closes.
+	/// </summary>
+	public static bool OpenTicket(string a_userId, Dictionary<string, string> a_fields, Action<bool> a_onClosed)
+	{
+		if (!Available)
+		{
+			return false;
+		}
+		Tickets.Add(new Ticket { UserId = a_userId, Fields = a_fields });
+		if (a_onClosed != null)
+		{
+			a_onClosed(false);
+		}
+		return true;
+	}
+}
