@@ -1,6 +1,6 @@
 using UnityEngine;
 using Accounting;
-using Accounting.Ledger;
+using static Accounting.Ledger;
 
 /// <summary>
 /// Pay Gate Window, displays the pay gate option and handles purchases with the related currency.
