@@ -143,12 +143,15 @@ public class ActorData : BehaviorInstance
 		get { return m_currentHealth <= 0.0f; }
 	}
 
+	private bool m_bAttackable = true;
+
 	/// <summary>
-	/// Alive actors that are not invulnerable can be chosen as targets.
+	/// Alive actors that are not invulnerable, and not set unattackable, can be chosen as targets.
 	/// </summary>
 	public bool IsAttackable
 	{
-		get { return !IsDead && !IsInvulnerable; }
+		get { return m_bAttackable && !IsDead && !IsInvulnerable; }
+		set { m_bAttackable = value; }
 	}
 
 	public float GetHealthRatio()

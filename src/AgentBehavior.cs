@@ -976,7 +976,7 @@ public class AgentBehavior : BehaviorInstance, IRadarListener
 		}
 	}
 
-	public void OnEventMoveTo(Vector3 a_location, bool a_isHold, MoveDoneDelegate a_moveDoneDelegate = null)
+	public void OnEventMoveTo(Vector3 a_location, bool a_isHold = false, MoveDoneDelegate a_moveDoneDelegate = null)
 	{
 		if ((!(MonsterClient.Instance.GameManager != null) || !MonsterClient.Instance.GameManager.IsGameEnded()) && !IsDead() && m_pMoveDoneDelegate == null)
 		{

@@ -528,7 +528,7 @@ public class CharacterSelectionWindow : MonoBehaviour
 	/// <summary>
 	/// Returns null when a_characterData is null, so callers have to handle a missing portrait.
 	/// </summary>
-	public static GameObject CreateCharacterPortraitButton(CharacterDataInstance a_characterData, Transform a_parent, Vector3 a_scale, EventDelegate.Callback a_callback, UIScrollView a_scrollViewToDrag = null, object a_dataToHold = null)
+	public static GameObject CreateCharacterPortraitButton(CharacterDataInstance a_characterData, Transform a_parent, Vector3 a_scale, EventDelegate.Callback a_callback = null, UIScrollView a_scrollViewToDrag = null, object a_dataToHold = null)
 	{
 		if (a_characterData == null)
 		{
@@ -583,7 +583,7 @@ public class CharacterSelectionWindow : MonoBehaviour
 		MonsterClient.Instance.PoolManager.ReturnObject(a_button);
 	}
 
-	public static void UpdatePortraitButton(GameObject a_button, CharacterDataInstance a_characterData, object a_dataToHold)
+	public static void UpdatePortraitButton(GameObject a_button, CharacterDataInstance a_characterData, object a_dataToHold = null)
 	{
 		if (a_characterData == null)
 		{

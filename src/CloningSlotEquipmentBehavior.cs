@@ -204,7 +204,7 @@ public class CloningSlotEquipmentBehavior : GridEquipmentBehavior
     {
         // purchase amount
         a_slotData.m_uiObject.SetLabelText("label_purchase_cost", GetCost(a_slotData.m_character).ToString());
-		a_slotData.m_uiObject.SetSprite("sprite_currency", MonsterClient.Instance.ClientConstants.m_basicCurrencyIcon);
+		NGUITexture.SetSprite(a_slotData.m_uiObject, "sprite_currency", MonsterClient.Instance.ClientConstants.m_basicCurrencyIcon);
         
 		// button and icon state
 		bool canClone = CanClone(a_slotData.m_character as CreeplingDataInstance);

@@ -459,7 +459,7 @@ public class DataCacheBehavior : BehaviorInstance
             foreach(GameObject obj in AttachedObjects) {
                 if(obj) {
                     TemplateID id = obj.GetComponent<TemplateID>();
-                    if(id != null && id == a_templateId) {
+                    if(id != null && (int)id == a_templateId) {
                         toReturn.Add(obj);
                     }
                 }

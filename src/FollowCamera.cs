@@ -575,7 +575,7 @@ public class FollowCamera : MonoBehaviour {
 	/// time keeps the previous duration. Set replaces any earlier finish callbacks. When already at
 	/// the target, the tween is not started and a_delegate runs at once.
 	/// </summary>
-	public void SetTransition(Vector3 a_transitionPos, GameObject a_newTarget, FollowMode? a_modeAfterTransition = null, bool? a_freeCam = null, EventDelegate.Callback a_delegate = null, float? a_zoomVal = null, bool a_addCurrentZoom = false, float? a_transitionTime = null, bool a_boundCamera = false, bool a_ignoreTimescale = false) {
+	public void SetTransition(Vector3 a_transitionPos, GameObject a_newTarget = null, FollowMode? a_modeAfterTransition = null, bool? a_freeCam = null, EventDelegate.Callback a_delegate = null, float? a_zoomVal = null, bool a_addCurrentZoom = false, float? a_transitionTime = null, bool a_boundCamera = false, bool a_ignoreTimescale = false) {
 		if (a_freeCam.HasValue)
 			m_freeCam = a_freeCam.Value;
 		if (a_zoomVal.HasValue)

@@ -328,7 +328,7 @@ public class GameTileMap : MonoBehaviour
 		return data != null && a_types != null && Array.IndexOf(a_types, data.m_ActorType) >= 0;
 	}
 
-	public static bool ActorHasTag(GameObject a_actor, string[] a_tags)
+	public static bool ActorHasTag(GameObject a_actor, params string[] a_tags)
 	{
 		return a_actor != null && a_tags != null && Array.IndexOf(a_tags, a_actor.tag) >= 0;
 	}

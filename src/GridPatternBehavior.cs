@@ -9,7 +9,7 @@ public static class GridPatternBehavior
 	public delegate ActorType GridPatternAction(GameObject a_source, GameObject a_patternOrigin, TileCoord a_coord, int a_recursionDepth);
 	public delegate void DropResourceDel(GameObject a_patternOrigin);
 
-	public static void ApplyPattern(GameObject a_source, GameObject a_patternOrigin, GameObject a_pattern, Direction a_facing, GridPatternAction a_action, DropResourceDel a_resourceAction, int a_recursionDepth)
+	public static void ApplyPattern(GameObject a_source, GameObject a_patternOrigin, GameObject a_pattern, Direction a_facing, GridPatternAction a_action, DropResourceDel a_resourceAction = null, int a_recursionDepth = 0)
 	{
 		GameTileMapTemplate map = MonsterClient.Instance.TileMap.Template;
 

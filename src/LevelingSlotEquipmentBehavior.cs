@@ -162,7 +162,7 @@ public class LevelingSlotEquipmentBehavior : GridEquipmentBehavior
         slotData.m_character = a_monster;
 
         Transform parent = a_uiObject.GetComponentWithName<Transform>("CharacterPortraitParent");
-        UIButton portraitButton = CharacterSelectionWindow.CreateCharacterPortraitButton(
+        GameObject portraitButton = CharacterSelectionWindow.CreateCharacterPortraitButton(
             a_monster, 
             parent, 
             CharacterSelectionWindow.PORTRAIT_DEFAULT_SCALE, 
@@ -338,7 +338,7 @@ public class LevelingSlotEquipmentBehavior : GridEquipmentBehavior
         }, false); 
 
         // Reenable to start tween.
-        UIUtils.ReenableTweens(a_slotData.m_portraitButton, TG_ITEM_COMPLETE, false, enableChildren : true);
+        UIUtils.ReenableTweens(a_slotData.m_portraitButton, TG_ITEM_COMPLETE, false, true);
     }
 
     public void OnItemCompleteTweenEnd(GridEquipmentWindow.SlotData a_slotData, GameObject a_fanfare)

@@ -312,12 +312,12 @@ public class MailboxWindow : MonoBehaviour
 
 	private void PlayOpenAnimations()
 	{
-		UIUtils.ReenableTweens(base.gameObject, 0, forceUpdateTweens: true, reset: true, includeChildren: true, trackActive: true);
+		UIUtils.ReenableTweens(base.gameObject, 0, false, true, true);
 	}
 
 	private void PlayCloseAnimations()
 	{
-		UIUtils.ReenableTweens(base.gameObject, 1, forceUpdateTweens: true, reset: true, includeChildren: true, trackActive: true);
+		UIUtils.ReenableTweens(base.gameObject, 1, false, true, true);
 	}
 
 	private void RemoveWindow()

@@ -391,7 +391,7 @@ public static class MonsterClientUtility
 	/// <param name="a_layerMask">A_layer mask.</param>
 	/// <param name="a_blockingTags">A_blocking tags.</param>
 	/// <param name="a_blockingLayers">A_blocking layers.</param>
-	public static bool HasLineOfSight(GameObject a_object, GameObject a_target, float a_radius, int a_layerMask, string[] a_blockingTags, int[] a_blockingLayers)
+	public static bool HasLineOfSight(GameObject a_object, GameObject a_target, float a_radius, int a_layerMask, string[] a_blockingTags, params int[] a_blockingLayers)
 	{
 		if (a_object != null && a_target != null)
 		{
@@ -415,7 +415,7 @@ public static class MonsterClientUtility
 	/// <param name="a_target">A_target.</param>
 	/// <param name="a_blockingTags">A_blocking tags.</param>
 	/// <param name="a_blockingLayers">A_blocking layers.</param>
-	public static bool HasLineOfSight(GameObject a_object, GameObject a_target, Vector3 a_direction, float a_radius, int a_layerMask, string[] a_blockingTags, int[] a_blockingLayers)
+	public static bool HasLineOfSight(GameObject a_object, GameObject a_target, Vector3 a_direction, float a_radius, int a_layerMask, string[] a_blockingTags, params int[] a_blockingLayers)
 	{
 		if (a_object != null && a_target != null)
 		{

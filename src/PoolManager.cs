@@ -269,6 +269,11 @@ public class PoolManager
 		return Mathf.Max(pool.m_free.Count, pool.m_limit - pool.m_inUse.Count);
 	}
 
+	public int ObjectsAvailable(uint a_templateID)
+	{
+		return ObjectsAvailable(AssetFactory.Instance().LoadAssetByID((int)a_templateID) as GameObject);
+	}
+
 	public void PreloadBegin()
 	{
 		m_preloading = true;

@@ -1,4 +1,3 @@
-using SelnoDex.KIPlayer.ProductConfiguration.Client;
 using Platform.Logging;
 using System;
 using System.Collections;

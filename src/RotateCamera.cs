@@ -26,7 +26,7 @@ public class RotateCamera : MonoBehaviour {
 
 	} // LateUpdate
 	
-	public void SetTransition(Vector3 a_transitionRotation, GameObject a_newTarget, EventDelegate.Callback a_delegate = null, float? a_transitionTime = null) {
+	public void SetTransition(Vector3 a_transitionRotation, GameObject a_newTarget = null, EventDelegate.Callback a_delegate = null, float? a_transitionTime = null) {
 		m_tweenRotation.to = a_transitionRotation;
 		m_tweenRotation.from = thisTransform.rotation.eulerAngles;
 

@@ -246,7 +246,7 @@ public class ShopManager
 
 			return null;
 		}
-		MessageBox.PurchaseBoxData purchaseBoxData = default(MessageBox.PurchaseBoxData);
+		MessageBox.PurchaseBoxData purchaseBoxData = new MessageBox.PurchaseBoxData();
 		purchaseBoxData.m_title						= MonsterClient.Instance.ClientConstants.m_shopPurchaseMessageBoxTitle.Text;
 		purchaseBoxData.m_spendingAmount			= a_product.SaleString;
 		purchaseBoxData.m_spendingIcon				= a_product.CostIcon;

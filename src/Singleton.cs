@@ -195,10 +195,12 @@ public class Singleton< T > where T : class
 
         // A static CreateSingleton factory on the type, public or not, takes priority over default
         // construction.
-        MethodInfo method = a_pType.GetMethod( "CreateSingleton", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public  );
+        MethodInfo method = a_pType.GetMethod( "CreateSingleton", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.FlattenHierarchy );
         if( method != null )
         {
-            instance = method.Invoke( null, null ) as T;
+            // A factory may return the built GameObject instead of the component (BaseClient does).
+            object created = method.Invoke( null, null );
+            instance = ( created is GameObject ) ? ( (GameObject)created ).GetComponent( typeof( T ) ) as T : created as T;
         }
 
         return instance;

@@ -64,7 +64,7 @@ public static class UIUtils
 		SetParentKeepLocalTransform(a_transform, pCamera.transform);
 	}
 
-	public static void SetParentKeepLocalTransform(Transform a_child, Transform a_parent)
+	public static void SetParentKeepLocalTransform(this Transform a_child, Transform a_parent)
 	{
 		Vector3 vPosition = a_child.localPosition;
 		Quaternion qRotation = a_child.localRotation;
@@ -142,13 +142,13 @@ public static class UIUtils
 		return null;
 	}
 
-	public static void SetLabelText(GameObject a_parent, string a_labelName, string a_text)
+	public static void SetLabelText(this GameObject a_parent, string a_labelName, string a_text)
 	{
 		UILabel pLabel = FindComponent<UILabel>(a_parent, a_labelName);
 		if (pLabel != null) { pLabel.text = a_text; }
 	}
 
-	public static void SetGameObjectActive(GameObject a_parent, string a_childName, bool a_active)
+	public static void SetGameObjectActive(this GameObject a_parent, string a_childName, bool a_active)
 	{
 		Transform pChild = FindChild(a_parent, a_childName);
 		if (pChild != null) { pChild.gameObject.SetActive(a_active); }
@@ -196,7 +196,7 @@ public static class UIUtils
 	/// Plays a tween group again from its start (a_resetToBeginning) or from where it is; with
 	/// a_disableOtherGroups the tweens of the other groups stop.
 	/// </summary>
-	public static void ReenableTweens(GameObject a_object, int a_tweenGroup = ALL_TWEEN_GROUPS, bool a_includeInactive = false,
+	public static void ReenableTweens(this GameObject a_object, int a_tweenGroup = ALL_TWEEN_GROUPS, bool a_includeInactive = false,
 		bool a_includeChildren = true, bool a_resetToBeginning = true, bool a_disableOtherGroups = false)
 	{
 		if (a_object == null) { return; }

@@ -232,7 +232,11 @@ namespace Store
 			}
 			receipt.Price = a_item.sale;
 			receipt.CurrencyCode = a_item.currencyType;
-			yield return Runnable.Run(Claim(receipt, a_item, a_callback), RUNNABLE);
+			IEnumerator claim = Claim(receipt, a_item, a_callback);
+			while (claim.MoveNext())
+			{
+				yield return claim.Current;
+			}
 			sm_realTransactions--;
 		}
 

@@ -56,6 +56,7 @@ namespace UnityEngine
 		public void SetFloat(string propertyName, float value) { m_properties[propertyName] = value; }
 		public float GetFloat(string propertyName) { object v; return m_properties.TryGetValue(propertyName, out v) && v is float f ? f : 0f; }
 		public void SetTextureOffset(string propertyName, Vector2 offset) { m_properties[propertyName + "_Offset"] = offset; }
+		public void SetTextureScale(string propertyName, Vector2 scale) { m_properties[propertyName + "_Scale"] = scale; }
 	}
 
 	public class Renderer : Component
