@@ -30,7 +30,7 @@ public class CheckPointBehavior : MonoBehaviour
 		{
 			// Only checkpoints with a spawn point notify the teleporter; all of them report to the
 			// objective tracker.
-			MonsterClient.Instance.MonsterTeleporter.OnCheckPointEnter( m_spawnPointObject ); 
+			MonsterClient.Instance.MonsterTeleporter.OnCheckPointEnter( m_spawnPointObject.gameObject ); 
 		}
 		
 		MonsterClient.Instance.ObjectiveTracker.SetCheckPointReached( this );

@@ -92,7 +92,7 @@ public class EventManager : MonoBehaviour
         }
     }
 
-    public virtual void NotifyEvent(Events a_event, EventParticipant a_participant)
+    public virtual void NotifyEvent(Events a_event, EventParticipant a_participant = null)
     {
         EventHandler handler = null;
         if (EventTable.TryGetValue(a_event, out handler))

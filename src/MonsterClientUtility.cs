@@ -61,7 +61,7 @@ public static class MonsterClientUtility
 	/// <param name="a_damageFlags">The DamageFlags associated with the attack.</param>
 	/// <param name="a_crit">Whether or not the attack is critical.</param>
 	/// <param name="a_evisOverride">get an EVIS upgrade.</param>
-	public static void DamageObject(UnityEngine.GameObject a_attacker, UnityEngine.GameObject a_target, int a_damage, DamageFlag a_damageFlags, bool a_crit, bool a_evisOverride)
+	public static void DamageObject(UnityEngine.GameObject a_attacker, UnityEngine.GameObject a_target, int a_damage, DamageFlag a_damageFlags, bool a_crit = false, bool a_evisOverride = false)
 	{
 		// The attacker is recorded as both attacker and source, so this path cannot express damage
 		// coming from a separate projectile or effect object.
@@ -225,7 +225,7 @@ public static class MonsterClientUtility
 	/// <param name="a_target">The target to attack.</param>
 	/// <param name="a_countScore">Whether the damage counts toward the player's score.</param>
 	/// <param name="a_evisOverride">Whether or not the skill get an EVIS upgrade.</param>
-	public static void KillObject(UnityEngine.GameObject a_attacker, UnityEngine.GameObject a_target, bool a_countScore, bool a_evisOverride = false)
+	public static void KillObject(UnityEngine.GameObject a_attacker, UnityEngine.GameObject a_target, bool a_countScore = false, bool a_evisOverride = false)
 	{
         // Both branches send 99999999 damage that skips resistance and crits and is flagged as
         // damage over time; the only difference is the no-score flag.

@@ -401,7 +401,7 @@ public class SpawnManagerBehavior : BehaviorInstance, IPoolManagerListener
     /// <param name="a_minRadius">Minimum size of the donut.</param>
     /// <param name="a_maxRadius">Maximum size of the donut.</param>
     /// <param name="a_forcePathable">Whether or not to ensure that the position is reachable by the meek.</param>
-    public Vector3? GetSpawnPositionInArea(Vector3 a_centerPosition, float a_minRadius, float a_maxRadius, bool a_forcePathable)
+    public Vector3? GetSpawnPositionInArea(Vector3 a_centerPosition, float a_minRadius, float a_maxRadius, bool a_forcePathable = false)
     {
         GameTileMap tileMap = MonsterClient.Instance.TileMap;
         if (tileMap == null)
