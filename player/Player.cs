@@ -42,6 +42,7 @@ public static class Player
 		string assets = Path.Combine(FindRoot(), "assets");
 		string data = Path.Combine(Path.GetTempPath(), "game-data-" + Guid.NewGuid().ToString("N"));
 		string script = null;
+		string settings = Path.Combine(AppContext.BaseDirectory, "StandIns.txt");
 		int port = 0;
 		for (int i = 0; i + 1 < a_args.Length; i += 2)
 		{
@@ -51,10 +52,14 @@ public static class Player
 				case "--assets": assets = a_args[i + 1]; break;
 				case "--script": script = a_args[i + 1]; break;
 				case "--port": port = int.Parse(a_args[i + 1]); break;
+				case "--settings": settings = a_args[i + 1]; break;
 			}
 		}
 
+		StandIns.StandInSettings.Load(settings);
 		Host.Start(assets, data);
+		// Frames keep pace with the clock, so the servers' replies arrive in the frames they would.
+		Host.Paced = true;
 		if (port != 0)
 		{
 			ClientConfig.ServerPortOverride = port;
