@@ -194,23 +194,17 @@ public static class UIUtils
 
 	/// <summary>
 	/// Plays a tween group again from its start (a_resetToBeginning) or from where it is; with
-	/// a_disableOtherGroups the tweens of the other groups stop.
+	/// a_forceUpdate the tweens show their first step at once instead of on the next frame.
 	/// </summary>
 	public static void ReenableTweens(this GameObject a_object, int a_tweenGroup = ALL_TWEEN_GROUPS, bool a_includeInactive = false,
-		bool a_includeChildren = true, bool a_resetToBeginning = true, bool a_disableOtherGroups = false)
+		bool a_includeChildren = true, bool a_resetToBeginning = true, bool a_forceUpdate = false)
 	{
 		if (a_object == null) { return; }
-		if (a_disableOtherGroups)
-		{
-			foreach (UITweener pTween in GetTweens(a_object, ALL_TWEEN_GROUPS, a_includeInactive, a_includeChildren))
-			{
-				if (pTween.tweenGroup != a_tweenGroup) { pTween.enabled = false; }
-			}
-		}
 		foreach (UITweener pTween in GetTweens(a_object, a_tweenGroup, a_includeInactive, a_includeChildren))
 		{
 			if (a_resetToBeginning) { pTween.ResetToBeginning(); }
 			pTween.PlayForward();
+			if (a_forceUpdate) { pTween.Sample(pTween.tweenFactor, false); }
 		}
 	}
 
