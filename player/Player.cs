@@ -44,6 +44,7 @@ public static class Player
 		string script = null;
 		string settings = Path.Combine(AppContext.BaseDirectory, "StandIns.txt");
 		int port = 0;
+		string serverSettings = null;
 		for (int i = 0; i + 1 < a_args.Length; i += 2)
 		{
 			switch (a_args[i])
@@ -53,6 +54,7 @@ public static class Player
 				case "--script": script = a_args[i + 1]; break;
 				case "--port": port = int.Parse(a_args[i + 1]); break;
 				case "--settings": settings = a_args[i + 1]; break;
+				case "--server-settings": serverSettings = a_args[i + 1]; break;
 			}
 		}
 
@@ -69,7 +71,10 @@ public static class Player
 		if (!Answers(port))
 		{
 			server = new Server.GameServer();
-			server.Start(port);
+			Server.ServerSettings config = serverSettings != null ? Server.ServerSettings.Load(serverSettings) : new Server.ServerSettings();
+			// The saved game outlives the run, as the real servers keep it: a second run on this folder finds it.
+			config.ObjectsFile = config.ObjectsFile ?? Path.Combine(Application.persistentDataPath, "ServerObjects.json");
+			server.Start(port, config);
 		}
 		Console.WriteLine("data folder: " + Application.persistentDataPath + ", server on port " + port);
 
@@ -79,6 +84,7 @@ public static class Player
 
 		TextReader input = script != null ? new StreamReader(script) : Console.In;
 		string line;
+		bool typedQuit = false;
 		while (!Host.QuitRequested && (line = input.ReadLine()) != null)
 		{
 			if (line.Trim().Length == 0 || line.TrimStart().StartsWith("#"))
@@ -88,8 +94,15 @@ public static class Player
 			Console.WriteLine("> " + line);
 			if (!Run(line.Trim()))
 			{
+				typedQuit = true;
 				break;
 			}
+		}
+		if (Host.QuitRequested && !typedQuit)
+		{
+			// A device's process outlives Application.Quit for a moment: requests already sent (the
+			// privacy opt-out) reach their server.
+			System.Threading.Thread.Sleep(500);
 		}
 		if (server != null)
 		{
@@ -109,7 +122,7 @@ public static class Player
 				case "frames": Host.RunFrames(int.Parse(words[1])); break;
 				case "wait": Host.Wait(float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture)); break;
 				case "click":
-					if (!UICamera.Click(a_line.Substring(6).Trim()))
+					if (!UICamera.Click(FindNth(a_line.Substring(6).Trim())))
 					{
 						Console.WriteLine("error: no active object to click at " + a_line.Substring(6).Trim());
 					}
@@ -142,7 +155,7 @@ public static class Player
 					break;
 				}
 				case "show": Show(); break;
-				case "quit": return false;
+				case "quit": Application.Quit(); return false;
 				default: Console.WriteLine("error: unknown command " + words[0]); break;
 			}
 		}
@@ -157,6 +170,7 @@ public static class Player
 	public static void Show()
 	{
 		List<string> lines = new List<string>();
+		Dictionary<string, int> seen = new Dictionary<string, int>();
 		foreach (Transform t in UnityEngine.Object.FindObjectsOfType<Transform>())
 		{
 			GameObject go = t.gameObject;
@@ -166,13 +180,65 @@ public static class Player
 			{
 				continue;
 			}
-			lines.Add(UICamera.GetPath(t) + (button ? " [button]" : string.Empty) + (label != null ? " \"" + label.text + "\"" : string.Empty));
+			string path = UICamera.GetPath(t);
+			int count;
+			seen[path] = count = (seen.TryGetValue(path, out count) ? count : 0) + 1;
+			lines.Add(path + (count > 1 ? "#" + count : string.Empty) + (button ? " [button]" : string.Empty) + (label != null ? " \"" + label.text + "\"" : string.Empty) + Look(go));
 		}
 		lines.Sort(StringComparer.Ordinal);
 		foreach (string line in lines)
 		{
 			Console.WriteLine(line);
 		}
+	}
+
+	/// <summary>What a printed object shows besides text: a filled sprite's fill, a button's sprite, "(hidden)" at alpha 0.</summary>
+	static string Look(GameObject a_go)
+	{
+		string look = string.Empty;
+		UISprite sprite = a_go.GetComponent<UISprite>();
+		UIButton button = a_go.GetComponent<UIButton>();
+		if (sprite != null && sprite.type == UISprite.Type.Filled)
+		{
+			look += " fill=" + sprite.fillAmount.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture);
+		}
+		if (button != null && !string.IsNullOrEmpty(button.normalSprite))
+		{
+			look += " sprite=" + button.normalSprite;
+		}
+		for (Transform t = a_go.transform; t != null; t = t.parent)
+		{
+			UIWidget widget = t.GetComponent<UIWidget>();
+			UIPanel panel = t.GetComponent<UIPanel>();
+			if ((widget != null && widget.alpha <= 0f) || (panel != null && panel.alpha <= 0f))
+			{
+				return look + " (hidden)";
+			}
+		}
+		return look;
+	}
+
+	/// <summary>
+	/// The object at a path; "PATH#N" is the Nth active object there (as show numbers objects that share a path).
+	/// </summary>
+	static GameObject FindNth(string a_path)
+	{
+		int hash = a_path.LastIndexOf('#');
+		int n;
+		if (hash < 0 || !int.TryParse(a_path.Substring(hash + 1), out n))
+		{
+			return UICamera.FindByPath(a_path);
+		}
+		string path = a_path.Substring(0, hash).Trim('/');
+		foreach (Transform t in UnityEngine.Object.FindObjectsOfType<Transform>())
+		{
+			string full = UICamera.GetPath(t);
+			if (t.gameObject.activeInHierarchy && (full == path || full.EndsWith("/" + path)) && --n == 0)
+			{
+				return t.gameObject;
+			}
+		}
+		return null;
 	}
 
 	static Vector2 Point(string[] a_words, int a_at)

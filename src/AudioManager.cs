@@ -17,6 +17,7 @@ public class AudioManager : MonoBehaviour
 		public GameObject m_owner;
 		public AudioSource m_source;
 		public float m_volume;
+		public bool m_music;
 		public Action m_onDone;
 	}
 
@@ -25,6 +26,8 @@ public class AudioManager : MonoBehaviour
 	private readonly List<PlayingSound> m_playing = new List<PlayingSound>();
 	private readonly HashSet<string> m_mutedGroups = new HashSet<string>();
 	private bool m_muteEverything;
+	private float m_soundVolume = 1f;
+	private float m_musicVolume = 1f;
 	private bool m_paused;
 	private Transform m_listener;
 
@@ -137,6 +140,8 @@ public class AudioManager : MonoBehaviour
 		Play(Listener.gameObject, group, a_bank, 1f, null);
 		PlayingSound music = m_playing[m_playing.Count - 1];
 		music.m_source.loop = true;
+		music.m_music = true;
+		ApplyVolume(music);
 	}
 
 	#endregion
@@ -216,12 +221,25 @@ public class AudioManager : MonoBehaviour
 	public void MuteEverything()
 	{
 		m_muteEverything = true;
+		Platform.Logging.Logger.LogStatus("Audio", "Everything muted");
 		RefreshVolumes();
 	}
 
 	public void UnmuteEverything()
 	{
 		m_muteEverything = false;
+		Platform.Logging.Logger.LogStatus("Audio", "Everything unmuted");
+		RefreshVolumes();
+	}
+
+	/// <summary>
+	/// The player's volumes: a_musicVolume scales the music (StartMusic), a_soundVolume every other sound.
+	/// </summary>
+	public void SetVolumes(float a_soundVolume, float a_musicVolume)
+	{
+		m_soundVolume = Mathf.Clamp01(a_soundVolume);
+		m_musicVolume = Mathf.Clamp01(a_musicVolume);
+		Platform.Logging.Logger.LogStatus("Audio", string.Format(System.Globalization.CultureInfo.InvariantCulture, "Volumes: sound {0:0.00}, music {1:0.00}", m_soundVolume, m_musicVolume));
 		RefreshVolumes();
 	}
 
@@ -249,7 +267,7 @@ public class AudioManager : MonoBehaviour
 	{
 		if (a_sound.m_source != null)
 		{
-			a_sound.m_source.volume = a_sound.m_volume;
+			a_sound.m_source.volume = a_sound.m_volume * (a_sound.m_music ? m_musicVolume : m_soundVolume);
 			a_sound.m_source.mute = m_muteEverything || m_mutedGroups.Contains(a_sound.m_group);
 		}
 	}

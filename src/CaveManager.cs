@@ -53,6 +53,25 @@ public class CaveManager : MonoBehaviour
 		ManagerState = CaveManagerState.InitDone;
 	}
 
+	/// <summary>
+	/// Once the camera has settled on a zoomed-in equipment point, its equipment view opens on top
+	/// (closing the window pops both states, see CaveView.OnWindowClosed).
+	/// </summary>
+	void Update()
+	{
+		if (ManagerState != CaveManagerState.InitDone || CaveInputHandler == null || CaveView == null
+			|| CaveInputHandler.CurrentState != CaveInputHandler.CaveInputState.ZoomedIn || CaveView.IsBlockingInput())
+		{
+			return;
+		}
+		CaveCameraPoint point = CaveInputHandler.CurrentTarget != null ? CaveInputHandler.CurrentTarget.GetComponent<CaveCameraPoint>() : null;
+		GameObject equipment = point != null ? GetEquipmentFromData(MonsterClient.Instance.PlayerDataManager.GetEquipmentDataInstance(point.m_associatedEquipment)) : null;
+		if (equipment != null)
+		{
+			CaveInputHandler.PushInputState(CaveInputHandler.CaveInputState.Equipment, equipment);
+		}
+	}
+
 	public void RegisterEquipment(GameObject a_equipment, EquipmentDataInstance a_data)
 	{
 		if (a_data != null)

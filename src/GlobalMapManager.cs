@@ -78,6 +78,28 @@ public class GlobalMapManager : MonoBehaviour
 	}
 
 	/// <summary>
+	/// Runs the pay gates' unlock timers and shows the harvest button on each pin whose sector is ready.
+	/// </summary>
+	void Update()
+	{
+		if (!MonsterClient.HasInstance || MonsterClient.Instance.PlayerDataManager == null)
+		{
+			return;
+		}
+		if (MonsterClient.Instance.PlayerDataManager.PayGateInstances != null)
+		{
+			MonsterClient.Instance.PlayerDataManager.UpdatePayGates();
+		}
+		foreach (KeyValuePair<SectorDataInstance, GameObject> pin in m_pins)
+		{
+			if (pin.Value != null)
+			{
+				pin.Value.SetGameObjectActive("button_harvest", pin.Key.State == SectorState.Completed && pin.Key.IsReadyToHarverst());
+			}
+		}
+	}
+
+	/// <summary>
 	/// One pin for each placed sector that is not disabled, named "Sector_[number]".
 	/// </summary>
 	public void BuildPins()
@@ -104,7 +126,14 @@ public class GlobalMapManager : MonoBehaviour
 				pin.transform.parent = m_pinRoot != null ? m_pinRoot : transform;
 				pin.transform.localPosition = placement.m_pinPosition;
 				UIEventListener.Get(pin).onClick = a_pin => OpenSector(sector);
+				pin.SetLabelText("label_sector", sector.SectorNumber.ToString());
+				Transform harvest = pin.transform.Find("button_harvest");
+				if (harvest != null)
+				{
+					UIEventListener.Get(harvest.gameObject).onClick = a_button => HarvestSector(sector);
+				}
 				m_pins[sector] = pin;
+				Platform.Logging.Logger.LogStatus("GlobalMapManager", "Pin " + pin.name + " " + sector.SceneName + ": " + sector.State + ", stars " + sector.StarCount);
 			}
 		}
 		if (SectorToIndicate != null)
@@ -125,8 +154,38 @@ public class GlobalMapManager : MonoBehaviour
 		{
 			return;
 		}
+		// A sector in a zone whose pay gate is still shut opens the gate's window instead, once the gate can be bought.
+		ZoneData zone = m_zones.Find(a_zone => a_zone.m_sectors.Exists(a_placement => a_placement != null && a_placement.m_sectorDataTemplate != null && a_placement.m_sectorDataTemplate.m_sceneName == a_sector.SceneName));
+		PayGateDataInstance gate = zone == null ? null : MonsterClient.Instance.PlayerDataManager.GetPayGateDataInstance(zone.m_zoneNumber);
+		if (gate != null && !gate.Unlocked)
+		{
+			if (gate.GateState == PayGateDataInstance.PayGateState.Ready && !PayGateWindow.IsOpen())
+			{
+				PayGateWindow.OpenPayGateWindow(gate, zone, () => OnPayGatePurchased(gate));
+			}
+			return;
+		}
 		HideHUD();
 		SectorOverviewWindow.CreateSectorWindow(a_sector, a_sector.SectorNumber, ShowHUD);
+	}
+
+	private void OnPayGatePurchased(PayGateDataInstance a_gate)
+	{
+		a_gate.Unlock();
+		Platform.Logging.Logger.LogStatus("GlobalMapManager", "Pay gate of zone " + a_gate.ZoneNumber + " unlocked");
+	}
+
+	/// <summary>
+	/// Collects what a completed sector has generated into the player's balance and starts its next period.
+	/// </summary>
+	public void HarvestSector(SectorDataInstance a_sector)
+	{
+		if (a_sector == null || !a_sector.IsReadyToHarverst())
+		{
+			return;
+		}
+		int amount = a_sector.HarvestSector();
+		Platform.Logging.Logger.LogStatus("GlobalMapManager", "Harvested " + amount + " from " + a_sector.SceneName);
 	}
 
 	/// <summary>

@@ -369,7 +369,7 @@ public class LoginClient : ILoginClient
 	}
 
 	/// <summary>
-	/// This device's id, made on first use.
+	/// This device's id (the OS's, or made up when it has none), kept from first use.
 	/// </summary>
 	public static string DeviceId
 	{
@@ -381,7 +381,11 @@ public class LoginClient : ILoginClient
 		string id = PlayerPrefs.GetString(PREF_DEVICE_ID, string.Empty);
 		if (string.IsNullOrEmpty(id))
 		{
-			id = Guid.NewGuid().ToString("N");
+			id = OS.GetDeviceId();
+			if (string.IsNullOrEmpty(id))
+			{
+				id = Guid.NewGuid().ToString("N");
+			}
 			PlayerPrefs.SetString(PREF_DEVICE_ID, id);
 			PlayerPrefs.Save();
 		}

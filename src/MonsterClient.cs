@@ -255,6 +255,8 @@ public class MonsterClient : BaseClient
 	public override void Start()
 	{
 		base.Start();
+		// Timers (the credits' return, ability delays) fire only once the wheel runs.
+		m_pTimerWheel.Start(Time.time);
 		ClientEventManager.RegisterForEvent(Events.EVENT_ON_PREVIEW_MODE_DONE, OnPreviewModeDone);
 		StartCoroutine(OpenStore());
 	}
@@ -317,6 +319,13 @@ public class MonsterClient : BaseClient
 		if (m_levelLoadedName != Constants.PATCHING)
 		{
 			StartCoroutine(NotifyWhenSceneReady());
+		}
+
+		// A shutdown is finished at the main menu (ProcessShutDownEvent): one sent back here from another
+		// scene, or one whose prompt went with the scene it opened on.
+		if (m_levelLoadedName == Constants.MAIN_MENU && MonsterLoginManager.HasInstance && MonsterLoginManager.Instance.ClientMustShutDown)
+		{
+			MonsterLoginManager.Instance.ProcessShutDownEvent();
 		}
 	}
 
@@ -524,21 +533,9 @@ public class MonsterClient : BaseClient
 
 	public void SetSoundValuesFromSavedData()
 	{
-		AudioManager audio = AudioManager.Instance();
-		if (PlayerDataManager.MuteSound && PlayerDataManager.MuteMusic)
-		{
-			audio.MuteEverything();
-			return;
-		}
-		audio.UnmuteEverything();
-		if (PlayerDataManager.MuteMusic)
-		{
-			audio.MuteGroup("Music");
-		}
-		else
-		{
-			audio.UnmuteGroup("Music");
-		}
+		// A muted channel plays at volume 0, so muting everything for a while (the intro) and
+		// unmuting again keeps the player's choice.
+		AudioManager.Instance().SetVolumes(PlayerDataManager.MuteSound ? 0f : PlayerDataManager.SoundVolume, PlayerDataManager.MuteMusic ? 0f : PlayerDataManager.MusicVolume);
 	}
 
 	public void ScheduleInactivityNotifications()

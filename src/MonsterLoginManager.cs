@@ -497,6 +497,10 @@ public class MonsterLoginManager : MonoSingleton<MonsterLoginManager>
 		Accounting.Ledger.UploadLedger();
 
 		DailyRewardClient.Instance().Initialize( login.GetCID() );
+		// Automatic mail (currency adjustments, log levels) is applied as the account logs in, and the
+		// leaderboard client starts so that scores kept in its backup file are sent again.
+		Client.Instance().ProcessAutomaticMail( a_success => Logger.LogStatus( SUBSYSTEM, "Automatic mail processed: " + a_success ) );
+		Platform.Leaderboards.LeaderboardManager.Instance();
 
         PromoManager promoMngr = PromoManager.Instance;
         promoMngr.Initialize( CROSS_PROMO_CONFIG_TID );

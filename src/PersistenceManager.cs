@@ -46,13 +46,12 @@ public class PersistenceManager
 		string cid = LoginClient.Instance().GetCID();
 		List<PersistObjectWrap> carried = (WasUnsubscribed && client.CID != cid) ? client.GetAllObjects() : null;
 		WasUnsubscribed = false;
-		PersistClient.Document local = client.ReadLocal(cid);
 		RecheckEnableRemoteStorage();
 		Logger.LogStatus(SUBSYSTEM, string.Format("Setup cid={0} provider={1} state={2} startOver={3} remote={4}", cid, a_provider, a_loginState, a_startOver, client.RemoteEnabled));
 
 		if (!client.RemoteEnabled)
 		{
-			Finish(cid, local, null, a_startOver, carried, a_onLoaded);
+			Finish(cid, client.ReadLocal(cid), null, a_startOver, carried, a_onLoaded);
 			return;
 		}
 
@@ -88,7 +87,8 @@ public class PersistenceManager
 			{
 				Logger.LogWarning(SUBSYSTEM, "Server copy unavailable, using the local one: " + a_request);
 			}
-			Finish(cid, local, remote, a_startOver, carried, a_onLoaded);
+			// The local copy is read as the reply comes in, so what was saved meanwhile is kept.
+			Finish(cid, client.ReadLocal(cid), remote, a_startOver, carried, a_onLoaded);
 		};
 		if (request.isDone)
 		{
@@ -99,6 +99,7 @@ public class PersistenceManager
 	private void Finish(string a_cid, PersistClient.Document a_local, List<PersistObjectWrap> a_remote, bool a_startOver, List<PersistObjectWrap> a_carried, Action<List<PersistObjectWrap>> a_onLoaded)
 	{
 		PersistClient.Document chosen = a_local;
+		bool conflict = false;
 		if (a_remote != null)
 		{
 			chosen = new PersistClient.Document();
@@ -106,6 +107,8 @@ public class PersistenceManager
 			{
 				PersistObjectWrap mine;
 				bool keepMine = a_local.Objects.TryGetValue(stored.Key, out mine) && mine.Dirty && mine.Version >= stored.Version;
+				// Changed here and, since, on the server too: the player is told the server's copy is used.
+				conflict |= mine != null && mine.Dirty && !keepMine;
 				chosen.Objects[stored.Key] = keepMine ? mine : stored;
 				if (a_local.Deleted.Contains(stored.Key) && !keepMine)
 				{
@@ -143,6 +146,12 @@ public class PersistenceManager
 				copy.Dirty = true;
 				chosen.Objects[wrap.Key] = copy;
 			}
+		}
+
+		if (conflict)
+		{
+			Logger.LogWarning(SUBSYSTEM, "Local data conflicts with the server's newer copy");
+			PersistenceConflictBox.OpenConflictBox(new LocalizationText("Global", "PERSIST_CONFLICT_TITLE").Text, new LocalizationText("Global", "PERSIST_CONFLICT_TEXT").Text, null);
 		}
 
 		PersistClient client = PersistClient.Instance();

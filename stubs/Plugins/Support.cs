@@ -26,6 +26,7 @@ public static class SupportPlugin
 			return false;
 		}
 		Tickets.Add(new Ticket { UserId = a_userId, Fields = a_fields });
+		UnityEngine.Debug.Log("[Support] ticket opened for user " + a_userId + " (" + Tickets.Count + " so far)");
 		if (a_onClosed != null)
 		{
 			a_onClosed(false);

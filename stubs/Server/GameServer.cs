@@ -63,6 +63,8 @@ namespace Server
 		public string CatalogFile = "data/catalog.json";
 		public string DailyRewardFile = "data/dailyRewards.json";
 		public int? RandomSeed;
+		/// <summary>When set, the persist objects are read from this file at start and written back on each change.</summary>
+		public string ObjectsFile;
 
 		public static ServerSettings Load(string a_path)
 		{
@@ -139,6 +141,8 @@ namespace Server
 				m_random = new Random(Settings.RandomSeed.Value);
 			LoadStoreData();
 			LoadMail();
+			if (!string.IsNullOrEmpty(Settings.ObjectsFile) && File.Exists(Settings.ObjectsFile))
+				Objects = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, StoredObject>>>(File.ReadAllText(Settings.ObjectsFile)) ?? Objects;
 			m_endpoints = new Dictionary<string, Func<Dictionary<string, string>, JObject>>
 			{
 				{ "ping", f => Reply() }, { "optOut", OptOut },
@@ -486,6 +490,7 @@ namespace Server
 			}
 			stored = new StoredObject { Data = data, Version = (stored == null ? 0 : stored.Version) + 1, Updated = Now() };
 			objects[name] = stored;
+			SaveObjects();
 			return Result(new JObject(new JProperty("name", name), new JProperty("version", stored.Version), new JProperty("updated", stored.Updated)));
 		}
 
@@ -494,7 +499,16 @@ namespace Server
 			string cid = Field(a_fields, "cid"), name = Field(a_fields, "name");
 			if (string.IsNullOrEmpty(cid) || string.IsNullOrEmpty(name))
 				return Missing("cid/name");
-			return ObjectsOf(cid).Remove(name) ? Reply() : Error(Status.NOT_FOUND, "no object " + name);
+			if (!ObjectsOf(cid).Remove(name))
+				return Error(Status.NOT_FOUND, "no object " + name);
+			SaveObjects();
+			return Reply();
+		}
+
+		void SaveObjects()
+		{
+			if (!string.IsNullOrEmpty(Settings.ObjectsFile))
+				File.WriteAllText(Settings.ObjectsFile, JsonConvert.SerializeObject(Objects));
 		}
 
 		// ------------------------------------------------------------------ analytics, privacy

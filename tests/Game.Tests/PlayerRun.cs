@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 // The game runs in its own process, as the start program runs it, so that each run starts with
@@ -20,11 +21,17 @@ public static class PlayerRun
 	/// <summary>Runs the start program on a_dataFolder with the commands and returns what it printed.</summary>
 	public static string Run(string a_dataFolder, params string[] a_commands)
 	{
+		return RunWith(new string[0], a_dataFolder, a_commands);
+	}
+
+	/// <summary>As Run, with more start-program options (e.g. "--assets", FOLDER).</summary>
+	public static string RunWith(string[] a_options, string a_dataFolder, params string[] a_commands)
+	{
 		string script = Path.GetTempFileName();
 		File.WriteAllLines(script, a_commands);
 		ProcessStartInfo info = new ProcessStartInfo("dotnet");
 		info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Player.dll"));
-		foreach (string arg in new[] { "--data", a_dataFolder, "--script", script })
+		foreach (string arg in new[] { "--data", a_dataFolder, "--script", script }.Concat(a_options))
 		{
 			info.ArgumentList.Add(arg);
 		}

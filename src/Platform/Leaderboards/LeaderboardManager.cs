@@ -819,6 +819,11 @@ namespace Platform.Leaderboards
 
 		private void SubmitRequestCB(SubmitResult a_result)
 		{
+			// A score that could not be sent is kept in the backup file; OnCreateInstance sends it again.
+			if (!a_result.m_success && a_result.m_data != null)
+			{
+				new LeaderboardBackupFile().Save(new List<ScoreData> { a_result.m_data });
+			}
 			if (a_result.m_callback != null)
 			{
 				a_result.m_callback(a_result.m_success);

@@ -134,6 +134,12 @@ namespace UnityEngine
 			sm_releaseNext.Clear();
 			sm_touches = sm_touchFeed.ToArray();
 			sm_touchFeed.Clear();
+			// Unity simulates the mouse with the first touch (Input.simulateMouseWithTouches, on by default).
+			if (sm_touches.Length > 0)
+			{
+				sm_mousePosition = sm_touches[0].position;
+				sm_mouse[0] = sm_touches[0].phase != TouchPhase.Ended && sm_touches[0].phase != TouchPhase.Canceled;
+			}
 		}
 
 		internal static List<Event> TakeEvents()

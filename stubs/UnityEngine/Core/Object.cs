@@ -83,7 +83,14 @@ namespace UnityEngine
 
 		public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
 
-		public static Object[] FindObjectsOfType(Type type) { return new List<Object>(World.FindAll(type, false)).ToArray(); }
+		public static Object[] FindObjectsOfType(Type type)
+		{
+			// Unity's array is of the asked type, so callers may cast it to that type's array.
+			List<Object> found = new List<Object>(World.FindAll(type, false));
+			Object[] result = (Object[])Array.CreateInstance(type, found.Count);
+			found.CopyTo(result);
+			return result;
+		}
 
 		public static T[] FindObjectsOfType<T>() where T : Object
 		{

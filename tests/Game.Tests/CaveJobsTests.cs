@@ -1,0 +1,275 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+
+// Jobs 9-10: the cave hub (scene, tapping equipment through the cave camera, the HUD) and equipment
+// upgrades (rank cost through Accounting, the low-funds box, the rank kept after a restart).
+// Jobs 11-13: monster levelling and evolution through the leveler, blueprints and creepling cloning,
+// energy (healing charges, their timer, the refill window, free gems).
+public class CaveJobsTests
+{
+	// With the cave camera at StartPoint (0,10,-30) looking along +z, the healer's camera point
+	// (10,10,0) is seen at this screen point of the 1280x720 screen.
+	const string TAP_HEALER = "tap 847 360";
+	const string HEALER_RANK_PATH = "page_upgrade/UI_Tab_Equipment_Upgrade/upgrade_ranks/rank_{0}/upgrade_parent/level_locked/UI_Equipment_Upgrade_Purchase/btn_levelup";
+
+	/// <summary>
+	/// The cave is left with the app in it: the next boot resumes there (MonsterClient.OnApplicationPause
+	/// stores the scene, UIPatching_Monster loads it).
+	/// </summary>
+	static void ResumeInCave(string a_data)
+	{
+		string prefs = Path.Combine(a_data, "PlayerPrefs.json");
+		JObject values = JObject.Parse(File.ReadAllText(prefs));
+		values["SavedScene"] = "Cave";
+		File.WriteAllText(prefs, values.ToString());
+	}
+
+	[Fact]
+	public void CaveTapOpensHealerUpgradeChargesTheRankAndRefusesShortFunds()
+	{
+		string data = PlayerRun.NewDataFolder();
+		RunOwnServer(data, PlayerRun.TO_MAIN_MENU.Concat(new[] { "quit" }).ToArray());
+		ResumeInCave(data);
+
+		string cave = RunOwnServer(data, "frames 200", "show", TAP_HEALER, "frames 40", "click tab_upgrade",
+			"click " + string.Format(HEALER_RANK_PATH, 2), "frames 20", "show",
+			"click " + string.Format(HEALER_RANK_PATH, 3), "frames 5", "show", "quit");
+		Assert.Contains("Level loaded: Cave", cave);
+		Assert.Contains("HUD/button_map [button]", cave);
+		Assert.Contains("UI_ResourceWindow/button_atomium/label_count \"500\"", cave);
+		Assert.Contains("UI_UpgradeEquipmentWindow/label_equipment_name \"Healer\"", cave);
+		// Rank 1's cost (250 coins) is paid and the healer reaches rank 2.
+		Assert.Contains("UI_ResourceWindow/button_atomium/label_count \"250\"", cave);
+		Assert.Contains("UI_UpgradeEquipmentWindow/label_rank \"Rank 2\"", cave);
+		// Rank 2 costs 500: 250 short, the low-funds box says so and nothing is taken.
+		Assert.Contains("UI_AlertLowFunds/label_amount \"250\"", cave);
+		Assert.DoesNotContain("UI_UpgradeEquipmentWindow/label_rank \"Rank 3\"", cave);
+
+		ResumeInCave(data);
+		string again = RunOwnServer(data, "frames 200", TAP_HEALER, "frames 40", "show", "quit");
+		Assert.Contains("UI_ResourceWindow/button_atomium/label_count \"250\"", again);
+		Assert.Contains("UI_UpgradeEquipmentWindow/label_rank \"Rank 2\"", again);
+	}
+
+	[Fact]
+	public void EquipmentRanksAreOneBasedAndTheLastRankIsMax()
+	{
+		GameObject go = new GameObject("healer");
+		HealingSlotEquipmentBehavior template = go.AddComponent<HealingSlotEquipmentBehavior>();
+		for (int i = 0; i < 3; i++)
+		{
+			template.m_ranks.Add(new EquipmentRankData { m_upgradeCost = 100 * (i + 1) });
+		}
+		EquipmentDataInstance instance = new EquipmentDataInstance { EquipmentTemplate = template, CurrentRank = 1 };
+		Assert.Equal(100, instance.GetCurrentRankData().m_upgradeCost);
+		Assert.Null(instance.GetRankData(0));
+		Assert.Null(instance.GetRankData(4));
+		Assert.False(instance.IsMaxRank());
+		instance.CurrentRank = 3;
+		Assert.Equal(300, instance.GetCurrentRankData().m_upgradeCost);
+		Assert.True(instance.IsMaxRank());
+		// Past the last rank the rank does not rise.
+		instance.CurrentRank = 4;
+		Assert.Equal(3, instance.CurrentRank);
+		// Without a template the equipment counts as maxed, so Upgrade does nothing.
+		Assert.True(new EquipmentDataInstance().IsMaxRank());
+	}
+
+	const string TAP_LEVELER = "tap 433 360";
+	const string LEVEL_UP = "click UI_GridEquipmentWindow/page_grid/grid/UI_LevelingSlot000/purchase_details/button_purchase";
+
+	/// <summary>Runs the start program with its own server stand-in on a free port.</summary>
+	static string RunOwnServer(string a_data, params string[] a_commands)
+	{
+		TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+		listener.Start();
+		int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+		listener.Stop();
+		return PlayerRun.RunWith(new[] { "--port", port.ToString() }, a_data, a_commands);
+	}
+
+	/// <summary>A data folder booted once to the main menu, set to resume in the cave.</summary>
+	static string CaveDataFolder()
+	{
+		string data = PlayerRun.NewDataFolder();
+		RunOwnServer(data, PlayerRun.TO_MAIN_MENU.Concat(new[] { "quit" }).ToArray());
+		ResumeInCave(data);
+		return data;
+	}
+
+	/// <summary>The saved player data (the local persistence store) of a data folder.</summary>
+	static JObject SavedObjects(string a_data)
+	{
+		return (JObject)JObject.Parse(File.ReadAllText(Directory.GetFiles(a_data, "Persist_*.json").Single()))["objects"];
+	}
+
+	/// <summary>Saves the player's Rampage at a level and level cap, as an earlier session would have.</summary>
+	static void SaveRampage(string a_data, int a_level, int a_maxLevel)
+	{
+		string file = Directory.GetFiles(a_data, "Persist_*.json").Single();
+		JObject persist = JObject.Parse(File.ReadAllText(file));
+		persist["objects"]["MonsterData"] = JObject.FromObject(new
+		{
+			data = new { Objects = new Dictionary<string, object> { { "_Type", "PlayerDataManager+MonsterData" }, { "m_monsterDataMapValues", new[] { new Dictionary<string, string> {
+				{ "_Type", "MonsterDataInstance" }, { "m_monsterName", "Rampage" }, { "m_level", a_level.ToString() }, { "m_maxLevel", a_maxLevel.ToString() },
+				{ "m_unlocked", "True" }, { "m_purchased", "True" } } } } } },
+			version = 0, updated = 0, dirty = true
+		});
+		File.WriteAllText(file, persist.ToString());
+	}
+
+	[Fact]
+	public void LevelerLevelsTheMonsterForTheLevelsCostAndANewTierEvolves()
+	{
+		string data = CaveDataFolder();
+		SaveRampage(data, 4, 9);
+
+		string cave = RunOwnServer(data, "frames 200", TAP_LEVELER, "frames 40", "show", LEVEL_UP, "frames 60", "show",
+			"click UI_Monster_Level_Fanfare/button_close", "frames 20", LEVEL_UP, "frames 5", "show", "quit");
+		Assert.Contains("UI_GridEquipmentWindow/label_equipment_name \"Leveler\"", cave);
+		Assert.Contains("UI_LevelingSlot000/label_name \"Rampage\"", cave);
+		// Level 4's entry prices the step to level 5: 400 of the 500 coins.
+		Assert.Contains("UI_LevelingSlot000/purchase_details/label_purchase_cost \"400\"", cave);
+		Assert.Contains("UI_ResourceWindow/button_atomium/label_count \"100\"", cave);
+		Assert.Contains("ButtonTrans/level_contents/label_level \"5\"", cave);
+		// Level 5 starts tier 2: the evolution window, with the stat gains of level 5's entry.
+		Assert.Contains("UI_Monster_Level_Fanfare/label_title \"Evolution!\"", cave);
+		Assert.Contains("UI_Monster_Level_Fanfare/table_stats/Health/label_stat \"+1 \"", cave);
+		Assert.DoesNotContain("table_stats/Defense/label_stat", cave);
+		// The next level costs 500: 400 short, the low-funds box, the level stays.
+		Assert.Contains("UI_AlertLowFunds/label_amount \"400\"", cave);
+		Assert.DoesNotContain("level_contents/label_level \"6\"", cave);
+		Assert.Contains("\"eventType\":\"MONLEVELUP\",\"eventData\":{\"monsterId\":1100000011,\"level\":5}", File.ReadAllText(Path.Combine(data, "BackupAnalytics")));
+
+		ResumeInCave(data);
+		string again = RunOwnServer(data, "frames 200", TAP_LEVELER, "frames 40", "show", "quit");
+		Assert.Contains("ButtonTrans/level_contents/label_level \"5\"", again);
+		Assert.Contains("UI_ResourceWindow/button_atomium/label_count \"100\"", again);
+		Assert.Equal("5", (string)SavedObjects(data)["MonsterData"]["data"]["Objects"]["m_monsterDataMapValues"][0]["m_level"]);
+	}
+
+	static MonsterDataInstance Monster(int a_level, int a_levels, params int[] a_tiers)
+	{
+		GameObject go = new GameObject("shared");
+		SharedMonsterDataTemplate shared = go.AddComponent<SharedMonsterDataTemplate>();
+		shared.m_levelData = new List<SharedMonsterLevelData>();
+		for (int i = 0; i < a_levels; i++)
+		{
+			shared.m_levelData.Add(new SharedMonsterLevelData { m_upgradeCost = 100 * (i + 1) });
+		}
+		shared.m_monsterTiers = a_tiers.ToList();
+		return new MonsterDataInstance { SharedMonsterDataTemp = shared, Level = a_level };
+	}
+
+	[Fact]
+	public void MonsterLevelCapsTiersAndLevelStatsFollowTheSharedData()
+	{
+		MonsterDataInstance monster = Monster(4, 10, 1, 5, 10);
+		// The saved cap (4 by default) holds until an equipment rank raises it; the level table caps it too.
+		Assert.Equal(4, monster.GetCurrentMaxLevel());
+		Assert.True(monster.IsCurrentMaxLevel());
+		Assert.False(monster.IsAbsoluteMaxLevel());
+		monster.LevelUp();
+		Assert.Equal(4, monster.Level);
+		monster.SetCurrentMaxLevel(20);
+		Assert.Equal(10, monster.GetCurrentMaxLevel());
+		// The entry of the current level prices the next step.
+		Assert.Equal(400, monster.GetCurrentLevelData().m_upgradeCost);
+		Assert.True(monster.IsNewTierLevel(5));
+		Assert.False(monster.IsNewTierLevel(6));
+		Assert.Equal(1, monster.GetCurrentTierStartLevel(4));
+		Assert.Equal(5, monster.GetCurrentTierStartLevel(9));
+		Assert.Equal(10, monster.GetCurrentTierStartLevel(10));
+		monster.Level = 11;
+		Assert.Null(monster.GetCurrentLevelData());
+		// Without shared data no level starts a tier.
+		Assert.False(new MonsterDataInstance().IsNewTierLevel(1));
+
+		MonsterLevelDataTemplate levels = new GameObject("levels").AddComponent<MonsterLevelDataTemplate>();
+		levels.m_baseHP = 10;
+		levels.m_levelEntries.Add(new MonsterLevelDataEntry { m_level = 2, m_modifyHP = 3 });
+		levels.m_levelEntries.Add(new MonsterLevelDataEntry { m_level = 5, m_modifyHP = 4 });
+		Assert.Equal(10, levels.GetHPLevel(1));
+		Assert.Equal(13, levels.GetHPLevel(4));
+		Assert.Equal(17, levels.GetHPLevel(5));
+	}
+
+	/// <summary>
+	/// As if the app was last closed with 2 charges, a recharge timer that ran out 700 s ago
+	/// (a 600 s period) and the video cooldown run out.
+	/// </summary>
+	static void SaveEnergyLeftAway(string a_data)
+	{
+		string file = Directory.GetFiles(a_data, "Persist_*.json").Single();
+		JObject persist = JObject.Parse(File.ReadAllText(file));
+		long now = System.DateTime.Now.Ticks;
+		long second = System.TimeSpan.TicksPerSecond;
+		JObject user = (JObject)persist["objects"]["UserData"]["data"]["Objects"];
+		user["m_healingCharges"] = "2";
+		user["m_healingChargeTimerID"] = "777";
+		JArray timers = (JArray)persist["objects"]["TimerData"]["data"]["Objects"]["m_persistentUseTimerData"];
+		foreach (JObject timer in timers)
+		{
+			timer["m_startTime"] = (now - 1800 * second).ToString();
+			timer["m_endTime"] = (now - second).ToString();
+		}
+		timers.Add(new JObject { ["_Type"] = "PersistentUseTimer", ["m_startTime"] = (now - 1300 * second).ToString(), ["m_endTime"] = (now - 700 * second).ToString(),
+			["m_pauseTime"] = "0", ["m_isPaused"] = "False", ["m_timerId"] = "777", ["m_bypassed"] = "False" });
+		File.WriteAllText(file, persist.ToString());
+	}
+
+	[Fact]
+	public void EnergyVideoRefillHasACooldownChargesRefillOnTheTimerAndTheShopOpensOnEnergy()
+	{
+		string data = CaveDataFolder();
+		string cave = RunOwnServer(data, "frames 200", "click UI_ResourceWindow/button_energy", "frames 5", "click UI_RefillEnergy/button_video", "frames 10", "show",
+			"click UI_RefillEnergy/button_close", "click HUD/button_free_gems", "frames 5", "click UI_FreeGemsPopup/button_video", "frames 5", "show",
+			"click UI_FreeGemsPopup/button_close", "click UI_ResourceWindow/button_energy", "frames 5", "click UI_RefillEnergy/button_shop", "frames 30", "show", "quit");
+		// The video (the ad stand-in plays it at once) grants one charge past the cap and starts the 30 minute cooldown.
+		Assert.Contains("UI_ResourceWindow/button_energy/label_count \"[33FF33]6[-]/5\"", cave);
+		Assert.Contains("UI_RefillEnergy/button_video/label_cooldown \"29:5", cave);
+		// The free-gems window shares the cooldown: its video grants nothing more.
+		Assert.Contains("UI_FreeGemsPopup/button_video/label_cooldown \"29:5", cave);
+		Assert.Single(File.ReadAllLines(Path.Combine(data, "BackupAnalytics")), line => line.Contains("\"reason\":\"AdOffer\""));
+		// The refill window's shop button opens the shop on its energy page.
+		Assert.Contains("UI_ShopWindow/Products/Grid/UI_ShopProduct(Clone)/label_item_name \"5 Healing Charges\"", cave);
+
+		SaveEnergyLeftAway(data);
+		ResumeInCave(data);
+		string again = RunOwnServer(data, "frames 200", "show", "click UI_ResourceWindow/button_energy", "frames 5", "show",
+			"click UI_RefillEnergy/button_video", "frames 10", "show", "quit");
+		// Two periods passed while away: 2 + 2 charges, the third period runs on (about 8 minutes left),
+		// and the energy-full notification is scheduled.
+		Assert.Contains("UI_ResourceWindow/button_energy/label_count \"[FFFFFF]4[-]/5\"", again);
+		Assert.Contains("UI_ResourceWindow/button_energy/label_time \"8:", again);
+		Assert.Matches(@"Scheduling notification \d+ in \d+s: Energy full", again);
+		// The cooldown ran out while away: the video works again.
+		Assert.Contains("UI_RefillEnergy/button_video/label_cooldown \"\"", again);
+		Assert.Contains("UI_ResourceWindow/button_energy/label_count \"[FFFFFF]5[-]/5\"", again);
+	}
+
+	[Fact]
+	public void ARechargeTimerContinuedFromAnotherKeepsTheLeftOverTime()
+	{
+		PersistentUseTimer running = new PersistentUseTimer(1, 600);
+		Assert.False(running.IsDone());
+		Assert.InRange(running.GetSecondsRemaining(), 599f, 600f);
+		// The next period starts where the last one ends, not now: 600 s after its end.
+		PersistentUseTimer next = new PersistentUseTimer(2, 600, running);
+		Assert.Equal(2, next.TimerID);
+		Assert.InRange(next.GetSecondsRemaining(), 1199f, 1200.01f);
+		Assert.Equal(600f, next.GetDuration(), 2);
+		Assert.True(running.CompareTo(next) < 0);
+		// A finished timer has nothing left.
+		PersistentUseTimer done = new PersistentUseTimer(3, 0);
+		System.Threading.Thread.Sleep(5);
+		Assert.True(done.IsDone());
+		Assert.Equal(1f, done.GetPercentDone(), 2);
+	}
+}

@@ -1,0 +1,104 @@
+using System.IO;
+using System.Linq;
+using Xunit;
+
+// Job 33: the CSR console (enabled by StreamingAssets/CSRCommands.xml, opened from the options' CSR button)
+// and the builder level select (HackSectorList in the LevelSelect scene).
+public class DebugJobsTests
+{
+	static readonly string[] OPEN_CONSOLE = { "click button_options", "click UI_Options/CSR_BUTTON", "frames 5" };
+
+	/// <summary>Runs the start program against a server stand-in of this test's own, on a free port.</summary>
+	static string Run(string[] a_options, string a_data, params string[] a_commands)
+	{
+		Server.GameServer server = new Server.GameServer();
+		server.Start(Server.GameServer.FreePort());
+		try
+		{
+			return PlayerRun.RunWith(a_options.Concat(new[] { "--port", server.Port.ToString() }).ToArray(), a_data, a_commands);
+		}
+		finally
+		{
+			server.Stop();
+		}
+	}
+
+	[Fact]
+	public void TheConsoleRunsTypedCommandsAndTheirEffectsStay()
+	{
+		string data = PlayerRun.NewDataFolder();
+		string output = Run(new string[0], data, PlayerRun.TO_MAIN_MENU.Concat(OPEN_CONSOLE).Concat(new[] {
+			"type CSR_Menu/input skipdialogs", "type CSR_Menu/input /SetResource resource_basic 777", "type CSR_Menu/input setresource gold x",
+			"type CSR_Menu/input nope", "show", "click CSR_Menu/button_close", "frames 2", "show", "quit" }).ToArray());
+		Assert.Contains("CSRConfig finished - CSRFileExists[Yes] CSREnabled[True] CommandCount[8]", output);
+		Assert.Contains("\"[00FF00]AlwaysSkipDialogs = True\"", output);
+		Assert.Contains("\"[00FF00]RESOURCE_BASIC = 777\"", output);
+		Assert.Contains("\"[FF0000][ERROR][FFFFFF]Usage: setresource RESOURCE_BASIC|RESOURCE_PREMIUM|RESOURCE_ENERGY COUNT - set a balance\"", output);
+		Assert.Contains("\"[FF0000][ERROR][FFFFFF]No command for arg - nope\"", output);
+		// Closing removes the console.
+		string afterClose = output.Substring(output.LastIndexOf("> show"));
+		Assert.DoesNotContain("CSR_Menu", afterClose);
+
+		// The flag is kept in the player prefs and the balance in the saved player data.
+		Assert.Contains("\"Debug_SkipDialog\": \"True\"", File.ReadAllText(Path.Combine(data, "PlayerPrefs.json")));
+		string save = File.ReadAllText(Directory.GetFiles(data, "Persist_*.json").Single());
+		Assert.Contains("\"m_basicCurrency\":\"777\"", save.Replace(" ", string.Empty));
+	}
+
+	[Fact]
+	public void WithoutTheCommandFileTheConsoleStaysOff()
+	{
+		// A copy of the assets without StreamingAssets/CSRCommands.xml.
+		string assets = PlayerRun.NewDataFolder();
+		string source = Path.Combine(Path.GetDirectoryName(typeof(DebugJobsTests).Assembly.Location), "..", "..", "..", "..", "..", "assets");
+		foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+		{
+			string target = Path.Combine(assets, Path.GetRelativePath(source, file));
+			Directory.CreateDirectory(Path.GetDirectoryName(target));
+			if (Path.GetFileName(file) != "CSRCommands.xml")
+			{
+				File.Copy(file, target);
+			}
+		}
+		string output = Run(new[] { "--assets", assets }, PlayerRun.NewDataFolder(), PlayerRun.TO_MAIN_MENU.Concat(OPEN_CONSOLE).Concat(new[] { "show", "quit" }).ToArray());
+		Assert.Contains("CSRConfig finished - CSRFileExists[No] CSREnabled[False] CommandCount[0]", output);
+		Assert.Contains("UI_Options/button_close [button]", output);
+		Assert.Contains("error: no active object to click at UI_Options/CSR_BUTTON", output);
+		Assert.DoesNotContain("CSR_Menu", output);
+	}
+
+	[Fact]
+	public void TheBuilderLevelSelectListsSectorsAndStartsOneWithItsMonsters()
+	{
+		string data = PlayerRun.NewDataFolder();
+		string output = Run(new string[0], data, PlayerRun.TO_MAIN_MENU.Concat(OPEN_CONSOLE).Concat(new[] {
+			"type CSR_Menu/input loadscene LevelSelect", "frames 20", "show", "click grid_zone1/UI_HackSectorButton(Clone)_0", "frames 10", "quit" }).ToArray());
+		Assert.Contains("MonsterClient   Level loaded: LevelSelect", output);
+		Assert.Contains("LevelSelect/grid_zone1/UI_HackSectorButton(Clone)_0/label \"1\"", output);
+		Assert.Contains("LevelSelect/grid_zone1/UI_HackSectorButton(Clone)_1/label \"2\"", output);
+		Assert.Contains("StartZone Sector_1_1", output);
+		// The sector's preset monster is the selected one.
+		string save = File.ReadAllText(Directory.GetFiles(data, "Persist_*.json").Single());
+		Assert.Contains("\"m_previousMonsters\":[\"Rampage\"]", save.Replace(" ", string.Empty));
+	}
+
+	[Fact]
+	public void OnlyEntriesNamingACommandFunctionRegister()
+	{
+		MonsterCSRCommands commands = new MonsterCSRCommands();
+		Assert.False(commands.RegisterCommand(null));
+		Assert.False(commands.RegisterCommand(new CSRCommandEntry { m_command = "x", m_functionName = null }));
+		Assert.False(commands.RegisterCommand(new CSRCommandEntry { m_command = "x", m_functionName = "NoSuchFunction" }));
+		// A helper that is not a command function (wrong signature) is refused too.
+		Assert.False(commands.RegisterCommand(new CSRCommandEntry { m_command = "x", m_functionName = "ReadFlag" }));
+		Assert.Equal(0, commands.CommandCount);
+
+		Assert.True(commands.RegisterCommand(new CSRCommandEntry { m_command = "LoadSceneTest", m_functionName = "LoadScene", m_helpText = "loadscenetest SCENE" }));
+		Assert.Equal(1, commands.CommandCount);
+		// A missing argument answers with the entry's help text and starts nothing.
+		CommandResult result = CommandProcessor.ProcessCommand("loadscenetest");
+		Assert.Equal(CommandReturnType.ERROR, result.m_returnType);
+		Assert.Equal("Usage: loadscenetest SCENE", result.m_result);
+		CommandProcessor.UnregisterCommand("LoadSceneTest");
+	}
+}
