@@ -19,7 +19,7 @@ public static class Constants
 	public const string CAVE = "Cave";
 	public const string GLOBAL_MAP = "GlobalMap";
 	public const string CREDITS = "Credits";
-	public const string STARTING_SECTOR_DATA_TEMP_NAME = "Sector_1_1";
+	public const string STARTING_SECTOR_DATA_TEMP_NAME = "Zone1_Sector001";
 
 	// Tags
 	public const string TAG_MONSTER = "Monster";

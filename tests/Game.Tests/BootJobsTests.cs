@@ -70,7 +70,7 @@ public class BootJobsTests
 		string[] boot = { "PatchingScene", "MainMenu", "Cave", "GlobalMap", "Credits", "LevelSelect" };
 		WriteManifest(assets, Bundle("base", 3, true, boot), Bundle("sector_1_1", 3, false, new[] { "Sector_1_1" }, "base"));
 
-		string output = PlayerRun.RunWith(new[] { "--assets", assets }, PlayerRun.NewDataFolder(),
+		string output = PlayerRun.RunWith(new[] { "--assets", assets, "--port", GameServer.FreePort().ToString() }, PlayerRun.NewDataFolder(),
 			Script(PlayerRun.TO_MAIN_MENU, "click MainMenu/button_play", "frames 60", "show", "click button_two_1", "frames 30", "show", "click button_two_2", "frames 100", "show", "quit"));
 
 		Assert.Contains("Patching Complete - Bundles Ready for scene [MainMenu] = True", output);
@@ -94,7 +94,7 @@ public class BootJobsTests
 		string[] boot = { "PatchingScene", "MainMenu" };
 		WriteManifest(assets, Bundle("base", 3, true, boot, "menu_art"), Bundle("menu_art", 3, false, null));
 		string data = PlayerRun.NewDataFolder();
-		string[] options = { "--assets", assets };
+		string[] options = { "--assets", assets, "--port", GameServer.FreePort().ToString() };
 
 		string failed = PlayerRun.RunWith(options, data, Script(PlayerRun.TO_MAIN_MENU, "show", "click button_two_1", "frames 10", "show", "click button_two_2", "frames 10", "quit"));
 		string[] shows = failed.Split("> show");

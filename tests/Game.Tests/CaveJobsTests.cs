@@ -272,4 +272,79 @@ public class CaveJobsTests
 		Assert.True(done.IsDone());
 		Assert.Equal(1f, done.GetPercentDone(), 2);
 	}
+
+	const string TAP_CLONER = "tap 1054 360";
+	const string CLONE = "click UI_GridEquipmentWindow/page_grid/grid/UI_CloningSlot000/purchase_details/button_purchase";
+	const string CRAWLER_RANKS = "UI_CharacterRolloutWindow/table_contents/000UI_Zoom_Creepling_Description/";
+
+	/// <summary>Saves 5 of the 6 pieces of the Crawler's rank-2 blueprint, as gifts from levels would have.</summary>
+	static void SaveBlueprintPieces(string a_data)
+	{
+		string file = Directory.GetFiles(a_data, "Persist_*.json").Single();
+		JObject persist = JObject.Parse(File.ReadAllText(file));
+		persist["objects"]["CreeplingData"]["data"]["Objects"]["m_creeplingDataMapValues"][0]["m_blueprintPieces"] = new JArray("0", "1", "2", "3", "4");
+		File.WriteAllText(file, persist.ToString());
+	}
+
+	[Fact]
+	public void ClonerClonesForTheRankCostUpToItsCapacityAndTheBlueprintShowsCollectedPieces()
+	{
+		string data = CaveDataFolder();
+		string cave = RunOwnServer(data, "frames 200", TAP_CLONER, "frames 40", "show", CLONE, "frames 5", CLONE, "frames 5", "show", CLONE, "frames 5",
+			"click UI_GridEquipmentWindow/tab_upgrade", "frames 5",
+			"click Tab_Upgrade_Parent/UI_Tab_Equipment_Upgrade/upgrade_ranks/rank_2/upgrade_parent/level_locked/UI_Equipment_Upgrade_Purchase/btn_levelup", "frames 20",
+			"click UI_GridEquipmentWindow/tab_grid", "frames 20", CLONE, "frames 5", "show", "quit");
+		Assert.Contains("UI_GridEquipmentWindow/label_equipment_name \"Cloner\"", cave);
+		Assert.Contains("UI_CloningSlot000/label_name \"Crawler\"", cave);
+		Assert.Contains("UI_CloningSlot000/purchase_details/label_purchase_cost \"50\"", cave);
+		// Rank 1 holds 2 Crawlers: two clones at 50 each, then the clone button is disabled.
+		Assert.Contains("UI_CloningSlot000/CharacterPortraitParent/UI_CharacterPortrait/ButtonTrans/amt_creepling_contents/label_amt \"2/2\"", cave);
+		Assert.Contains("UI_ResourceWindow/button_atomium/label_count \"400\"", cave);
+		Assert.Contains("error: no active object to click at UI_GridEquipmentWindow/page_grid/grid/UI_CloningSlot000/purchase_details/button_purchase", cave);
+		// Rank 2 (250) raises the capacity to 5: a third clone, 400 - 250 - 50.
+		Assert.Contains("amt_creepling_contents/label_amt \"3/5\"", cave);
+		Assert.Contains("UI_ResourceWindow/button_atomium/label_count \"100\"", cave);
+
+		SaveBlueprintPieces(data);
+		ResumeInCave(data);
+		string again = RunOwnServer(data, "frames 200", TAP_CLONER, "frames 40", "show", "click " + CRAWLER_RANKS + "rank2/button_blueprint", "frames 10", "show", "quit");
+		Assert.Contains("amt_creepling_contents/label_amt \"3/5\"", again);
+		Assert.Contains(CRAWLER_RANKS + "rank2/label_amt \"5/6\"", again);
+		Assert.Contains(CRAWLER_RANKS + "rank3/label_amt \"0/6\"", again);
+		Assert.Contains("UI_Blueprint/label_name \"Crawler\"", again);
+		Assert.Contains("UI_Blueprint/label_rank \"[c0c0c0]Rank 2[-]\"", again);
+	}
+
+	[Fact]
+	public void BlueprintPiecesCountPerRankAndTheLastRankIsMax()
+	{
+		CreeplingDataTemplate template = new GameObject("creepling").AddComponent<CreeplingDataTemplate>();
+		template.m_characterName = "Test";
+		template.m_playerDataDefaults = new CreeplingPlayerDataDefaults { m_unlocked = true, m_rank = 1 };
+		template.m_ranks = new List<CreeplingRankData>();
+		SharedCreeplingDataTemplate shared = new GameObject("shared").AddComponent<SharedCreeplingDataTemplate>();
+		shared.m_rankData = new List<SharedCreeplingRankData>();
+		for (int i = 0; i < 3; i++)
+		{
+			template.m_ranks.Add(new CreeplingRankData { m_cloneCost = 50 * (i + 1) });
+			shared.m_rankData.Add(new SharedCreeplingRankData { m_blueprintPiecesWide = 3, m_blueprintPiecesTall = 2 + i });
+		}
+		CreeplingDataInstance creepling = new CreeplingDataInstance();
+		creepling.Initialize(template, shared, true);
+		creepling.BlueprintPieces.Add(4);
+		creepling.BlueprintPieces.Add(1);
+
+		Assert.Equal(1, creepling.CurrentRank);
+		Assert.True(creepling.Unlocked);
+		Assert.Equal(50, creepling.GetCurrentRankData().m_cloneCost);
+		// Ranks already reached count all their pieces, the next rank the pieces collected, later ranks none.
+		Assert.Equal(6, creepling.GetBlueprintPieces(1));
+		Assert.Equal(2, creepling.GetBlueprintPieces(2));
+		Assert.Equal(0, creepling.GetBlueprintPieces(3));
+		Assert.Null(creepling.GetRankData(4));
+		Assert.False(creepling.IsMaxRank());
+		creepling.CurrentRank = 3;
+		Assert.True(creepling.IsMaxRank());
+		Assert.Equal(9, creepling.GetBlueprintPieces(2));
+	}
 }

@@ -173,4 +173,160 @@ public class MapJobsTests
 		watched.NumberAdsWatched = 3;
 		Assert.False(watched.WatchedAllAds);
 	}
+
+	private static readonly string[] TO_PREVIEW = { "click button_play", "frames 60" };
+
+	private static JObject SavedUser(string a_data)
+	{
+		string file = Directory.GetFiles(a_data, "Persist_*.json").Single();
+		return (JObject)JObject.Parse(File.ReadAllText(file))["objects"]["UserData"]["data"]["Objects"];
+	}
+
+	/// <summary>Rewrites the saved player data (a run must have saved it first).</summary>
+	private static void EditSave(string a_data, Action<JObject> a_edit)
+	{
+		string file = Directory.GetFiles(a_data, "Persist_*.json").Single();
+		JObject save = JObject.Parse(File.ReadAllText(file));
+		a_edit((JObject)save["objects"]);
+		File.WriteAllText(file, save.ToString());
+	}
+
+	private const string SLOT_1_LEVEL = "SelectedCharacters/UI_CharacterPortrait/ButtonTrans/level_contents/label_level";
+
+	[Fact]
+	public void PreviewShowsTheTeamChoiceAndPlaySpawnsTheChosenMonster()
+	{
+		string data = NewDevice();
+		string run = PlayerRun.Run(data, PlayerRun.TO_MAIN_MENU.Concat(TO_PREVIEW).Concat(new[] { "show", "click Grid/UI_CharacterPortrait_000", "frames 5", "show",
+			"click UI_SectorPlayButton", "frames 30", "show", "quit" }).ToArray());
+		Assert.Contains("StartZone Sector_1_1", run);
+		string preview = run.Substring(run.IndexOf("> show"));
+		string chosen = preview.Substring(preview.IndexOf("> click Grid/"));
+		string played = chosen.Substring(chosen.IndexOf("> click UI_SectorPlayButton"));
+		preview = preview.Substring(0, preview.IndexOf("> click Grid/"));
+		// The preview: the objective, the play button with the sector number, the player's monsters in the list and an empty team.
+		Assert.Contains("UI_PreviewObjective/label_objective \"Destroy every building in the town.\"", preview);
+		Assert.Contains("UI_SectorPlayButton/label_cityNumber \"1\"", preview);
+		Assert.Contains("UI_CharacterSelectionWindow/WindowContents/label_title \"Choose your monsters\"", preview);
+		Assert.Contains("ScrollView/Grid/UI_CharacterPortrait_000/ButtonTrans/level_contents/label_level \"1\"", preview);
+		Assert.Contains("MonsterStats/label_speed \"50\"", preview);
+		Assert.DoesNotContain(SLOT_1_LEVEL, preview);
+		// Clicking Rampage's portrait puts it in the first slot, which offers to clear it again.
+		Assert.Contains(SLOT_1_LEVEL + " \"1\"", chosen);
+		Assert.Contains("SelectedCharacters/UI_CharacterPortrait/button_dynamic [button] sprite=UI_Cancel2", chosen);
+		// Play ends the preview: its panels go, the HUD shows the spawned monster, one charge is spent and the team is kept.
+		Assert.Contains("panel_hud_top_left/label_level \"1\"", played);
+		Assert.Contains("UI_MonsterAvatars/bench_monster_1 [button]", played);
+		Assert.DoesNotContain("UI_SectorCharacterSelect", played);
+		Assert.DoesNotContain("UI_SectorPlayButton [button]", played);
+		JObject user = SavedUser(data);
+		Assert.Equal("4", (string)user["m_healingCharges"]);
+		Assert.Equal(new[] { "Rampage" }, user["m_previousMonsters"].Select(n => (string)n).ToArray());
+	}
+
+	[Fact]
+	public void AnEmptyTeamIsRefusedLockedSlotsStayShutAndTheTeamIsKeptAfterARestart()
+	{
+		Server.GameServer server = StartServer();
+		try
+		{
+			string data = NewDevice();
+			string run = PlayerRun.Run(data, PlayerRun.TO_MAIN_MENU.Concat(TO_PREVIEW).Concat(new[] { "click UI_SectorPlayButton", "frames 10", "show", "click UI_MessageBox/button_ok",
+				"frames 2", "click SelectedCharacters/UI_CharacterPortrait#2", "frames 2", "show",
+				"click Grid/UI_CharacterPortrait_000", "frames 5", "click Grid/UI_CharacterPortrait_000", "frames 5", "show",
+				"click SelectedCharacters/UI_CharacterPortrait/button_dynamic", "frames 5", "click UI_SectorPlayButton", "frames 10", "show",
+				"click UI_MessageBox/button_ok", "frames 2", "click Grid/UI_CharacterPortrait_000", "frames 5", "quit" }).ToArray());
+			string[] shows = run.Split("> show").Skip(1).ToArray();
+			// Play with nobody chosen opens the message box and the preview stays.
+			Assert.Contains("UI_MessageBox/label_title \"No monster\"", shows[0]);
+			Assert.Contains("UI_MessageBox/label_body \"Choose a monster for your team first.\"", shows[0]);
+			Assert.Contains("UI_SectorCharacterSelect", shows[0]);
+			// With the teleporter's single slot, the second slot is locked: it shows why and takes nobody.
+			Assert.Contains("UI_Tooltip/label_text \"This slot is locked.\"", shows[1]);
+			Assert.DoesNotContain("UI_CharacterPortrait#2/ButtonTrans/level_contents", shows[2]);
+			// A second click on the chosen portrait changes nothing; the slot's clear button empties the team, and Play refuses again.
+			Assert.Contains(SLOT_1_LEVEL + " \"1\"", shows[2]);
+			Assert.DoesNotContain(SLOT_1_LEVEL, shows[3]);
+			Assert.Contains("UI_MessageBox/label_title \"No monster\"", shows[3]);
+			Assert.DoesNotContain("panel_hud_top_left/label_level", run);
+
+			// After a restart the chosen monster is in its slot already, and Play goes straight to the level.
+			string again = PlayerRun.Run(data, "frames 150", "click button_play", "frames 60", "show", "click UI_SectorPlayButton", "frames 30", "show", "quit");
+			string[] againShows = again.Split("> show").Skip(1).ToArray();
+			Assert.Contains(SLOT_1_LEVEL + " \"1\"", againShows[0]);
+			Assert.Contains("panel_hud_top_left/label_level \"1\"", againShows[1]);
+		}
+		finally
+		{
+			server?.Stop();
+		}
+	}
+
+	[Fact]
+	public void AnUnpurchasedMonsterOpensTheShopAndEnergyIsCheckedBeforeTheTeam()
+	{
+		Server.GameServer server = StartServer();
+		try
+		{
+			string data = NewDevice();
+			PlayerRun.Run(data, PlayerRun.TO_MAIN_MENU.Concat(TO_PREVIEW).Concat(new[] { "click Grid/UI_CharacterPortrait_000", "frames 5", "quit" }).ToArray());
+			// Rampage was chosen, then is no longer owned; no energy is left.
+			EditSave(data, a_objects =>
+			{
+				a_objects["MonsterData"] = Wrap(new JObject(new JProperty("_Type", "PlayerDataManager+MonsterData"), new JProperty("m_monsterDataMapValues", new JArray(
+					new JObject(new JProperty("_Type", "MonsterDataInstance"), new JProperty("m_monsterName", "Rampage"), new JProperty("m_level", "3"),
+						new JProperty("m_unlocked", "True"), new JProperty("m_purchased", "False"))))));
+				((JObject)a_objects["UserData"]["data"]["Objects"])["m_healingCharges"] = "0";
+			});
+			string run = PlayerRun.Run(data, "frames 150", "click button_play", "frames 60", "show", "click Grid/UI_CharacterPortrait_000", "frames 10", "show",
+				"click UI_ShopWindow/button_close", "frames 10", "click UI_SectorPlayButton", "frames 10", "show", "quit");
+			string[] shows = run.Split("> show").Skip(1).ToArray();
+			// The unowned monster is listed but dropped from the saved team, and its stats are not shown.
+			Assert.Contains("ScrollView/Grid/UI_CharacterPortrait_000/ButtonTrans/level_contents/label_level \"3\"", shows[0]);
+			Assert.DoesNotContain(SLOT_1_LEVEL, shows[0]);
+			Assert.Contains("MonsterStats/label_speed \"\"", shows[0]);
+			// Choosing it opens the shop instead of filling the slot.
+			Assert.Contains("UI_ShopWindow/button_close [button]", shows[1]);
+			Assert.DoesNotContain(SLOT_1_LEVEL, shows[1]);
+			// Out of energy, Play opens the refill window before it looks at the team.
+			Assert.Contains("UI_RefillEnergy/button_video [button]", shows[2]);
+			Assert.DoesNotContain("UI_MessageBox", shows[2]);
+			Assert.Contains("UI_SectorPlayButton [button]", shows[2]);
+		}
+		finally
+		{
+			server?.Stop();
+		}
+	}
+
+	[Fact]
+	public void PreviewClonesCreeplingsUpToTheCapacityForBasicCurrency()
+	{
+		Server.GameServer server = StartServer();
+		try
+		{
+			string data = NewDevice();
+			PlayerRun.Run(data, PlayerRun.TO_MAIN_MENU.Concat(TO_PREVIEW).Concat(new[] { "quit" }).ToArray());
+			EditSave(data, a_objects =>
+			{
+				JObject user = (JObject)a_objects["UserData"]["data"]["Objects"];
+				user["m_creeplingsUnlocked"] = "True";
+				user["m_creeplingCapacity"] = "2";
+			});
+			string run = PlayerRun.Run(data, "frames 150", "click button_play", "frames 60", "show", "click Slot_1/Portrait/UI_CharacterPortrait", "frames 10",
+				"click Slot_1/Portrait/UI_CharacterPortrait", "frames 10", "click Slot_1/Portrait/UI_CharacterPortrait", "frames 10", "show", "quit");
+			string[] shows = run.Split("> show").Skip(1).ToArray();
+			Assert.Contains("UI_SectorCreeplingSelect/Slot_1/label_total \"0/2\"", shows[0]);
+			Assert.Contains("UI_SectorCreeplingSelect/Slot_1/Cost/Anim/label_cost \"50\"", shows[0]);
+			Assert.Contains("UI_SectorCreeplingSelect/EmptyBanner/label_empty \"Clone creeplings to take them along.\"", shows[0]);
+			// Two clones at 50 each fill the cloner's capacity; the third click only says so.
+			Assert.Contains("UI_SectorCreeplingSelect/Slot_1/label_total \"2/2\"", shows[1]);
+			Assert.Contains("UI_Tooltip/label_text \"You hold as many of this creepling as you can.\"", shows[1]);
+			Assert.Equal("400", (string)SavedUser(data)["m_basicCurrency"]);
+		}
+		finally
+		{
+			server?.Stop();
+		}
+	}
 }

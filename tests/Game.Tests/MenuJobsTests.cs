@@ -78,7 +78,7 @@ public class MenuJobsTests
 		Assert.Contains("MainMenu/button_play/label_play \"Jouer\"", menu);
 		Assert.Contains("UI_Options/button_close/label \"Fermer\"", After(first, "click UI_Options/button_privacy"));
 		// The madlib parameters of the policy text are filled in the French string too.
-		Assert.Contains("politique de confidentialité sur http://127.0.0.1:8900/privacy/", After(first, "click UI_Options/button_privacy"));
+		Assert.Contains("notre [url=http://127.0.0.1:8900/privacy/fr_FR/policy.html]politique de confidentialité[/url]", After(first, "click UI_Options/button_privacy"));
 
 		string second = PlayerRun.Run(data, "frames 150", "show", "quit");
 		Assert.Contains("MainMenu/button_play/label_play \"Jouer\"", second);
