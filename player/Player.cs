@@ -166,7 +166,7 @@ public static class Player
 		return true;
 	}
 
-	/// <summary>Prints each active object that shows text or takes clicks, with its label text.</summary>
+	/// <summary>Prints each active object that shows text, a fill or takes clicks, with its label text.</summary>
 	public static void Show()
 	{
 		List<string> lines = new List<string>();
@@ -176,7 +176,9 @@ public static class Player
 			GameObject go = t.gameObject;
 			UILabel label = go.GetComponent<UILabel>();
 			bool button = go.GetComponent<UIButton>() != null || go.GetComponent<UIEventListener>() != null;
-			if (!go.activeInHierarchy || (label == null && !button))
+			UISprite sprite = go.GetComponent<UISprite>();
+			bool filled = sprite != null && sprite.type == UISprite.Type.Filled;
+			if (!go.activeInHierarchy || (label == null && !button && !filled))
 			{
 				continue;
 			}

@@ -100,6 +100,7 @@ public class ActorData : BehaviorInstance
 		}
 		m_nextRegenTime = Time.time + m_healthRegenTickRate;
 		m_currentHealth = Mathf.Min(m_maxHealth, m_currentHealth + m_maxHealth * m_healthRegenPercent / 100.0f);
+		OnHealthChanged();
 	}
 
 	// Type -------------------------------------------------------------------------------------
@@ -119,7 +120,7 @@ public class ActorData : BehaviorInstance
 	public float Health
 	{
 		get { return m_currentHealth; }
-		set { m_currentHealth = Mathf.Clamp(value, 0.0f, m_maxHealth); }
+		set { m_currentHealth = Mathf.Clamp(value, 0.0f, m_maxHealth); OnHealthChanged(); }
 	}
 
 	/// <summary>
@@ -179,6 +180,26 @@ public class ActorData : BehaviorInstance
 	public void DecrementHealth(GameObject a_attacker, bool a_bIsHeal, float a_damage, bool a_bIgnoreInvulnerable)
 	{
 		m_currentHealth -= DamageAmountToBeReceived(a_damage, a_bIgnoreInvulnerable);
+		OnHealthChanged();
+	}
+
+	/// <summary>
+	/// A monster's health change reaches the HUD's health bars and the objectives that watch it.
+	/// </summary>
+	private void OnHealthChanged()
+	{
+		if (!IsMonster || !MonoSingleton<BaseClient>.HasInstance)
+		{
+			return;
+		}
+		if (MonsterClient.Instance.MonsterActorView != null)
+		{
+			MonsterClient.Instance.MonsterActorView.OnMonsterHealthUpdate(gameObject, GetHealthRatio());
+		}
+		if (MonsterClient.Instance.ObjectiveTracker != null)
+		{
+			MonsterClient.Instance.ObjectiveTracker.OnMonsterHealthUpdated(gameObject, GetHealthRatio());
+		}
 	}
 
 	public void KillObject()

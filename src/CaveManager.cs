@@ -50,7 +50,26 @@ public class CaveManager : MonoBehaviour
 		{
 			point.Init();
 		}
+		PlaceMonsters();
 		ManagerState = CaveManagerState.InitDone;
+	}
+
+	/// <summary>
+	/// Each purchased monster stands on the first free tiered node that has a spot for its tier;
+	/// a monster no node can hold is left out of the cave.
+	/// </summary>
+	private void PlaceMonsters()
+	{
+		TieredCaveNode[] caveNodes = FindObjectsOfType<TieredCaveNode>();
+		foreach (MonsterDataInstance monster in MonsterClient.Instance.PlayerDataManager.MonsterDataMap.Values)
+		{
+			TieredCaveNode caveNode = monster.Purchased ? System.Array.Find(caveNodes, a_node => !a_node.IsOccupied() && a_node.GetNodeForMonster(monster) != null) : null;
+			Transform model = caveNode != null ? ZoomView.SpawnModel(monster.MonsterDataTemp.m_characterPrefab, caveNode.GetNodeForMonster(monster).transform, monster.Level) : null;
+			if (model != null)
+			{
+				RegisterMonster(model.gameObject, monster);
+			}
+		}
 	}
 
 	/// <summary>

@@ -347,4 +347,79 @@ public class CaveJobsTests
 		Assert.True(creepling.IsMaxRank());
 		Assert.Equal(9, creepling.GetBlueprintPieces(2));
 	}
+
+	/// <summary>The printed output after each "show": [0] is what came before the first.</summary>
+	static string[] Shows(string a_output)
+	{
+		return a_output.Split("> show");
+	}
+
+	const string TAP_MONSTER_TIER1 = "tap 640 360";
+	const string ZOOM = "Cave_UIRoot/UICamera/UI_Zoom_View/";
+
+	[Fact]
+	public void AlmanacAndTappingTheMonsterOpenItsZoomViewAndBackReturnsToTheCave()
+	{
+		string data = CaveDataFolder();
+		string[] shows = Shows(RunOwnServer(data, "frames 200", "click HUD/button_almanac", "frames 10", "show",
+			"click UI_Zoom_View/tab_bio", "frames 3", "show", "click UI_Zoom_View/button_back", "frames 10", "show",
+			TAP_MONSTER_TIER1, "frames 10", "show", "key Escape", "frames 10", "show",
+			TAP_MONSTER_TIER1, "frames 10", "click UI_Zoom_View/button_leveler", "frames 40", "show",
+			"click UI_GridEquipmentWindow/button_close", "frames 40", "tap 224 360", "frames 10", "show", "quit"));
+		// The almanac opens on its start monster: name, level, its ability panel, tabs; the HUD is hidden.
+		Assert.Contains(ZOOM + "label_header_title \"Rampage\"", shows[1]);
+		Assert.Contains(ZOOM + "label_header_sub \"Level 1\"", shows[1]);
+		Assert.Contains(ZOOM + "scroll_view/page_stats/table_zoom_abilities/000UI_Zoom_Ability/label_ability_name", shows[1]);
+		Assert.Contains(ZOOM + "tab_stats/label_tab \"Stats\"", shows[1]);
+		Assert.DoesNotContain("HUD/button_almanac", shows[1]);
+		// One purchased monster: no arrows to browse.
+		Assert.DoesNotContain(ZOOM + "button_next", shows[1]);
+		Assert.Contains(ZOOM + "scroll_view/page_bio/label_zoom_text_body \"A big green brute who loves knocking buildings down.\"", shows[2]);
+		Assert.DoesNotContain("page_stats", shows[2]);
+		// Back closes it and brings the HUD back.
+		Assert.DoesNotContain(ZOOM, shows[3]);
+		Assert.Contains("HUD/button_almanac [button]", shows[3]);
+		// The monster stands in the cave: tapping it opens the same view; the back key closes it, staying in the cave.
+		Assert.Contains(ZOOM + "label_header_title \"Rampage\"", shows[4]);
+		Assert.DoesNotContain(ZOOM, shows[5]);
+		Assert.DoesNotContain("StartZone MainMenu", shows[5]);
+		// The view's level-up button leads to the leveler.
+		Assert.DoesNotContain(ZOOM, shows[6]);
+		Assert.Contains("UI_GridEquipmentWindow/label_equipment_name \"Leveler\"", shows[6]);
+		// The ad screen in the cave opens the free-gems offer.
+		Assert.Contains("UI_FreeGemsPopup/label_title \"Free gems\"", shows[7]);
+	}
+
+	/// <summary>Saves the healer as still locked.</summary>
+	static void SaveLockedHealer(string a_data)
+	{
+		string file = Directory.GetFiles(a_data, "Persist_*.json").Single();
+		JObject persist = JObject.Parse(File.ReadAllText(file));
+		persist["objects"]["EquipmentData"] = JObject.FromObject(new
+		{
+			data = new { Objects = new Dictionary<string, object> { { "_Type", "PlayerDataManager+EquipmentData" }, { "m_equipmentDataMapValues", new[] { new Dictionary<string, string> {
+				{ "_Type", "EquipmentDataInstance" }, { "m_name", "Healer" }, { "m_unlocked", "False" }, { "m_rank", "1" }, { "m_maxRank", "3" } } } } } },
+			version = 0, updated = 0, dirty = true
+		});
+		File.WriteAllText(file, persist.ToString());
+	}
+
+	[Fact]
+	public void AMonsterStandsOnItsTiersSpotAndLockedEquipmentOnlyShowsItsMessage()
+	{
+		string data = CaveDataFolder();
+		SaveRampage(data, 5, 9);
+		SaveLockedHealer(data);
+		string[] shows = Shows(RunOwnServer(data, "frames 200", TAP_MONSTER_TIER1, "frames 10", "show", "tap 640 568", "frames 10", "show",
+			"click UI_Zoom_View/button_back", "frames 10", TAP_HEALER, "frames 40", "show", "click UI_MessageBox/button_ok", "frames 40", "show", "quit"));
+		// Level 5 is tier 2: the monster stands on the second spot (10 units above the first), not the first.
+		Assert.DoesNotContain(ZOOM, shows[1]);
+		Assert.Contains(ZOOM + "label_header_sub \"Level 5\"", shows[2]);
+		// The locked healer gives the locked message in place of its window; OK returns to the cave.
+		Assert.Contains("UI_MessageBox/label_title \"Locked\"", shows[3]);
+		Assert.Contains("UI_MessageBox/label_body \"This equipment is not working yet.\"", shows[3]);
+		Assert.DoesNotContain("UI_UpgradeEquipmentWindow", shows[3]);
+		Assert.DoesNotContain("UICamera/UI_MessageBox", shows[4]);
+		Assert.Contains("HUD/button_almanac [button]", shows[4]);
+	}
 }

@@ -83,10 +83,28 @@ public class LevelFlowTests
 		// Resume closes the menu (and restores the sound settings on unpausing).
 		string resumed = output.Substring(output.IndexOf("> click UI_PauseMenu/button_resume"));
 		Assert.Contains("Volumes:", resumed.Substring(0, resumed.IndexOf("> show")));
-		Assert.DoesNotContain("UI_PauseMenu", resumed.Substring(0, resumed.IndexOf("> click button_game_menu")));
+		string shownAfterResume = resumed.Substring(resumed.IndexOf("> show"));
+		Assert.DoesNotContain("UI_PauseMenu", shownAfterResume.Substring(0, shownAfterResume.IndexOf("> click button_game_menu")));
 		// Exit asks first; yes leaves the level (no sector completed yet: back to the main menu).
 		Assert.Contains("UI_ChoiceMessageBox/label_title \"Leave the sector?\"", output);
 		string quit = output.Substring(output.IndexOf("> click UI_ChoiceMessageBox/button_yes"));
 		Assert.Contains("StartZone MainMenu", quit);
+	}
+
+	[Fact]
+	public void TheGiftTableTakesTheLatestEntryStartedByTheSectorForItsZoneAndStars()
+	{
+		GiftContainerDataTable table = new UnityEngine.GameObject("gifts").AddComponent<GiftContainerDataTable>();
+		table.GiftTableEntries.Add(new GiftContainerDataTableEntry { m_zone = 1, m_starAmount = 1, m_startSector = 1, m_normalCoinPercentage = 1 });
+		table.GiftTableEntries.Add(new GiftContainerDataTableEntry { m_zone = 1, m_starAmount = 1, m_startSector = 5, m_jackpotCoinPercentage = 1 });
+		table.GiftTableEntries.Add(new GiftContainerDataTableEntry { m_zone = 1, m_starAmount = 2, m_startSector = 1, m_creeplingPercentage = 1 });
+		table.GiftTableEntries.Add(new GiftContainerDataTableEntry { m_zone = 2, m_starAmount = 1, m_startSector = 3, m_healingChargesPercentage = 1 });
+		Assert.Equal(1, table.GetGiftContainerData(1, 4, 1).m_startSector);
+		Assert.Equal(5, table.GetGiftContainerData(1, 5, 1).m_startSector);
+		Assert.Equal(5, table.GetGiftContainerData(1, 9, 1).m_startSector);
+		Assert.Equal(1f, table.GetGiftContainerData(1, 9, 2).m_creeplingPercentage);
+		// No entry for the stars, or none started yet in the zone: no gift.
+		Assert.Null(table.GetGiftContainerData(1, 9, 3));
+		Assert.Null(table.GetGiftContainerData(2, 2, 1));
 	}
 }

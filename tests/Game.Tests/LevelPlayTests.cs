@@ -1,12 +1,17 @@
 using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 
 // Jobs 16-18: a sector reached by the game's own path (the main menu's Play while the first sector is not
 // completed), its scene built from assets/Scenes/Sector_1_1, the preview with its Play button and the HUD;
 // then played with the builder level select's team (CSR console: loadscene LevelSelect, first sector button),
-// the console's logdamage flag making DamageBehavior log each hit the monster deals.
+// the console's logdamage flag making DamageBehavior log each hit the monster deals. The HUD's
+// fills (health bar, stars, ability cooldown) show what the game computes for the monster's side.
 public class LevelPlayTests
 {
+	const string HEALTH = "panel_hud_top_left/sprite_main_avatar_health_bar fill=";
+	const string ABILITY = "UI_AbilitySlot_Rampage_Shockwave";
+
 	static readonly string[] TO_SECTOR_WITH_TEAM = PlayerRun.TO_MAIN_MENU.Concat(new[] {
 		"click button_options", "click UI_Options/CSR_BUTTON", "frames 5", "type CSR_Menu/input logdamage true",
 		"type CSR_Menu/input loadscene LevelSelect", "frames 20", "click grid_zone1/UI_HackSectorButton(Clone)_0", "frames 60",
@@ -57,5 +62,95 @@ public class LevelPlayTests
 		string output = Run(TO_SECTOR_WITH_TEAM.Concat(new[] { "tap 450 227", "frames 75", "quit" }).ToArray());
 		Assert.Contains("DamageBehavior  Monster dealt 40 (40 after modification) to Building_House(Clone) at position (45.0, 0.0, 45.0)", output);
 		Assert.DoesNotContain("to Soldier(Clone)", output);
+	}
+
+	/// <summary>The monster's health bar fill at each `show` of the output, in order.</summary>
+	static float[] HealthFills(string a_output)
+	{
+		return Regex.Matches(a_output, Regex.Escape(HEALTH) + @"([0-9.]+)").Select(m => float.Parse(m.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+	}
+
+	[Fact]
+	public void TheAbilityButtonStrikesAroundTheMonsterAndItsCooldownBlocksASecondPressUntilItEnds()
+	{
+		// The shockwave (30 damage, radius 45, cooldown 4 s) reaches the house 42 away from the start,
+		// not the soldier 50 away. The press 1 s later falls in the cooldown; the one 5 s later does not.
+		string output = Run(TO_SECTOR_WITH_TEAM.Concat(new[] { "show", "click " + ABILITY, "frames 30", "click " + ABILITY, "frames 30", "show",
+			"frames 90", "click " + ABILITY, "frames 30", "quit" }).ToArray());
+		Assert.DoesNotContain("Exception:", output);
+		Assert.Contains("UI_AbilityConsole/AbilitySlot_1/" + ABILITY + " [button]", output);
+		string hit = "DamageBehavior  Monster dealt 30 (30 after modification) to Building_House(Clone) at position (45.0, 0.0, 45.0)";
+		string[] parts = output.Split("> click " + ABILITY);
+		Assert.Equal(4, parts.Length);
+		Assert.Contains(hit, parts[1]);
+		Assert.DoesNotContain("Monster dealt", parts[2]);
+		Assert.Contains(hit, parts[3]);
+		Assert.DoesNotContain("to Soldier(Clone)", output);
+		// The cooldown fill shows the time left: about half of the 4 s after 2 s.
+		Match fill = Regex.Match(parts[2], Regex.Escape(ABILITY + "/sprite_cooldown fill=") + @"0\.([0-9]+)");
+		Assert.True(fill.Success, parts[2]);
+		Assert.InRange(int.Parse(fill.Groups[1].Value), 35, 70);
+	}
+
+	[Fact]
+	public void ASoldierShootsTheMonsterWhichStrikesBackAndTheKillScores()
+	{
+		// The tap sends the monster to (15,42): within the soldier's range (25), outside the monster's
+		// own area of interest (20). The soldier's bullets (20 of 1000 health) draw the monster onto it;
+		// the kill scores the soldier's 50 at the first combo level, filling star 2 (1000) to 0.05.
+		string output = Run(TO_SECTOR_WITH_TEAM.Concat(new[] { "tap 581 241", "frames 150", "show", "quit" }).ToArray());
+		Assert.DoesNotContain("Exception:", output);
+		string afterTap = output.Substring(output.IndexOf("> tap 581 241"));
+		float[] fills = HealthFills(afterTap);
+		Assert.Single(fills);
+		Assert.InRange(fills[0], 0.9f, 0.99f);
+		Assert.Equal(0, System.Math.Round((1 - fills[0]) * 1000) % 20);
+		Assert.Contains("DamageBehavior  Monster dealt 40 (20 after modification) to Soldier(Clone) at position (15.0, 0.0, 65.0)", afterTap);
+		Assert.Contains("Anchor_Center/UI_ScorePlacard/label_score \"+50\"", afterTap);
+		Assert.Contains("star_2/sprite_star_2_icon fill=0.05", afterTap);
+	}
+
+	[Fact]
+	public void ATurretShellsTheMonsterOnlyOnceTheLevelIsUnderWayAndWithinItsRange()
+	{
+		// The turret stands at (65,15), 50 from the start, range 35, 50 damage a shell, 3 s to reload.
+		// Before any input the level has not started; the tap sends the monster to (45,15).
+		string output = Run(TO_SECTOR_WITH_TEAM.Concat(new[] { "frames 60", "show", "tap 450 359", "frames 60", "show", "frames 150", "show", "quit" }).ToArray());
+		Assert.DoesNotContain("Exception:", output);
+		float[] fills = HealthFills(output);
+		Assert.Equal(3, fills.Length);
+		Assert.Equal(1f, fills[0]);
+		Assert.Equal(0.95f, fills[1]);
+		Assert.True(fills[2] == 0.9f || fills[2] == 0.85f, "fill " + fills[2]);
+	}
+
+	[Fact]
+	public void DamageModifiersApplyBySetThenAddThenMultiplyAndASpentOneHitShieldDropsOut()
+	{
+		DamageResolver resolver = new DamageResolver();
+		resolver.AddModifier(new FlatDamageModifier(new RequirementList(), 2f, DamageModifier.Operator.OP_MULTIPLY));
+		resolver.AddModifier(new FlatDamageModifier(new RequirementList(), 10f, DamageModifier.Operator.OP_ADD));
+		FlatDamageModifierCount shield = new FlatDamageModifierCount(new RequirementList(), 0f, DamageModifier.Operator.OP_SET, 1);
+		resolver.AddModifier(shield);
+		DamageFlag flags = DamageFlag.DF_NONE;
+
+		// A preview uses no shield charge: 30 set to 0, plus 10, times 2.
+		float damage = 30f;
+		resolver.GetDamageModifications(null, ref damage, null, ref flags);
+		Assert.Equal(20f, damage);
+		damage = 30f;
+		resolver.ApplyDamageModifications(null, ref damage, null, ref flags);
+		Assert.Equal(20f, damage);
+		Assert.True(shield.Expired);
+
+		// The spent shield is skipped by a preview and removed by the next hit: (30 + 10) * 2.
+		damage = 30f;
+		resolver.GetDamageModifications(null, ref damage, null, ref flags);
+		Assert.Equal(80f, damage);
+		damage = 30f;
+		resolver.ApplyDamageModifications(null, ref damage, null, ref flags);
+		Assert.Equal(80f, damage);
+		Assert.Empty(resolver.GetModifiersByType<FlatDamageModifierCount>());
+		Assert.Equal(2, resolver.GetModifiersByType<FlatDamageModifier>().Count);
 	}
 }

@@ -235,7 +235,7 @@ public class MapJobsTests
 				"frames 2", "click SelectedCharacters/UI_CharacterPortrait#2", "frames 2", "show",
 				"click Grid/UI_CharacterPortrait_000", "frames 5", "click Grid/UI_CharacterPortrait_000", "frames 5", "show",
 				"click SelectedCharacters/UI_CharacterPortrait/button_dynamic", "frames 5", "click UI_SectorPlayButton", "frames 10", "show",
-				"click UI_MessageBox/button_ok", "frames 2", "click Grid/UI_CharacterPortrait_000", "frames 5", "quit" }).ToArray());
+				"click UI_MessageBox/button_ok", "frames 2", "click Grid/UI_CharacterPortrait_000", "frames 60", "quit" }).ToArray());
 			string[] shows = run.Split("> show").Skip(1).ToArray();
 			// Play with nobody chosen opens the message box and the preview stays.
 			Assert.Contains("UI_MessageBox/label_title \"No monster\"", shows[0]);

@@ -31,7 +31,9 @@ public static class PlayerRun
 		File.WriteAllLines(script, a_commands);
 		ProcessStartInfo info = new ProcessStartInfo("dotnet");
 		info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Player.dll"));
-		foreach (string arg in new[] { "--data", a_dataFolder, "--script", script }.Concat(a_options))
+		// Each run gets its own server stand-in on a free port unless the test gives one.
+		string[] port = a_options.Contains("--port") ? new string[0] : new[] { "--port", Server.GameServer.FreePort().ToString() };
+		foreach (string arg in new[] { "--data", a_dataFolder, "--script", script }.Concat(a_options).Concat(port))
 		{
 			info.ArgumentList.Add(arg);
 		}
