@@ -219,6 +219,7 @@ public class ActorData : BehaviorInstance
 		m_immuneToKnockbackCount = 0;
 		m_stunSources.Clear();
 		ModifySpeedValue = 0.0f;
+		OnHealthChanged();
 	}
 
 	// Stats ------------------------------------------------------------------------------------

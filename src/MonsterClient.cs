@@ -731,6 +731,11 @@ public class MonsterClient : BaseClient
 			Logger.LogError(SUB_SYSTEM, "No selected monster to spawn in " + LoadedLevelName);
 			return;
 		}
+		// Three slots, empty ones null: the HUD hides a null slot and the player assessor reads all three.
+		while (spawned.Count < 3)
+		{
+			spawned.Add(null);
+		}
 		m_monsterObjects = spawned.ToArray();
 		m_currentMonster = MonsterObject.Create(spawned[0]);
 

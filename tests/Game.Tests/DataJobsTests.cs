@@ -2,10 +2,14 @@ using System;
 using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
+using Platform.Logging;
+using Platform.Security;
 using Server;
 using Xunit;
 
-// Jobs 30-32: saving and loading player data (version fixing, conflicts), notifications, analytics.
+// Jobs 30-32: saving and loading player data (version fixing, conflicts), notifications, analytics,
+// the ledger and logging; the encrypted-file path of SecureFile (the game only reads such files: the CSR
+// command file and the Serializer* SetData calls; nothing in it writes one).
 // The server stand-in runs in this process on a free port for both runs of a test, so the account and
 // its server copies outlive the first run; the start program is pointed at it with --port.
 public class DataJobsTests
@@ -18,11 +22,48 @@ public class DataJobsTests
 		return PlayerRun.RunWith(new[] { "--port", a_server.Port.ToString() }, a_data, a_commands);
 	}
 
-	static GameServer StartServer()
+	static string RunOn(GameServer a_server, string a_assets, string a_data, params string[] a_commands)
+	{
+		return PlayerRun.RunWith(new[] { "--port", a_server.Port.ToString(), "--assets", a_assets }, a_data, a_commands);
+	}
+
+	static GameServer StartServer(ServerSettings a_settings = null)
 	{
 		GameServer server = new GameServer();
-		server.Start(GameServer.FreePort());
+		server.Start(GameServer.FreePort(), a_settings);
 		return server;
+	}
+
+	/// <summary>A copy of assets/ for one test, a_edit applied to the file at a_file (relative path) when given.</summary>
+	static string CopyAssets(string a_file = null, Func<string, string> a_edit = null)
+	{
+		string source = AppContext.BaseDirectory;
+		while (!Directory.Exists(Path.Combine(source, "assets")))
+		{
+			source = Path.GetDirectoryName(source);
+		}
+		source = Path.Combine(source, "assets");
+		string assets = PlayerRun.NewDataFolder();
+		foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+		{
+			string target = Path.Combine(assets, Path.GetRelativePath(source, file));
+			Directory.CreateDirectory(Path.GetDirectoryName(target));
+			File.Copy(file, target);
+		}
+		if (a_file != null)
+		{
+			string path = Path.Combine(assets, a_file);
+			File.WriteAllText(path, a_edit(File.ReadAllText(path)));
+		}
+		return assets;
+	}
+
+	static AnalyticsEvent[] EventsOf(GameServer a_server, string a_cid, string a_type)
+	{
+		lock (a_server.SyncRoot)
+		{
+			return a_server.AnalyticsEvents.Where(a_e => a_e.Cid == a_cid && a_e.EventType == a_type).ToArray();
+		}
 	}
 
 	static string OnlyCid(GameServer a_server)
@@ -165,6 +206,239 @@ public class DataJobsTests
 				string sent = string.Join(",", server.AnalyticsEvents.Select(a_e => a_e.Cid + ":" + a_e.EventType));
 				Assert.True(server.AnalyticsEvents.Count(a_e => a_e.Cid == cid && a_e.EventType == type) > before, sent);
 			}
+		}
+		finally
+		{
+			server.Stop();
+		}
+	}
+
+	[Fact]
+	public void AnEncryptedCommandFileLoadsOnThisDeviceAndATamperedOneIsRefused()
+	{
+		GameServer server = StartServer();
+		try
+		{
+			string data = PlayerRun.NewDataFolder();
+			string assets = CopyAssets();
+			string csr = Path.Combine(assets, "StreamingAssets", "CSRCommands.xml");
+			// Encoded with the key of this data folder (the device's persistent data path).
+			string path = Encryption.PersistDataPath;
+			try
+			{
+				Encryption.PersistDataPath = data;
+				Assert.True(SecureFile.Encode(csr));
+			}
+			finally
+			{
+				Encryption.PersistDataPath = path;
+			}
+			string first = RunOn(server, assets, data, PlayerRun.TO_MAIN_MENU.Concat(new[] { "quit" }).ToArray());
+			Assert.Contains("CSRConfig finished - CSRFileExists[Yes] CSREnabled[True] CommandCount[8]", first);
+
+			// One changed byte: the decode gives null, the parse fails and the console stays off.
+			byte[] bytes = File.ReadAllBytes(csr);
+			bytes[40] ^= 1;
+			File.WriteAllBytes(csr, bytes);
+			string second = RunOn(server, assets, data, "frames 150", "quit");
+			Assert.Contains("SerializerXML Exception reading File[CSRCommands.xml]", second);
+			Assert.Contains("CSRConfig finished - CSRFileExists[No] CSREnabled[False] CommandCount[0]", second);
+		}
+		finally
+		{
+			server.Stop();
+		}
+	}
+
+	[Fact]
+	public void SecureFileEncodesOnceDecodesOnlyWithItsOwnKeyAndPassesPlainDataThrough()
+	{
+		string folder = PlayerRun.NewDataFolder();
+		Directory.CreateDirectory(folder);
+		string file = Path.Combine(folder, "data.txt");
+		byte[] plain = System.Text.Encoding.UTF8.GetBytes("<Objects>plain</Objects>");
+		File.WriteAllBytes(file, plain);
+		string path = Encryption.PersistDataPath;
+		try
+		{
+			Encryption.PersistDataPath = folder;
+			Assert.True(SecureFile.Encode(file));
+			byte[] encoded = File.ReadAllBytes(file);
+			Assert.True(SecureFile.IsEncrypted(encoded));
+			// Never encoded twice.
+			Assert.False(SecureFile.Encode(file));
+			Assert.Equal(encoded, File.ReadAllBytes(file));
+			Assert.Equal(plain, SecureFile.Decode(encoded));
+			// Plain data is handed back as it is.
+			Assert.Same(plain, SecureFile.Decode(plain));
+
+			byte[] tampered = (byte[])encoded.Clone();
+			tampered[tampered.Length - 1] ^= 1;
+			Assert.Null(SecureFile.Decode(tampered));
+			// Another device (another data path) has another key.
+			Encryption.PersistDataPath = folder + "-other";
+			Assert.Null(SecureFile.Decode(encoded));
+
+			Encryption.PersistDataPath = folder;
+			Assert.True(SecureFile.Decode(file));
+			Assert.Equal(plain, File.ReadAllBytes(file));
+			Assert.False(SecureFile.Decode(file));
+		}
+		finally
+		{
+			Encryption.PersistDataPath = path;
+		}
+	}
+
+	// The healer, tapped through the cave camera, and its rank-2 purchase button (see CaveJobsTests).
+	const string TAP_HEALER = "tap 847 360";
+	const string HEALER_RANK_2 = "click page_upgrade/UI_Tab_Equipment_Upgrade/upgrade_ranks/rank_2/upgrade_parent/level_locked/UI_Equipment_Upgrade_Purchase/btn_levelup";
+
+	static void ResumeInCave(string a_data)
+	{
+		string prefs = Path.Combine(a_data, "PlayerPrefs.json");
+		JObject values = JObject.Parse(File.ReadAllText(prefs));
+		values["SavedScene"] = "Cave";
+		File.WriteAllText(prefs, values.ToString());
+	}
+
+	[Fact]
+	public void ASpendInTheCaveIsALedgerEntryThatReachesTheAnalyticsServer()
+	{
+		GameServer server = StartServer();
+		try
+		{
+			string data = PlayerRun.NewDataFolder();
+			string boot = Run(server, data, PlayerRun.TO_MAIN_MENU.Concat(new[] { "quit" }).ToArray());
+			Assert.Contains("UploadLedger: 0 entries", boot);
+			string cid = OnlyCid(server);
+			ResumeInCave(data);
+			string cave = Run(server, data, "frames 200", TAP_HEALER, "frames 40", "click tab_upgrade", HEALER_RANK_2, "frames 20", "show", "quit");
+			Assert.Contains("UI_UpgradeEquipmentWindow/label_rank \"Rank 2\"", cave);
+			Assert.Empty(EventsOf(server, cid, "CURRENCYADJ_V2"));
+
+			// The entry waited in the backup file and goes out at the next start.
+			Run(server, data, "frames 150", "quit");
+			AnalyticsEvent spend = Assert.Single(EventsOf(server, cid, "CURRENCYADJ_V2"));
+			Assert.Equal(-250m, (decimal)spend.EventData["amount"]);
+			Assert.Equal(250m, (decimal)spend.EventData["balance"]);
+			Assert.Equal("Purchase", (string)spend.EventData["reason"]);
+			Assert.Equal("KI-RAD-BASIC-1", (string)spend.EventData["currencyId"]);
+		}
+		finally
+		{
+			server.Stop();
+		}
+	}
+
+	[Fact]
+	public void ARemoteLogLevelSendsErrorLinesAsLogMessagesAndStaysForTheNextStart()
+	{
+		string mail = Path.Combine(PlayerRun.NewDataFolder(), "mail.json");
+		Directory.CreateDirectory(Path.GetDirectoryName(mail));
+		File.WriteAllText(mail, "[{\"to\":\"*\",\"category\":\"automatic\",\"subject\":\"log\",\"body\":\"-\",\"action\":{\"logLevel\":[{\"subsystem\":\"*\",\"level\":\"Error\"}]}}]");
+		GameServer server = StartServer(new ServerSettings { MailFile = mail });
+		try
+		{
+			string data = PlayerRun.NewDataFolder();
+			// The sector's missing art logs errors after login, once the mail has set the level.
+			string first = Run(server, data, PlayerRun.TO_MAIN_MENU.Concat(new[] { "click button_play", "frames 60", "quit" }).ToArray());
+			Assert.Contains("[ERRO] AssetFactory    Unable to load asset", first);
+			string cid = OnlyCid(server);
+			lock (server.SyncRoot)
+			{
+				Assert.Empty(server.MailOf(cid));
+			}
+			Assert.Contains("LogNetworkLevels", File.ReadAllText(Path.Combine(data, "PlayerPrefs.json")));
+
+			// Sent from the backup at the next start; that start's own errors are sent again without any mail.
+			Run(server, data, "frames 150", "click button_play", "frames 60", "quit");
+			AnalyticsEvent[] sent = EventsOf(server, cid, "LOGMESSAGE");
+			Assert.Contains(sent, a_e => (string)a_e.EventData["subsystem"] == "AssetFactory" && ((string)a_e.EventData["message"]).StartsWith("Unable to load asset"));
+			Assert.All(sent, a_e => Assert.True(Enum.Parse<LogLevel>((string)a_e.EventData["level"]) >= LogLevel.Error));
+			Assert.Contains(File.ReadAllLines(Path.Combine(data, "BackupAnalytics")), a_line => a_line.Contains("LOGMESSAGE") && a_line.Contains("AssetFactory"));
+		}
+		finally
+		{
+			server.Stop();
+		}
+	}
+
+	[Fact]
+	public void AReactorTakesTheSubsystemsLevelOverItsDefaultAndNeverItsOwnRecords()
+	{
+		LogDebugReactor reactor = new LogDebugReactor("DataJobsReactor", LogLevel.Status);
+		Assert.False(reactor.ProcessLog(new LogRecord("DataJobsReactor", LogLevel.Critical, "self")));
+		Assert.True(reactor.ProcessLog(new LogRecord("Game", LogLevel.Status, "status")));
+		Assert.False(reactor.ProcessLog(new LogRecord("Game", LogLevel.DebugLow, "debug")));
+
+		// A subsystem's level wins both ways, and the lowest one is the reactor's minimum.
+		reactor.AddFilter("Net", LogLevel.Trace);
+		reactor.AddFilterList("Audio, UI;;", LogLevel.Error);
+		Assert.Equal(LogLevel.Trace, reactor.MinTriggerLevel);
+		Assert.True(reactor.ProcessLog(new LogRecord("Net", LogLevel.DebugLow, "debug")));
+		Assert.False(reactor.ProcessLog(new LogRecord("UI", LogLevel.Warning, "warning")));
+		Assert.True(reactor.ProcessLog(new LogRecord("Audio", LogLevel.Error, "error")));
+		reactor.RemoveFilterList("UI Net");
+		Assert.Equal(LogLevel.Status, reactor.MinTriggerLevel);
+		Assert.True(reactor.ProcessLog(new LogRecord("UI", LogLevel.Warning, "warning")));
+
+		// Without filters its own records pass at the default level too.
+		reactor.RemoveAllFilters();
+		Assert.True(reactor.ProcessLog(new LogRecord("DataJobsReactor", LogLevel.Status, "self")));
+		Assert.Equal("WARN", new LogRecord("x", LogLevel.Warning, "m").LogLevelToString());
+		Assert.Equal("DBGL", new LogRecord("x", LogLevel.DebugLow, "m").LogLevelToString());
+	}
+
+	static readonly string[] PLAY_SECTOR_1 = { "click button_play", "frames 60", "click Grid/UI_CharacterPortrait_000", "frames 5", "click UI_SectorPlayButton", "frames 60" };
+
+	[Fact]
+	public void SpendingAChargeSchedulesEnergyFullUnlessAnotherReminderIsTooClose()
+	{
+		GameServer server = StartServer();
+		try
+		{
+			// One charge of five spent at 600 s a charge: full in 600 s. Rescheduled means cancelled first,
+			// so the same id goes in again without the "already scheduled" error.
+			string data = PlayerRun.NewDataFolder();
+			string played = Run(server, data, PlayerRun.TO_MAIN_MENU.Concat(PLAY_SECTOR_1).Concat(new[] { "quit" }).ToArray());
+			Assert.Matches(@"Scheduling notification \d+ in 600s: Energy full", played);
+			Assert.DoesNotContain("is already scheduled", played);
+			JObject user = (JObject)JObject.Parse(File.ReadAllText(Directory.GetFiles(data, "Persist_*.json").Single()))["objects"]["UserData"]["data"]["Objects"];
+			Assert.Equal("4", (string)user["m_healingCharges"]);
+
+			// With the short inactivity reminder due at 1200 s, energy full (600 s) is within the 7200 s limit.
+			string assets = CopyAssets(Path.Combine("Game", "UIDataPrefab.prefab"), a_text => a_text.Replace("\"m_LifeChargeNotification\":", "\"m_iShortInactivityTime\": 1200, \"m_LifeChargeNotification\":"));
+			string spaced = RunOn(server, assets, PlayerRun.NewDataFolder(), PlayerRun.TO_MAIN_MENU.Concat(PLAY_SECTOR_1).Concat(new[] { "quit" }).ToArray());
+			Assert.Contains("Scheduling notification 123456 in 1200s", spaced);
+			// 600 s less the seconds played between the two.
+			System.Text.RegularExpressions.Match rejected = System.Text.RegularExpressions.Regex.Match(spaced, @"Rejecting Notification ID \d+ due to time diff of (\d+) seconds");
+			Assert.True(rejected.Success, "not rejected");
+			Assert.InRange(int.Parse(rejected.Groups[1].Value), 540, 600);
+			Assert.DoesNotContain("Energy full", spaced);
+		}
+		finally
+		{
+			server.Stop();
+		}
+	}
+
+	[Fact]
+	public void TheLevelStartEventHasAFormatAndIsKeptForSending()
+	{
+		GameServer server = StartServer();
+		try
+		{
+			string data = PlayerRun.NewDataFolder();
+			// The builder level select starts Sector_1_1 with its preset monster; the first tap starts the level.
+			string output = Run(server, data, PlayerRun.TO_MAIN_MENU.Concat(new[] { "click button_options", "click UI_Options/CSR_BUTTON", "frames 5",
+				"type CSR_Menu/input loadscene LevelSelect", "frames 20", "click grid_zone1/UI_HackSectorButton(Clone)_0", "frames 60",
+				"click UI_SectorPlayButton", "frames 60", "tap 581 183", "frames 30", "quit" }).ToArray());
+			Assert.DoesNotContain("Invalid Event Format", output);
+			JObject start = File.ReadAllLines(Path.Combine(data, "BackupAnalytics")).Select(a_line => JObject.Parse(a_line.Trim('\uFEFF')))
+				.Single(a_event => (string)a_event["eventType"] == "LEVELSTART");
+			Assert.Equal("Sector_1_1", (string)start["eventData"]["level"]);
+			Assert.Equal("Rampage", (string)start["eventData"]["monsters"]);
 		}
 		finally
 		{

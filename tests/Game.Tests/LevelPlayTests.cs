@@ -125,6 +125,29 @@ public class LevelPlayTests
 	}
 
 	[Fact]
+	public void TheDeathWallOfTheSecondSectorAdvancesOnceTheLevelStartsAndKillsTheTeam()
+	{
+		// The wall starts 21 short of the monster (front at z -9, the monster's back at 12) and moves 3 a
+		// second along z once the level is under way (here from the ability press; 8 s of preview before
+		// it leave the wall where it was): alive after 5 s, killed by 9 s, when the game offers a revive.
+		string[] commands = PlayerRun.TO_MAIN_MENU.Concat(new[] {
+			"click button_options", "click UI_Options/CSR_BUTTON", "frames 5", "type CSR_Menu/input loadscene LevelSelect", "frames 20",
+			"click grid_zone1/UI_HackSectorButton(Clone)_1", "frames 60", "click UI_SectorPlayButton", "frames 240", "show",
+			"click " + ABILITY, "frames 150", "show", "frames 120", "show", "quit" }).ToArray();
+		string output = Run(commands);
+		Assert.Contains("Level loaded: Sector_1_2", output);
+		string[] shows = output.Split("> show");
+		Assert.Equal(4, shows.Length);
+		Assert.DoesNotContain("Exception:", output);
+		Assert.Contains(HEALTH + "1.00", shows[1]);
+		string alive = shows[2].Substring(0, shows[2].IndexOf("> frames 120"));
+		Assert.Contains(HEALTH + "1.00", alive);
+		Assert.DoesNotContain("UI_ReviveMessageBox", alive);
+		Assert.Contains(HEALTH + "0.00", shows[3]);
+		Assert.Contains("UIRoot/UICamera/UI_ReviveMessageBox/button_yes [button]", shows[3]);
+	}
+
+	[Fact]
 	public void DamageModifiersApplyBySetThenAddThenMultiplyAndASpentOneHitShieldDropsOut()
 	{
 		DamageResolver resolver = new DamageResolver();
@@ -152,5 +175,20 @@ public class LevelPlayTests
 		Assert.Equal(80f, damage);
 		Assert.Empty(resolver.GetModifiersByType<FlatDamageModifierCount>());
 		Assert.Equal(2, resolver.GetModifiersByType<FlatDamageModifier>().Count);
+	}
+
+	[Fact]
+	public void AMonsterUsesTheAbilityEntryOfTheHighestLevelItHasReached()
+	{
+		AbilityDataTemplate data = new UnityEngine.GameObject("abilities").AddComponent<AbilityDataTemplate>();
+		foreach (int level in new[] { 5, 1, 10, 5 })
+		{
+			data.m_AbilityTemplates.Add(new AbilityInstanceData { m_level = level });
+		}
+		Assert.Same(data.m_AbilityTemplates[1], data.GetAbilityForLevel(4));
+		// Between thresholds the lower one holds; of two entries for one level the first is kept.
+		Assert.Same(data.m_AbilityTemplates[0], data.GetAbilityForLevel(7));
+		Assert.Same(data.m_AbilityTemplates[2], data.GetAbilityForLevel(12));
+		Assert.Null(data.GetAbilityForLevel(0));
 	}
 }

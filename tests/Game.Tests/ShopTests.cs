@@ -12,55 +12,71 @@ using Xunit;
 // the low-funds box, and real-money purchases through Store.Purchasing to the billing stand-in.
 public class ShopTests
 {
-	/// <summary>
-	/// The shop button is in the cave, which the start reaches only after the first sector is won, so the
-	/// game runs in this process (see IsolatedGame) and goes to the cave by its own StartZone.
-	/// </summary>
+	const string PRODUCT = "UI_ShopWindow/Products/Grid/UI_ShopProduct(Clone)/";
+	const string BUY = "click UI_ShopProduct(Clone)/button_purchase";
+	const string CONFIRM = "click UI_PurchaseMessageBox/button_yes";
+
 	[Fact]
 	public void ShopFromTheCaveBuysWithGemsRefusesLowFundsAndRealMoneyAndKeepsBalancesAfterARestart()
 	{
-		string data = PlayerRun.NewDataFolder();
-		// The server outlives the first run, as the account and its saved copy do.
-		Server.GameServer server = new Server.GameServer();
-		server.Start(Server.GameServer.FreePort());
-		try
-		{
-			RunTwice(data, server);
-		}
-		finally
-		{
-			server.Stop();
-		}
-	}
+		string data = GameFolders.InCave();
+		string[] shows = GameFolders.Shows(PlayerRun.Run(data, "frames 200", "click HUD/button_shop", "frames 60", BUY, "frames 5", "show",
+			CONFIRM, "frames 30", "show", "click UI_MessageBox/button_ok_error", "frames 5",
+			"click UI_ShopWindow/Tabs/UI_ShopTab(Clone)#2", "frames 5", BUY, "frames 5", CONFIRM, "frames 30", "show", "click UI_MessageBox/button_ok", "frames 5",
+			"click UI_ShopWindow/Tabs/UI_ShopTab(Clone)#3", "frames 5", BUY, "frames 5", CONFIRM, "frames 30", "show", "click UI_MessageBox/button_ok", "frames 5",
+			"click UI_ShopWindow/Tabs/UI_ShopTab(Clone)#2", "frames 5", BUY + "#2", "frames 5", CONFIRM, "frames 5", "show",
+			"click UI_AlertLowFunds/button_yes", "frames 10", "show", "click UI_ShopWindow/button_close", "frames 30", "show", "quit"));
+		// The gems page lists the catalogue's SKUs at the billing stand-in's prices; billing answers
+		// unpaid, so the real-money item is refused and nothing is granted.
+		Assert.Contains(PRODUCT + "label_item_name#3 \"1200 Gems\"", shows[1]);
+		Assert.Contains(PRODUCT + "label_cost#3 \"$9.99\"", shows[1]);
+		Assert.Contains("UI_PurchaseMessageBox/Cash/label_cash \"$0.99\"", shows[1]);
+		Assert.Contains("UI_MessageBox/label_title \"Purchase Failed\"", shows[2]);
+		Assert.Contains("UI_MessageBox/label_body \"The purchase could not be completed.\nError 1-1\"", shows[2]);
+		Assert.Contains("button_monsterite/label_count \"20\"", shows[2]);
+		// 1000 gold for 10 gems, then 5 healing charges for 5 gems.
+		Assert.Contains(PRODUCT + "label_item_name#2 \"5500 Gold\"", shows[3]);
+		Assert.Contains("UI_MessageBox/label_title \"Thank You\"", shows[3]);
+		Assert.Contains("button_atomium/label_count \"1500\"", shows[3]);
+		Assert.Contains("button_monsterite/label_count \"10\"", shows[3]);
+		Assert.Contains(PRODUCT + "label_item_name \"5 Healing Charges\"", shows[4]);
+		Assert.Contains("UI_MessageBox/label_title \"Thank You\"", shows[4]);
+		// 5500 gold costs 50 gems: 45 short, the low-funds box, whose Shop button leads to the gems page.
+		Assert.Contains("UI_AlertLowFunds/label_title \"Not Enough Gems\"", shows[5]);
+		Assert.Contains("UI_AlertLowFunds/label_amount \"45\"", shows[5]);
+		Assert.Contains(PRODUCT + "label_item_name \"100 Gems\"", shows[6]);
+		Assert.DoesNotContain("UI_AlertLowFunds", shows[6]);
+		Assert.Contains("button_atomium/label_count \"1500\"", shows[7]);
+		Assert.Contains("button_monsterite/label_count \"5\"", shows[7]);
+		Assert.Contains("button_energy/label_count \"[33FF33]10[-]/5\"", shows[7]);
 
-	static void RunTwice(string a_data, Server.GameServer a_server)
-	{
-		string[] first = IsolatedGame.Run(nameof(ShopInProcess.BuyAndRefuse), a_data, a_server.Port);
-		Assert.Equal(new[]
-		{
-			"premium: 100 Gems $0.99 | 550 Gems $4.99 | 1200 Gems $9.99",
-			"confirm $0.99 -> Purchase Failed: The purchase could not be completed.\nError 1-1",
-			"basic: 1000 Gold 10 | 5500 Gold 50",
-			"confirm x10 -> Thank You: Your purchase is complete.",
-			"healing: 5 Healing Charges 5",
-			"confirm x5 -> Thank You: Your purchase is complete.",
-			"low funds: Not Enough Gems 45 -> premium: 100 Gems $0.99 | 550 Gems $4.99 | 1200 Gems $9.99",
-			"gold 1500 gems 5 energy [33FF33]10[-]/5",
-		}, first);
+		// After a restart the balances come back.
+		GameFolders.ResumeInCave(data);
+		string restarted = PlayerRun.Run(data, "frames 200", "show", "quit");
+		Assert.Contains("button_atomium/label_count \"1500\"", restarted);
+		Assert.Contains("button_monsterite/label_count \"5\"", restarted);
+		Assert.Contains("button_energy/label_count \"[33FF33]10[-]/5\"", restarted);
 
-		// After a restart the balances come back; with the server then gone the shop keeps the catalogue it has.
-		string[] second = IsolatedGame.Run(nameof(ShopInProcess.Restart), a_data, a_server.Port, (Action)a_server.Stop);
-		Assert.Equal(new[] { "gold 1500 gems 5 energy [33FF33]10[-]/5", "premium: 100 Gems $0.99 | 550 Gems $4.99 | 1200 Gems $9.99" }, second);
+		// With the server not answering, the shop shows the catalogue the game kept.
+		GameFolders.ResumeInCave(data);
+		string offline;
+		using (NoAnswerServer down = new NoAnswerServer())
+		{
+			offline = PlayerRun.RunWith(new[] { "--port", down.Port.ToString() }, data, "frames 200", "click HUD/button_shop", "frames 60", "show", "quit");
+		}
+		Assert.Contains("KIWWW request for getCatalog returned invalid status: NetworkError", offline);
+		Assert.Contains(PRODUCT + "label_item_name#3 \"1200 Gems\"", offline);
+		Assert.Contains(PRODUCT + "label_cost \"$0.99\"", offline);
 	}
 
 	/// <summary>
 	/// Only a test's own call may make billing answer paid and the server accept receipts, so the paid
-	/// path runs in this process (see IsolatedGame).
+	/// path runs in this process (see IsolatedGame), entering the cave by the game's resume path.
 	/// </summary>
 	[Fact]
 	public void PaidPurchaseIsGrantedOnceARefusedReceiptGrantsNothingAndUnpayableItemsAreNotStarted()
 	{
-		string[] report = IsolatedGame.Run(nameof(ShopInProcess.PaidPurchases), PlayerRun.NewDataFolder());
+		string[] report = IsolatedGame.Run(nameof(ShopInProcess), nameof(ShopInProcess.PaidPurchases), GameFolders.InCave());
 		Assert.Equal("gems 20 -> 120 -> 120", report[0]);
 		Assert.Equal("receipts accepted 1 refused 1", report[1]);
 		Assert.Equal("Thank You|Purchase Failed", report[2]);
@@ -122,8 +138,94 @@ public class ShopTests
 }
 
 /// <summary>
-/// Runs a static method of ShopInProcess in a fresh load context holding its own copies of the game,
-/// the stand-ins, the start program and this test assembly.
+/// Data folders for player runs: a folder booted once through consent, the intro and the first login
+/// to the main menu (one run for all the tests that start there), copied for each test.
+/// </summary>
+public static class GameFolders
+{
+	static readonly Lazy<string> sm_mainMenu = new Lazy<string>(() =>
+	{
+		string data = PlayerRun.NewDataFolder();
+		PlayerRun.Run(data, PlayerRun.TO_MAIN_MENU.Concat(new[] { "quit" }).ToArray());
+		return data;
+	});
+
+	/// <summary>A fresh copy of the booted folder: its next run goes straight to the main menu.</summary>
+	public static string AtMainMenu()
+	{
+		string data = PlayerRun.NewDataFolder();
+		Directory.CreateDirectory(data);
+		foreach (string file in Directory.GetFiles(sm_mainMenu.Value))
+		{
+			File.Copy(file, Path.Combine(data, Path.GetFileName(file)));
+		}
+		return data;
+	}
+
+	/// <summary>A fresh copy of the booted folder, left as if the app was closed in the cave.</summary>
+	public static string InCave()
+	{
+		string data = AtMainMenu();
+		ResumeInCave(data);
+		return data;
+	}
+
+	/// <summary>
+	/// The cave is left with the app in it: the next boot resumes there (MonsterClient.OnApplicationPause
+	/// stores the scene, UIPatching_Monster loads it).
+	/// </summary>
+	public static void ResumeInCave(string a_data)
+	{
+		string prefs = Path.Combine(a_data, "PlayerPrefs.json");
+		Newtonsoft.Json.Linq.JObject values = Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(prefs));
+		values["SavedScene"] = "Cave";
+		File.WriteAllText(prefs, values.ToString());
+	}
+
+	/// <summary>The printed output after each "show": [0] is what came before the first.</summary>
+	public static string[] Shows(string a_output)
+	{
+		return a_output.Split("> show");
+	}
+}
+
+/// <summary>
+/// A server that does not answer: it takes each connection and drops it, so the player uses it (rather
+/// than starting its own) and every request fails as with the server down.
+/// </summary>
+public sealed class NoAnswerServer : IDisposable
+{
+	readonly System.Net.Sockets.TcpListener m_listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+
+	public NoAnswerServer()
+	{
+		m_listener.Start();
+		System.Threading.Tasks.Task.Run(async () =>
+		{
+			try
+			{
+				while (true)
+				{
+					(await m_listener.AcceptTcpClientAsync()).Close();
+				}
+			}
+			catch (Exception)
+			{
+			}
+		});
+	}
+
+	public int Port { get { return ((System.Net.IPEndPoint)m_listener.LocalEndpoint).Port; } }
+
+	public void Dispose()
+	{
+		m_listener.Stop();
+	}
+}
+
+/// <summary>
+/// Runs a static method of a test class in a fresh load context holding its own copies of the game,
+/// the stand-ins, the start program and this test assembly, so that a game can start in-process.
 /// </summary>
 public static class IsolatedGame
 {
@@ -131,7 +233,7 @@ public static class IsolatedGame
 
 	class Context : AssemblyLoadContext
 	{
-		public Context() : base("shop-" + Guid.NewGuid().ToString("N"))
+		public Context() : base("game-" + Guid.NewGuid().ToString("N"))
 		{
 		}
 
@@ -141,27 +243,21 @@ public static class IsolatedGame
 		}
 	}
 
-	public static string[] Run(string a_method, params object[] a_args)
+	public static string[] Run(string a_type, string a_method, params object[] a_args)
 	{
 		Assembly tests = new Context().LoadFromAssemblyName(new AssemblyName("Game.Tests"));
 		try
 		{
-			return (string[])tests.GetType(nameof(ShopInProcess)).GetMethod(a_method).Invoke(null, a_args);
+			return (string[])tests.GetType(a_type).GetMethod(a_method).Invoke(null, a_args);
 		}
 		catch (TargetInvocationException e)
 		{
 			throw new Exception(e.InnerException.ToString());
 		}
 	}
-}
 
-public static class ShopInProcess
-{
-	/// <summary>
-	/// Boots to the main menu (a first run through consent and the intro) and enters the cave, with the
-	/// server at a_port.
-	/// </summary>
-	static void Boot(string a_data, int a_port, bool a_firstRun)
+	/// <summary>Starts the game on a_data as the start program does, with the server at a_port, and runs a_frames frames.</summary>
+	public static void Boot(string a_data, int a_port, int a_frames)
 	{
 		ClientConfig.ServerPortOverride = a_port;
 		StandIns.StandInSettings.Load(Path.Combine(AppContext.BaseDirectory, "StandIns.txt"));
@@ -171,86 +267,10 @@ public static class ShopInProcess
 		Player.RegisterScenes(assets);
 		Application.LoadLevel(Player.BOOT_SCENE);
 		Host.RunFrames(2);
-		Do(a_firstRun ? PlayerRun.TO_MAIN_MENU : new[] { "frames 150" });
-		MonsterClient.Instance.StartZone(Constants.CAVE);
-		Do("frames 150");
+		Do("frames " + a_frames);
 	}
 
-	/// <summary>The texts of the active labels at a path, in the order show numbers them.</summary>
-	static List<string> Labels(string a_path)
-	{
-		List<string> texts = new List<string>();
-		foreach (Transform t in UnityEngine.Object.FindObjectsOfType<Transform>())
-		{
-			if (t.gameObject.activeInHierarchy && UICamera.GetPath(t).EndsWith("/" + a_path) && t.GetComponent<UILabel>() != null)
-			{
-				texts.Add(t.GetComponent<UILabel>().text);
-			}
-		}
-		return texts;
-	}
-
-	/// <summary>The shown tab's products: name and price of each card.</summary>
-	static string Products()
-	{
-		List<string> names = Labels("UI_ShopProduct(Clone)/label_item_name"), costs = Labels("UI_ShopProduct(Clone)/label_cost");
-		return string.Join(" | ", names.Select((name, i) => name + " " + costs[i]));
-	}
-
-	/// <summary>Buys the product at a_buyButton: confirms, and returns the price confirmed and the message box that follows.</summary>
-	static string Buy(string a_buyButton)
-	{
-		Do("click " + a_buyButton, "frames 5");
-		string price = Label("UI_PurchaseMessageBox/Cash/label_cash") ?? Label("UI_PurchaseMessageBox/GameCurrency/label_currency");
-		Do("click UI_PurchaseMessageBox/button_yes", "frames 30");
-		string box = Label("UI_MessageBox/label_title") + ": " + Label("UI_MessageBox/label_body");
-		// An error box has its own OK button.
-		Do("click UI_MessageBox/" + (UICamera.FindByPath("UI_MessageBox/button_ok") != null ? "button_ok" : "button_ok_error"), "frames 5");
-		return "confirm " + price + " -> " + box;
-	}
-
-	static string Balances()
-	{
-		return "gold " + Label("UI_ResourceWindow/button_atomium/label_count") + " gems " + Label("UI_ResourceWindow/button_monsterite/label_count")
-			+ " energy " + Label("UI_ResourceWindow/button_energy/label_count");
-	}
-
-	/// <summary>
-	/// From the cave's shop button: a real-money item refused by billing, gold and healing charges bought
-	/// with gems, then gold the gems cannot pay for, whose low-funds box leads to the gems page.
-	/// </summary>
-	public static string[] BuyAndRefuse(string a_data, int a_port)
-	{
-		Boot(a_data, a_port, true);
-		List<string> report = new List<string>();
-		Do("click HUD/button_shop", "frames 60");
-		report.Add("premium: " + Products());
-		report.Add(Buy("UI_ShopProduct(Clone)/button_purchase"));
-		Do("click UI_ShopWindow/Tabs/UI_ShopTab(Clone)#2", "frames 5");
-		report.Add("basic: " + Products());
-		report.Add(Buy("UI_ShopProduct(Clone)/button_purchase"));
-		Do("click UI_ShopWindow/Tabs/UI_ShopTab(Clone)#3", "frames 5");
-		report.Add("healing: " + Products());
-		report.Add(Buy("UI_ShopProduct(Clone)/button_purchase"));
-		Do("click UI_ShopWindow/Tabs/UI_ShopTab(Clone)#2", "frames 5", "click UI_ShopProduct(Clone)/button_purchase#2", "frames 5", "click UI_PurchaseMessageBox/button_yes", "frames 5");
-		string lowFunds = "low funds: " + Label("UI_AlertLowFunds/label_title") + " " + Label("UI_AlertLowFunds/label_amount");
-		Do("click UI_AlertLowFunds/button_yes", "frames 10");
-		report.Add(lowFunds + " -> premium: " + Products());
-		Do("click UI_ShopWindow/button_close", "frames 30");
-		report.Add(Balances());
-		return report.ToArray();
-	}
-
-	public static string[] Restart(string a_data, int a_port, Action a_stopServer)
-	{
-		Boot(a_data, a_port, false);
-		string balances = Balances();
-		a_stopServer();
-		Do("click HUD/button_shop", "frames 60");
-		return new[] { balances, "premium: " + Products() };
-	}
-
-	static void Do(params string[] a_commands)
+	public static void Do(params string[] a_commands)
 	{
 		foreach (string command in a_commands)
 		{
@@ -258,12 +278,25 @@ public static class ShopInProcess
 		}
 	}
 
-	static string Label(string a_path)
+	public static string Label(string a_path)
 	{
 		GameObject go = UICamera.FindByPath(a_path);
 		return go != null ? go.GetComponent<UILabel>().text : null;
 	}
 
+	static string FindRoot()
+	{
+		string dir = AppContext.BaseDirectory;
+		while (dir != null && !Directory.Exists(Path.Combine(dir, "assets")))
+		{
+			dir = Path.GetDirectoryName(dir);
+		}
+		return dir;
+	}
+}
+
+public static class ShopInProcess
+{
 	static int Gems()
 	{
 		return (int)Accounting.Exchange.GetCurrency(Accounting.Exchange.PREMIUM_CURRENCY).Balance;
@@ -274,7 +307,7 @@ public static class ShopInProcess
 	{
 		Server.GameServer server = new Server.GameServer();
 		server.Start(Server.GameServer.FreePort());
-		Boot(a_data, server.Port, true);
+		IsolatedGame.Boot(a_data, server.Port, 200);
 		try
 		{
 			// Bought outside the window first: an item the gems cannot pay for, and a SKU the catalogue lacks.
@@ -288,13 +321,13 @@ public static class ShopInProcess
 			int before = Gems();
 			StandIns.Android.InAppPurchasing.AnswerPaid = true;
 			server.AcceptReceipts = true;
-			Do("click HUD/button_shop", "frames 60", "click UI_ShopProduct(Clone)/button_purchase", "frames 5", "click UI_PurchaseMessageBox/button_yes", "frames 60");
-			boxes.Add(Label("UI_MessageBox/label_title"));
+			IsolatedGame.Do("click HUD/button_shop", "frames 60", "click UI_ShopProduct(Clone)/button_purchase", "frames 5", "click UI_PurchaseMessageBox/button_yes", "frames 60");
+			boxes.Add(IsolatedGame.Label("UI_MessageBox/label_title"));
 			int paid = Gems();
-			Do("click UI_MessageBox/button_ok", "frames 5");
+			IsolatedGame.Do("click UI_MessageBox/button_ok", "frames 5");
 			server.AcceptReceipts = false;
-			Do("click UI_ShopProduct(Clone)/button_purchase", "frames 5", "click UI_PurchaseMessageBox/button_yes", "frames 60");
-			boxes.Add(Label("UI_MessageBox/label_title"));
+			IsolatedGame.Do("click UI_ShopProduct(Clone)/button_purchase", "frames 5", "click UI_PurchaseMessageBox/button_yes", "frames 60");
+			boxes.Add(IsolatedGame.Label("UI_MessageBox/label_title"));
 			int refused = Gems();
 			int accepted, declined;
 			lock (server.SyncRoot)
@@ -309,15 +342,5 @@ public static class ShopInProcess
 			StandIns.Android.InAppPurchasing.Reset();
 			server.Stop();
 		}
-	}
-
-	static string FindRoot()
-	{
-		string dir = AppContext.BaseDirectory;
-		while (dir != null && !Directory.Exists(Path.Combine(dir, "assets")))
-		{
-			dir = Path.GetDirectoryName(dir);
-		}
-		return dir;
 	}
 }
