@@ -68,6 +68,17 @@ public class LevelFlowTests
 		return assets;
 	}
 
+	/// <summary>A copy of the assets whose first sector opens with its level-start dialog.</summary>
+	static string AssetsWithStartDialog()
+	{
+		string assets = CopyAssets();
+		string level = Path.Combine(assets, "Scenes", "Sector_1_1", "Level.prefab");
+		string text = File.ReadAllText(level);
+		int at = text.IndexOf("{\"type\": \"ScoringController\"}");
+		File.WriteAllText(level, text.Substring(0, at) + "{\"type\": \"DialogManagerBehaviorTemplate\", \"fields\": {\"m_levelStartDialog\": {\"asset\": \"Prefabs/Data/DialogData/Dialog_Sector_1_1_Start.prefab\"}}},\n" + text.Substring(at));
+		return assets;
+	}
+
 	/// <summary>The team plays the first sector; the ability press gets the level under way.</summary>
 	static readonly string[] PLAY = { "click UI_SectorPlayButton", "frames 40", "click UI_AbilitySlot_Rampage_Shockwave", "frames 30" };
 
@@ -254,5 +265,48 @@ public class LevelFlowTests
 		Assert.Equal(2, counts.m_minDropAmountInc);
 		Assert.Equal(4, counts.m_maxDropAmountInc);
 		Assert.InRange(amount, 2, 4);
+	}
+
+	[Fact]
+	public void TheLevelStartDialogPlaysItsLinesBeforeThePreviewAndTheConsolesSkipFlagLetsItBeSkipped()
+	{
+		string[] options = { "--assets", AssetsWithStartDialog() };
+		string[] toSectorSkippable = TO_SECTOR.Take(3).Concat(new[] { "type CSR_Menu/input skipdialogs true" }).Concat(TO_SECTOR.Skip(3)).ToArray();
+		string output = Run(options, PlayerRun.NewDataFolder(), PlayerRun.TO_MAIN_MENU.Concat(toSectorSkippable).Concat(new[] {
+			"show", "click UI_DialogBoxInstructional/button_next", "frames 20", "show", "click UI_DialogBoxInstructional/button_skip", "frames 20", "show", "quit" }).ToArray());
+		Assert.DoesNotContain("Exception:", output);
+		string[] shows = output.Split("> show");
+		Assert.Equal(4, shows.Length);
+		// The dialog holds the preview back: its first line, then (next) its second.
+		Assert.Contains("UI_DialogBoxInstructional/contents/label_text \"The town ahead is full of soldiers.\"", shows[1]);
+		Assert.Contains("UI_DialogBoxInstructional/button_skip [button]", shows[1]);
+		Assert.DoesNotContain("UI_SectorPlayButton", shows[1]);
+		Assert.Contains("UI_DialogBoxInstructional/contents/label_text \"Reach the far side of the town!\"", shows[2]);
+		// Skipped: the box goes and the preview opens.
+		Assert.DoesNotContain("UI_DialogBoxInstructional", shows[3]);
+		Assert.Contains("Anchor_Bottom/UI_SectorPlayButton [button]", shows[3]);
+
+		// Without the flag this dialog cannot be skipped; the last line's next ends it.
+		output = Run(options, PlayerRun.NewDataFolder(), PlayerRun.TO_MAIN_MENU.Concat(TO_SECTOR).Concat(new[] {
+			"show", "click UI_DialogBoxInstructional/button_next", "frames 20", "click UI_DialogBoxInstructional/button_next", "frames 20", "show", "quit" }).ToArray());
+		shows = output.Split("> show");
+		Assert.Contains("UI_DialogBoxInstructional/button_next [button]", shows[1]);
+		Assert.DoesNotContain("button_skip", shows[1]);
+		Assert.Contains("Anchor_Bottom/UI_SectorPlayButton [button]", shows[2]);
+		Assert.DoesNotContain("Exception:", output);
+	}
+
+	[Fact]
+	public void AChestRollsItsRewardKindByTheSharesOfItsTable()
+	{
+		// The roll falls in 0..total; each kind takes its share in the order atomium, blueprint,
+		// creepling, human, the rest healing charges.
+		Assert.Equal(GiftManager.GiftFinderType.Atomium, GiftManager.GetTreasureChestReward(new TreasureChestData { m_atomiumPercentage = 1 }).GiftFinderType);
+		Assert.Equal(GiftManager.GiftFinderType.Creepling, GiftManager.GetTreasureChestReward(new TreasureChestData { m_creeplingPercentage = 2 }).GiftFinderType);
+		Assert.Equal(GiftManager.GiftFinderType.Human, GiftManager.GetTreasureChestReward(new TreasureChestData { m_humanPercentage = 0.5f }).GiftFinderType);
+		Assert.Equal(GiftManager.GiftFinderType.HealingCharge, GiftManager.GetTreasureChestReward(new TreasureChestData { m_healingChargePercentage = 3 }).GiftFinderType);
+		TreasureChestData mixed = new TreasureChestData { m_blueprintPercentage = 1, m_healingChargePercentage = 1 };
+		int blueprints = Enumerable.Range(0, 400).Count(i => GiftManager.GetTreasureChestReward(mixed).GiftFinderType == GiftManager.GiftFinderType.BluePrintPiece);
+		Assert.InRange(blueprints, 140, 260);
 	}
 }

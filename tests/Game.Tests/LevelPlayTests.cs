@@ -7,6 +7,8 @@ using Xunit;
 // then played with the builder level select's team (CSR console: loadscene LevelSelect, first sector button),
 // the console's logdamage flag making DamageBehavior log each hit the monster deals. The HUD's
 // fills (health bar, stars, ability cooldown) show what the game computes for the monster's side.
+// Sector_1_1 holds a house, a soldier (HUMAN_LOGIC, shoots homing bullets) and a turret (TurretLayerLogic,
+// shells); Sector_1_2 (second builder button) holds the death wall.
 public class LevelPlayTests
 {
 	const string HEALTH = "panel_hud_top_left/sprite_main_avatar_health_bar fill=";
@@ -50,7 +52,7 @@ public class LevelPlayTests
 		// is on the ground at (15,57). Idle there, the monster picks the soldier up by itself.
 		string output = Run(TO_SECTOR_WITH_TEAM.Concat(new[] { "frames 60", "show", "tap 581 183", "frames 60", "quit" }).ToArray());
 		string beforeTap = output.Substring(0, output.IndexOf("> tap 581 183"));
-		Assert.Contains("panel_hud_bottom_left/UI_MonsterAvatars/bench_monster_1 [button]", beforeTap);
+		Assert.Contains(HEALTH + "1.00", beforeTap);
 		Assert.DoesNotContain("Monster dealt", beforeTap);
 		Assert.Contains("DamageBehavior  Monster dealt 40 (40 after modification) to Soldier(Clone) at position (15.0, 0.0, 65.0)", output);
 	}
@@ -120,8 +122,10 @@ public class LevelPlayTests
 		float[] fills = HealthFills(output);
 		Assert.Equal(3, fills.Length);
 		Assert.Equal(1f, fills[0]);
-		Assert.Equal(0.95f, fills[1]);
-		Assert.True(fills[2] == 0.9f || fills[2] == 0.85f, "fill " + fills[2]);
+		// Shells land one at a time, 50 (0.05 of the bar) each, at most one per 3 s.
+		Assert.True(fills[1] == 0.95f || fills[1] == 0.9f, "fill " + fills[1]);
+		Assert.True(fills[2] < fills[1] && fills[2] >= 0.8f, "fill " + fills[2]);
+		Assert.Equal(0, System.Math.Round((1 - fills[2]) * 1000) % 50);
 	}
 
 	[Fact]

@@ -216,7 +216,8 @@ public class MapJobsTests
 		Assert.Contains("SelectedCharacters/UI_CharacterPortrait/button_dynamic [button] sprite=UI_Cancel2", chosen);
 		// Play ends the preview: its panels go, the HUD shows the spawned monster, one charge is spent and the team is kept.
 		Assert.Contains("panel_hud_top_left/label_level \"1\"", played);
-		Assert.Contains("UI_MonsterAvatars/bench_monster_1 [button]", played);
+		// A team of one leaves the bench slots empty, and empty slots are hidden.
+		Assert.DoesNotContain("UI_MonsterAvatars/bench_monster_1 [button]", played);
 		Assert.DoesNotContain("UI_SectorCharacterSelect", played);
 		Assert.DoesNotContain("UI_SectorPlayButton [button]", played);
 		JObject user = SavedUser(data);
