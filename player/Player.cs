@@ -166,7 +166,7 @@ public static class Player
 		return true;
 	}
 
-	/// <summary>Prints each active object that shows text, a fill or takes clicks, with its label text.</summary>
+	/// <summary>Prints each active object that shows text, a fill, a texture or takes clicks, with its label text.</summary>
 	public static void Show()
 	{
 		List<string> lines = new List<string>();
@@ -178,7 +178,8 @@ public static class Player
 			bool button = go.GetComponent<UIButton>() != null || go.GetComponent<UIEventListener>() != null;
 			UISprite sprite = go.GetComponent<UISprite>();
 			bool filled = sprite != null && sprite.type == UISprite.Type.Filled;
-			if (!go.activeInHierarchy || (label == null && !button && !filled))
+			UITexture texture = go.GetComponent<UITexture>();
+			if (!go.activeInHierarchy || (label == null && !button && !filled && (texture == null || texture.mainTexture == null)))
 			{
 				continue;
 			}
@@ -194,12 +195,17 @@ public static class Player
 		}
 	}
 
-	/// <summary>What a printed object shows besides text: a filled sprite's fill, a button's sprite, "(hidden)" at alpha 0.</summary>
+	/// <summary>What a printed object shows besides text: a texture's name, a filled sprite's fill, a button's sprite, "(hidden)" at alpha 0.</summary>
 	static string Look(GameObject a_go)
 	{
 		string look = string.Empty;
 		UISprite sprite = a_go.GetComponent<UISprite>();
 		UIButton button = a_go.GetComponent<UIButton>();
+		UITexture texture = a_go.GetComponent<UITexture>();
+		if (texture != null && texture.mainTexture != null)
+		{
+			look += " texture=" + texture.mainTexture.name;
+		}
 		if (sprite != null && sprite.type == UISprite.Type.Filled)
 		{
 			look += " fill=" + sprite.fillAmount.ToString("0.00", System.Globalization.CultureInfo.InvariantCulture);

@@ -34,12 +34,7 @@ public class ApplyAoeAction : KeyFrameAction
 
 		ApplyAoeResult aoeResult = new ApplyAoeResult();
 		aoeResult.m_AreaEffect = m_AreaEffect;
-
-		m_aoeEffect = new MonsterEffect();
-		m_aoeEffect.AddResult(aoeResult);
-		m_aoeEffect.Duration = m_fDuration;
-		m_aoeEffect.m_eEffectType = MonsterEffect.EffectType.ET_SINGLE_TARGET;
-		m_aoeEffect.DurType = m_fDuration > 0.0f ? MonsterEffect.DurationType.DT_LIMITED : MonsterEffect.DurationType.DT_CONSTANT;
+		m_aoeEffect = ApplyTargetEffectAction.NewSingleTargetEffect(aoeResult, m_fDuration, MonsterEffect.DurationType.DT_CONSTANT);
 	}
 
 	public override bool RunCommand(GameActionContext a_pContext)
@@ -52,7 +47,7 @@ public class ApplyAoeAction : KeyFrameAction
 		GameObject owner = a_pContext.SourceGameObject;
 		if (m_applyToOwner && owner)
 		{
-			ApplyToTarget(owner, owner, a_pContext);
+			ApplyTargetEffectAction.ApplyToTarget(owner, owner, m_aoeEffect, a_pContext);
 		}
 
 		if (m_applyToTarget)
@@ -63,41 +58,10 @@ public class ApplyAoeAction : KeyFrameAction
 			{
 				foreach (GameObject target in targets)
 				{
-					ApplyToTarget(target, owner, a_pContext);
+					ApplyTargetEffectAction.ApplyToTarget(target, owner, m_aoeEffect, a_pContext);
 				}
 			}
 		}
 		return true;
-	}
-
-	protected void ApplyToTarget(GameObject a_target, GameObject a_owner, GameActionContext a_pContext)
-	{
-		if (!a_target)
-		{
-			return;
-		}
-		EffectBehavior effectBehavior = a_target.GetComponentInChildren<EffectBehavior>();
-		if (!effectBehavior)
-		{
-			return;
-		}
-
-		MonsterEffect effect = m_aoeEffect.Clone();
-		EventParticipant participant = new EventParticipant();
-		AbilityInstanceActionData abilityData = a_pContext.GetDataByType<AbilityInstanceActionData>();
-		if (abilityData != null)
-		{
-			AbilityData abilityIdData = new AbilityData();
-			abilityIdData.SetAbilityId(abilityData.GetInstance().Template.AbilityId);
-			abilityIdData.Instance = abilityData.GetInstance();
-			participant.AddData(abilityIdData);
-		}
-		EffectEventData eventData = new EffectEventData();
-		eventData.SetOwner(a_owner);
-		eventData.SetTarget(a_target);
-		eventData.SetEffect(effect);
-		participant.AddData(eventData);
-
-		effectBehavior.ApplyEffect(participant, effect, true);
 	}
 }

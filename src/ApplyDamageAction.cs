@@ -3,21 +3,17 @@ using UnityEngine;
 using Platform.Logging;
 
 /// <summary>
-/// Applies m_pDamageResult to every target of the context, wrapped in one effect per target: an
-/// instant effect when m_fDuration is zero or less, otherwise one that lasts m_fDuration seconds.
+/// Base of the actions that wrap their result in one single-target effect (CreateEffect) and apply a
+/// clone of it to every target of the context; also holds the effect building and per-target apply
+/// that the area and animation-event actions share.
 /// </summary>
-[PropertyFlags(PropertyFlags.PF_PUBLIC)]
-public class ApplyDamageAction : KeyFrameAction
+[HideInInspector]
+public abstract class ApplyTargetEffectAction : KeyFrameAction
 {
-	[PropertyFlags(PropertyFlags.PF_SAVE)]
-	public float m_fDuration;
-
-	[PropertyFlags(PropertyFlags.PF_SAVE)]
-	public ApplyDamageResult m_pDamageResult = new ApplyDamageResult();
-
-	public ApplyDamageAction()
-	{
-	}
+	/// <summary>
+	/// The effect to clone for each target, built on every run.
+	/// </summary>
+	protected abstract MonsterEffect CreateEffect();
 
 	public override bool RunCommand(GameActionContext a_pContext)
 	{
@@ -37,43 +33,84 @@ public class ApplyDamageAction : KeyFrameAction
 			return true;
 		}
 
-		MonsterEffect effect = new MonsterEffect();
-		effect.AddResult(m_pDamageResult);
-		effect.Duration = m_fDuration;
-		effect.m_eEffectType = MonsterEffect.EffectType.ET_SINGLE_TARGET;
-		effect.m_eDurationType = m_fDuration > 0 ? MonsterEffect.DurationType.DT_LIMITED : MonsterEffect.DurationType.DT_INSTANT;
-
-		AbilityInstanceActionData abilityData = a_pContext.GetDataByType<AbilityInstanceActionData>();
+		MonsterEffect effect = CreateEffect();
 		foreach (GameObject target in targets)
 		{
-			if (!target)
-			{
-				continue;
-			}
-			EffectBehavior effectBehavior = target.GetComponentInChildren<EffectBehavior>();
-			if (!effectBehavior)
-			{
-				continue;
-			}
-
-			// A clone per target, so no target shares the effect's owner, target or result state.
-			MonsterEffect targetEffect = effect.Clone();
-			EventParticipant participant = new EventParticipant();
-			if (abilityData != null)
-			{
-				AbilityData abilityIdData = new AbilityData();
-				abilityIdData.SetAbilityId(abilityData.GetInstance().Template.AbilityId);
-				abilityIdData.Instance = abilityData.GetInstance();
-				participant.AddData(abilityIdData);
-			}
-			EffectEventData eventData = new EffectEventData();
-			eventData.SetOwner(a_pContext.SourceGameObject);
-			eventData.SetTarget(target);
-			eventData.SetEffect(targetEffect);
-			participant.AddData(eventData);
-
-			effectBehavior.ApplyEffect(participant, targetEffect, true);
+			ApplyToTarget(target, a_pContext.SourceGameObject, effect, a_pContext);
 		}
 		return true;
+	}
+
+	/// <summary>
+	/// A single-target effect holding a_result, lasting a_fDuration seconds when that is above zero,
+	/// else of duration type a_eNoDuration.
+	/// </summary>
+	public static MonsterEffect NewSingleTargetEffect(MonsterResult a_result, float a_fDuration, MonsterEffect.DurationType a_eNoDuration)
+	{
+		MonsterEffect effect = new MonsterEffect();
+		effect.AddResult(a_result);
+		effect.Duration = a_fDuration;
+		effect.m_eEffectType = MonsterEffect.EffectType.ET_SINGLE_TARGET;
+		effect.m_eDurationType = a_fDuration > 0.0f ? MonsterEffect.DurationType.DT_LIMITED : a_eNoDuration;
+		return effect;
+	}
+
+	/// <summary>
+	/// Applies a clone of a_effect (so no target shares the effect's owner, target or result state)
+	/// from a_owner to a_target, with the context's ability; a missing target or one without an
+	/// EffectBehavior is passed over.
+	/// </summary>
+	public static void ApplyToTarget(GameObject a_target, GameObject a_owner, MonsterEffect a_effect, GameActionContext a_pContext)
+	{
+		if (!a_target)
+		{
+			return;
+		}
+		EffectBehavior effectBehavior = a_target.GetComponentInChildren<EffectBehavior>();
+		if (!effectBehavior)
+		{
+			return;
+		}
+
+		MonsterEffect targetEffect = a_effect.Clone();
+		EventParticipant participant = new EventParticipant();
+		AbilityInstanceActionData abilityData = a_pContext.GetDataByType<AbilityInstanceActionData>();
+		if (abilityData != null)
+		{
+			AbilityData abilityIdData = new AbilityData();
+			abilityIdData.SetAbilityId(abilityData.GetInstance().Template.AbilityId);
+			abilityIdData.Instance = abilityData.GetInstance();
+			participant.AddData(abilityIdData);
+		}
+		EffectEventData eventData = new EffectEventData();
+		eventData.SetOwner(a_owner);
+		eventData.SetTarget(a_target);
+		eventData.SetEffect(targetEffect);
+		participant.AddData(eventData);
+
+		effectBehavior.ApplyEffect(participant, targetEffect, true);
+	}
+}
+
+/// <summary>
+/// Applies m_pDamageResult to every target of the context, wrapped in one effect per target: an
+/// instant effect when m_fDuration is zero or less, otherwise one that lasts m_fDuration seconds.
+/// </summary>
+[PropertyFlags(PropertyFlags.PF_PUBLIC)]
+public class ApplyDamageAction : ApplyTargetEffectAction
+{
+	[PropertyFlags(PropertyFlags.PF_SAVE)]
+	public float m_fDuration;
+
+	[PropertyFlags(PropertyFlags.PF_SAVE)]
+	public ApplyDamageResult m_pDamageResult = new ApplyDamageResult();
+
+	public ApplyDamageAction()
+	{
+	}
+
+	protected override MonsterEffect CreateEffect()
+	{
+		return NewSingleTargetEffect(m_pDamageResult, m_fDuration, MonsterEffect.DurationType.DT_INSTANT);
 	}
 }

@@ -50,42 +50,11 @@ public class ApplyDamageAnimAction : AnimationAction
 			return;
 		}
 
-		MonsterEffect effect = new MonsterEffect();
-		effect.AddResult(m_pDamageResult);
-		effect.Duration = m_fDuration;
+		MonsterEffect effect = ApplyTargetEffectAction.NewSingleTargetEffect(m_pDamageResult, m_fDuration, MonsterEffect.DurationType.DT_INSTANT);
 		effect.GenId(false);
-		effect.m_eEffectType = MonsterEffect.EffectType.ET_SINGLE_TARGET;
-		effect.m_eDurationType = m_fDuration > 0.0f ? MonsterEffect.DurationType.DT_LIMITED : MonsterEffect.DurationType.DT_INSTANT;
-
-		AbilityInstanceActionData abilityData = context.GetDataByType<AbilityInstanceActionData>();
 		foreach (GameObject target in targets)
 		{
-			if (!target)
-			{
-				continue;
-			}
-			EffectBehavior targetEffectBehavior = target.GetComponentInChildren<EffectBehavior>();
-			if (targetEffectBehavior == null)
-			{
-				continue;
-			}
-
-			MonsterEffect targetEffect = effect.Clone();
-			EventParticipant participant = new EventParticipant();
-			if (abilityData != null)
-			{
-				AbilityData abilityIdData = new AbilityData();
-				abilityIdData.SetAbilityId(abilityData.GetInstance().Template.AbilityId);
-				abilityIdData.Instance = abilityData.GetInstance();
-				participant.AddData(abilityIdData);
-			}
-			EffectEventData eventData = new EffectEventData();
-			eventData.SetOwner(owner);
-			eventData.SetTarget(target);
-			eventData.SetEffect(targetEffect);
-			participant.AddData(eventData);
-
-			targetEffectBehavior.ApplyEffect(participant, targetEffect, true);
+			ApplyTargetEffectAction.ApplyToTarget(target, owner, effect, context);
 		}
 	}
 }

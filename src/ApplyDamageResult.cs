@@ -18,23 +18,14 @@ public class ApplyDamageResult : MonsterResult
 
 	public override bool RunResult(EventParticipant a_participant)
 	{
-		if (a_participant == null || !TestConditions(a_participant))
-		{
-			return false;
-		}
-
-		EffectEventData data = a_participant.GetDataByType<EffectEventData>();
-		if (data == null)
+		EffectEventData data = GetEventData(a_participant);
+		if (data == null || !data.GetTarget())
 		{
 			return false;
 		}
 
 		GameObject owner = data.GetOwner();
 		GameObject target = data.GetTarget();
-		if (!target)
-		{
-			return false;
-		}
 
 		float damage = m_fDamageAmount;
 		DamageFlag flags = m_eDamageFlags;

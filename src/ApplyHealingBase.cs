@@ -16,12 +16,7 @@ public abstract class ApplyHealingBase : MonsterResult
 
 	public override bool RunResult(EventParticipant a_participant)
 	{
-		if (a_participant == null || !TestConditions(a_participant))
-		{
-			return false;
-		}
-
-		EffectEventData data = a_participant.GetDataByType<EffectEventData>();
+		EffectEventData data = GetEventData(a_participant);
 		if (data == null || !data.GetTarget())
 		{
 			return false;

@@ -386,17 +386,9 @@ public class EffectBehavior : BehaviorInstance
         {
             // New effects go to m_addedEffects and only join m_activeEffects in ProcessQueues, so
             // lists being looped over are not changed during a tick.
-            if (a_pEffect.GetDurationType() != MonsterEffect.DurationType.DT_CONSTANT)
-            {
-                m_addedEffects.Enqueue(a_pEffect);
-            }
-            //DT_CONSTANT get no visual effects and is only created once.
-            else
-            {
-                // A constant effect's stat result stays after OnApplyEffect, so it is removed at
-                // once to drop the tracking and visuals; it never enters the active list.
-                a_pEffect.OnRemoveEffect();
-            }
+            // Constant effects join the active list too: their results stay in force until the
+            // effect is removed (by id, on death or with all effects), which undoes them.
+            m_addedEffects.Enqueue(a_pEffect);
 
             NotifyEffectUpdate(a_pEffect);
         }

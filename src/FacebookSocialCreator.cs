@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.SocialPlatforms;
 using UnityEngine.SocialPlatforms.Impl;
@@ -32,8 +33,41 @@ public class FacebookSocialCreator : LoginClient.ISocialCreator
 	}
 
 	/// <summary>
-	/// Signs in through the Facebook plug-in; everything else is Anon's: no friends, scores or
-	/// achievements of its own (scores go to the game's leaderboards through KIWrapSocial).
+	/// A friend of the signed-in user; its picture is what the plug-in gives (a blank one here).
+	/// </summary>
+	public class FacebookFriend : UserProfile, IUserProfileExt
+	{
+		public FacebookFriend(string a_id, string a_name)
+		{
+			SetUserID(a_id);
+			SetUserName(a_name);
+			m_IsFriend = true;
+		}
+
+		public void ClearImage()
+		{
+			m_Image = null;
+		}
+
+		public void LoadImage(int a_width, int a_height, Action<bool> a_callback)
+		{
+			m_Image = new Texture2D(a_width, a_height) { name = "picture_" + id };
+			if (a_callback != null)
+			{
+				a_callback(true);
+			}
+		}
+
+		public bool IsImageLoaded(int a_width, int a_height)
+		{
+			return m_Image != null && m_Image.width == a_width && m_Image.height == a_height;
+		}
+	}
+
+	/// <summary>
+	/// Signs in through the Facebook plug-in, taking the user's friends from it; everything else is
+	/// Anon's: no scores or achievements of its own (scores go to the game's leaderboards through
+	/// KIWrapSocial).
 	/// </summary>
 	public class FacebookPlatform : Anon, ISocialPlatform
 	{
@@ -57,6 +91,7 @@ public class FacebookSocialCreator : LoginClient.ISocialCreator
 				user.SetUnderage(false);
 				user.SetUserID(a_success ? FB.UserId : string.Empty);
 				user.SetUserName(a_success ? FB.UserName : string.Empty);
+				user.SetFriends(FB.Friends.Select(f => (IUserProfile)new FacebookFriend(f.Key, f.Value)).ToArray());
 				if (a_callback != null)
 				{
 					a_callback(a_success);

@@ -144,6 +144,10 @@ public class MineLayerTankLogic : AILogic
         TileMap.RegisterOccupant(occupant, data, true);
       }
 
+      // A pooled mine enters the world here, as the callers of RequestObject do for theirs.
+      var coreObject = go.GetComponent<CoreObject>();
+      if (coreObject != null && !coreObject.m_addedToWorld) coreObject.OnAddToWorld();
+
       // The spawn effect is optional; if it cannot be obtained the mine still counts as placed.
       if (m_spawnEffectPrefab != null)
       {

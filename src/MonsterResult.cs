@@ -28,6 +28,18 @@ public class MonsterResult : Result
 	}
 
 	/// <summary>
+	/// The participant's effect event data when the result's conditions pass for it, else null.
+	/// </summary>
+	protected EffectEventData GetEventData(EventParticipant a_participant)
+	{
+		if (a_participant == null || !TestConditions(a_participant))
+		{
+			return null;
+		}
+		return a_participant.GetDataByType<EffectEventData>();
+	}
+
+	/// <summary>
 	/// Reverts what RunResult did when the effect ends.
 	/// </summary>
 	public virtual bool UndoResult()

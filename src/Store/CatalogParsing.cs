@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 
@@ -19,38 +20,25 @@ namespace Store
 			public const int FAIL = 6;
 		}
 
-		static List<ItemCategory> ReadCategories(JObject a_object, string a_name)
+		/// <summary>
+		/// The entries of the array a_name of a_object (none when it is missing), each object read by
+		/// a_read; an entry that is not an object is passed over, or read as null when a_keepOthers.
+		/// </summary>
+		internal static List<T> ReadList<T>(JObject a_object, string a_name, Func<JObject, T> a_read, bool a_keepOthers = false) where T : class
 		{
-			List<ItemCategory> categories = new List<ItemCategory>();
+			List<T> list = new List<T>();
 			JArray array = a_object.Value<JArray>(a_name);
 			if (array != null)
 			{
-				foreach (JToken category in array.Children())
+				foreach (JToken entry in array.Children())
 				{
-					if (category is JObject)
+					if (entry is JObject || a_keepOthers)
 					{
-						categories.Add(ItemCategory.FromJObject((JObject)category));
+						list.Add(entry is JObject ? a_read((JObject)entry) : null);
 					}
 				}
 			}
-			return categories;
-		}
-
-		static List<Item> ReadItems(JObject a_object, string a_name)
-		{
-			List<Item> items = new List<Item>();
-			JArray array = a_object.Value<JArray>(a_name);
-			if (array != null)
-			{
-				foreach (JToken item in array.Children())
-				{
-					if (item is JObject)
-					{
-						items.Add(Item.FromJObject((JObject)item));
-					}
-				}
-			}
-			return items;
+			return list;
 		}
 
 		partial class Response
@@ -63,8 +51,8 @@ namespace Store
 				Response response = new Response();
 				response.status = a_object.Value<int?>("status") ?? 0;
 				response.statusMessage = a_object.Value<string>("statusMessage");
-				response.categories = ReadCategories(a_object, "categories");
-				response.bundles = ReadItems(a_object, "bundles");
+				response.categories = ReadList<ItemCategory>(a_object, "categories", ItemCategory.FromJObject);
+				response.bundles = ReadList<Item>(a_object, "bundles", Item.FromJObject);
 				return response;
 			}
 		}
@@ -77,8 +65,8 @@ namespace Store
 			public static Data FromJObject(JObject a_object)
 			{
 				Data data = new Data();
-				data.categories = ReadCategories(a_object, "categories");
-				data.items = ReadItems(a_object, "items");
+				data.categories = ReadList<ItemCategory>(a_object, "categories", ItemCategory.FromJObject);
+				data.items = ReadList<Item>(a_object, "items", Item.FromJObject);
 				return data;
 			}
 		}

@@ -127,15 +127,7 @@ namespace Store
 			decimal itemCost = a_object.Value<decimal?>("cost") ?? 0;
 			item.SetCost(itemCost);
 			item.SetSale(a_object.Value<decimal?>("sale") ?? itemCost);
-			item.products = new List<Product>();
-			JArray products = a_object.Value<JArray>("products");
-			if (products != null)
-			{
-				foreach (JToken product in products.Children())
-				{
-					item.products.Add(product is JObject ? Product.FromJObject((JObject)product) : null);
-				}
-			}
+			item.products = Catalog.ReadList<Product>(a_object, "products", Product.FromJObject, true);
 			return item;
 		}
 

@@ -31,28 +31,25 @@ public class UIGrid : MonoBehaviour
 	protected virtual void Update() { if (mReposition) Reposition(); }
 
 	/// <summary>The children that take a cell: active ones (all when hideInactive is off), in layout order.</summary>
-	public List<Transform> GetChildList()
-	{
-		Transform myTrans = transform;
-		List<Transform> list = new List<Transform>();
-		for (int i = 0; i < myTrans.childCount; ++i)
-		{
-			Transform t = myTrans.GetChild(i);
-			if (!hideInactive || (t != null && t.gameObject.activeSelf)) list.Add(t);
-		}
-		Sort(list);
-		return list;
-	}
+	public List<Transform> GetChildList() { return ChildList(transform, hideInactive, sorting, onCustomSort); }
 
-	protected void Sort(List<Transform> list)
+	/// <summary>The grid's and the table's child list: a_parent's (active) children sorted by a_sorting.</summary>
+	internal static List<Transform> ChildList(Transform a_parent, bool a_hideInactive, Sorting a_sorting, System.Comparison<Transform> a_customSort)
 	{
-		switch (sorting)
+		List<Transform> list = new List<Transform>();
+		for (int i = 0; i < a_parent.childCount; ++i)
+		{
+			Transform t = a_parent.GetChild(i);
+			if (!a_hideInactive || (t != null && t.gameObject.activeSelf)) list.Add(t);
+		}
+		switch (a_sorting)
 		{
 			case Sorting.Alphabetic: list.Sort((a, b) => string.CompareOrdinal(a.name, b.name)); break;
 			case Sorting.Horizontal: list.Sort((a, b) => a.localPosition.x.CompareTo(b.localPosition.x)); break;
 			case Sorting.Vertical: list.Sort((a, b) => b.localPosition.y.CompareTo(a.localPosition.y)); break;
-			case Sorting.Custom: if (onCustomSort != null) list.Sort(onCustomSort); break;
+			case Sorting.Custom: if (a_customSort != null) list.Sort(a_customSort); break;
 		}
+		return list;
 	}
 
 	public Transform GetChild(int index)
@@ -128,24 +125,8 @@ public class UITable : MonoBehaviour
 
 	protected virtual void LateUpdate() { if (mReposition) Reposition(); }
 
-	public List<Transform> GetChildList()
-	{
-		Transform myTrans = transform;
-		List<Transform> list = new List<Transform>();
-		for (int i = 0; i < myTrans.childCount; ++i)
-		{
-			Transform t = myTrans.GetChild(i);
-			if (!hideInactive || (t != null && t.gameObject.activeSelf)) list.Add(t);
-		}
-		switch (sorting)
-		{
-			case Sorting.Alphabetic: list.Sort((a, b) => string.CompareOrdinal(a.name, b.name)); break;
-			case Sorting.Horizontal: list.Sort((a, b) => a.localPosition.x.CompareTo(b.localPosition.x)); break;
-			case Sorting.Vertical: list.Sort((a, b) => b.localPosition.y.CompareTo(a.localPosition.y)); break;
-			case Sorting.Custom: if (onCustomSort != null) list.Sort(onCustomSort); break;
-		}
-		return list;
-	}
+	/// <summary>UIGrid's child list; the two Sorting enums have the same members.</summary>
+	public List<Transform> GetChildList() { return UIGrid.ChildList(transform, hideInactive, (UIGrid.Sorting)sorting, onCustomSort); }
 
 	/// <summary>
 	/// Places each child by the widget bounds of its content: each column as wide as its widest cell,

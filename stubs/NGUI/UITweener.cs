@@ -161,6 +161,13 @@ public abstract class UITweener : MonoBehaviour
 	public virtual void SetStartToCurrentValue() { }
 	public virtual void SetEndToCurrentValue() { }
 
+	/// <summary>Has the UITable above the object lay out again (for tweens that resize a cell).</summary>
+	protected void RepositionTable()
+	{
+		UITable table = NGUITools.FindInParents<UITable>(gameObject);
+		if (table != null) table.repositionNow = true;
+	}
+
 	/// <summary>The object's tween of type T (added when missing), restarted as a Once tween over duration.</summary>
 	public static T Begin<T>(GameObject go, float duration) where T : UITweener
 	{
@@ -178,16 +185,35 @@ public abstract class UITweener : MonoBehaviour
 	}
 }
 
-public class TweenPosition : UITweener
+/// <summary>The tweens of one value between from and to; value reads and sets the tweened property.</summary>
+public abstract class ValueTweener<T> : UITweener
 {
-	public Vector3 from;
-	public Vector3 to;
+	public T from;
+	public T to;
+
+	public abstract T value { get; set; }
+
+	public override void SetStartToCurrentValue() { from = value; }
+	public override void SetEndToCurrentValue() { to = value; }
+
+	/// <summary>Ends a Begin: from the current value to a_to, reached at once for a zero duration.</summary>
+	protected static TT Towards<TT>(TT comp, T a_to) where TT : ValueTweener<T>
+	{
+		comp.from = comp.value;
+		comp.to = a_to;
+		if (comp.duration <= 0f) { comp.Sample(1f, true); comp.enabled = false; }
+		return comp;
+	}
+}
+
+public class TweenPosition : ValueTweener<Vector3>
+{
 	public bool worldSpace = false;
 
 	Transform mTrans;
 	public Transform cachedTransform { get { if (mTrans == null) mTrans = transform; return mTrans; } }
 
-	public Vector3 value
+	public override Vector3 value
 	{
 		get { return worldSpace ? cachedTransform.position : cachedTransform.localPosition; }
 		set { if (worldSpace) cachedTransform.position = value; else cachedTransform.localPosition = value; }
@@ -195,53 +221,33 @@ public class TweenPosition : UITweener
 
 	protected override void OnUpdate(float factor, bool isFinished) { value = from * (1f - factor) + to * factor; }
 
-	public override void SetStartToCurrentValue() { from = value; }
-	public override void SetEndToCurrentValue() { to = value; }
-
 	public static TweenPosition Begin(GameObject go, float duration, Vector3 pos) { return Begin(go, duration, pos, false); }
 
 	public static TweenPosition Begin(GameObject go, float duration, Vector3 pos, bool worldSpace)
 	{
 		TweenPosition comp = UITweener.Begin<TweenPosition>(go, duration);
 		comp.worldSpace = worldSpace;
-		comp.from = comp.value;
-		comp.to = pos;
-		if (duration <= 0f) { comp.Sample(1f, true); comp.enabled = false; }
-		return comp;
+		return Towards(comp, pos);
 	}
 }
 
-public class TweenScale : UITweener
+public class TweenScale : ValueTweener<Vector3>
 {
-	public Vector3 from = Vector3.one;
-	public Vector3 to = Vector3.one;
 	public bool updateTable = false;
 
 	Transform mTrans;
 	public Transform cachedTransform { get { if (mTrans == null) mTrans = transform; return mTrans; } }
-	public Vector3 value { get { return cachedTransform.localScale; } set { cachedTransform.localScale = value; } }
+	public override Vector3 value { get { return cachedTransform.localScale; } set { cachedTransform.localScale = value; } }
+
+	public TweenScale() { from = to = Vector3.one; }
 
 	protected override void OnUpdate(float factor, bool isFinished)
 	{
 		value = from * (1f - factor) + to * factor;
-		if (updateTable)
-		{
-			UITable table = NGUITools.FindInParents<UITable>(gameObject);
-			if (table != null) table.repositionNow = true;
-		}
+		if (updateTable) RepositionTable();
 	}
 
-	public override void SetStartToCurrentValue() { from = value; }
-	public override void SetEndToCurrentValue() { to = value; }
-
-	public static TweenScale Begin(GameObject go, float duration, Vector3 scale)
-	{
-		TweenScale comp = UITweener.Begin<TweenScale>(go, duration);
-		comp.from = comp.value;
-		comp.to = scale;
-		if (duration <= 0f) { comp.Sample(1f, true); comp.enabled = false; }
-		return comp;
-	}
+	public static TweenScale Begin(GameObject go, float duration, Vector3 scale) { return Towards(UITweener.Begin<TweenScale>(go, duration), scale); }
 }
 
 public class TweenRotation : UITweener
@@ -272,39 +278,25 @@ public class TweenRotation : UITweener
 	}
 }
 
-public class TweenColor : UITweener
+public class TweenColor : ValueTweener<Color>
 {
-	public Color from = Color.white;
-	public Color to = Color.white;
-
-	public Color value
+	public override Color value
 	{
 		get { UIWidget w = GetComponent<UIWidget>(); return w != null ? w.color : Color.white; }
 		set { UIWidget w = GetComponent<UIWidget>(); if (w != null) w.color = value; }
 	}
 
+	public TweenColor() { from = to = Color.white; }
+
 	protected override void OnUpdate(float factor, bool isFinished) { value = Color.Lerp(from, to, factor); }
 
-	public override void SetStartToCurrentValue() { from = value; }
-	public override void SetEndToCurrentValue() { to = value; }
-
-	public static TweenColor Begin(GameObject go, float duration, Color color)
-	{
-		TweenColor comp = UITweener.Begin<TweenColor>(go, duration);
-		comp.from = comp.value;
-		comp.to = color;
-		if (duration <= 0f) { comp.Sample(1f, true); comp.enabled = false; }
-		return comp;
-	}
+	public static TweenColor Begin(GameObject go, float duration, Color color) { return Towards(UITweener.Begin<TweenColor>(go, duration), color); }
 }
 
-public class TweenAlpha : UITweener
+public class TweenAlpha : ValueTweener<float>
 {
-	public float from = 1f;
-	public float to = 1f;
-
 	/// <summary>The alpha of the object's widget, else of its panel.</summary>
-	public float value
+	public override float value
 	{
 		get
 		{
@@ -322,69 +314,41 @@ public class TweenAlpha : UITweener
 		}
 	}
 
+	public TweenAlpha() { from = to = 1f; }
+
 	protected override void OnUpdate(float factor, bool isFinished) { value = Mathf.Lerp(from, to, factor); }
 
-	public override void SetStartToCurrentValue() { from = value; }
-	public override void SetEndToCurrentValue() { to = value; }
+	public static TweenAlpha Begin(GameObject go, float duration, float alpha) { return Towards(UITweener.Begin<TweenAlpha>(go, duration), alpha); }
+}
 
-	public static TweenAlpha Begin(GameObject go, float duration, float alpha)
+/// <summary>TweenWidth and TweenHeight: a size of the object's widget, in whole units.</summary>
+public abstract class TweenWidgetSize : ValueTweener<int>
+{
+	public bool updateTable = false;
+
+	protected TweenWidgetSize() { from = to = 100; }
+
+	protected override void OnUpdate(float factor, bool isFinished)
 	{
-		TweenAlpha comp = UITweener.Begin<TweenAlpha>(go, duration);
-		comp.from = comp.value;
-		comp.to = alpha;
-		if (duration <= 0f) { comp.Sample(1f, true); comp.enabled = false; }
-		return comp;
+		value = Mathf.RoundToInt(from * (1f - factor) + to * factor);
+		if (updateTable) RepositionTable();
 	}
 }
 
-public class TweenWidth : UITweener
+public class TweenWidth : TweenWidgetSize
 {
-	public int from = 100;
-	public int to = 100;
-	public bool updateTable = false;
-
-	public int value
+	public override int value
 	{
 		get { UIWidget w = GetComponent<UIWidget>(); return w != null ? w.width : 0; }
 		set { UIWidget w = GetComponent<UIWidget>(); if (w != null) w.width = value; }
 	}
-
-	protected override void OnUpdate(float factor, bool isFinished)
-	{
-		value = Mathf.RoundToInt(from * (1f - factor) + to * factor);
-		if (updateTable)
-		{
-			UITable table = NGUITools.FindInParents<UITable>(gameObject);
-			if (table != null) table.repositionNow = true;
-		}
-	}
-
-	public override void SetStartToCurrentValue() { from = value; }
-	public override void SetEndToCurrentValue() { to = value; }
 }
 
-public class TweenHeight : UITweener
+public class TweenHeight : TweenWidgetSize
 {
-	public int from = 100;
-	public int to = 100;
-	public bool updateTable = false;
-
-	public int value
+	public override int value
 	{
 		get { UIWidget w = GetComponent<UIWidget>(); return w != null ? w.height : 0; }
 		set { UIWidget w = GetComponent<UIWidget>(); if (w != null) w.height = value; }
 	}
-
-	protected override void OnUpdate(float factor, bool isFinished)
-	{
-		value = Mathf.RoundToInt(from * (1f - factor) + to * factor);
-		if (updateTable)
-		{
-			UITable table = NGUITools.FindInParents<UITable>(gameObject);
-			if (table != null) table.repositionNow = true;
-		}
-	}
-
-	public override void SetStartToCurrentValue() { from = value; }
-	public override void SetEndToCurrentValue() { to = value; }
 }

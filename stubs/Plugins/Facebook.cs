@@ -1,8 +1,9 @@
 // Stand-in for the Facebook plug-in (static class FB): a plain sign-in. Whether a user is signed in,
 // and who, comes from StandInSettings (facebook.loggedIn, facebook.userId, facebook.userName,
-// facebook.accessToken): Login succeeds only when a facebook.userId is set (an account on the device),
-// Logout signs out. Nothing is sent anywhere.
+// facebook.accessToken, facebook.friends: "id:name,id:name", the signed-in user's friends): Login succeeds
+// only when a facebook.userId is set (an account on the device), Logout signs out. Nothing is sent anywhere.
 using System;
+using System.Collections.Generic;
 using StandIns;
 
 public static class FB
@@ -41,6 +42,21 @@ public static class FB
 	public static string AccessToken
 	{
 		get { return IsLoggedIn ? StandInSettings.Get(StandInSettings.FACEBOOK_ACCESS_TOKEN, string.Empty) : null; }
+	}
+
+	/// <summary>The signed-in user's friends as (id, name) pairs; none when signed out.</summary>
+	public static List<KeyValuePair<string, string>> Friends
+	{
+		get
+		{
+			List<KeyValuePair<string, string>> friends = new List<KeyValuePair<string, string>>();
+			foreach (string friend in (IsLoggedIn ? StandInSettings.Get(StandInSettings.FACEBOOK_FRIENDS, string.Empty) : string.Empty).Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
+			{
+				string[] parts = friend.Split(':', 2);
+				friends.Add(new KeyValuePair<string, string>(parts[0], parts.Length > 1 ? parts[1] : string.Empty));
+			}
+			return friends;
+		}
 	}
 
 	private static bool HasAccount

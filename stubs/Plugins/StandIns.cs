@@ -15,6 +15,7 @@ namespace StandIns
 		public const string FACEBOOK_USER_ID = "facebook.userId";
 		public const string FACEBOOK_USER_NAME = "facebook.userName";
 		public const string FACEBOOK_ACCESS_TOKEN = "facebook.accessToken";
+		public const string FACEBOOK_FRIENDS = "facebook.friends";
 
 		// Web view.
 		public const string WEBVIEW_USER_AGENT = "webview.userAgent";

@@ -17,29 +17,6 @@ public class BootJobsTests
 {
 	static readonly string[] OPEN_LOGIN_WINDOW = { "click MainMenu/button_options", "frames 5", "click UI_Options/button_facebook", "frames 5" };
 
-	static string AssetsRoot()
-	{
-		string dir = AppContext.BaseDirectory;
-		while (!Directory.Exists(Path.Combine(dir, "assets")))
-		{
-			dir = Path.GetDirectoryName(dir);
-		}
-		return Path.Combine(dir, "assets");
-	}
-
-	static string CopyAssets()
-	{
-		string source = AssetsRoot();
-		string copy = Path.Combine(Path.GetTempPath(), "game-assets-" + Guid.NewGuid().ToString("N"));
-		foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
-		{
-			string target = Path.Combine(copy, Path.GetRelativePath(source, file));
-			Directory.CreateDirectory(Path.GetDirectoryName(target));
-			File.Copy(file, target);
-		}
-		return copy;
-	}
-
 	/// <summary>A bundle manifest entry as BundleManifest.json holds it.</summary>
 	static object Bundle(string a_name, int a_version, bool a_inPlayer, string[] a_scenes, params string[] a_required)
 	{
@@ -51,13 +28,6 @@ public class BootJobsTests
 		File.WriteAllText(Path.Combine(a_assets, BundleManifest.MANIFEST_PATH), JsonConvert.SerializeObject(new { items = a_bundles }));
 	}
 
-	static GameServer StartServer(ServerSettings a_settings = null)
-	{
-		GameServer server = new GameServer();
-		server.Start(GameServer.FreePort(), a_settings);
-		return server;
-	}
-
 	static string[] Script(IEnumerable<string> a_first, params string[] a_then)
 	{
 		return a_first.Concat(a_then).ToArray();
@@ -66,7 +36,7 @@ public class BootJobsTests
 	[Fact]
 	public void ASectorWhoseBundleIsMissingGoesThroughPatchingAndBackToTheMenuWhenGivenUp()
 	{
-		string assets = CopyAssets();
+		string assets = PlayerRun.CopyAssets();
 		string[] boot = { "PatchingScene", "MainMenu", "Cave", "GlobalMap", "Credits", "LevelSelect" };
 		WriteManifest(assets, Bundle("base", 3, true, boot), Bundle("sector_1_1", 3, false, new[] { "Sector_1_1" }, "base"));
 
@@ -90,7 +60,7 @@ public class BootJobsTests
 	[Fact]
 	public void ARequiredBundleThatCannotBeVerifiedStopsTheBootUntilItIsThere()
 	{
-		string assets = CopyAssets();
+		string assets = PlayerRun.CopyAssets();
 		string[] boot = { "PatchingScene", "MainMenu" };
 		WriteManifest(assets, Bundle("base", 3, true, boot, "menu_art"), Bundle("menu_art", 3, false, null));
 		string data = PlayerRun.NewDataFolder();
@@ -149,10 +119,10 @@ public class BootJobsTests
 	[Fact]
 	public void DecliningThePrivacyPolicyReportsTheOptOutAndQuitsAndItsLinkOpens()
 	{
-		GameServer server = StartServer();
+		GameServer server = PlayerRun.StartServer();
 		try
 		{
-			string assets = CopyAssets();
+			string assets = PlayerRun.CopyAssets();
 			string settings = Path.Combine(assets, "StreamingAssets", "PrivacyPolicySettings.txt");
 			File.WriteAllText(settings, File.ReadAllText(settings).Replace(":8900/", ":" + server.Port + "/"));
 			string data = PlayerRun.NewDataFolder();
@@ -227,7 +197,7 @@ public class BootJobsTests
 	[Fact]
 	public void LinkingFacebookKeepsTheAccountMailsTheRewardAndWelcomesThePlayerBack()
 	{
-		GameServer server = StartServer();
+		GameServer server = PlayerRun.StartServer();
 		try
 		{
 			string data = PlayerRun.NewDataFolder();
@@ -264,7 +234,7 @@ public class BootJobsTests
 	[Fact]
 	public void LoggingOutStartsANewGameOrKeepsTheSaveAndTheRewardComesOnlyOnce()
 	{
-		GameServer server = StartServer();
+		GameServer server = PlayerRun.StartServer();
 		try
 		{
 			string output = PlayerRun.RunWith(new[] { "--port", server.Port.ToString() }, PlayerRun.NewDataFolder(), Script(PlayerRun.TO_MAIN_MENU.Concat(OPEN_LOGIN_WINDOW),
@@ -347,7 +317,7 @@ public class BootJobsTests
 	[Fact]
 	public void AnInvalidSessionTokenEndsTheSession()
 	{
-		GameServer server = StartServer();
+		GameServer server = PlayerRun.StartServer();
 		try
 		{
 			// The server refuses the session's token from the moment it is handed out.

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
@@ -18,26 +16,14 @@ public class CaveJobsTests
 	const string TAP_HEALER = "tap 847 360";
 	const string HEALER_RANK_PATH = "page_upgrade/UI_Tab_Equipment_Upgrade/upgrade_ranks/rank_{0}/upgrade_parent/level_locked/UI_Equipment_Upgrade_Purchase/btn_levelup";
 
-	/// <summary>
-	/// The cave is left with the app in it: the next boot resumes there (MonsterClient.OnApplicationPause
-	/// stores the scene, UIPatching_Monster loads it).
-	/// </summary>
-	static void ResumeInCave(string a_data)
-	{
-		string prefs = Path.Combine(a_data, "PlayerPrefs.json");
-		JObject values = JObject.Parse(File.ReadAllText(prefs));
-		values["SavedScene"] = "Cave";
-		File.WriteAllText(prefs, values.ToString());
-	}
-
 	[Fact]
 	public void CaveTapOpensHealerUpgradeChargesTheRankAndRefusesShortFunds()
 	{
 		string data = PlayerRun.NewDataFolder();
-		RunOwnServer(data, PlayerRun.TO_MAIN_MENU.Concat(new[] { "quit" }).ToArray());
-		ResumeInCave(data);
+		PlayerRun.Run(data, PlayerRun.TO_MAIN_MENU.Concat(new[] { "quit" }).ToArray());
+		GameFolders.ResumeInCave(data);
 
-		string cave = RunOwnServer(data, "frames 200", "show", TAP_HEALER, "frames 40", "click tab_upgrade",
+		string cave = PlayerRun.Run(data, "frames 200", "show", TAP_HEALER, "frames 40", "click tab_upgrade",
 			"click " + string.Format(HEALER_RANK_PATH, 2), "frames 20", "show",
 			"click " + string.Format(HEALER_RANK_PATH, 3), "frames 5", "show", "quit");
 		Assert.Contains("Level loaded: Cave", cave);
@@ -51,8 +37,8 @@ public class CaveJobsTests
 		Assert.Contains("UI_AlertLowFunds/label_amount \"250\"", cave);
 		Assert.DoesNotContain("UI_UpgradeEquipmentWindow/label_rank \"Rank 3\"", cave);
 
-		ResumeInCave(data);
-		string again = RunOwnServer(data, "frames 200", TAP_HEALER, "frames 40", "show", "quit");
+		GameFolders.ResumeInCave(data);
+		string again = PlayerRun.Run(data, "frames 200", TAP_HEALER, "frames 40", "show", "quit");
 		Assert.Contains("UI_ResourceWindow/button_atomium/label_count \"250\"", again);
 		Assert.Contains("UI_UpgradeEquipmentWindow/label_rank \"Rank 2\"", again);
 	}
@@ -84,22 +70,12 @@ public class CaveJobsTests
 	const string TAP_LEVELER = "tap 433 360";
 	const string LEVEL_UP = "click UI_GridEquipmentWindow/page_grid/grid/UI_LevelingSlot000/purchase_details/button_purchase";
 
-	/// <summary>Runs the start program with its own server stand-in on a free port.</summary>
-	static string RunOwnServer(string a_data, params string[] a_commands)
-	{
-		TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-		listener.Start();
-		int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-		listener.Stop();
-		return PlayerRun.RunWith(new[] { "--port", port.ToString() }, a_data, a_commands);
-	}
-
 	/// <summary>A data folder booted once to the main menu, set to resume in the cave.</summary>
 	static string CaveDataFolder()
 	{
 		string data = PlayerRun.NewDataFolder();
-		RunOwnServer(data, PlayerRun.TO_MAIN_MENU.Concat(new[] { "quit" }).ToArray());
-		ResumeInCave(data);
+		PlayerRun.Run(data, PlayerRun.TO_MAIN_MENU.Concat(new[] { "quit" }).ToArray());
+		GameFolders.ResumeInCave(data);
 		return data;
 	}
 
@@ -130,7 +106,7 @@ public class CaveJobsTests
 		string data = CaveDataFolder();
 		SaveRampage(data, 4, 9);
 
-		string cave = RunOwnServer(data, "frames 200", TAP_LEVELER, "frames 40", "show", LEVEL_UP, "frames 60", "show",
+		string cave = PlayerRun.Run(data, "frames 200", TAP_LEVELER, "frames 40", "show", LEVEL_UP, "frames 60", "show",
 			"click UI_Monster_Level_Fanfare/button_close", "frames 20", LEVEL_UP, "frames 5", "show", "quit");
 		Assert.Contains("UI_GridEquipmentWindow/label_equipment_name \"Leveler\"", cave);
 		Assert.Contains("UI_LevelingSlot000/label_name \"Rampage\"", cave);
@@ -147,8 +123,8 @@ public class CaveJobsTests
 		Assert.DoesNotContain("level_contents/label_level \"6\"", cave);
 		Assert.Contains("\"eventType\":\"MONLEVELUP\",\"eventData\":{\"monsterId\":1100000011,\"level\":5}", File.ReadAllText(Path.Combine(data, "BackupAnalytics")));
 
-		ResumeInCave(data);
-		string again = RunOwnServer(data, "frames 200", TAP_LEVELER, "frames 40", "show", "quit");
+		GameFolders.ResumeInCave(data);
+		string again = PlayerRun.Run(data, "frames 200", TAP_LEVELER, "frames 40", "show", "quit");
 		Assert.Contains("ButtonTrans/level_contents/label_level \"5\"", again);
 		Assert.Contains("UI_ResourceWindow/button_atomium/label_count \"100\"", again);
 		Assert.Equal("5", (string)SavedObjects(data)["MonsterData"]["data"]["Objects"]["m_monsterDataMapValues"][0]["m_level"]);
@@ -228,7 +204,7 @@ public class CaveJobsTests
 	public void EnergyVideoRefillHasACooldownChargesRefillOnTheTimerAndTheShopOpensOnEnergy()
 	{
 		string data = CaveDataFolder();
-		string cave = RunOwnServer(data, "frames 200", "click UI_ResourceWindow/button_energy", "frames 5", "click UI_RefillEnergy/button_video", "frames 10", "show",
+		string cave = PlayerRun.Run(data, "frames 200", "click UI_ResourceWindow/button_energy", "frames 5", "click UI_RefillEnergy/button_video", "frames 10", "show",
 			"click UI_RefillEnergy/button_close", "click HUD/button_free_gems", "frames 5", "click UI_FreeGemsPopup/button_video", "frames 5", "show",
 			"click UI_FreeGemsPopup/button_close", "click UI_ResourceWindow/button_energy", "frames 5", "click UI_RefillEnergy/button_shop", "frames 30", "show", "quit");
 		// The video (the ad stand-in plays it at once) grants one charge past the cap and starts the 30 minute cooldown.
@@ -241,8 +217,8 @@ public class CaveJobsTests
 		Assert.Contains("UI_ShopWindow/Products/Grid/UI_ShopProduct(Clone)/label_item_name \"5 Healing Charges\"", cave);
 
 		SaveEnergyLeftAway(data);
-		ResumeInCave(data);
-		string again = RunOwnServer(data, "frames 200", "show", "click UI_ResourceWindow/button_energy", "frames 5", "show",
+		GameFolders.ResumeInCave(data);
+		string again = PlayerRun.Run(data, "frames 200", "show", "click UI_ResourceWindow/button_energy", "frames 5", "show",
 			"click UI_RefillEnergy/button_video", "frames 10", "show", "quit");
 		// Two periods passed while away: 2 + 2 charges, the third period runs on (about 8 minutes left),
 		// and the energy-full notification is scheduled.
@@ -290,7 +266,7 @@ public class CaveJobsTests
 	public void ClonerClonesForTheRankCostUpToItsCapacityAndTheBlueprintShowsCollectedPieces()
 	{
 		string data = CaveDataFolder();
-		string cave = RunOwnServer(data, "frames 200", TAP_CLONER, "frames 40", "show", CLONE, "frames 5", CLONE, "frames 5", "show", CLONE, "frames 5",
+		string cave = PlayerRun.Run(data, "frames 200", TAP_CLONER, "frames 40", "show", CLONE, "frames 5", CLONE, "frames 5", "show", CLONE, "frames 5",
 			"click UI_GridEquipmentWindow/tab_upgrade", "frames 5",
 			"click Tab_Upgrade_Parent/UI_Tab_Equipment_Upgrade/upgrade_ranks/rank_2/upgrade_parent/level_locked/UI_Equipment_Upgrade_Purchase/btn_levelup", "frames 20",
 			"click UI_GridEquipmentWindow/tab_grid", "frames 20", CLONE, "frames 5", "show", "quit");
@@ -306,8 +282,8 @@ public class CaveJobsTests
 		Assert.Contains("UI_ResourceWindow/button_atomium/label_count \"100\"", cave);
 
 		SaveBlueprintPieces(data);
-		ResumeInCave(data);
-		string again = RunOwnServer(data, "frames 200", TAP_CLONER, "frames 40", "show", "click " + CRAWLER_RANKS + "rank2/button_blueprint", "frames 10", "show", "quit");
+		GameFolders.ResumeInCave(data);
+		string again = PlayerRun.Run(data, "frames 200", TAP_CLONER, "frames 40", "show", "click " + CRAWLER_RANKS + "rank2/button_blueprint", "frames 10", "show", "quit");
 		Assert.Contains("amt_creepling_contents/label_amt \"3/5\"", again);
 		Assert.Contains(CRAWLER_RANKS + "rank2/label_amt \"5/6\"", again);
 		Assert.Contains(CRAWLER_RANKS + "rank3/label_amt \"0/6\"", again);
@@ -361,15 +337,17 @@ public class CaveJobsTests
 	public void AlmanacAndTappingTheMonsterOpenItsZoomViewAndBackReturnsToTheCave()
 	{
 		string data = CaveDataFolder();
-		string[] shows = Shows(RunOwnServer(data, "frames 200", "click HUD/button_almanac", "frames 10", "show",
+		string[] shows = Shows(PlayerRun.Run(data, "frames 200", "click HUD/button_almanac", "frames 10", "show",
 			"click UI_Zoom_View/tab_bio", "frames 3", "show", "click UI_Zoom_View/button_back", "frames 10", "show",
 			TAP_MONSTER_TIER1, "frames 10", "show", "key Escape", "frames 10", "show",
 			TAP_MONSTER_TIER1, "frames 10", "click UI_Zoom_View/button_leveler", "frames 40", "show",
 			"click UI_GridEquipmentWindow/button_close", "frames 40", "tap 224 360", "frames 10", "show", "quit"));
-		// The almanac opens on its start monster: name, level, its ability panel, tabs; the HUD is hidden.
+		// The almanac opens on its start monster: name, level, its ability panels, tabs; the HUD is hidden.
 		Assert.Contains(ZOOM + "label_header_title \"Rampage\"", shows[1]);
 		Assert.Contains(ZOOM + "label_header_sub \"Level 1\"", shows[1]);
-		Assert.Contains(ZOOM + "scroll_view/page_stats/table_zoom_abilities/000UI_Zoom_Ability/label_ability_name", shows[1]);
+		// Its element's ability is listed first, then its other abilities.
+		Assert.Contains(ZOOM + "scroll_view/page_stats/table_zoom_abilities/000UI_Zoom_Ability_Element/label_ability_name", shows[1]);
+		Assert.Contains(ZOOM + "scroll_view/page_stats/table_zoom_abilities/001UI_Zoom_Ability/label_ability_name", shows[1]);
 		Assert.Contains(ZOOM + "tab_stats/label_tab \"Stats\"", shows[1]);
 		Assert.DoesNotContain("HUD/button_almanac", shows[1]);
 		// One purchased monster: no arrows to browse.
@@ -410,7 +388,7 @@ public class CaveJobsTests
 		string data = CaveDataFolder();
 		SaveRampage(data, 5, 9);
 		SaveLockedHealer(data);
-		string[] shows = Shows(RunOwnServer(data, "frames 200", TAP_MONSTER_TIER1, "frames 10", "show", "tap 640 568", "frames 10", "show",
+		string[] shows = Shows(PlayerRun.Run(data, "frames 200", TAP_MONSTER_TIER1, "frames 10", "show", "tap 640 568", "frames 10", "show",
 			"click UI_Zoom_View/button_back", "frames 10", TAP_HEALER, "frames 40", "show", "click UI_MessageBox/button_ok", "frames 40", "show", "quit"));
 		// Level 5 is tier 2: the monster stands on the second spot (10 units above the first), not the first.
 		Assert.DoesNotContain(ZOOM, shows[1]);

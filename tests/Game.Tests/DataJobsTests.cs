@@ -17,45 +17,9 @@ public class DataJobsTests
 	// Muting is saved locally at once and sent to the server at the next main menu.
 	static readonly string[] OPTIONS_MUTE = { "click button_options", "click UI_Options/button_sound", "click UI_Options/button_close", "frames 5" };
 
-	static string Run(GameServer a_server, string a_data, params string[] a_commands)
-	{
-		return PlayerRun.RunWith(new[] { "--port", a_server.Port.ToString() }, a_data, a_commands);
-	}
-
 	static string RunOn(GameServer a_server, string a_assets, string a_data, params string[] a_commands)
 	{
 		return PlayerRun.RunWith(new[] { "--port", a_server.Port.ToString(), "--assets", a_assets }, a_data, a_commands);
-	}
-
-	static GameServer StartServer(ServerSettings a_settings = null)
-	{
-		GameServer server = new GameServer();
-		server.Start(GameServer.FreePort(), a_settings);
-		return server;
-	}
-
-	/// <summary>A copy of assets/ for one test, a_edit applied to the file at a_file (relative path) when given.</summary>
-	static string CopyAssets(string a_file = null, Func<string, string> a_edit = null)
-	{
-		string source = AppContext.BaseDirectory;
-		while (!Directory.Exists(Path.Combine(source, "assets")))
-		{
-			source = Path.GetDirectoryName(source);
-		}
-		source = Path.Combine(source, "assets");
-		string assets = PlayerRun.NewDataFolder();
-		foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
-		{
-			string target = Path.Combine(assets, Path.GetRelativePath(source, file));
-			Directory.CreateDirectory(Path.GetDirectoryName(target));
-			File.Copy(file, target);
-		}
-		if (a_file != null)
-		{
-			string path = Path.Combine(assets, a_file);
-			File.WriteAllText(path, a_edit(File.ReadAllText(path)));
-		}
-		return assets;
 	}
 
 	static AnalyticsEvent[] EventsOf(GameServer a_server, string a_cid, string a_type)
@@ -98,15 +62,15 @@ public class DataJobsTests
 	[Fact]
 	public void SavedSettingsSurviveARestartThroughTheServerCopy()
 	{
-		GameServer server = StartServer();
+		GameServer server = PlayerRun.StartServer();
 		try
 		{
 			string data = PlayerRun.NewDataFolder();
-			Run(server, data, PlayerRun.TO_MAIN_MENU.Concat(OPTIONS_MUTE).Concat(new[] { "quit" }).ToArray());
+			PlayerRun.Run(server, data, PlayerRun.TO_MAIN_MENU.Concat(OPTIONS_MUTE).Concat(new[] { "quit" }).ToArray());
 			string cid = OnlyCid(server);
 
 			// The second run logs into the same account, shows the saved setting and sends it to the server.
-			string second = Run(server, data, "frames 150", "click button_options", "show", "quit");
+			string second = PlayerRun.Run(server, data, "frames 150", "click button_options", "show", "quit");
 			Assert.Contains("LoginComplete: Result=LR_OK AuthProvider=AP_ANON CID=" + cid, second);
 			Assert.Equal("True", (string)ServerObject(server, cid, "UserData")["Objects"]["m_muteSound"]);
 			Assert.Contains("UI_Options/button_sound [button] sprite=icon_sound_off", second);
@@ -120,11 +84,11 @@ public class DataJobsTests
 	[Fact]
 	public void AnOldSaveIsFixedUpOnLoadAndPushOffSchedulesNoNotifications()
 	{
-		GameServer server = StartServer();
+		GameServer server = PlayerRun.StartServer();
 		try
 		{
 			string data = PlayerRun.NewDataFolder();
-			string first = Run(server, data, PlayerRun.TO_MAIN_MENU.Concat(OPTIONS_MUTE).Concat(new[] { "click button_play", "frames 5", "quit" }).ToArray());
+			string first = PlayerRun.Run(server, data, PlayerRun.TO_MAIN_MENU.Concat(OPTIONS_MUTE).Concat(new[] { "click button_play", "frames 5", "quit" }).ToArray());
 			// Push is on by default: the play button schedules both inactivity notifications.
 			Assert.Contains("Scheduling notification 123456 in 172800s", first);
 			Assert.Contains("Scheduling notification 456789 in 432000s", first);
@@ -138,7 +102,7 @@ public class DataJobsTests
 				user["m_pushNotificationsEnabled"] = "False";
 				a_objects["TutorialData"] = new JObject(new JProperty("data", JObject.Parse("{\"Objects\": {\"_Type\": \"PlayerDataManager+TutorialData\", \"m_tutorialsSeen\": [\"900\", \"7\"]}}")), new JProperty("version", 0));
 			});
-			string second = Run(server, data, "frames 150", "click button_play", "frames 5", "quit");
+			string second = PlayerRun.Run(server, data, "frames 150", "click button_play", "frames 5", "quit");
 			Assert.Contains("Running RemoveTutorialData logic", second);
 			Assert.DoesNotContain("Scheduling notification", second);
 			Assert.Equal("1", (string)ServerObject(server, cid, "UserData")["Objects"]["m_version"]);
@@ -153,11 +117,11 @@ public class DataJobsTests
 	[Fact]
 	public void ALocalChangeBehindANewerServerCopyOpensTheConflictBox()
 	{
-		GameServer server = StartServer();
+		GameServer server = PlayerRun.StartServer();
 		try
 		{
 			string data = PlayerRun.NewDataFolder();
-			Run(server, data, PlayerRun.TO_MAIN_MENU.Concat(OPTIONS_MUTE).Concat(new[] { "quit" }).ToArray());
+			PlayerRun.Run(server, data, PlayerRun.TO_MAIN_MENU.Concat(OPTIONS_MUTE).Concat(new[] { "quit" }).ToArray());
 			string cid = OnlyCid(server);
 			// The mute is only here, not yet sent; meanwhile another device saved its copy (sound on).
 			JObject local = JObject.Parse(File.ReadAllText(Path.Combine(data, "Persist_" + cid + ".json")));
@@ -169,7 +133,7 @@ public class DataJobsTests
 				server.Objects[cid]["UserData"] = new StoredObject { Data = user.ToString(Newtonsoft.Json.Formatting.None), Version = 3 };
 			}
 
-			string second = Run(server, data, "frames 20", "show", "frames 130", "click button_options", "show", "quit");
+			string second = PlayerRun.Run(server, data, "frames 20", "show", "frames 130", "click button_options", "show", "quit");
 			Assert.Contains("Local data conflicts with the server's newer copy", second);
 			Assert.Contains("UI_PersistenceConflictBox/label_title \"Saved Game Conflict\"", second);
 			Assert.Contains("UI_PersistenceConflictBox/button_local [button]", second);
@@ -184,11 +148,11 @@ public class DataJobsTests
 	[Fact]
 	public void AnalyticsEventsLeftAtQuitAreKeptInTheBackupFileAndSentNextRun()
 	{
-		GameServer server = StartServer();
+		GameServer server = PlayerRun.StartServer();
 		try
 		{
 			string data = PlayerRun.NewDataFolder();
-			Run(server, data, PlayerRun.TO_MAIN_MENU.Concat(new[] { "click button_play", "frames 30", "quit" }).ToArray());
+			PlayerRun.Run(server, data, PlayerRun.TO_MAIN_MENU.Concat(new[] { "click button_play", "frames 30", "quit" }).ToArray());
 			string cid = OnlyCid(server);
 			string backup = Path.Combine(data, "BackupAnalytics");
 			Assert.True(File.Exists(backup), "no backup file");
@@ -200,7 +164,7 @@ public class DataJobsTests
 				before = server.AnalyticsEvents.Count(a_e => a_e.EventType == type);
 			}
 
-			Run(server, data, "frames 150", "quit");
+			PlayerRun.Run(server, data, "frames 150", "quit");
 			lock (server.SyncRoot)
 			{
 				string sent = string.Join(",", server.AnalyticsEvents.Select(a_e => a_e.Cid + ":" + a_e.EventType));
@@ -216,11 +180,11 @@ public class DataJobsTests
 	[Fact]
 	public void AnEncryptedCommandFileLoadsOnThisDeviceAndATamperedOneIsRefused()
 	{
-		GameServer server = StartServer();
+		GameServer server = PlayerRun.StartServer();
 		try
 		{
 			string data = PlayerRun.NewDataFolder();
-			string assets = CopyAssets();
+			string assets = PlayerRun.CopyAssets();
 			string csr = Path.Combine(assets, "StreamingAssets", "CSRCommands.xml");
 			// Encoded with the key of this data folder (the device's persistent data path).
 			string path = Encryption.PersistDataPath;
@@ -294,31 +258,23 @@ public class DataJobsTests
 	const string TAP_HEALER = "tap 847 360";
 	const string HEALER_RANK_2 = "click page_upgrade/UI_Tab_Equipment_Upgrade/upgrade_ranks/rank_2/upgrade_parent/level_locked/UI_Equipment_Upgrade_Purchase/btn_levelup";
 
-	static void ResumeInCave(string a_data)
-	{
-		string prefs = Path.Combine(a_data, "PlayerPrefs.json");
-		JObject values = JObject.Parse(File.ReadAllText(prefs));
-		values["SavedScene"] = "Cave";
-		File.WriteAllText(prefs, values.ToString());
-	}
-
 	[Fact]
 	public void ASpendInTheCaveIsALedgerEntryThatReachesTheAnalyticsServer()
 	{
-		GameServer server = StartServer();
+		GameServer server = PlayerRun.StartServer();
 		try
 		{
 			string data = PlayerRun.NewDataFolder();
-			string boot = Run(server, data, PlayerRun.TO_MAIN_MENU.Concat(new[] { "quit" }).ToArray());
+			string boot = PlayerRun.Run(server, data, PlayerRun.TO_MAIN_MENU.Concat(new[] { "quit" }).ToArray());
 			Assert.Contains("UploadLedger: 0 entries", boot);
 			string cid = OnlyCid(server);
-			ResumeInCave(data);
-			string cave = Run(server, data, "frames 200", TAP_HEALER, "frames 40", "click tab_upgrade", HEALER_RANK_2, "frames 20", "show", "quit");
+			GameFolders.ResumeInCave(data);
+			string cave = PlayerRun.Run(server, data, "frames 200", TAP_HEALER, "frames 40", "click tab_upgrade", HEALER_RANK_2, "frames 20", "show", "quit");
 			Assert.Contains("UI_UpgradeEquipmentWindow/label_rank \"Rank 2\"", cave);
 			Assert.Empty(EventsOf(server, cid, "CURRENCYADJ_V2"));
 
 			// The entry waited in the backup file and goes out at the next start.
-			Run(server, data, "frames 150", "quit");
+			PlayerRun.Run(server, data, "frames 150", "quit");
 			AnalyticsEvent spend = Assert.Single(EventsOf(server, cid, "CURRENCYADJ_V2"));
 			Assert.Equal(-250m, (decimal)spend.EventData["amount"]);
 			Assert.Equal(250m, (decimal)spend.EventData["balance"]);
@@ -337,12 +293,12 @@ public class DataJobsTests
 		string mail = Path.Combine(PlayerRun.NewDataFolder(), "mail.json");
 		Directory.CreateDirectory(Path.GetDirectoryName(mail));
 		File.WriteAllText(mail, "[{\"to\":\"*\",\"category\":\"automatic\",\"subject\":\"log\",\"body\":\"-\",\"action\":{\"logLevel\":[{\"subsystem\":\"*\",\"level\":\"Error\"}]}}]");
-		GameServer server = StartServer(new ServerSettings { MailFile = mail });
+		GameServer server = PlayerRun.StartServer(new ServerSettings { MailFile = mail });
 		try
 		{
 			string data = PlayerRun.NewDataFolder();
 			// The sector's missing art logs errors after login, once the mail has set the level.
-			string first = Run(server, data, PlayerRun.TO_MAIN_MENU.Concat(new[] { "click button_play", "frames 60", "quit" }).ToArray());
+			string first = PlayerRun.Run(server, data, PlayerRun.TO_MAIN_MENU.Concat(new[] { "click button_play", "frames 60", "quit" }).ToArray());
 			Assert.Contains("[ERRO] AssetFactory    Unable to load asset", first);
 			string cid = OnlyCid(server);
 			lock (server.SyncRoot)
@@ -352,7 +308,7 @@ public class DataJobsTests
 			Assert.Contains("LogNetworkLevels", File.ReadAllText(Path.Combine(data, "PlayerPrefs.json")));
 
 			// Sent from the backup at the next start; that start's own errors are sent again without any mail.
-			Run(server, data, "frames 150", "click button_play", "frames 60", "quit");
+			PlayerRun.Run(server, data, "frames 150", "click button_play", "frames 60", "quit");
 			AnalyticsEvent[] sent = EventsOf(server, cid, "LOGMESSAGE");
 			Assert.Contains(sent, a_e => (string)a_e.EventData["subsystem"] == "AssetFactory" && ((string)a_e.EventData["message"]).StartsWith("Unable to load asset"));
 			Assert.All(sent, a_e => Assert.True(Enum.Parse<LogLevel>((string)a_e.EventData["level"]) >= LogLevel.Error));
@@ -395,20 +351,20 @@ public class DataJobsTests
 	[Fact]
 	public void SpendingAChargeSchedulesEnergyFullUnlessAnotherReminderIsTooClose()
 	{
-		GameServer server = StartServer();
+		GameServer server = PlayerRun.StartServer();
 		try
 		{
 			// One charge of five spent at 600 s a charge: full in 600 s. Rescheduled means cancelled first,
 			// so the same id goes in again without the "already scheduled" error.
 			string data = PlayerRun.NewDataFolder();
-			string played = Run(server, data, PlayerRun.TO_MAIN_MENU.Concat(PLAY_SECTOR_1).Concat(new[] { "quit" }).ToArray());
+			string played = PlayerRun.Run(server, data, PlayerRun.TO_MAIN_MENU.Concat(PLAY_SECTOR_1).Concat(new[] { "quit" }).ToArray());
 			Assert.Matches(@"Scheduling notification \d+ in 600s: Energy full", played);
 			Assert.DoesNotContain("is already scheduled", played);
 			JObject user = (JObject)JObject.Parse(File.ReadAllText(Directory.GetFiles(data, "Persist_*.json").Single()))["objects"]["UserData"]["data"]["Objects"];
 			Assert.Equal("4", (string)user["m_healingCharges"]);
 
 			// With the short inactivity reminder due at 1200 s, energy full (600 s) is within the 7200 s limit.
-			string assets = CopyAssets(Path.Combine("Game", "UIDataPrefab.prefab"), a_text => a_text.Replace("\"m_LifeChargeNotification\":", "\"m_iShortInactivityTime\": 1200, \"m_LifeChargeNotification\":"));
+			string assets = PlayerRun.CopyAssets(Path.Combine("Game", "UIDataPrefab.prefab"), a_text => a_text.Replace("\"m_LifeChargeNotification\":", "\"m_iShortInactivityTime\": 1200, \"m_LifeChargeNotification\":"));
 			string spaced = RunOn(server, assets, PlayerRun.NewDataFolder(), PlayerRun.TO_MAIN_MENU.Concat(PLAY_SECTOR_1).Concat(new[] { "quit" }).ToArray());
 			Assert.Contains("Scheduling notification 123456 in 1200s", spaced);
 			// 600 s less the seconds played between the two.
@@ -426,12 +382,12 @@ public class DataJobsTests
 	[Fact]
 	public void TheLevelStartEventHasAFormatAndIsKeptForSending()
 	{
-		GameServer server = StartServer();
+		GameServer server = PlayerRun.StartServer();
 		try
 		{
 			string data = PlayerRun.NewDataFolder();
 			// The builder level select starts Sector_1_1 with its preset monster; the first tap starts the level.
-			string output = Run(server, data, PlayerRun.TO_MAIN_MENU.Concat(new[] { "click button_options", "click UI_Options/CSR_BUTTON", "frames 5",
+			string output = PlayerRun.Run(server, data, PlayerRun.TO_MAIN_MENU.Concat(new[] { "click button_options", "click UI_Options/CSR_BUTTON", "frames 5",
 				"type CSR_Menu/input loadscene LevelSelect", "frames 20", "click grid_zone1/UI_HackSectorButton(Clone)_0", "frames 60",
 				"click UI_SectorPlayButton", "frames 60", "tap 581 183", "frames 30", "quit" }).ToArray());
 			Assert.DoesNotContain("Invalid Event Format", output);

@@ -6,21 +6,11 @@ using Xunit;
 // and the builder level select (HackSectorList in the LevelSelect scene).
 public class DebugJobsTests
 {
-	static readonly string[] OPEN_CONSOLE = { "click button_options", "click UI_Options/CSR_BUTTON", "frames 5" };
+	static readonly string[] OPEN_CONSOLE = PlayerRun.OPEN_CONSOLE;
 
-	/// <summary>Runs the start program against a server stand-in of this test's own, on a free port.</summary>
 	static string Run(string[] a_options, string a_data, params string[] a_commands)
 	{
-		Server.GameServer server = new Server.GameServer();
-		server.Start(Server.GameServer.FreePort());
-		try
-		{
-			return PlayerRun.RunWith(a_options.Concat(new[] { "--port", server.Port.ToString() }).ToArray(), a_data, a_commands);
-		}
-		finally
-		{
-			server.Stop();
-		}
+		return PlayerRun.RunWith(a_options, a_data, a_commands);
 	}
 
 	[Fact]
@@ -49,17 +39,8 @@ public class DebugJobsTests
 	public void WithoutTheCommandFileTheConsoleStaysOff()
 	{
 		// A copy of the assets without StreamingAssets/CSRCommands.xml.
-		string assets = PlayerRun.NewDataFolder();
-		string source = Path.Combine(Path.GetDirectoryName(typeof(DebugJobsTests).Assembly.Location), "..", "..", "..", "..", "..", "assets");
-		foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
-		{
-			string target = Path.Combine(assets, Path.GetRelativePath(source, file));
-			Directory.CreateDirectory(Path.GetDirectoryName(target));
-			if (Path.GetFileName(file) != "CSRCommands.xml")
-			{
-				File.Copy(file, target);
-			}
-		}
+		string assets = PlayerRun.CopyAssets();
+		File.Delete(Path.Combine(assets, "StreamingAssets", "CSRCommands.xml"));
 		string output = Run(new[] { "--assets", assets }, PlayerRun.NewDataFolder(), PlayerRun.TO_MAIN_MENU.Concat(OPEN_CONSOLE).Concat(new[] { "show", "quit" }).ToArray());
 		Assert.Contains("CSRConfig finished - CSRFileExists[No] CSREnabled[False] CommandCount[0]", output);
 		Assert.Contains("UI_Options/button_close [button]", output);

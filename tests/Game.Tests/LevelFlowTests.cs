@@ -1,55 +1,55 @@
+using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Xunit;
 
-// Jobs 19-25: the level flow of a sector reached by the builder level select (objectives, victory,
-// rewards, pause and quit).
+// Jobs 19-25: the level flow of a sector reached by the builder level select (objectives, combos and score,
+// dialogs, victory, rewards, pause and quit).
 public class LevelFlowTests
 {
-	static readonly string[] TO_SECTOR = { "click button_options", "click UI_Options/CSR_BUTTON", "frames 5",
-		"type CSR_Menu/input loadscene LevelSelect", "frames 20", "click grid_zone1/UI_HackSectorButton(Clone)_0", "frames 60" };
+	static readonly string[] NONE = new string[0];
+	static readonly string[] OPEN_CONSOLE = PlayerRun.OPEN_CONSOLE;
+	static readonly string[] LEVEL_SELECT = { "type CSR_Menu/input loadscene LevelSelect", "frames 20", "click grid_zone1/UI_HackSectorButton(Clone)_0", "frames 60" };
 
-	/// <summary>Runs the start program against a server stand-in of this test's own, on a free port.</summary>
-	static string Run(string[] a_options, string a_data, params string[] a_commands)
+	/// <summary>Boot to the main menu, the CSR console's a_console commands, the first sector by the builder level select, then a_then.</summary>
+	static string[] ToSector(string[] a_console, params string[][] a_then)
 	{
-		Server.GameServer server = new Server.GameServer();
-		server.Start(Server.GameServer.FreePort());
-		try
+		IEnumerable<string> commands = PlayerRun.TO_MAIN_MENU.Concat(OPEN_CONSOLE).Concat(a_console).Concat(LEVEL_SELECT);
+		foreach (string[] then in a_then)
 		{
-			return PlayerRun.RunWith(a_options.Concat(new[] { "--port", server.Port.ToString() }).ToArray(), a_data, a_commands);
+			commands = commands.Concat(then);
 		}
-		finally
-		{
-			server.Stop();
-		}
+		return commands.ToArray();
 	}
 
-	/// <summary>A copy of the assets for a test's own changes.</summary>
-	static string CopyAssets()
+	/// <summary>The output after each of a_count "show"s ([0] is what came before the first); the run threw nothing.</summary>
+	static string[] Shows(string a_output, int a_count)
 	{
-		string assets = PlayerRun.NewDataFolder();
-		string source = Path.Combine(Path.GetDirectoryName(typeof(LevelFlowTests).Assembly.Location), "..", "..", "..", "..", "..", "assets");
-		foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
-		{
-			string target = Path.Combine(assets, Path.GetRelativePath(source, file));
-			Directory.CreateDirectory(Path.GetDirectoryName(target));
-			File.Copy(file, target);
-		}
-		return assets;
+		Assert.DoesNotContain("Exception:", a_output);
+		string[] shows = a_output.Split("> show");
+		Assert.Equal(a_count + 1, shows.Length);
+		return shows;
+	}
+
+	/// <summary>The saved player data of a data folder, without spaces.</summary>
+	static string Save(string a_data)
+	{
+		return File.ReadAllText(Directory.GetFiles(a_data, "Persist_*.json").Single()).Replace(" ", string.Empty);
 	}
 
 	/// <summary>A copy of the assets with the sector's goal zone moved onto the monsters' start point.</summary>
 	static string AssetsWithGoalAtStart()
 	{
-		string assets = CopyAssets();
-		string goal = Path.Combine(assets, "Scenes", "Sector_1_1", "Objective_Goal.prefab");
-		string start = File.ReadAllText(Path.Combine(assets, "Scenes", "Sector_1_1", "MonsterStart.prefab"));
+		string start = File.ReadAllText(Path.Combine(PlayerRun.ASSETS, "Scenes", "Sector_1_1", "MonsterStart.prefab"));
 		string position = start.Substring(start.IndexOf("\"position\""));
 		position = position.Substring(0, position.IndexOf(']') + 1);
-		string text = File.ReadAllText(goal);
-		int at = text.IndexOf("\"position\"");
-		File.WriteAllText(goal, text.Substring(0, at) + position + text.Substring(text.IndexOf(']', at) + 1));
-		return assets;
+		return PlayerRun.CopyAssets(Path.Combine("Scenes", "Sector_1_1", "Objective_Goal.prefab"), a_text =>
+		{
+			int at = a_text.IndexOf("\"position\"");
+			return a_text.Substring(0, at) + position + a_text.Substring(a_text.IndexOf(']', at) + 1);
+		});
 	}
 
 	/// <summary>
@@ -58,25 +58,29 @@ public class LevelFlowTests
 	/// </summary>
 	static string AssetsWithDeathWallAtStart()
 	{
-		string assets = CopyAssets();
-		File.WriteAllText(Path.Combine(assets, "Scenes", "Sector_1_1", "TestDeathWall.prefab"), @"{
+		return PlayerRun.CopyAssets(Path.Combine("Scenes", "Sector_1_1", "TestDeathWall.prefab"), a_none => @"{
 			""name"": ""TestDeathWall"", ""position"": [15, 0, 5],
 			""components"": [
 				{""type"": ""BoxCollider"", ""fields"": {""isTrigger"": true, ""size"": [10, 8, 1]}},
 				{""type"": ""DeathWallBehavior"", ""fields"": {""m_speed"": 20, ""m_width"": 10, ""m_reviveDelay"": 1}}],
 			""children"": [{""name"": ""fx_cb_deathwall_blaster_left""}, {""name"": ""fx_cb_deathwall_blaster_right""}]}");
-		return assets;
 	}
 
-	/// <summary>A copy of the assets whose first sector opens with its level-start dialog.</summary>
-	static string AssetsWithStartDialog()
+	/// <summary>A copy of the assets whose first sector opens with the level-start dialog a_dialog (under Prefabs/Data/DialogData).</summary>
+	static string AssetsWithStartDialog(string a_dialog = "Dialog_Sector_1_1_Start")
 	{
-		string assets = CopyAssets();
-		string level = Path.Combine(assets, "Scenes", "Sector_1_1", "Level.prefab");
-		string text = File.ReadAllText(level);
-		int at = text.IndexOf("{\"type\": \"ScoringController\"}");
-		File.WriteAllText(level, text.Substring(0, at) + "{\"type\": \"DialogManagerBehaviorTemplate\", \"fields\": {\"m_levelStartDialog\": {\"asset\": \"Prefabs/Data/DialogData/Dialog_Sector_1_1_Start.prefab\"}}},\n" + text.Substring(at));
-		return assets;
+		const string SCORING = "{\"type\": \"ScoringController\"}";
+		return PlayerRun.CopyAssets(Path.Combine("Scenes", "Sector_1_1", "Level.prefab"), a_text => a_text.Replace(SCORING,
+			"{\"type\": \"DialogManagerBehaviorTemplate\", \"fields\": {\"m_levelStartDialog\": {\"asset\": \"Prefabs/Data/DialogData/" + a_dialog + ".prefab\"}}},\n" + SCORING));
+	}
+
+	/// <summary>A copy of the assets with three sheds (Building_Shed) on the tiles around the monsters' start, in the shockwave's reach.</summary>
+	static string AssetsWithShedsAtStart()
+	{
+		const string OCCUPANTS = "\"m_occupants\": [";
+		return PlayerRun.CopyAssets(Path.Combine("Scenes", "Sector_1_1", "TileMap.prefab"), a_text => a_text.Replace(OCCUPANTS, OCCUPANTS + string.Concat(
+			new[] { "0, \"m_y\": 0", "2, \"m_y\": 0", "0, \"m_y\": 2" }.Select((xy, i) =>
+				"{\"m_coord\": {\"m_x\": " + xy + "}, \"m_tileOccupantTemplateID\": 1100002004, \"m_gameOccupantId\": " + (11 + i) + "},"))));
 	}
 
 	/// <summary>The team plays the first sector; the ability press gets the level under way.</summary>
@@ -87,9 +91,9 @@ public class LevelFlowTests
 	{
 		string data = PlayerRun.NewDataFolder();
 		string[] options = { "--assets", AssetsWithGoalAtStart() };
-		string output = Run(options, data, PlayerRun.TO_MAIN_MENU.Concat(TO_SECTOR).Concat(new[] {
+		string output = PlayerRun.RunWith(options, data, ToSector(NONE, new[] {
 			"click UI_SectorPlayButton", "frames 300", "show", "click UI_VictoryBanner/button_continue", "frames 90", "show",
-			"click sprite_crate", "frames 60", "show", "click btn_next", "frames 60", "quit" }).ToArray());
+			"click sprite_crate", "frames 60", "show", "click btn_next", "frames 60", "quit" }));
 		Assert.DoesNotContain("Exception:", output);
 		Assert.Contains("UI_VictoryBanner/label_victory \"Victory!\"", output);
 		// Score 0 reaches the sector's one-star minimum: one star pays its bonus (50) and rolls one gift (coins, 50).
@@ -102,9 +106,9 @@ public class LevelFlowTests
 		Assert.Contains("Pin Sector_2 Sector_1_2: Unlocked, stars 0", output);
 
 		// A restart reads the saved state back: the main menu's Play now goes to the cave.
-		string second = Run(options, data, "frames 150", "click button_play", "frames 30", "quit");
+		string second = PlayerRun.RunWith(options, data, "frames 150", "click button_play", "frames 30", "quit");
 		Assert.Contains("StartZone Cave", second);
-		string save = File.ReadAllText(Directory.GetFiles(data, "Persist_*.json").Single()).Replace(" ", string.Empty);
+		string save = Save(data);
 		Assert.Contains("\"m_basicCurrency\":\"600\"", save);
 		Assert.Contains("\"m_sceneName\":\"Sector_1_1\",\"m_sectorState\":\"Completed\"", save);
 	}
@@ -112,9 +116,9 @@ public class LevelFlowTests
 	[Fact]
 	public void ThePauseMenuPausesResumesAndQuitsAfterConfirmation()
 	{
-		string output = Run(new string[0], PlayerRun.NewDataFolder(), PlayerRun.TO_MAIN_MENU.Concat(TO_SECTOR).Concat(new[] {
+		string output = PlayerRun.Run(PlayerRun.NewDataFolder(), ToSector(NONE, new[] {
 			"click UI_SectorPlayButton", "frames 60", "click button_game_menu", "frames 20", "show", "click UI_PauseMenu/button_resume", "frames 20", "show",
-			"click button_game_menu", "frames 20", "click UI_PauseMenu/button_exit", "frames 5", "show", "click UI_ChoiceMessageBox/button_yes", "frames 60", "quit" }).ToArray());
+			"click button_game_menu", "frames 20", "click UI_PauseMenu/button_exit", "frames 5", "show", "click UI_ChoiceMessageBox/button_yes", "frames 60", "quit" }));
 		Assert.DoesNotContain("Exception:", output);
 		Assert.Contains("UI_PauseMenu/label_objective \"Destroy every building in the town.\"", output);
 		// Resume closes the menu (and restores the sound settings on unpausing).
@@ -149,11 +153,8 @@ public class LevelFlowTests
 	public void ADeadTeamDecliningTheReviveLosesTheLevelAndTheRetryWindowsRetryRestartsTheSector()
 	{
 		string data = PlayerRun.NewDataFolder();
-		string output = Run(new[] { "--assets", AssetsWithDeathWallAtStart() }, data, PlayerRun.TO_MAIN_MENU.Concat(TO_SECTOR).Concat(PLAY).Concat(new[] {
-			"show", "click UI_ReviveMessageBox/button_no", "frames 40", "show", "click btn_retry", "frames 60", "show", "quit" }).ToArray());
-		Assert.DoesNotContain("Exception:", output);
-		string[] shows = output.Split("> show");
-		Assert.Equal(4, shows.Length);
+		string[] shows = Shows(PlayerRun.RunWith(new[] { "--assets", AssetsWithDeathWallAtStart() }, data, ToSector(NONE, PLAY, new[] {
+			"show", "click UI_ReviveMessageBox/button_no", "frames 40", "show", "click btn_retry", "frames 60", "show", "quit" })), 3);
 		// The revive is offered for the premium cost (10), with the ad, counting down from 10 s.
 		Assert.Contains("UI_ReviveMessageBox/label_title \"Revive your team?\"", shows[1]);
 		Assert.Contains("UI_ReviveMessageBox/button_yes/label_cost \"x10\"", shows[1]);
@@ -167,7 +168,7 @@ public class LevelFlowTests
 		Assert.Matches("UI_RetryWindowSmartTip/label_title \"(Bring more monsters\\.|Use your abilities often\\.)\"", shows[2]);
 		Assert.Contains("UI_RetryWindowSmartTip/btn_retry/label \"Retry\"", shows[2]);
 		Assert.Contains("UI_RetryWindowSmartTip/Cost/label_cost \"1\"", shows[2]);
-		string save = File.ReadAllText(Directory.GetFiles(data, "Persist_*.json").Single()).Replace(" ", string.Empty);
+		string save = Save(data);
 		Assert.Contains("\"m_sceneName\":\"Sector_1_1\",\"m_sectorState\":\"Attempted\"", save);
 		// Retry loads the sector again, back in its preview.
 		Assert.Contains("StartZone Sector_1_1", shows[2]);
@@ -179,15 +180,15 @@ public class LevelFlowTests
 	public void TheReviveBoughtWithGemsBringsTheTeamBackAndCostsTheGems()
 	{
 		string data = PlayerRun.NewDataFolder();
-		string output = Run(new[] { "--assets", AssetsWithDeathWallAtStart() }, data, PlayerRun.TO_MAIN_MENU.Concat(TO_SECTOR).Concat(PLAY).Concat(new[] {
-			"click UI_ReviveMessageBox/button_yes", "frames 30", "show", "quit" }).ToArray());
+		string output = PlayerRun.RunWith(new[] { "--assets", AssetsWithDeathWallAtStart() }, data, ToSector(NONE, PLAY, new[] {
+			"click UI_ReviveMessageBox/button_yes", "frames 30", "show", "quit" }));
 		Assert.DoesNotContain("Exception:", output);
 		string shown = output.Substring(output.LastIndexOf("> show"));
 		Assert.Contains("panel_hud_top_left/sprite_main_avatar_health_bar fill=1.00", shown);
 		Assert.DoesNotContain("UI_ReviveMessageBox", shown);
 		Assert.DoesNotContain("UI_RetryWindow", output);
 		// The new player's 20 gems, less the revive's 10.
-		string save = File.ReadAllText(Directory.GetFiles(data, "Persist_*.json").Single()).Replace(" ", string.Empty);
+		string save = Save(data);
 		Assert.Contains("\"m_premiumCurrency\":\"10\"", save);
 	}
 
@@ -195,13 +196,10 @@ public class LevelFlowTests
 	public void WithoutTheGemsTheReviveSendsToTheShopPromptAndTheAdStandInRevivesInstead()
 	{
 		string[] options = { "--assets", AssetsWithDeathWallAtStart() };
-		string[] toSectorWithFewGems = TO_SECTOR.Take(3).Concat(new[] { "type CSR_Menu/input setresource RESOURCE_PREMIUM 5" }).Concat(TO_SECTOR.Skip(3)).ToArray();
-		string output = Run(options, PlayerRun.NewDataFolder(), PlayerRun.TO_MAIN_MENU.Concat(toSectorWithFewGems).Concat(PLAY).Concat(new[] {
+		string output = PlayerRun.RunWith(options, PlayerRun.NewDataFolder(), ToSector(new[] { "type CSR_Menu/input setresource RESOURCE_PREMIUM 5" }, PLAY, new[] {
 			"click UI_ReviveMessageBox/button_yes", "frames 5", "show", "click UI_AlertLowFunds/button_no", "frames 5",
-			"click UI_ReviveMessageBox/button_ad", "frames 10", "show", "quit" }).ToArray());
-		Assert.DoesNotContain("Exception:", output);
-		string[] shows = output.Split("> show");
-		Assert.Equal(3, shows.Length);
+			"click UI_ReviveMessageBox/button_ad", "frames 10", "show", "quit" }));
+		string[] shows = Shows(output, 2);
 		// 5 of the 10 gems: the low-funds prompt over the still open revive box, the team still down.
 		Assert.Contains("UI_AlertLowFunds/label_amount \"5\"", shows[1]);
 		Assert.Contains("UI_ReviveMessageBox/button_yes [button]", shows[1]);
@@ -219,12 +217,9 @@ public class LevelFlowTests
 		// "north" points (10,38) and (20,38), within their reach of the monster at the start (15,15).
 		const string TIMER = "UI_Reinforcements/sprite_reinforcements_timer fill=";
 		const string HEALTH = "panel_hud_top_left/sprite_main_avatar_health_bar fill=";
-		string output = Run(new string[0], PlayerRun.NewDataFolder(), PlayerRun.TO_MAIN_MENU.Concat(TO_SECTOR).Concat(PLAY).Concat(new[] {
-			"frames 225", "show", "click button_game_menu", "frames 150", "show", "click UI_PauseMenu/button_resume", "frames 150", "show", "quit" }).ToArray());
-		Assert.DoesNotContain("Exception:", output);
-		string[] shows = output.Split("> show");
-		Assert.Equal(4, shows.Length);
-		System.Text.RegularExpressions.Match warning = System.Text.RegularExpressions.Regex.Match(shows[1], System.Text.RegularExpressions.Regex.Escape(TIMER) + "([0-9.]+)");
+		string[] shows = Shows(PlayerRun.Run(PlayerRun.NewDataFolder(), ToSector(NONE, PLAY, new[] {
+			"frames 225", "show", "click button_game_menu", "frames 150", "show", "click UI_PauseMenu/button_resume", "frames 150", "show", "quit" })), 3);
+		Match warning = Regex.Match(shows[1], Regex.Escape(TIMER) + "([0-9.]+)");
 		Assert.True(warning.Success, shows[1]);
 		Assert.InRange(float.Parse(warning.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture), 0.05f, 0.6f);
 		Assert.Contains(HEALTH + "1.00", shows[1]);
@@ -271,12 +266,8 @@ public class LevelFlowTests
 	public void TheLevelStartDialogPlaysItsLinesBeforeThePreviewAndTheConsolesSkipFlagLetsItBeSkipped()
 	{
 		string[] options = { "--assets", AssetsWithStartDialog() };
-		string[] toSectorSkippable = TO_SECTOR.Take(3).Concat(new[] { "type CSR_Menu/input skipdialogs true" }).Concat(TO_SECTOR.Skip(3)).ToArray();
-		string output = Run(options, PlayerRun.NewDataFolder(), PlayerRun.TO_MAIN_MENU.Concat(toSectorSkippable).Concat(new[] {
-			"show", "click UI_DialogBoxInstructional/button_next", "frames 20", "show", "click UI_DialogBoxInstructional/button_skip", "frames 20", "show", "quit" }).ToArray());
-		Assert.DoesNotContain("Exception:", output);
-		string[] shows = output.Split("> show");
-		Assert.Equal(4, shows.Length);
+		string[] shows = Shows(PlayerRun.RunWith(options, PlayerRun.NewDataFolder(), ToSector(new[] { "type CSR_Menu/input skipdialogs true" }, new[] {
+			"show", "click UI_DialogBoxInstructional/button_next", "frames 20", "show", "click UI_DialogBoxInstructional/button_skip", "frames 20", "show", "quit" })), 3);
 		// The dialog holds the preview back: its first line, then (next) its second.
 		Assert.Contains("UI_DialogBoxInstructional/contents/label_text \"The town ahead is full of soldiers.\"", shows[1]);
 		Assert.Contains("UI_DialogBoxInstructional/button_skip [button]", shows[1]);
@@ -287,13 +278,11 @@ public class LevelFlowTests
 		Assert.Contains("Anchor_Bottom/UI_SectorPlayButton [button]", shows[3]);
 
 		// Without the flag this dialog cannot be skipped; the last line's next ends it.
-		output = Run(options, PlayerRun.NewDataFolder(), PlayerRun.TO_MAIN_MENU.Concat(TO_SECTOR).Concat(new[] {
-			"show", "click UI_DialogBoxInstructional/button_next", "frames 20", "click UI_DialogBoxInstructional/button_next", "frames 20", "show", "quit" }).ToArray());
-		shows = output.Split("> show");
+		shows = Shows(PlayerRun.RunWith(options, PlayerRun.NewDataFolder(), ToSector(NONE, new[] {
+			"show", "click UI_DialogBoxInstructional/button_next", "frames 20", "click UI_DialogBoxInstructional/button_next", "frames 20", "show", "quit" })), 2);
 		Assert.Contains("UI_DialogBoxInstructional/button_next [button]", shows[1]);
 		Assert.DoesNotContain("button_skip", shows[1]);
 		Assert.Contains("Anchor_Bottom/UI_SectorPlayButton [button]", shows[2]);
-		Assert.DoesNotContain("Exception:", output);
 	}
 
 	[Fact]
@@ -308,5 +297,136 @@ public class LevelFlowTests
 		TreasureChestData mixed = new TreasureChestData { m_blueprintPercentage = 1, m_healingChargePercentage = 1 };
 		int blueprints = Enumerable.Range(0, 400).Count(i => GiftManager.GetTreasureChestReward(mixed).GiftFinderType == GiftManager.GiftFinderType.BluePrintPiece);
 		Assert.InRange(blueprints, 140, 260);
+	}
+
+	[Fact]
+	public void ThreeKillsInOneStrikeBuildAComboToItsTopLevelWhoseWindowShowsThenClosesAfterTheComboWindow()
+	{
+		// Sector 1's combo table: level 1 (x1) fills at 20, level 2 (x1.5) at 40, level 3 (x2) is the top.
+		// The shockwave kills the three sheds (100 points, 25 meter each) at once: the first scores 100
+		// and lifts the combo to level 2 (5 over), the others 150 each (meter 30, then 55: level 3).
+		string[] shows = Shows(PlayerRun.RunWith(new[] { "--assets", AssetsWithShedsAtStart() }, PlayerRun.NewDataFolder(), ToSector(NONE, PLAY, new[] {
+			"frames 30", "show", "frames 150", "show", "quit" })), 2);
+		Assert.Single(Regex.Matches(shows[1], "UI_ScorePlacard/label_score(#[0-9])? \"\\+100\""));
+		Assert.Equal(2, Regex.Matches(shows[1], "UI_ScorePlacard/label_score(#[0-9])? \"\\+150\"").Count);
+		// 2 s on, the window shows the top level (its meter full) and the total has counted up to 400,
+		// 0.4 of the way from star 1 (0) to star 2 (1000).
+		Assert.Matches("UI_Combo/sprite_combo_meter fill=1\\.00\\r?\\n", shows[1]);
+		string[] total = { "UI_TotalScore/label_digit_3 \"4\"", "UI_TotalScore/label_digit_2 \"0\"", "UI_TotalScore/label_digit_1 \"0\"" };
+		Assert.All(total, a_digit => Assert.Contains(a_digit, shows[1]));
+		Assert.Contains("star_2/sprite_star_2_icon fill=0.40", shows[1]);
+		// No medal in this sector: its icon stays out of sight.
+		Assert.Contains("UI_MonsterMedal/sprite_medal_icon fill=1.00 (hidden)", shows[1]);
+		// 5 s without a kill end the combo: the window fades out and its meter is emptied; the score stays.
+		Assert.Contains("UI_Combo/sprite_combo_meter fill=0.00 (hidden)", shows[2]);
+		Assert.All(total, a_digit => Assert.Contains(a_digit, shows[2]));
+	}
+
+	[Fact]
+	public void ALevelStartDialogsActionsGiveCoinsEnergyTheNextSectorAndMailedGemsAndItIsNotPlayedAgain()
+	{
+		string data = PlayerRun.NewDataFolder();
+		string[] options = { "--assets", AssetsWithStartDialog("Dialog_Sector_1_1_Rewards") };
+		string[] shows = Shows(PlayerRun.RunWith(options, data, ToSector(NONE, new[] {
+			"show", "click UI_DialogBoxInstructional/button_next", "frames 20", "show", "click UI_DialogBoxInstructional/button_next", "frames 20",
+			"click UI_SectorPlayButton", "frames 60", "click button_game_menu", "frames 20", "click UI_PauseMenu/button_exit", "frames 5",
+			"click UI_ChoiceMessageBox/button_yes", "frames 60", "quit" })), 2);
+		Assert.Contains("UI_DialogBoxInstructional/contents/label_text \"Take these coins and healing charges.\"", shows[1]);
+		Assert.Contains("UI_DialogBoxInstructional/contents/label_text \"The next sector is open, and gems wait in your mailbox.\"", shows[2]);
+		// A new player's 500 coins and 5 charges: 100 coins and 2 charges more (one charge paid the play),
+		// the second sector unlocked, 5 gems in a mailbox message.
+		string save = Save(data);
+		Assert.Contains("\"m_basicCurrency\":\"600\"", save);
+		Assert.Contains("\"m_healingCharges\":\"6\"", save);
+		Assert.Contains("\"m_sceneName\":\"Sector_1_2\",\"m_sectorState\":\"Unlocked\"", save);
+		Assert.Contains("\"Title\":\"Agift\",\"Time\":\"-1\",\"Message\":\"Gemsfortheroad.\",\"Icon\":\"\",\"Category\":\"\",\"Gold\":\"0\",\"Gems\":\"5\"", save);
+
+		// Left after play, the sector is attempted rather than active: the next visit goes straight to the
+		// preview and gives nothing again.
+		string second = PlayerRun.RunWith(options, data, new[] { "frames 150" }.Concat(OPEN_CONSOLE).Concat(LEVEL_SELECT).Concat(new[] { "show", "quit" }).ToArray());
+		Assert.DoesNotContain("Exception:", second);
+		Assert.DoesNotContain("UI_DialogBoxInstructional", second);
+		Assert.Contains("Anchor_Bottom/UI_SectorPlayButton [button]", second);
+		Assert.Contains("\"m_basicCurrency\":\"600\"", Save(data));
+	}
+
+	[Fact]
+	public void ComboLevelsCountFromOneAndTheEntryWithNothingToFillIsTheTop()
+	{
+		ComboDataTable table = new UnityEngine.GameObject("combos").AddComponent<ComboDataTable>();
+		table.m_comboLevels.Add(new ComboDataTableEntry { m_comboMeterAmountToLevel = 20 });
+		table.m_comboLevels.Add(new ComboDataTableEntry { m_comboMeterAmountToLevel = 0, m_scoreMultiplier = 2 });
+		Assert.Equal(20f, table.GetComboDataTableEntry(1).m_comboMeterAmountToLevel);
+		Assert.False(table.GetComboDataTableEntry(1).IsMaxLevel);
+		Assert.True(table.GetComboDataTableEntry(2).IsMaxLevel);
+		Assert.Null(table.GetComboDataTableEntry(0));
+		Assert.Null(table.GetComboDataTableEntry(3));
+		table.m_comboLevels = null;
+		Assert.Null(table.GetComboDataTableEntry(1));
+	}
+
+	[Fact]
+	public void DialogActionsPayIntoTheirSlotsAnUnknownSectorUnlocksNothingAndASeenTutorialIsNotShownAgain()
+	{
+		Assert.Equal(new[]
+		{
+			"coins +100, charges +2",
+			"sector 99: states unchanged True",
+			"mail: premium 5 -> gold 0 gems 5, basic 40 -> gold 40 gems 0",
+			"tutorial 77: shows True, after seen False, after reload False; tutorial 0 after seen True",
+		}, IsolatedGame.Run(nameof(DialogActionsInProcess), nameof(DialogActionsInProcess.Run), GameFolders.AtMainMenu()));
+	}
+}
+
+/// <summary>Dialog actions and the tutorial-seen rule run in-process at the main menu (see IsolatedGame).</summary>
+public static class DialogActionsInProcess
+{
+	public static string[] Run(string a_data)
+	{
+		Server.GameServer server = new Server.GameServer();
+		server.Start(Server.GameServer.FreePort());
+		try
+		{
+			IsolatedGame.Boot(a_data, server.Port, 150);
+			PlayerDataManager player = MonsterClient.Instance.PlayerDataManager;
+			List<string> report = new List<string>();
+			int coins = player.GetResourceCount(PlayerDataManager.ResourceType.RESOURCE_BASIC);
+			int charges = player.HealingCharges;
+			new GiveCurrencyDialogAction { currencyType = PlayerDataManager.ResourceType.RESOURCE_BASIC, amount = 100 }.Execute(null);
+			new GiveEnergyDialogAction { amount = 2 }.Execute(null);
+			report.Add("coins +" + (player.GetResourceCount(PlayerDataManager.ResourceType.RESOURCE_BASIC) - coins) + ", charges +" + (player.HealingCharges - charges));
+
+			string states = string.Join(",", player.SectorDataMap.Values.Select(a_sector => a_sector.State));
+			new UnlockSectorDialogAction { m_sector = 99 }.Execute(null);
+			report.Add("sector 99: states unchanged " + (states == string.Join(",", player.SectorDataMap.Values.Select(a_sector => a_sector.State))));
+
+			string mail = "mail:";
+			foreach (GiveMailboxCurrencyDialogAction gift in new[] {
+				new GiveMailboxCurrencyDialogAction { currencyType = PlayerDataManager.ResourceType.RESOURCE_PREMIUM, amount = 5 },
+				new GiveMailboxCurrencyDialogAction { currencyType = PlayerDataManager.ResourceType.RESOURCE_BASIC, amount = 40 } })
+			{
+				gift.Execute(null);
+				MailboxWindow.MailData message = MailboxWindow.LocalMessages.Last();
+				mail += (mail.EndsWith(":") ? " " : ", ") + (gift.currencyType == PlayerDataManager.ResourceType.RESOURCE_PREMIUM ? "premium " : "basic ") + gift.amount + " -> gold " + message.Gold + " gems " + message.Gems;
+			}
+			report.Add(mail);
+
+			UIPopupController tutorial = new UnityEngine.GameObject("tutorial").AddComponent<UIPopupController>();
+			tutorial.m_id = 77;
+			string seen = "tutorial 77: shows " + tutorial.ShouldShowTutorial();
+			player.MarkTutorialSeen(77);
+			player.SaveAllTutorialData();
+			seen += ", after seen " + tutorial.ShouldShowTutorial();
+			player.LoadTutorialData();
+			seen += ", after reload " + tutorial.ShouldShowTutorial();
+			tutorial.m_id = 0;
+			player.MarkTutorialSeen(0);
+			report.Add(seen + "; tutorial 0 after seen " + tutorial.ShouldShowTutorial());
+			return report.ToArray();
+		}
+		finally
+		{
+			server.Stop();
+		}
 	}
 }

@@ -14,24 +14,11 @@ public class LevelPlayTests
 	const string HEALTH = "panel_hud_top_left/sprite_main_avatar_health_bar fill=";
 	const string ABILITY = "UI_AbilitySlot_Rampage_Shockwave";
 
-	static readonly string[] TO_SECTOR_WITH_TEAM = PlayerRun.TO_MAIN_MENU.Concat(new[] {
-		"click button_options", "click UI_Options/CSR_BUTTON", "frames 5", "type CSR_Menu/input logdamage true",
-		"type CSR_Menu/input loadscene LevelSelect", "frames 20", "click grid_zone1/UI_HackSectorButton(Clone)_0", "frames 60",
-		"click UI_SectorPlayButton", "frames 60" }).ToArray();
+	static readonly string[] TO_SECTOR_WITH_TEAM = PlayerRun.TO_MAIN_MENU.Concat(PlayerRun.SectorWithTeam(0)).ToArray();
 
-	/// <summary>Runs the start program against a server stand-in of this test's own, on a free port.</summary>
 	static string Run(params string[] a_commands)
 	{
-		Server.GameServer server = new Server.GameServer();
-		server.Start(Server.GameServer.FreePort());
-		try
-		{
-			return PlayerRun.RunWith(new[] { "--port", server.Port.ToString() }, PlayerRun.NewDataFolder(), a_commands);
-		}
-		finally
-		{
-			server.Stop();
-		}
+		return PlayerRun.Run(PlayerRun.NewDataFolder(), a_commands);
 	}
 
 	[Fact]
@@ -194,5 +181,120 @@ public class LevelPlayTests
 		Assert.Same(data.m_AbilityTemplates[0], data.GetAbilityForLevel(7));
 		Assert.Same(data.m_AbilityTemplates[2], data.GetAbilityForLevel(12));
 		Assert.Null(data.GetAbilityForLevel(0));
+	}
+
+	// Sector_1_2 (second builder button) also holds a helicopter (HelicopterMovement, a TurretLayerLogic cannon of
+	// 50 a shell, range 35) at (65,75), a mine-laying tank (MineLayerTankLogic, FollowTargetMovement) at (75,25)
+	// laying mines (TurretLayerLogic, 30 a blast, range 20) every 2 s, and a depot at (5,25) of 20 health whose
+	// DestroyObject drops an atomium pickup (ResourceConsumer, 25) that credits the level's losable atomium.
+	static readonly string[] TO_SECTOR_2_WITH_TEAM = PlayerRun.TO_MAIN_MENU.Concat(PlayerRun.SectorWithTeam(1)).ToArray();
+
+	/// <summary>The monster's lost health in points (the bar is 1000) at each `show` after a_marker.</summary>
+	static int[] HealthLost(string a_output, string a_marker)
+	{
+		return HealthFills(a_output.Substring(a_output.IndexOf(a_marker))).Select(f => (int)System.Math.Round((1 - f) * 1000)).ToArray();
+	}
+
+	[Fact]
+	public void TheHelicopterFliesWithinRangeOfTheMonsterAndShellsIt()
+	{
+		// The tap sends the monster to (30,50), 43 from where the helicopter starts: beyond its cannon's 35.
+		// Shells land only because it flies in (1 a second, shifting sideways at up to 12 once within its band).
+		string output = Run(TO_SECTOR_2_WITH_TEAM.Concat(new[] { "tap 516 212", "frames 300", "show", "quit" }).ToArray());
+		Assert.Contains("Level loaded: Sector_1_2", output);
+		Assert.DoesNotContain("Exception:", output);
+		int[] lost = HealthLost(output, "> tap 516 212");
+		Assert.Single(lost);
+		Assert.True(lost[0] > 0 && lost[0] % 50 == 0, "lost " + lost[0]);
+	}
+
+	[Fact]
+	public void TheTankLaysMinesAlongItsWayAndTheyBlastTheMonsterNearby()
+	{
+		// The tap sends the monster to (45,15); the tank drives at it, a mine dropping on each free tile it
+		// crosses every 2 s; the mines within 20 of the monster blast it for 30 each.
+		string output = Run(TO_SECTOR_2_WITH_TEAM.Concat(new[] { "tap 450 359", "frames 150", "show", "quit" }).ToArray());
+		Assert.DoesNotContain("Exception:", output);
+		Assert.Matches(@"Monster dealt 40 \(40 after modification\) to MineLayerTank at position \((5|6)[0-9]\.", output);
+		int[] lost = HealthLost(output, "> tap 450 359");
+		Assert.Single(lost);
+		Assert.True(lost[0] > 0 && lost[0] % 30 == 0 && lost[0] % 50 != 0, "lost " + lost[0]);
+	}
+
+	[Fact]
+	public void AKilledDepotDropsAnAtomiumPickupCreditedToTheLevelsAtomiumWhenItGoes()
+	{
+		// The shockwave (30) kills the depot (20); its pickup lasts 2 s, then credits 25.
+		string output = Run(TO_SECTOR_2_WITH_TEAM.Concat(new[] { "click " + ABILITY, "frames 30", "show", "frames 60", "show", "quit" }).ToArray());
+		Assert.DoesNotContain("Exception:", output);
+		Assert.Contains("Monster dealt 30 (20 after modification) to Depot at position (5.0, 0.0, 25.0)", output);
+		string[] shows = output.Split("> show");
+		Assert.Equal(3, shows.Length);
+		const string ADD = "Anchor_TopLeft/UI_ResourceWindow/button_atomium/label_add ";
+		Assert.Contains(ADD + "\"\"", shows[1]);
+		Assert.Contains(ADD + "\"+25\"", shows[2]);
+		int before = int.Parse(Regex.Match(shows[1], "button_atomium/label_count \"([0-9]+)\"").Groups[1].Value);
+		Assert.Contains("button_atomium/label_count \"" + (before + 25) + "\"", shows[2]);
+	}
+
+	[Fact]
+	public void APoolHandsOutCopiesUpToItsLimitAndAReturnedOneIsFreeAgain()
+	{
+		// The mine layer gives up while the pool reports no free mines; a prefab never preloaded has no limit.
+		PoolManager pool = new PoolManager();
+		UnityEngine.GameObject mine = new UnityEngine.GameObject("MinePrefab");
+		Assert.Equal(0, pool.ObjectsAvailable((UnityEngine.GameObject)null));
+		Assert.Equal(int.MaxValue, pool.ObjectsAvailable(mine));
+		pool.PreloadObject(mine, 2);
+		Assert.Equal(2, pool.ObjectsAvailable(mine));
+		UnityEngine.GameObject first = pool.RequestObject(mine);
+		UnityEngine.GameObject second = pool.RequestObject(mine);
+		Assert.NotSame(first, second);
+		Assert.True(first.activeSelf);
+		Assert.Equal(0, pool.ObjectsAvailable(mine));
+		Assert.Null(pool.RequestObject(mine));
+		pool.ReturnObject(first);
+		Assert.False(first.activeSelf);
+		Assert.True(pool.IsCurrentlyInPool(first));
+		Assert.Equal(1, pool.ObjectsAvailable(mine));
+		Assert.Same(first, pool.RequestObject(mine));
+	}
+
+	[Fact]
+	public void ATornadoLiftsACaughtObjectOntoItsRingCarriesItAlongAndFlingsItFreeOnJettison()
+	{
+		if (TimerWheel.sm_Instance == null)
+		{
+			new TimerWheel();
+		}
+		UnityEngine.GameObject twister = new UnityEngine.GameObject("Tornado");
+		twister.transform.position = new UnityEngine.Vector3(10, 0, 10);
+		TornadoBehavior tornado = twister.AddComponent<TornadoBehavior>();
+		tornado.Start();
+		tornado.Update();
+		UnityEngine.GameObject soldier = new UnityEngine.GameObject("Caught");
+		soldier.transform.position = new UnityEngine.Vector3(30, 0, 10);
+
+		// Lifted by the height (20) and put the radius (20) from the axis, on the far side from where it stood.
+		tornado.AddObject(soldier);
+		Assert.Equal(new UnityEngine.Vector3(-10, 20, 10), soldier.transform.position);
+		Assert.Equal("TornadoRoot", soldier.transform.parent.name);
+		tornado.AddObject(soldier);
+		Assert.Equal(new UnityEngine.Vector3(-10, 20, 10), soldier.transform.position);
+
+		// The ring follows the tornado: the object keeps its height and its distance from the moved axis.
+		twister.transform.position = new UnityEngine.Vector3(40, 0, 40);
+		tornado.Update();
+		UnityEngine.Vector3 fromAxis = soldier.transform.position - twister.transform.position;
+		Assert.Equal(20f, fromAxis.y, 3);
+		Assert.Equal(20f, new UnityEngine.Vector2(fromAxis.x, fromAxis.z).magnitude, 3);
+
+		// Jettisoned, it leaves the ring where it is (no DataCacheBehavior to jump with) and is no longer carried.
+		tornado.JettisonObjects();
+		Assert.Null(soldier.transform.parent);
+		twister.transform.position = new UnityEngine.Vector3(0, 0, 0);
+		UnityEngine.Vector3 left = soldier.transform.position;
+		tornado.Update();
+		Assert.Equal(left, soldier.transform.position);
 	}
 }

@@ -44,34 +44,16 @@ public class MapJobsTests
 
 	private static readonly string[] TO_MAP = { "frames 150", "click button_play", "frames 120", "click button_map", "frames 120" };
 
-	/// <summary>
-	/// One server for the runs of a test, so what a run saves is there after the restart (if one
-	/// already answers on the client's port, the runs use that one).
-	/// </summary>
-	private static Server.GameServer StartServer()
-	{
-		try
-		{
-			Server.GameServer server = new Server.GameServer();
-			server.Start(8900);
-			return server;
-		}
-		catch (Exception)
-		{
-			return null;
-		}
-	}
-
 	[Fact]
 	public void MapShowsSectorStatesHarvestsAndPlaysTheChosenSector()
 	{
-		Server.GameServer server = StartServer();
+		Server.GameServer server = PlayerRun.StartServer();
 		try
 		{
 			string data = NewDevice();
-			PlayerRun.Run(data, PlayerRun.TO_MAIN_MENU.Concat(new[] { "quit" }).ToArray());
+			PlayerRun.Run(server, data, PlayerRun.TO_MAIN_MENU.Concat(new[] { "quit" }).ToArray());
 			SeedProgress(data);
-			string run = PlayerRun.Run(data, TO_MAP.Concat(new[] { "show", "click Sector_1/button_harvest", "frames 5", "show",
+			string run = PlayerRun.Run(server, data, TO_MAP.Concat(new[] { "show", "click Sector_1/button_harvest", "frames 5", "show",
 				"click Sector_1", "frames 10", "show", "click UI_SectorOverviewWindow/button_play", "frames 30", "quit" }).ToArray());
 			Assert.Contains("StartZone GlobalMap", run);
 			Assert.Contains("Pin Sector_1 Sector_1_1: Completed, stars 3", run);
@@ -88,20 +70,20 @@ public class MapJobsTests
 		}
 		finally
 		{
-			server?.Stop();
+			server.Stop();
 		}
 	}
 
 	[Fact]
 	public void GatedZoneRefusesForWantOfFundsThenOpensForBasicCurrencyAfterARestart()
 	{
-		Server.GameServer server = StartServer();
+		Server.GameServer server = PlayerRun.StartServer();
 		try
 		{
 			string data = NewDevice();
-			PlayerRun.Run(data, PlayerRun.TO_MAIN_MENU.Concat(new[] { "quit" }).ToArray());
+			PlayerRun.Run(server, data, PlayerRun.TO_MAIN_MENU.Concat(new[] { "quit" }).ToArray());
 			SeedProgress(data);
-			string run = PlayerRun.Run(data, TO_MAP.Concat(new[] { "click Sector_3", "frames 10", "show",
+			string run = PlayerRun.Run(server, data, TO_MAP.Concat(new[] { "click Sector_3", "frames 10", "show",
 				"click button_premium", "frames 20", "click UI_PurchaseMessageBox/button_yes", "frames 5", "show",
 				"click UI_AlertLowFunds/button_no", "frames 5", "click button_basic", "frames 20", "click UI_PurchaseMessageBox/button_yes", "frames 10", "show", "quit" }).ToArray());
 			Assert.Contains("UI_PayGateWindow/button_basic/label_price \"300\"", run);
@@ -114,13 +96,13 @@ public class MapJobsTests
 			Assert.Contains("zone2", File.ReadAllText(Path.Combine(data, "PlayerPrefs.json")));
 
 			// After a restart the zone is open: its sector opens the overview, not the gate.
-			string again = PlayerRun.Run(data, TO_MAP.Concat(new[] { "click Sector_3", "frames 10", "show", "quit" }).ToArray());
+			string again = PlayerRun.Run(server, data, TO_MAP.Concat(new[] { "click Sector_3", "frames 10", "show", "quit" }).ToArray());
 			Assert.Contains("UI_SectorOverviewWindow/label_sector_number \"SECTOR 3\"", again);
 			Assert.DoesNotContain("UI_PayGateWindow", again);
 		}
 		finally
 		{
-			server?.Stop();
+			server.Stop();
 		}
 	}
 
@@ -228,11 +210,11 @@ public class MapJobsTests
 	[Fact]
 	public void AnEmptyTeamIsRefusedLockedSlotsStayShutAndTheTeamIsKeptAfterARestart()
 	{
-		Server.GameServer server = StartServer();
+		Server.GameServer server = PlayerRun.StartServer();
 		try
 		{
 			string data = NewDevice();
-			string run = PlayerRun.Run(data, PlayerRun.TO_MAIN_MENU.Concat(TO_PREVIEW).Concat(new[] { "click UI_SectorPlayButton", "frames 10", "show", "click UI_MessageBox/button_ok",
+			string run = PlayerRun.Run(server, data, PlayerRun.TO_MAIN_MENU.Concat(TO_PREVIEW).Concat(new[] { "click UI_SectorPlayButton", "frames 10", "show", "click UI_MessageBox/button_ok",
 				"frames 2", "click SelectedCharacters/UI_CharacterPortrait#2", "frames 2", "show",
 				"click Grid/UI_CharacterPortrait_000", "frames 5", "click Grid/UI_CharacterPortrait_000", "frames 5", "show",
 				"click SelectedCharacters/UI_CharacterPortrait/button_dynamic", "frames 5", "click UI_SectorPlayButton", "frames 10", "show",
@@ -252,25 +234,25 @@ public class MapJobsTests
 			Assert.DoesNotContain("panel_hud_top_left/label_level", run);
 
 			// After a restart the chosen monster is in its slot already, and Play goes straight to the level.
-			string again = PlayerRun.Run(data, "frames 150", "click button_play", "frames 60", "show", "click UI_SectorPlayButton", "frames 30", "show", "quit");
+			string again = PlayerRun.Run(server, data, "frames 150", "click button_play", "frames 60", "show", "click UI_SectorPlayButton", "frames 30", "show", "quit");
 			string[] againShows = again.Split("> show").Skip(1).ToArray();
 			Assert.Contains(SLOT_1_LEVEL + " \"1\"", againShows[0]);
 			Assert.Contains("panel_hud_top_left/label_level \"1\"", againShows[1]);
 		}
 		finally
 		{
-			server?.Stop();
+			server.Stop();
 		}
 	}
 
 	[Fact]
 	public void AnUnpurchasedMonsterOpensTheShopAndEnergyIsCheckedBeforeTheTeam()
 	{
-		Server.GameServer server = StartServer();
+		Server.GameServer server = PlayerRun.StartServer();
 		try
 		{
 			string data = NewDevice();
-			PlayerRun.Run(data, PlayerRun.TO_MAIN_MENU.Concat(TO_PREVIEW).Concat(new[] { "click Grid/UI_CharacterPortrait_000", "frames 5", "quit" }).ToArray());
+			PlayerRun.Run(server, data, PlayerRun.TO_MAIN_MENU.Concat(TO_PREVIEW).Concat(new[] { "click Grid/UI_CharacterPortrait_000", "frames 5", "quit" }).ToArray());
 			// Rampage was chosen, then is no longer owned; no energy is left.
 			EditSave(data, a_objects =>
 			{
@@ -279,7 +261,7 @@ public class MapJobsTests
 						new JProperty("m_unlocked", "True"), new JProperty("m_purchased", "False"))))));
 				((JObject)a_objects["UserData"]["data"]["Objects"])["m_healingCharges"] = "0";
 			});
-			string run = PlayerRun.Run(data, "frames 150", "click button_play", "frames 60", "show", "click Grid/UI_CharacterPortrait_000", "frames 10", "show",
+			string run = PlayerRun.Run(server, data, "frames 150", "click button_play", "frames 60", "show", "click Grid/UI_CharacterPortrait_000", "frames 10", "show",
 				"click UI_ShopWindow/button_close", "frames 10", "click UI_SectorPlayButton", "frames 10", "show", "quit");
 			string[] shows = run.Split("> show").Skip(1).ToArray();
 			// The unowned monster is listed but dropped from the saved team, and its stats are not shown.
@@ -296,25 +278,25 @@ public class MapJobsTests
 		}
 		finally
 		{
-			server?.Stop();
+			server.Stop();
 		}
 	}
 
 	[Fact]
 	public void PreviewClonesCreeplingsUpToTheCapacityForBasicCurrency()
 	{
-		Server.GameServer server = StartServer();
+		Server.GameServer server = PlayerRun.StartServer();
 		try
 		{
 			string data = NewDevice();
-			PlayerRun.Run(data, PlayerRun.TO_MAIN_MENU.Concat(TO_PREVIEW).Concat(new[] { "quit" }).ToArray());
+			PlayerRun.Run(server, data, PlayerRun.TO_MAIN_MENU.Concat(TO_PREVIEW).Concat(new[] { "quit" }).ToArray());
 			EditSave(data, a_objects =>
 			{
 				JObject user = (JObject)a_objects["UserData"]["data"]["Objects"];
 				user["m_creeplingsUnlocked"] = "True";
 				user["m_creeplingCapacity"] = "2";
 			});
-			string run = PlayerRun.Run(data, "frames 150", "click button_play", "frames 60", "show", "click Slot_1/Portrait/UI_CharacterPortrait", "frames 10",
+			string run = PlayerRun.Run(server, data, "frames 150", "click button_play", "frames 60", "show", "click Slot_1/Portrait/UI_CharacterPortrait", "frames 10",
 				"click Slot_1/Portrait/UI_CharacterPortrait", "frames 10", "click Slot_1/Portrait/UI_CharacterPortrait", "frames 10", "show", "quit");
 			string[] shows = run.Split("> show").Skip(1).ToArray();
 			Assert.Contains("UI_SectorCreeplingSelect/Slot_1/label_total \"0/2\"", shows[0]);
@@ -327,7 +309,7 @@ public class MapJobsTests
 		}
 		finally
 		{
-			server?.Stop();
+			server.Stop();
 		}
 	}
 }

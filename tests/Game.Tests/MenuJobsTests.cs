@@ -130,20 +130,10 @@ public class MenuJobsTests
 		Assert.DoesNotContain("UI_Cutscene_Intro01", shows[6]);
 	}
 
-	static string AssetsRoot()
-	{
-		string dir = AppContext.BaseDirectory;
-		while (!Directory.Exists(Path.Combine(dir, "assets")))
-		{
-			dir = Path.GetDirectoryName(dir);
-		}
-		return Path.Combine(dir, "assets");
-	}
-
 	[Fact]
 	public void StringsShowTheChosenLocaleAndMarkWhatIsMissing()
 	{
-		UnityEngine.Host.Start(AssetsRoot(), PlayerRun.NewDataFolder());
+		UnityEngine.Host.Start(PlayerRun.ASSETS, PlayerRun.NewDataFolder());
 		StringTable table = Singleton<StringTable>.Instance();
 		LocalizationText title = new LocalizationText("Global", "OPTIONS_TITLE");
 		LocalizationText missing = new LocalizationText("Global", "NO_SUCH_KEY");

@@ -4,12 +4,11 @@ using System.IO;
 using System.Linq;
 using Platform.Leaderboards;
 using UnityEngine;
-using UnityEngine.SocialPlatforms;
 using Xunit;
 
-// Jobs 27-29 (mailbox, daily reward, leaderboards and friend scores). The mailbox and daily reward run
-// from the start program in the cave (resumed there by the game's own path), against a server stand-in
-// of the test's own passed with --port, so that its state can be read back.
+// Jobs 27-29 (mailbox, daily reward, leaderboards and friend scores), run from the start program against a
+// server stand-in of the test's own passed with --port, so that its state can be read back: the mailbox and
+// daily reward in the cave (resumed there by the game's own path), the leaderboards from a won sector.
 public class OnlineJobsTests
 {
 	const string ZOOM = "UI_Mailbox/UI_MailboxItemZoom/";
@@ -23,14 +22,7 @@ public class OnlineJobsTests
 			settings.MailFile = Path.Combine(Path.GetTempPath(), "mail-" + Guid.NewGuid().ToString("N") + ".json");
 			File.WriteAllText(settings.MailFile, a_mail);
 		}
-		Server.GameServer server = new Server.GameServer();
-		server.Start(Server.GameServer.FreePort(), settings);
-		return server;
-	}
-
-	static string Run(int a_port, string a_data, params string[] a_commands)
-	{
-		return PlayerRun.RunWith(new[] { "--port", a_port.ToString() }, a_data, a_commands);
+		return PlayerRun.StartServer(settings);
 	}
 
 	[Fact]
@@ -44,7 +36,7 @@ public class OnlineJobsTests
 		string[] shows;
 		try
 		{
-			shows = GameFolders.Shows(Run(server.Port, data, "frames 200", "show", "click HUD/button_mail", "frames 60", "show",
+			shows = GameFolders.Shows(PlayerRun.Run(server, data, "frames 200", "show", "click HUD/button_mail", "frames 60", "show",
 				"click UI_MailboxItem#1", "frames 10", "show", "click UI_MailboxItemZoom/button_read", "frames 30", "show",
 				"click UI_MailboxItem#1", "frames 10", "click UI_MailboxItemZoom/label_solo_message", "frames 2", "show",
 				"click UI_MailboxItemZoom/button_read", "frames 30", "show", "click UI_Mailbox/button_close", "frames 30", "show", "quit"));
@@ -87,7 +79,7 @@ public class OnlineJobsTests
 		string down;
 		using (NoAnswerServer none = new NoAnswerServer())
 		{
-			down = Run(none.Port, data, "frames 200", "click HUD/button_mail", "frames 60", "show", "quit");
+			down = PlayerRun.RunWith(new[] { "--port", none.Port.ToString() }, data, "frames 200", "click HUD/button_mail", "frames 60", "show", "quit");
 		}
 		string[] offline = GameFolders.Shows(down);
 		Assert.Contains("UI_MessageBox/label_title \"No Connection\"", offline[1]);
@@ -103,7 +95,7 @@ public class OnlineJobsTests
 		string first, again;
 		try
 		{
-			first = Run(server.Port, data, "frames 200", "show", "click HUD/button_daily_reward", "wait 2.5", "show", "click UI_DailyBonusCard", "frames 30", "show",
+			first = PlayerRun.Run(server, data, "frames 200", "show", "click HUD/button_daily_reward", "wait 2.5", "show", "click UI_DailyBonusCard", "frames 30", "show",
 				"click UI_DailyRewardWindow/button_cancel", "wait 1", "show", "quit");
 			lock (server.SyncRoot)
 			{
@@ -111,7 +103,7 @@ public class OnlineJobsTests
 			}
 			// The next start the same day: the cave asks again and finds none.
 			GameFolders.ResumeInCave(data);
-			again = Run(server.Port, data, "frames 200", "show", "quit");
+			again = PlayerRun.Run(server, data, "frames 200", "show", "quit");
 		}
 		finally
 		{
@@ -138,20 +130,94 @@ public class OnlineJobsTests
 		Assert.DoesNotContain("HUD/button_daily_reward", again);
 	}
 
+	/// <summary>A copy of the assets whose first sector's goal zone covers the ground east of the soldier's lane (x 25-95).</summary>
+	static string AssetsWithGoalEastOfTheSoldier()
+	{
+		string source = Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "..", "assets");
+		string assets = PlayerRun.NewDataFolder();
+		foreach (string file in Directory.GetFiles(source, "*", SearchOption.AllDirectories))
+		{
+			string target = Path.Combine(assets, Path.GetRelativePath(source, file));
+			Directory.CreateDirectory(Path.GetDirectoryName(target));
+			File.Copy(file, target);
+		}
+		string goal = Path.Combine(assets, "Scenes", "Sector_1_1", "Objective_Goal.prefab");
+		File.WriteAllText(goal, File.ReadAllText(goal).Replace("[75, 0, 75]", "[60, 0, 60]").Replace("[6, 4, 6]", "[70, 4, 120]"));
+		return assets;
+	}
+
 	/// <summary>
-	/// In-process (see IsolatedGame): a best score is reported when a sector's result beats the one held,
-	/// but the only victory a player run reaches (the goal moved onto the start, see LevelFlowTests)
-	/// scores 0, which is never a new best; so the victory's update is called here directly.
+	/// Signed in with Facebook (two friends with scores, one without), the player wins the first sector
+	/// with a kill (+50): the best score and the map progress reach the server stand-in, and the score
+	/// comparison (victory window, then the sector's overview on the map) ranks the player among the
+	/// friends who scored, with their pictures.
 	/// </summary>
 	[Fact]
-	public void BestScoreAndMapProgressAreRankedAndReadBackAndAFailedSendWaitsInTheBackupFile()
+	public void AWonSectorsBestScoreAndMapProgressReachTheServerAndTheComparisonRanksThePlayerAmongFriends()
 	{
-		string[] report = IsolatedGame.Run(nameof(LeaderboardInProcess), nameof(LeaderboardInProcess.ReportAndRank), GameFolders.AtMainMenu());
+		string settings = Path.GetTempFileName();
+		File.WriteAllText(settings, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "StandIns.txt"))
+			+ "\nfacebook.friends=friend-1:Friend One,friend-2:Friend Two,friend-3:Friend Three\n");
+		Server.GameServer server = StartServer(null);
+		string output;
+		try
+		{
+			lock (server.SyncRoot)
+			{
+				server.Scores.Add(new Server.ScoreEntry { Cid = "friend-1", Leaderboard = "Zone1_Sector001", Score = 120, Timestamp = 1 });
+				server.Scores.Add(new Server.ScoreEntry { Cid = "friend-2", Leaderboard = "Zone1_Sector001", Score = 30, Timestamp = 1 });
+				server.Scores.Add(new Server.ScoreEntry { Cid = "stranger", Leaderboard = "Zone1_Sector001", Score = 900, Timestamp = 1 });
+			}
+			output = PlayerRun.RunWith(new[] { "--port", server.Port.ToString(), "--settings", settings, "--assets", AssetsWithGoalEastOfTheSoldier() },
+				PlayerRun.NewDataFolder(), PlayerRun.TO_MAIN_MENU.Concat(new[] {
+				"click MainMenu/button_options", "frames 5", "click UI_Options/button_facebook", "frames 5", "click UI_LoginWindow/button_login", "frames 60",
+				"click UI_MessageBox/button_ok", "click UI_LoginWindow/button_cancel", "frames 5", "click UI_Options/CSR_BUTTON", "frames 5",
+				"type CSR_Menu/input loadscene LevelSelect", "frames 20", "click grid_zone1/UI_HackSectorButton(Clone)_0", "frames 60",
+				"click UI_SectorPlayButton", "frames 60", "tap 581 241", "frames 150", "tap 450 359", "frames 300",
+				"click UI_VictoryBanner/button_continue", "frames 90", "show", "click sprite_crate", "frames 60", "click btn_next", "frames 60",
+				"click Sector_1", "frames 30", "show", "quit" }).ToArray());
+			lock (server.SyncRoot)
+			{
+				string cid = server.Accounts.Keys.Single();
+				Assert.Equal(new[] { "Zone1_Sector001 50", "map_progress 2" },
+					server.Scores.Where(e => e.Cid == cid).Select(e => e.Leaderboard + " " + e.Score).OrderBy(s => s, StringComparer.Ordinal));
+			}
+		}
+		finally
+		{
+			server.Stop();
+		}
+		Assert.DoesNotContain("Exception:", output);
+		string[] shows = GameFolders.Shows(output);
+		Assert.Contains("UI_Victory/txt_score \"Score: 50\"", shows[1]);
+		Assert.Contains("Pin Sector_1 Sector_1_1: Completed, stars 1", output);
+		// The victory window and the sector's overview on the map rank the same: the stranger and the
+		// friend without a score are left out; each friend's row shows their picture.
+		foreach (string show in shows.Skip(1))
+		{
+			string[] rows = show.Split('\n').Where(l => l.Contains("UI_SocialCompare_FriendScore/")).Select(l => l.Substring(l.IndexOf("entry_"))).ToArray();
+			Assert.Equal(new[]
+			{
+				"entry_0/UI_SocialCompare_FriendScore/label_name \"Friend One\"", "entry_0/UI_SocialCompare_FriendScore/label_place \"1\"",
+				"entry_0/UI_SocialCompare_FriendScore/label_score \"120\"", "entry_0/UI_SocialCompare_FriendScore/texture_icon texture=picture_friend-1",
+				"entry_1/UI_SocialCompare_FriendScore/label_name \"Player One\"", "entry_1/UI_SocialCompare_FriendScore/label_place \"2\"",
+				"entry_1/UI_SocialCompare_FriendScore/label_score \"50\"",
+				"entry_2/UI_SocialCompare_FriendScore/label_name \"Friend Two\"", "entry_2/UI_SocialCompare_FriendScore/label_place \"3\"",
+				"entry_2/UI_SocialCompare_FriendScore/label_score \"30\"", "entry_2/UI_SocialCompare_FriendScore/texture_icon texture=picture_friend-2",
+			}, rows);
+		}
+	}
+
+	/// <summary>
+	/// In-process (see IsolatedGame): a best score that cannot be sent waits in the backup file and is
+	/// sent when the leaderboard client starts again.
+	/// </summary>
+	[Fact]
+	public void AScoreThatCannotBeSentWaitsInTheBackupFileAndIsSentAtTheNextStart()
+	{
+		string[] report = IsolatedGame.Run(nameof(LeaderboardInProcess), nameof(LeaderboardInProcess.BackupAndResend), GameFolders.AtMainMenu());
 		Assert.Equal(new[]
 		{
-			"sent: Zone1_Sector001 500, map_progress 2, reported True",
-			"ranking: 900 #1, 500 #2 (me), 300 #3",
-			"comparison: 500 place 1",
 			"server down: reported False, backup has 650 True",
 			"restart: backup gone True, server has 650 True",
 		}, report);
@@ -160,7 +226,7 @@ public class OnlineJobsTests
 
 public static class LeaderboardInProcess
 {
-	public static string[] ReportAndRank(string a_data)
+	public static string[] BackupAndResend(string a_data)
 	{
 		Server.GameServer server = new Server.GameServer();
 		server.Start(Server.GameServer.FreePort());
@@ -171,29 +237,6 @@ public static class LeaderboardInProcess
 			string cid = LoginClient.Instance().GetCID();
 			SectorDataInstance sector = MonsterClient.Instance.PlayerDataManager.GetSectorDataInstance("Sector_1_1");
 			string board = sector.SectorDataTemp.name;
-			lock (server.SyncRoot)
-			{
-				server.Scores.Add(new Server.ScoreEntry { Cid = "other-1", Leaderboard = board, Score = 900, Timestamp = 1 });
-				server.Scores.Add(new Server.ScoreEntry { Cid = "other-2", Leaderboard = board, Score = 300, Timestamp = 1 });
-			}
-			// The victory's update: a new best score and the first completion report both.
-			sector.UpdateDataInstance(3, 500);
-			IsolatedGame.Do("frames 20");
-			lock (server.SyncRoot)
-			{
-				report.Add("sent: " + string.Join(", ", server.Scores.Where(e => e.Cid == cid).OrderBy(e => e.Leaderboard, StringComparer.Ordinal).Select(e => e.Leaderboard + " " + e.Score)) + ", reported " + sector.ScoreReported);
-			}
-
-			IScore[] scores = null;
-			((KIWrapSocial)Social.Active).LoadScores(board, a_scores => scores = a_scores);
-			IsolatedGame.Do("frames 20");
-			report.Add("ranking: " + string.Join(", ", scores.Select(s => s.value + " #" + s.rank + (s.userID == cid ? " (me)" : string.Empty))));
-
-			// The score comparison shows the local player's best with its place.
-			ScoreComparison.Open(sector, false, 500);
-			IsolatedGame.Do("frames 20");
-			string entry = "UI_SocialCompare/Entries/entry_0/UI_SocialCompare_FriendScore/";
-			report.Add("comparison: " + IsolatedGame.Label(entry + "label_score") + " place " + IsolatedGame.Label(entry + "label_place"));
 
 			// With the server down a new best score waits in the backup file...
 			server.Stop();

@@ -13,6 +13,50 @@ public static class PlayerRun
 	/// <summary>Boot, privacy consent and anonymous login up to the main menu.</summary>
 	public static readonly string[] TO_MAIN_MENU = { "frames 30", "click UI_PrivacyPolicy(Clone)/button_accept", "frames 100", "click UI_Cutscene_Intro01/button_skip", "frames 150" };
 
+	/// <summary>From the main menu: the options' CSR console.</summary>
+	public static readonly string[] OPEN_CONSOLE = { "click button_options", "click UI_Options/CSR_BUTTON", "frames 5" };
+
+	/// <summary>The tree's assets/ folder.</summary>
+	public static readonly string ASSETS = FindAssets();
+
+	static string FindAssets()
+	{
+		string dir = AppContext.BaseDirectory;
+		while (!Directory.Exists(Path.Combine(dir, "assets")))
+		{
+			dir = Path.GetDirectoryName(dir);
+		}
+		return Path.Combine(dir, "assets");
+	}
+
+	/// <summary>
+	/// From the main menu: the console with the logdamage flag (DamageBehavior logs each hit the monster deals), the
+	/// builder level select's sector button a_button (0: Sector_1_1, 1: Sector_1_2), Play with the saved team.
+	/// </summary>
+	public static string[] SectorWithTeam(int a_button)
+	{
+		return OPEN_CONSOLE.Concat(new[] { "type CSR_Menu/input logdamage true", "type CSR_Menu/input loadscene LevelSelect", "frames 20",
+			"click grid_zone1/UI_HackSectorButton(Clone)_" + a_button, "frames 60", "click UI_SectorPlayButton", "frames 60" }).ToArray();
+	}
+
+	/// <summary>A copy of assets/ for one test; when given, a_file (relative to assets/, new or not) rewritten by a_edit.</summary>
+	public static string CopyAssets(string a_file = null, Func<string, string> a_edit = null)
+	{
+		string assets = NewDataFolder();
+		foreach (string file in Directory.GetFiles(ASSETS, "*", SearchOption.AllDirectories))
+		{
+			string target = Path.Combine(assets, Path.GetRelativePath(ASSETS, file));
+			Directory.CreateDirectory(Path.GetDirectoryName(target));
+			File.Copy(file, target);
+		}
+		if (a_file != null)
+		{
+			string edited = Path.Combine(assets, a_file);
+			File.WriteAllText(edited, a_edit(File.Exists(edited) ? File.ReadAllText(edited) : string.Empty));
+		}
+		return assets;
+	}
+
 	public static string NewDataFolder()
 	{
 		return Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
@@ -22,6 +66,20 @@ public static class PlayerRun
 	public static string Run(string a_dataFolder, params string[] a_commands)
 	{
 		return RunWith(new string[0], a_dataFolder, a_commands);
+	}
+
+	/// <summary>A server stand-in on a free port, for a test that reads its state or runs the game on it more than once.</summary>
+	public static Server.GameServer StartServer(Server.ServerSettings a_settings = null)
+	{
+		Server.GameServer server = new Server.GameServer();
+		server.Start(Server.GameServer.FreePort(), a_settings);
+		return server;
+	}
+
+	/// <summary>As Run, against the server stand-in a_server.</summary>
+	public static string Run(Server.GameServer a_server, string a_dataFolder, params string[] a_commands)
+	{
+		return RunWith(new[] { "--port", a_server.Port.ToString() }, a_dataFolder, a_commands);
 	}
 
 	/// <summary>As Run, with more start-program options (e.g. "--assets", FOLDER).</summary>

@@ -139,6 +139,7 @@ namespace UnityEngine.SocialPlatforms.Impl
 		public bool authenticated { get { return m_Authenticated; } }
 		public bool underage { get { return m_Underage; } }
 
+		public void SetFriends(IUserProfile[] friends) { m_Friends = friends; }
 		public void SetAuthenticated(bool value) { m_Authenticated = value; }
 		public void SetUnderage(bool value) { m_Underage = value; }
 	}
