@@ -136,6 +136,12 @@ public static class Player
 					Touch(new[] { from, Vector2.Lerp(from, to, 0.5f), to });
 					break;
 				}
+				case "pinch":
+				{
+					string[] xyf = a_line.Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+					Pinch(Point(xyf, 1), float.Parse(xyf[3], System.Globalization.CultureInfo.InvariantCulture));
+					break;
+				}
 				case "key":
 					Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), words[1], true));
 					Host.RunFrames(1);
@@ -258,6 +264,8 @@ public static class Player
 	/// <summary>One finger down at the first point, moved through the others, up at the last.</summary>
 	static void Touch(Vector2[] a_points)
 	{
+		// As NGUI does for a touch: the UI under the finger (none over the world) becomes the hovered object.
+		UICamera.Raycast(a_points[0]);
 		for (int i = 0; i < a_points.Length; i++)
 		{
 			Input.FeedTouch(0, a_points[i], i == 0 ? TouchPhase.Began : TouchPhase.Moved);
@@ -265,6 +273,21 @@ public static class Player
 		}
 		Input.FeedTouch(0, a_points[a_points.Length - 1], TouchPhase.Ended);
 		Host.Frame();
+		Host.Frame();
+	}
+
+	/// <summary>Two fingers 400 pixels apart across a_center, moved to a_factor times that distance over five frames, then lifted.</summary>
+	static void Pinch(Vector2 a_center, float a_factor)
+	{
+		UICamera.Raycast(a_center);
+		for (int i = 0; i <= 6; i++)
+		{
+			Vector2 half = new Vector2(200f * Mathf.Lerp(1f, a_factor, Mathf.Min(i, 5) / 5f), 0f);
+			TouchPhase phase = i == 0 ? TouchPhase.Began : (i == 6 ? TouchPhase.Ended : TouchPhase.Moved);
+			Input.FeedTouch(0, a_center - half, phase);
+			Input.FeedTouch(1, a_center + half, phase);
+			Host.Frame();
+		}
 		Host.Frame();
 	}
 

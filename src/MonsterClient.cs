@@ -723,7 +723,6 @@ public class MonsterClient : BaseClient
 			{
 				events.RegisterForEvent(Events.EVENT_DEATH, OnMonsterDeath);
 			}
-			monster.SetActive(spawned.Count == 0);
 			spawned.Add(monster);
 		}
 		if (spawned.Count == 0)
@@ -745,6 +744,14 @@ public class MonsterClient : BaseClient
 			teleporterEvents.RegisterForEvent(Events.EVENT_ON_MONSTER_SWAP, OnMonsterSwap);
 		}
 		ClientEventManager.NotifyEvent(Events.EVENT_ON_SELECTED_MONSTERS_READY, null);
+		// The HUD reads every monster's behaviours (found on active objects only) as they get ready; then the bench leaves play.
+		for (int i = 1; i < spawned.Count; ++i)
+		{
+			if (spawned[i] != null)
+			{
+				spawned[i].SetActive(false);
+			}
+		}
 	}
 
 	/// <summary>

@@ -297,4 +297,57 @@ public class LevelPlayTests
 		tornado.Update();
 		Assert.Equal(left, soldier.transform.position);
 	}
+
+	/// <summary>
+	/// A copy of assets/ in which the roster holds a second monster, Twister (Rampage's basic attack only, 800 health), the
+	/// builder's first sector benches it, and that sector's teleporter gives two monster slots (one by default: the
+	/// preview's team select would drop the bench monster).
+	/// </summary>
+	static string AssetsWithBenchMonster()
+	{
+		const string RAMPAGE = "{\"m_monsterTemplate\": {\"asset\": \"Prefabs/Data/MonsterData/Monster_Rampage.prefab\"}}";
+		const string TWISTER = "{\"asset\": \"Prefabs/Data/MonsterData/Monster_Twister.prefab\"}";
+		string assets = PlayerRun.CopyAssets("Prefabs/Data/MonsterData/Shared_Monster_Data.prefab",
+			s => s.Replace("\"m_monsterData\": [", "\"m_monsterData\": [" + TWISTER + ", "));
+		string levelSelect = System.IO.Path.Combine(assets, "Scenes/LevelSelect/UIRoot.prefab");
+		string text = System.IO.File.ReadAllText(levelSelect);
+		int first = text.IndexOf(RAMPAGE) + RAMPAGE.Length;
+		System.IO.File.WriteAllText(levelSelect, text.Insert(first, ", \"m_benchMonster1\": {\"m_monsterTemplate\": " + TWISTER + "}"));
+		string teleporter = System.IO.Path.Combine(assets, "Scenes/Sector_1_1/MonsterTeleporter.prefab");
+		System.IO.File.WriteAllText(teleporter, System.IO.File.ReadAllText(teleporter).Replace("\"m_cooldownTimer\": 10", "\"m_cooldownTimer\": 10, \"m_baseMonsterSlots\": 2"));
+		return assets;
+	}
+
+	[Fact]
+	public void ABenchMonsterSwapsInOnItsAvatarAndTheTeleportersCooldownRefusesASwapUntilItEnds()
+	{
+		// The bench avatar swaps Twister in (Rampage's shockwave button goes with Rampage); a press 3 s later falls in
+		// the 10 s cooldown; one after it swaps Rampage back and starts the cooldown again.
+		const string BENCH = "panel_hud_bottom_left/UI_MonsterAvatars/bench_monster_1";
+		string output = PlayerRun.RunWith(new[] { "--assets", AssetsWithBenchMonster() }, PlayerRun.NewDataFolder(), TO_SECTOR_WITH_TEAM.Concat(new[] {
+			"show", "click " + BENCH, "frames 30", "show", "frames 60", "click " + BENCH, "frames 30", "show", "frames 210", "click " + BENCH, "frames 5", "show", "quit" }).ToArray());
+		Assert.DoesNotContain("Exception:", output);
+		string[] shows = output.Split("> show");
+		Assert.Equal(5, shows.Length);
+		Assert.Contains(BENCH + " [button]", shows[1]);
+		Assert.Contains(BENCH + "/sprite_monster_cooldown fill=0.00", shows[1]);
+		Assert.Contains(ABILITY + " [button]", shows[1]);
+		Assert.DoesNotContain(ABILITY, shows[2]);
+		Assert.Contains(BENCH + "/sprite_monster_cooldown fill=0.90", shows[2]);
+		Assert.DoesNotContain(ABILITY, shows[3]);
+		Assert.Contains(BENCH + "/sprite_monster_cooldown fill=0.60", shows[3]);
+		Assert.Contains(ABILITY + " [button]", shows[4]);
+		Assert.Contains(BENCH + "/sprite_monster_cooldown fill=0.98", shows[4]);
+	}
+
+	[Fact]
+	public void APinchZoomsTheCameraInSoTheSameScreenPointFallsOnAnotherPartOfTheGround()
+	{
+		// Closing two fingers from 400 to 40 pixels lowers the camera from 150 to 114 (0.1 a pixel). Screen point
+		// (633,199) then lies on the house; unzoomed it lies on the ground at (2,55), by the soldier.
+		string output = Run(TO_SECTOR_WITH_TEAM.Concat(new[] { "pinch 640 360 0.1", "frames 30", "tap 633 199", "frames 75", "quit" }).ToArray());
+		Assert.DoesNotContain("Exception:", output);
+		Assert.Contains("DamageBehavior  Monster dealt 40 (40 after modification) to Building_House(Clone) at position (45.0, 0.0, 45.0)", output);
+		Assert.DoesNotContain("to Soldier(Clone)", output);
+	}
 }
