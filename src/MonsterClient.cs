@@ -348,7 +348,8 @@ public class MonsterClient : BaseClient
 		{
 			ClientEventManager.NotifyEvent(Events.EVENT_ON_MONSTER_TELEPORTER_READY, null);
 		}
-		ClientEventManager.NotifyEvent(Events.EVENT_ON_ALL_OBJECTS_READY, null);
+		// Broadcast: the client's own manager and the scene's (dialog triggers, tutorial popups) listen for it.
+		EventManager.NotifyEventAll(Events.EVENT_ON_ALL_OBJECTS_READY, null);
 	}
 
 	protected virtual void OnApplicationPause(bool a_paused)

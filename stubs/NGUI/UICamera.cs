@@ -180,8 +180,6 @@ public class UICamera : MonoBehaviour
 				sMouse.dragStarted = false;
 				isDragging = false;
 			}
-			// A lifted finger hovers nothing.
-			if (up && id != MouseTouchID) hoveredObject = null;
 		}
 		finally { EndEvent(); }
 	}
@@ -344,8 +342,6 @@ public class UICamera : MonoBehaviour
 				sMouse.clickTime = Time.realtimeSinceStartup;
 				Notify(go, "OnClick", null);
 			}
-			// The tap is over: the lifted finger no longer hovers the object.
-			hoveredObject = null;
 		}
 		finally { EndEvent(); }
 		return true;

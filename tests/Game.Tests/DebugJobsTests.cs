@@ -6,18 +6,11 @@ using Xunit;
 // and the builder level select (HackSectorList in the LevelSelect scene).
 public class DebugJobsTests
 {
-	static readonly string[] OPEN_CONSOLE = PlayerRun.OPEN_CONSOLE;
-
-	static string Run(string[] a_options, string a_data, params string[] a_commands)
-	{
-		return PlayerRun.RunWith(a_options, a_data, a_commands);
-	}
-
 	[Fact]
 	public void TheConsoleRunsTypedCommandsAndTheirEffectsStay()
 	{
 		string data = PlayerRun.NewDataFolder();
-		string output = Run(new string[0], data, PlayerRun.TO_MAIN_MENU.Concat(OPEN_CONSOLE).Concat(new[] {
+		string output = PlayerRun.Run(data, PlayerRun.TO_MAIN_MENU.Concat(PlayerRun.OPEN_CONSOLE).Concat(new[] {
 			"type CSR_Menu/input skipdialogs", "type CSR_Menu/input /SetResource resource_basic 777", "type CSR_Menu/input setresource gold x",
 			"type CSR_Menu/input nope", "show", "click CSR_Menu/button_close", "frames 2", "show", "quit" }).ToArray());
 		Assert.Contains("CSRConfig finished - CSRFileExists[Yes] CSREnabled[True] CommandCount[8]", output);
@@ -41,7 +34,7 @@ public class DebugJobsTests
 		// A copy of the assets without StreamingAssets/CSRCommands.xml.
 		string assets = PlayerRun.CopyAssets();
 		File.Delete(Path.Combine(assets, "StreamingAssets", "CSRCommands.xml"));
-		string output = Run(new[] { "--assets", assets }, PlayerRun.NewDataFolder(), PlayerRun.TO_MAIN_MENU.Concat(OPEN_CONSOLE).Concat(new[] { "show", "quit" }).ToArray());
+		string output = PlayerRun.RunWith(new[] { "--assets", assets }, PlayerRun.NewDataFolder(), PlayerRun.TO_MAIN_MENU.Concat(PlayerRun.OPEN_CONSOLE).Concat(new[] { "show", "quit" }).ToArray());
 		Assert.Contains("CSRConfig finished - CSRFileExists[No] CSREnabled[False] CommandCount[0]", output);
 		Assert.Contains("UI_Options/button_close [button]", output);
 		Assert.Contains("error: no active object to click at UI_Options/CSR_BUTTON", output);
@@ -52,7 +45,7 @@ public class DebugJobsTests
 	public void TheBuilderLevelSelectListsSectorsAndStartsOneWithItsMonsters()
 	{
 		string data = PlayerRun.NewDataFolder();
-		string output = Run(new string[0], data, PlayerRun.TO_MAIN_MENU.Concat(OPEN_CONSOLE).Concat(new[] {
+		string output = PlayerRun.Run(data, PlayerRun.TO_MAIN_MENU.Concat(PlayerRun.OPEN_CONSOLE).Concat(new[] {
 			"type CSR_Menu/input loadscene LevelSelect", "frames 20", "show", "click grid_zone1/UI_HackSectorButton(Clone)_0", "frames 10", "quit" }).ToArray());
 		Assert.Contains("MonsterClient   Level loaded: LevelSelect", output);
 		Assert.Contains("LevelSelect/grid_zone1/UI_HackSectorButton(Clone)_0/label \"1\"", output);

@@ -10,13 +10,12 @@ using Xunit;
 public class LevelFlowTests
 {
 	static readonly string[] NONE = new string[0];
-	static readonly string[] OPEN_CONSOLE = PlayerRun.OPEN_CONSOLE;
 	static readonly string[] LEVEL_SELECT = { "type CSR_Menu/input loadscene LevelSelect", "frames 20", "click grid_zone1/UI_HackSectorButton(Clone)_0", "frames 60" };
 
 	/// <summary>Boot to the main menu, the CSR console's a_console commands, the first sector by the builder level select, then a_then.</summary>
 	static string[] ToSector(string[] a_console, params string[][] a_then)
 	{
-		IEnumerable<string> commands = PlayerRun.TO_MAIN_MENU.Concat(OPEN_CONSOLE).Concat(a_console).Concat(LEVEL_SELECT);
+		IEnumerable<string> commands = PlayerRun.TO_MAIN_MENU.Concat(PlayerRun.OPEN_CONSOLE).Concat(a_console).Concat(LEVEL_SELECT);
 		foreach (string[] then in a_then)
 		{
 			commands = commands.Concat(then);
@@ -343,7 +342,7 @@ public class LevelFlowTests
 
 		// Left after play, the sector is attempted rather than active: the next visit goes straight to the
 		// preview and gives nothing again.
-		string second = PlayerRun.RunWith(options, data, new[] { "frames 150" }.Concat(OPEN_CONSOLE).Concat(LEVEL_SELECT).Concat(new[] { "show", "quit" }).ToArray());
+		string second = PlayerRun.RunWith(options, data, new[] { "frames 150" }.Concat(PlayerRun.OPEN_CONSOLE).Concat(LEVEL_SELECT).Concat(new[] { "show", "quit" }).ToArray());
 		Assert.DoesNotContain("Exception:", second);
 		Assert.DoesNotContain("UI_DialogBoxInstructional", second);
 		Assert.Contains("Anchor_Bottom/UI_SectorPlayButton [button]", second);

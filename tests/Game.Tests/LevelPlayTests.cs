@@ -36,8 +36,9 @@ public class LevelPlayTests
 	public void ATapOnTheGroundWalksTheMonsterToTheSoldierItThenAttacks()
 	{
 		// The soldier stands at (15,65), out of the monster's reach from the start (15,15); the tap
-		// is on the ground at (15,57). Idle there, the monster picks the soldier up by itself.
-		string output = Run(TO_SECTOR_WITH_TEAM.Concat(new[] { "frames 60", "show", "tap 581 183", "frames 60", "quit" }).ToArray());
+		// is on the ground at (15,57). Idle there, the monster picks the soldier up by itself (how soon
+		// varies with the side a shoved unit steps to first, a random pick).
+		string output = Run(TO_SECTOR_WITH_TEAM.Concat(new[] { "frames 60", "show", "tap 581 183", "frames 120", "quit" }).ToArray());
 		string beforeTap = output.Substring(0, output.IndexOf("> tap 581 183"));
 		Assert.Contains(HEALTH + "1.00", beforeTap);
 		Assert.DoesNotContain("Monster dealt", beforeTap);
