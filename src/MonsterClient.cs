@@ -745,12 +745,21 @@ public class MonsterClient : BaseClient
 			teleporterEvents.RegisterForEvent(Events.EVENT_ON_MONSTER_SWAP, OnMonsterSwap);
 		}
 		ClientEventManager.NotifyEvent(Events.EVENT_ON_SELECTED_MONSTERS_READY, null);
-		// The HUD reads every monster's behaviours (found on active objects only) as they get ready; then the bench leaves play.
-		for (int i = 1; i < spawned.Count; ++i)
+		StartCoroutine(BenchLeavesPlay(spawned));
+	}
+
+	/// <summary>
+	/// The HUD reads every monster's behaviours (found on active objects only) as they get ready, and each ability slot
+	/// waits a frame on its monster before it takes presses; then the bench leaves play.
+	/// </summary>
+	private IEnumerator BenchLeavesPlay(List<GameObject> a_spawned)
+	{
+		yield return null;
+		for (int i = 1; i < a_spawned.Count; ++i)
 		{
-			if (spawned[i] != null)
+			if (a_spawned[i] != null)
 			{
-				spawned[i].SetActive(false);
+				a_spawned[i].SetActive(false);
 			}
 		}
 	}

@@ -131,7 +131,8 @@ public class MonsterTeleporter : MonoBehaviour
 		Transform place = previous != null ? previous.transform : (m_spawnPoint != null ? m_spawnPoint.transform : null);
 		if (place != null)
 		{
-			a_newMonster.transform.position = place.position;
+			// Placed through its agent so that its movement starts from there, not from where it last stood.
+			a_newMonster.GetComponent<AgentBehavior>().PlaceAtPosition(place.position);
 			a_newMonster.transform.rotation = place.rotation;
 		}
 		if (previous != null)

@@ -322,11 +322,12 @@ public class LevelPlayTests
 	[Fact]
 	public void ABenchMonsterSwapsInOnItsAvatarAndTheTeleportersCooldownRefusesASwapUntilItEnds()
 	{
-		// The bench avatar swaps Twister in (Rampage's shockwave button goes with Rampage); a press 3 s later falls in
+		// The bench avatar swaps Twister in (Rampage's shockwave button goes with Rampage) and Twister's tornado button
+		// takes a press (8 s cooldown); a bench press 3 s later falls in
 		// the 10 s cooldown; one after it swaps Rampage back and starts the cooldown again.
 		const string BENCH = "panel_hud_bottom_left/UI_MonsterAvatars/bench_monster_1";
 		string output = PlayerRun.RunWith(new[] { "--assets", AssetsWithBenchMonster() }, PlayerRun.NewDataFolder(), TO_SECTOR_WITH_TEAM.Concat(new[] {
-			"show", "click " + BENCH, "frames 30", "show", "frames 60", "click " + BENCH, "frames 30", "show", "frames 210", "click " + BENCH, "frames 5", "show", "quit" }).ToArray());
+			"show", "click " + BENCH, "frames 30", "click UI_AbilitySlot_Twister_Tornado", "show", "frames 60", "click " + BENCH, "frames 30", "show", "frames 210", "click " + BENCH, "frames 5", "show", "quit" }).ToArray());
 		Assert.DoesNotContain("Exception:", output);
 		string[] shows = output.Split("> show");
 		Assert.Equal(5, shows.Length);
@@ -336,9 +337,24 @@ public class LevelPlayTests
 		Assert.DoesNotContain(ABILITY, shows[2]);
 		Assert.Contains(BENCH + "/sprite_monster_cooldown fill=0.90", shows[2]);
 		Assert.DoesNotContain(ABILITY, shows[3]);
-		Assert.Contains(BENCH + "/sprite_monster_cooldown fill=0.60", shows[3]);
+		Assert.Contains(BENCH + "/sprite_monster_cooldown fill=0.59", shows[3]);
+		Assert.Contains("UI_AbilitySlot_Twister_Tornado/sprite_cooldown fill=0.63", shows[3]);
 		Assert.Contains(ABILITY + " [button]", shows[4]);
 		Assert.Contains(BENCH + "/sprite_monster_cooldown fill=0.98", shows[4]);
+	}
+
+	[Fact]
+	public void ASwappedInMonsterTakesThePlaceOfTheOneItReplaces()
+	{
+		// Rampage walks to the house (45,45) and hits it; Twister swapped in there draws the soldier (15,65) in with its
+		// tornado and kills it by the house, not by the start (15,15) where Twister was benched.
+		string output = PlayerRun.RunWith(new[] { "--assets", AssetsWithBenchMonster() }, PlayerRun.NewDataFolder(), TO_SECTOR_WITH_TEAM.Concat(new[] {
+			"tap 450 227", "frames 75", "click panel_hud_bottom_left/UI_MonsterAvatars/bench_monster_1", "frames 5", "click UI_AbilitySlot_Twister_Tornado", "frames 200", "quit" }).ToArray());
+		Assert.Contains("to Building_House(Clone)", output);
+		Match kill = Regex.Match(output, @"Monster dealt 100000000 \(60 after modification\) to Soldier\(Clone\) at position \(([-0-9.]+), [-0-9.]+, ([-0-9.]+)\)");
+		Assert.True(kill.Success, output);
+		Assert.InRange(new UnityEngine.Vector2(float.Parse(kill.Groups[1].Value, System.Globalization.CultureInfo.InvariantCulture) - 45,
+			float.Parse(kill.Groups[2].Value, System.Globalization.CultureInfo.InvariantCulture) - 45).magnitude, 0f, 25f);
 	}
 
 	[Fact]
