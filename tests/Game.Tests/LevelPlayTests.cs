@@ -300,33 +300,61 @@ public class LevelPlayTests
 	}
 
 	/// <summary>
-	/// A copy of assets/ in which the roster holds a second monster, Twister (Rampage's basic attack only, 800 health), the
-	/// builder's first sector benches it, and that sector's teleporter gives two monster slots (one by default: the
-	/// preview's team select would drop the bench monster).
+	/// A copy of assets/ in which the roster holds a second monster, Twister (Rampage's basic attack and the Tornado
+	/// ability, 800 health), and the builder's first sector starts with it in Rampage's place or, a_benched, benches it
+	/// with that sector's teleporter giving two monster slots (one by default: the preview's team select would drop the
+	/// bench monster).
 	/// </summary>
-	static string AssetsWithBenchMonster()
+	static string AssetsWithTwister(bool a_benched)
 	{
-		const string RAMPAGE = "{\"m_monsterTemplate\": {\"asset\": \"Prefabs/Data/MonsterData/Monster_Rampage.prefab\"}}";
+		const string RAMPAGE = "{\"asset\": \"Prefabs/Data/MonsterData/Monster_Rampage.prefab\"}";
 		const string TWISTER = "{\"asset\": \"Prefabs/Data/MonsterData/Monster_Twister.prefab\"}";
 		string assets = PlayerRun.CopyAssets("Prefabs/Data/MonsterData/Shared_Monster_Data.prefab",
 			s => s.Replace("\"m_monsterData\": [", "\"m_monsterData\": [" + TWISTER + ", "));
 		string levelSelect = System.IO.Path.Combine(assets, "Scenes/LevelSelect/UIRoot.prefab");
 		string text = System.IO.File.ReadAllText(levelSelect);
-		int first = text.IndexOf(RAMPAGE) + RAMPAGE.Length;
-		System.IO.File.WriteAllText(levelSelect, text.Insert(first, ", \"m_benchMonster1\": {\"m_monsterTemplate\": " + TWISTER + "}"));
+		int first = text.IndexOf(RAMPAGE);
+		if (!a_benched)
+		{
+			System.IO.File.WriteAllText(levelSelect, text.Remove(first, RAMPAGE.Length).Insert(first, TWISTER));
+			return assets;
+		}
+		System.IO.File.WriteAllText(levelSelect, text.Insert(first + RAMPAGE.Length + 1, ", \"m_benchMonster1\": {\"m_monsterTemplate\": " + TWISTER + "}"));
 		string teleporter = System.IO.Path.Combine(assets, "Scenes/Sector_1_1/MonsterTeleporter.prefab");
 		System.IO.File.WriteAllText(teleporter, System.IO.File.ReadAllText(teleporter).Replace("\"m_cooldownTimer\": 10", "\"m_cooldownTimer\": 10, \"m_baseMonsterSlots\": 2"));
 		return assets;
 	}
 
 	[Fact]
+	public void TwistersTornadoDrawsTheFarSoldierOntoItsRingThenSinksAndKillsIt()
+	{
+		// Twister's Tornado (Prefabs/Abilities/Twister_Tornado: an area of radius 55 for 1 s whose effect on each soldier
+		// in it is a DrawToTornadoResult) from the start (15,15). The soldier at (15,65) is drawn in from 50 away, out of Twister's reach: it rides the ring (radius 20,
+		// 20 up) for 3 s, sinks towards Twister for 2 s, and is then killed, at full health (60), by KillObject's
+		// 99999999 damage, above the ground by Twister.
+		const string TORNADO = "UI_AbilitySlot_Twister_Tornado";
+		string output = PlayerRun.RunWith(new[] { "--assets", AssetsWithTwister(false) }, PlayerRun.NewDataFolder(), PlayerRun.TO_MAIN_MENU.Concat(PlayerRun.SectorWithTeam(0))
+			.Concat(new[] { "click " + TORNADO, "frames 30", "show", "frames 200", "quit" }).ToArray());
+		Assert.DoesNotContain("Exception:", output);
+		string[] parts = output.Split("> frames 200");
+		Assert.Equal(2, parts.Length);
+		Assert.Matches(Regex.Escape(TORNADO + "/sprite_cooldown fill=") + @"0\.8[5-9]", parts[0]);
+		Assert.DoesNotContain("dealt 100000000", parts[0]);
+		Match kill = Regex.Match(parts[1], @"DamageBehavior  Monster dealt 100000000 \(60 after modification\) to Soldier\(Clone\) at position \(([-0-9.]+), ([-0-9.]+), ([-0-9.]+)\)");
+		Assert.True(kill.Success, parts[1]);
+		float[] at = Enumerable.Range(1, 3).Select(i => float.Parse(kill.Groups[i].Value, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+		Assert.InRange(at[1], 1f, 19f);
+		Assert.InRange(new UnityEngine.Vector2(at[0] - 15, at[2] - 15).magnitude, 0f, 20f);
+	}
+
+	[Fact]
 	public void ABenchMonsterSwapsInOnItsAvatarAndTheTeleportersCooldownRefusesASwapUntilItEnds()
 	{
 		// The bench avatar swaps Twister in (Rampage's shockwave button goes with Rampage) and Twister's tornado button
-		// takes a press (8 s cooldown); a bench press 3 s later falls in
-		// the 10 s cooldown; one after it swaps Rampage back and starts the cooldown again.
+		// takes a press (8 s cooldown); a bench press 3 s later falls in the 10 s cooldown; one after it swaps Rampage
+		// back and starts the cooldown again.
 		const string BENCH = "panel_hud_bottom_left/UI_MonsterAvatars/bench_monster_1";
-		string output = PlayerRun.RunWith(new[] { "--assets", AssetsWithBenchMonster() }, PlayerRun.NewDataFolder(), TO_SECTOR_WITH_TEAM.Concat(new[] {
+		string output = PlayerRun.RunWith(new[] { "--assets", AssetsWithTwister(true) }, PlayerRun.NewDataFolder(), TO_SECTOR_WITH_TEAM.Concat(new[] {
 			"show", "click " + BENCH, "frames 30", "click UI_AbilitySlot_Twister_Tornado", "show", "frames 60", "click " + BENCH, "frames 30", "show", "frames 210", "click " + BENCH, "frames 5", "show", "quit" }).ToArray());
 		Assert.DoesNotContain("Exception:", output);
 		string[] shows = output.Split("> show");
@@ -348,7 +376,7 @@ public class LevelPlayTests
 	{
 		// Rampage walks to the house (45,45) and hits it; Twister swapped in there draws the soldier (15,65) in with its
 		// tornado and kills it by the house, not by the start (15,15) where Twister was benched.
-		string output = PlayerRun.RunWith(new[] { "--assets", AssetsWithBenchMonster() }, PlayerRun.NewDataFolder(), TO_SECTOR_WITH_TEAM.Concat(new[] {
+		string output = PlayerRun.RunWith(new[] { "--assets", AssetsWithTwister(true) }, PlayerRun.NewDataFolder(), TO_SECTOR_WITH_TEAM.Concat(new[] {
 			"tap 450 227", "frames 75", "click panel_hud_bottom_left/UI_MonsterAvatars/bench_monster_1", "frames 5", "click UI_AbilitySlot_Twister_Tornado", "frames 200", "quit" }).ToArray());
 		Assert.Contains("to Building_House(Clone)", output);
 		Match kill = Regex.Match(output, @"Monster dealt 100000000 \(60 after modification\) to Soldier\(Clone\) at position \(([-0-9.]+), [-0-9.]+, ([-0-9.]+)\)");
