@@ -73,22 +73,30 @@ public abstract class ApplyTargetEffectAction : KeyFrameAction
 		}
 
 		MonsterEffect targetEffect = a_effect.Clone();
+		EventParticipant participant = NewEffectParticipant(a_owner, a_target, targetEffect, a_pContext.GetDataByType<AbilityInstanceActionData>());
+		effectBehavior.ApplyEffect(participant, targetEffect, true);
+	}
+
+	/// <summary>
+	/// What the effect system reads when a_effect goes from a_owner to a_target: the ability of
+	/// a_abilityData when there is one, and the effect with its owner and target.
+	/// </summary>
+	public static EventParticipant NewEffectParticipant(GameObject a_owner, GameObject a_target, MonsterEffect a_effect, AbilityInstanceActionData a_abilityData)
+	{
 		EventParticipant participant = new EventParticipant();
-		AbilityInstanceActionData abilityData = a_pContext.GetDataByType<AbilityInstanceActionData>();
-		if (abilityData != null)
+		if (a_abilityData != null)
 		{
 			AbilityData abilityIdData = new AbilityData();
-			abilityIdData.SetAbilityId(abilityData.GetInstance().Template.AbilityId);
-			abilityIdData.Instance = abilityData.GetInstance();
+			abilityIdData.SetAbilityId(a_abilityData.GetInstance().Template.AbilityId);
+			abilityIdData.Instance = a_abilityData.GetInstance();
 			participant.AddData(abilityIdData);
 		}
 		EffectEventData eventData = new EffectEventData();
 		eventData.SetOwner(a_owner);
 		eventData.SetTarget(a_target);
-		eventData.SetEffect(targetEffect);
+		eventData.SetEffect(a_effect);
 		participant.AddData(eventData);
-
-		effectBehavior.ApplyEffect(participant, targetEffect, true);
+		return participant;
 	}
 }
 

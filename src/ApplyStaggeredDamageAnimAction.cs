@@ -137,25 +137,8 @@ public class ApplyStaggeredDamageAnimAction : ApplyDamageAnimAction
             // Clone our effect so we don't stomp on its expected target owner and target values
             MonsterEffect pNewEffect = pEffect.Clone();            
 
-            // Create an event participant, add the necessary data
-            EventParticipant participant = new EventParticipant();
-
-            // Effect system looks for ability data on our participant, so grab it here
-            if (abilityData != null)
-            {
-                AbilityData abilityIdData = new AbilityData();
-                abilityIdData.SetAbilityId(abilityData.GetInstance().Template.AbilityId);
-                abilityIdData.Instance = abilityData.GetInstance();
-                participant.AddData(abilityIdData);
-            }
-
-            // Effect system also looks for the effect and target, so grab it as well
-            EffectEventData eventData = new EffectEventData();
-            eventData.SetOwner(owner);
-            eventData.SetTarget(target);
-            eventData.SetEffect(pNewEffect);
-
-            participant.AddData(eventData);
+            // The effect system reads the ability, the effect and its target from the participant
+            EventParticipant participant = ApplyTargetEffectAction.NewEffectParticipant(owner, target, pNewEffect, abilityData);
             
             // Grab delay
             float delay = GetDelay( ownerTransform, targetEffectBehavior.transform );

@@ -81,12 +81,7 @@ public class ObservedOccupantsEffectBehavior : BehaviorInstance
 					    // Each occupant gets its own clone, so removing one applied effect does
 					    // not touch the template's list or another occupant's copy.
 					    MonsterEffect effectClone = monsterEffect.Clone();
-					    EventParticipant effectParticipants = new EventParticipant();
-					    EffectEventData effectEventData = new EffectEventData();
-					    effectEventData.SetOwner(instanceGameObject);
-					    effectEventData.SetTarget(instanceGameObject);
-					    effectEventData.SetEffect(effectClone);
-					    effectParticipants.AddData(effectEventData);
+					    EventParticipant effectParticipants = ApplyTargetEffectAction.NewEffectParticipant(instanceGameObject, instanceGameObject, effectClone, null);
 					    effectBehavior.ApplyEffect(effectParticipants, effectClone, true);
 					    // Every clone is recorded here because RemoveEffects can only undo what
 					    // this list holds.
