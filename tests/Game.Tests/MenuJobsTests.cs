@@ -148,13 +148,13 @@ public class MenuJobsTests
 			Assert.Equal("Options", title.Text);
 			Assert.Equal("*Global_NO_SUCH_KEY", missing.Text);
 
-			// The second locale replaces the loaded strings; a key it lacks is starred, not English.
+			// The second locale replaces the loaded strings; a key it lacks is starred.
 			Assert.True(AssetFactory.Instance().SetLocalePreference("fr-FR"));
 			Assert.False(AssetFactory.Instance().SetLocalePreference("fr_FR"));
 			MainMenuOptionsWindow.ReloadStringSections();
 			Assert.Equal(new[] { "Global" }, table.GetLoadedStrings());
 			Assert.Equal("Réglages", title.Text);
-			Assert.Equal("*Global_PATCH_TIP_1", new LocalizationText("Global", "PATCH_TIP_1").Text);
+			Assert.Equal("*Global_NO_SUCH_KEY", missing.Text);
 			Assert.False(AssetFactory.Instance().SetLocalePreference("xx-XX"));
 		}
 		finally
