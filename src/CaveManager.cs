@@ -156,7 +156,7 @@ public class CaveManager : MonoBehaviour
 		}
 		foreach (CaveCameraPoint point in FindObjectsOfType<CaveCameraPoint>())
 		{
-			if (point.m_associatedEquipment != a_equipment)
+			if (!point.m_associatedEquipment || point.m_associatedEquipment.m_equipmentName != a_equipment.m_equipmentName)
 			{
 				continue;
 			}

@@ -99,7 +99,7 @@ public class ClientConfig
 	/// <summary>
 	/// A loopback URL is given the configured server port; any other value is returned as it is.
 	/// </summary>
-	private string PointAtServer(string a_value)
+	public string PointAtServer(string a_value)
 	{
 		int port = m_settings.Value<int?>(SERVER_PORT_KEY) ?? 0;
 		Uri uri;

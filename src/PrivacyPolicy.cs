@@ -157,7 +157,7 @@ public class PrivacyPolicy
 				m_cookiesURLTemplate = reader.ReadLine();
 
 				// Read the THIRD line, which includes the opt-out URL
-				m_optOutURL = reader.ReadLine();
+				m_optOutURL = ClientConfig.Instance().PointAtServer(reader.ReadLine());
 
 				// Start reading the rest of the lines (required region info for what region priv policy is required.
 				while (!reader.EndOfStream)
@@ -196,7 +196,7 @@ public class PrivacyPolicy
 		if( !string.IsNullOrEmpty(urlTemplate) )
 		{
 			// The {LOCALE} placeholder is replaced with the current locale ISO code.
-			return urlTemplate.Replace(LOCALE_PATTERN, Singleton<KILocale>.Instance().IsoCode);
+			return ClientConfig.Instance().PointAtServer(urlTemplate.Replace(LOCALE_PATTERN, Singleton<KILocale>.Instance().IsoCode));
 		}
 		return string.Empty;
 	}
@@ -209,7 +209,7 @@ public class PrivacyPolicy
 		var urlTemplate = PrivacyPolicy.Instance().GetCookiesURLTemplate();
 		if( !string.IsNullOrEmpty(urlTemplate) )
 		{
-			return urlTemplate.Replace(LOCALE_PATTERN, Singleton<KILocale>.Instance().IsoCode);;
+			return ClientConfig.Instance().PointAtServer(urlTemplate.Replace(LOCALE_PATTERN, Singleton<KILocale>.Instance().IsoCode));;
 		}
 		return string.Empty;
 	}

@@ -1,5 +1,5 @@
 // Stand-in support, no vendor counterpart: the one settings holder that the plug-in and device stand-ins
-// (Facebook sign-in, web view, the device's Java classes, billing) read their answers from. The start
+// (Facebook sign-in, web view, the help desk, the device's Java classes, billing) read their answers from. The start
 // program or a test sets the values, or loads them from a "name=value" file; an unset value reads as unset,
 // never as a built-in answer.
 using System;
@@ -31,6 +31,9 @@ namespace StandIns
 		public const string DEVICE_PACKAGE_NAME = "device.packageName";
 		public const string DEVICE_ADVERTISING_ID = "device.advertisingId";
 		public const string DEVICE_AD_TRACKING = "device.adTrackingEnabled";
+
+		// Customer support (SupportPlugin).
+		public const string SUPPORT_AVAILABLE = "support.available";
 
 		// Billing (com.SelnoDex.iap.InAppPurchasing).
 		public const string BILLING_CATALOG_FILE = "billing.catalogFile";

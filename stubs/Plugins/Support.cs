@@ -1,12 +1,11 @@
 // Stand-in for the customer-support (help desk) plug-in: it keeps each ticket the game opens; the
-// ticket window closes at once, without error while Available is true.
+// ticket window closes at once, without error. The desk opens unless StandInSettings' support.available is false.
 using System;
 using System.Collections.Generic;
+using StandIns;
 
 public static class SupportPlugin
 {
-	public static bool Available = true;
-
 	public class Ticket
 	{
 		public string UserId;
@@ -21,7 +20,7 @@ public static class SupportPlugin
 	/// </summary>
 	public static bool OpenTicket(string a_userId, Dictionary<string, string> a_fields, Action<bool> a_onClosed)
 	{
-		if (!Available)
+		if (!StandInSettings.GetBool(StandInSettings.SUPPORT_AVAILABLE, true))
 		{
 			return false;
 		}

@@ -12,7 +12,7 @@ using Xunit;
 
 // Jobs 1-4 beyond the plain boot (BootTests): asset bundles and the patching scene, declining the privacy
 // policy and its links, linking to Facebook and logging out, a banned device, a forced update and an
-// invalid session token. Bundle and privacy runs use a copy of assets/ that the test changes.
+// invalid session token. Bundle runs use a copy of assets/ that the test changes.
 public class BootJobsTests
 {
 	static readonly string[] OPEN_LOGIN_WINDOW = { "click MainMenu/button_options", "frames 5", "click UI_Options/button_facebook", "frames 5" };
@@ -122,11 +122,9 @@ public class BootJobsTests
 		GameServer server = PlayerRun.StartServer();
 		try
 		{
-			string assets = PlayerRun.CopyAssets();
-			string settings = Path.Combine(assets, "StreamingAssets", "PrivacyPolicySettings.txt");
-			File.WriteAllText(settings, File.ReadAllText(settings).Replace(":8900/", ":" + server.Port + "/"));
+			// The shipped settings name port 8900: the policy's links and the opt-out move to the start's port.
 			string data = PlayerRun.NewDataFolder();
-			string output = PlayerRun.RunWith(new[] { "--port", server.Port.ToString(), "--assets", assets }, data,
+			string output = PlayerRun.Run(server, data,
 				"frames 30", "click UI_PrivacyPolicy(Clone)/Contents/label_body", "click UI_PrivacyPolicy(Clone)/button_exit", "frames 30", "quit");
 
 			Assert.Contains("Application.OpenURL: http://127.0.0.1:" + server.Port + "/privacy/en_US/policy.html", output);
@@ -141,7 +139,7 @@ public class BootJobsTests
 			}
 
 			// Nothing was stored, so the next start asks again.
-			string again = PlayerRun.RunWith(new[] { "--port", server.Port.ToString(), "--assets", assets }, data, "frames 30", "show", "quit");
+			string again = PlayerRun.Run(server, data, "frames 30", "show", "quit");
 			Assert.Contains("UI_PrivacyPolicy(Clone)/button_accept [button]", again);
 		}
 		finally

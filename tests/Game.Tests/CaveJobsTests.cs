@@ -37,10 +37,13 @@ public class CaveJobsTests
 		Assert.Contains("UI_AlertLowFunds/label_amount \"250\"", cave);
 		Assert.DoesNotContain("UI_UpgradeEquipmentWindow/label_rank \"Rank 3\"", cave);
 
+		// The HUD's servo buttons open the healer's and the leveler's windows as well.
 		GameFolders.ResumeInCave(data);
-		string again = PlayerRun.Run(data, "frames 200", TAP_HEALER, "frames 40", "show", "quit");
+		string again = PlayerRun.Run(data, "frames 200", "click CaveUpgrades/button_servo_healer", "frames 40", "show",
+			"click UI_UpgradeEquipmentWindow/button_close", "frames 40", "click CaveUpgrades/button_servo_leveler", "frames 40", "show", "quit");
 		Assert.Contains("UI_ResourceWindow/button_atomium/label_count \"250\"", again);
 		Assert.Contains("UI_UpgradeEquipmentWindow/label_rank \"Rank 2\"", again);
+		Assert.Contains("UI_GridEquipmentWindow/label_equipment_name \"Leveler\"", again);
 	}
 
 	[Fact]

@@ -55,7 +55,12 @@ public class MenuJobsTests
 		Assert.Contains("UI_Options/button_music [button] sprite=icon_music_off", changed);
 		Assert.DoesNotContain("UI_Options/", After(first, "key Escape"));
 
-		string second = PlayerRun.Run(data, "frames 150", "click button_options", "frames 5", "show", "quit");
+		// With the help desk unavailable, Help says so.
+		string settings = Path.GetTempFileName();
+		File.WriteAllText(settings, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "StandIns.txt")).Replace("support.available=true", "support.available=false"));
+		string second = PlayerRun.RunWith(new[] { "--settings", settings }, data, "frames 150", "click button_options", "frames 5", "show", "click UI_Options/button_help", "frames 5", "show", "quit");
+		Assert.Contains("UI_MessageBox/label_title \"Support Unavailable\"", After(second, "click UI_Options/button_help"));
+		Assert.DoesNotContain("[Support] ticket opened", second);
 		Assert.Contains("Volumes: sound 0.29, music 0.00", second);
 		Assert.Contains("UI_Options/slider_sound [button] fill=0.29", second);
 		Assert.Contains("UI_Options/slider_music [button] fill=1.00", second);
@@ -78,7 +83,7 @@ public class MenuJobsTests
 		Assert.Contains("MainMenu/button_play/label_play \"Jouer\"", menu);
 		Assert.Contains("UI_Options/button_close/label \"Fermer\"", After(first, "click UI_Options/button_privacy"));
 		// The madlib parameters of the policy text are filled in the French string too.
-		Assert.Contains("notre [url=http://127.0.0.1:8900/privacy/fr_FR/policy.html]politique de confidentialité[/url]", After(first, "click UI_Options/button_privacy"));
+		Assert.Matches(@"notre \[url=http://127\.0\.0\.1:\d+/privacy/fr_FR/policy\.html\]politique de confidentialité\[/url\]", After(first, "click UI_Options/button_privacy"));
 
 		string second = PlayerRun.Run(data, "frames 150", "show", "quit");
 		Assert.Contains("MainMenu/button_play/label_play \"Jouer\"", second);
