@@ -18,6 +18,9 @@ public class DebugJobsTests
 		Assert.Contains("\"[00FF00]RESOURCE_BASIC = 777\"", output);
 		Assert.Contains("\"[FF0000][ERROR][FFFFFF]Usage: setresource RESOURCE_BASIC|RESOURCE_PREMIUM|RESOURCE_ENERGY COUNT - set a balance\"", output);
 		Assert.Contains("\"[FF0000][ERROR][FFFFFF]No command for arg - nope\"", output);
+		// The main menu's frame rate overlay.
+		Assert.Contains("UICamera/FPSDisplay/label_current \"CUR = 30.00\"", output);
+		Assert.Contains("UICamera/FPSDisplay/label_scene \"Scene = MainMenu\"", output);
 		// Closing removes the console.
 		string afterClose = output.Substring(output.LastIndexOf("> show"));
 		Assert.DoesNotContain("CSR_Menu", afterClose);

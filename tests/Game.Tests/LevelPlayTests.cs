@@ -38,10 +38,14 @@ public class LevelPlayTests
 		// The soldier stands at (15,65), out of the monster's reach from the start (15,15); the tap
 		// is on the ground at (15,57). Idle there, the monster picks the soldier up by itself (how soon
 		// varies with the side a shoved unit steps to first, a random pick).
-		string output = Run(TO_SECTOR_WITH_TEAM.Concat(new[] { "frames 60", "show", "tap 581 183", "frames 120", "quit" }).ToArray());
+		string output = Run(TO_SECTOR_WITH_TEAM.Concat(new[] { "frames 60", "show", "tap 581 183", "frames 120", "show", "quit" }).ToArray());
 		string beforeTap = output.Substring(0, output.IndexOf("> tap 581 183"));
 		Assert.Contains(HEALTH + "1.00", beforeTap);
 		Assert.DoesNotContain("Monster dealt", beforeTap);
+		// The tap places the ground marker (UI/Indicator_Pin_Blue); the sector loads every UI prefab it asks for.
+		Assert.DoesNotContain("Indicator_Pin_Blue", beforeTap);
+		Assert.Contains("Indicator_Pin_Blue texture=indicator_pin_blue", output.Substring(output.IndexOf("> tap 581 183")));
+		Assert.DoesNotContain("Unable to load asset - UI/", output);
 		Assert.Contains("DamageBehavior  Monster dealt 40 (40 after modification) to Soldier(Clone) at position (15.0, 0.0, 65.0)", output);
 	}
 
@@ -66,7 +70,7 @@ public class LevelPlayTests
 		// The shockwave (30 damage, radius 45, cooldown 4 s) reaches the house 42 away from the start,
 		// not the soldier 50 away. The press 1 s later falls in the cooldown; the one 5 s later does not.
 		string output = Run(TO_SECTOR_WITH_TEAM.Concat(new[] { "show", "click " + ABILITY, "frames 30", "click " + ABILITY, "frames 30", "show",
-			"frames 90", "click " + ABILITY, "frames 30", "quit" }).ToArray());
+			"frames 90", "click " + ABILITY, "frames 30", "tap 450 227", "frames 5", "show", "quit" }).ToArray());
 		Assert.DoesNotContain("Exception:", output);
 		Assert.Contains("UI_AbilityConsole/AbilitySlot_1/" + ABILITY + " [button]", output);
 		string hit = "DamageBehavior  Monster dealt 30 (30 after modification) to Building_House(Clone) at position (45.0, 0.0, 45.0)";
@@ -80,6 +84,8 @@ public class LevelPlayTests
 		Match fill = Regex.Match(parts[2], Regex.Escape(ABILITY + "/sprite_cooldown fill=") + @"0\.([0-9]+)");
 		Assert.True(fill.Success, parts[2]);
 		Assert.InRange(int.Parse(fill.Groups[1].Value), 35, 70);
+		// Targeted once damaged (60 of 100), the house shows its health bar.
+		Assert.Contains("UICamera/UI_HealthBarBuilding/slider_health/sprite_health fill=0.40", parts[3]);
 	}
 
 	[Fact]

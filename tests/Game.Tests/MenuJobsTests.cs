@@ -36,8 +36,8 @@ public class MenuJobsTests
 	{
 		string data = PlayerRun.NewDataFolder();
 		string first = PlayerRun.Run(data, ToMenu("click button_options", "frames 5", "show",
-			"tap 495 460", "tap 785 460", "tap 580 460", "click UI_Options/button_music", "click UI_Options/toggle_push", "frames 10",
-			"click UI_Options/button_help", "click UI_Options/button_privacy", "frames 5", "show", "key Escape", "frames 10", "show"));
+			"tap 495 460", "tap 785 460", "tap 580 460", "tap 340 520", "tap 940 460", "frames 10",
+			"tap 970 380", "tap 310 100", "frames 5", "show", "key Escape", "frames 10", "show"));
 		string opened = After(first, "frames 5");
 		Assert.Contains("UI_Options/label_title \"Options\"", opened);
 		Assert.Contains("UI_Options/slider_sound [button] fill=1.00", opened);
@@ -48,8 +48,9 @@ public class MenuJobsTests
 		string[] volumes = After(first, "tap 495 460").Split('\n').Where(l => l.Contains("Volumes:")).Select(l => l.Substring(l.IndexOf("Volumes:"))).ToArray();
 		Assert.Equal(new[] { "Volumes: sound 0.00, music 1.00", "Volumes: sound 1.00, music 1.00", "Volumes: sound 0.29, music 1.00", "Volumes: sound 0.29, music 0.00" }, volumes);
 		Assert.Contains("[Support] ticket opened for user", first);
+		// Each control takes the taps at its own place: the music button, the push toggle, help, privacy.
 		// The player opted in on this run, so the privacy button shows and opens the policy.
-		string changed = After(first, "click UI_Options/button_privacy");
+		string changed = After(first, "tap 310 100");
 		Assert.Contains("UI_PrivacyPolicy(Clone)/label_title \"Privacy Policy\"", changed);
 		Assert.Contains("UI_Options/toggle_push/label_off \"Off\"\n", changed);
 		Assert.Contains("UI_Options/button_music [button] sprite=icon_music_off", changed);
