@@ -297,9 +297,9 @@ public class DataJobsTests
 		try
 		{
 			string data = PlayerRun.NewDataFolder();
-			// The sector's missing art logs errors after login, once the mail has set the level.
+			// The sector's missing art (the monster's tier icon) logs errors after login, once the mail has set the level.
 			string first = PlayerRun.Run(server, data, PlayerRun.TO_MAIN_MENU.Concat(new[] { "click button_play", "frames 60", "quit" }).ToArray());
-			Assert.Contains("[ERRO] AssetFactory    Unable to load asset", first);
+			Assert.Contains("[ERRO] MonsterDataTemp Unable to get circular icon", first);
 			string cid = OnlyCid(server);
 			lock (server.SyncRoot)
 			{
@@ -310,9 +310,9 @@ public class DataJobsTests
 			// Sent from the backup at the next start; that start's own errors are sent again without any mail.
 			PlayerRun.Run(server, data, "frames 150", "click button_play", "frames 60", "quit");
 			AnalyticsEvent[] sent = EventsOf(server, cid, "LOGMESSAGE");
-			Assert.Contains(sent, a_e => (string)a_e.EventData["subsystem"] == "AssetFactory" && ((string)a_e.EventData["message"]).StartsWith("Unable to load asset"));
+			Assert.Contains(sent, a_e => (string)a_e.EventData["subsystem"] == "MonsterDataTemplate" && ((string)a_e.EventData["message"]).StartsWith("Unable to get circular icon"));
 			Assert.All(sent, a_e => Assert.True(Enum.Parse<LogLevel>((string)a_e.EventData["level"]) >= LogLevel.Error));
-			Assert.Contains(File.ReadAllLines(Path.Combine(data, "BackupAnalytics")), a_line => a_line.Contains("LOGMESSAGE") && a_line.Contains("AssetFactory"));
+			Assert.Contains(File.ReadAllLines(Path.Combine(data, "BackupAnalytics")), a_line => a_line.Contains("LOGMESSAGE") && a_line.Contains("MonsterDataTemplate"));
 		}
 		finally
 		{
