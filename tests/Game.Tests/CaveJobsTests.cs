@@ -30,9 +30,12 @@ public class CaveJobsTests
 		Assert.Contains("HUD/button_map [button]", cave);
 		Assert.Contains("UI_ResourceWindow/button_atomium/label_count \"500\"", cave);
 		Assert.Contains("UI_UpgradeEquipmentWindow/label_equipment_name \"Healer\"", cave);
-		// Rank 1's cost (250 coins) is paid and the healer reaches rank 2.
+		Assert.Contains("UI_ResourceWindow/button_energy/label_count \"[FFFFFF]5[-]/5\"", cave);
+		Assert.Contains("upgrade_ranks/rank_2/label_rank_description \"Holds 6 energy.\"", cave);
+		// Rank 1's cost (250 coins) is paid and the healer reaches rank 2, which holds one more charge.
 		Assert.Contains("UI_ResourceWindow/button_atomium/label_count \"250\"", cave);
 		Assert.Contains("UI_UpgradeEquipmentWindow/label_rank \"Rank 2\"", cave);
+		Assert.Contains("UI_ResourceWindow/button_energy/label_count \"[FFFFFF]5[-]/6\"", cave);
 		// Rank 2 costs 500: 250 short, the low-funds box says so and nothing is taken.
 		Assert.Contains("UI_AlertLowFunds/label_amount \"250\"", cave);
 		Assert.DoesNotContain("UI_UpgradeEquipmentWindow/label_rank \"Rank 3\"", cave);
@@ -346,8 +349,11 @@ public class CaveJobsTests
 		Assert.Contains(ZOOM + "label_header_title \"Rampage\"", shows[1]);
 		Assert.Contains(ZOOM + "label_header_sub \"Level 1\"", shows[1]);
 		// Its element's ability is listed first, then its other abilities.
-		Assert.Contains(ZOOM + "scroll_view/page_stats/table_zoom_abilities/000UI_Zoom_Ability_Element/label_ability_name", shows[1]);
-		Assert.Contains(ZOOM + "scroll_view/page_stats/table_zoom_abilities/001UI_Zoom_Ability/label_ability_name", shows[1]);
+		Assert.Contains(ZOOM + "scroll_view/page_stats/table_zoom_abilities/000UI_Zoom_Ability_Element/label_ability_name \"Ice Roar\"", shows[1]);
+		Assert.Contains(ZOOM + "scroll_view/page_stats/table_zoom_abilities/000UI_Zoom_Ability_Element/label_ability_desc \"An icy roar", shows[1]);
+		Assert.Contains(ZOOM + "scroll_view/page_stats/table_zoom_abilities/001UI_Zoom_Ability/label_ability_name \"Shockwave\"", shows[1]);
+		Assert.Contains(ZOOM + "scroll_view/page_stats/table_zoom_abilities/001UI_Zoom_Ability/label_ability_desc \"Rampage pounds", shows[1]);
+		Assert.DoesNotContain("Unable to", shows[0]);
 		Assert.Contains(ZOOM + "tab_stats/label_tab \"Stats\"", shows[1]);
 		Assert.DoesNotContain("HUD/button_almanac", shows[1]);
 		// One purchased monster: no arrows to browse.

@@ -38,19 +38,6 @@ public class LevelFlowTests
 		return File.ReadAllText(Directory.GetFiles(a_data, "Persist_*.json").Single()).Replace(" ", string.Empty);
 	}
 
-	/// <summary>A copy of the assets with the sector's goal zone moved onto the monsters' start point.</summary>
-	static string AssetsWithGoalAtStart()
-	{
-		string start = File.ReadAllText(Path.Combine(PlayerRun.ASSETS, "Scenes", "Sector_1_1", "MonsterStart.prefab"));
-		string position = start.Substring(start.IndexOf("\"position\""));
-		position = position.Substring(0, position.IndexOf(']') + 1);
-		return PlayerRun.CopyAssets(Path.Combine("Scenes", "Sector_1_1", "Objective_Goal.prefab"), a_text =>
-		{
-			int at = a_text.IndexOf("\"position\"");
-			return a_text.Substring(0, at) + position + a_text.Substring(a_text.IndexOf(']', at) + 1);
-		});
-	}
-
 	/// <summary>
 	/// A copy of the assets whose first sector has a death wall just behind the monsters' start (15,15),
 	/// running at them once the level is under way: the team dies within the first second.
@@ -88,10 +75,10 @@ public class LevelFlowTests
 	[Fact]
 	public void ReachingTheGoalWinsTheSectorWithStarsPayoutAndAGiftAndThePlayButtonThenGoesToTheCave()
 	{
+		// The tap sends the monster from its start (15,15) to the goal zone at (75,75).
 		string data = PlayerRun.NewDataFolder();
-		string[] options = { "--assets", AssetsWithGoalAtStart() };
-		string output = PlayerRun.RunWith(options, data, ToSector(NONE, new[] {
-			"click UI_SectorPlayButton", "frames 300", "show", "click UI_VictoryBanner/button_continue", "frames 90", "show",
+		string output = PlayerRun.Run(data, ToSector(NONE, new[] {
+			"click UI_SectorPlayButton", "frames 40", "tap 319 97", "wait 12", "show", "click UI_VictoryBanner/button_continue", "frames 90", "show",
 			"click sprite_crate", "frames 60", "show", "click btn_next", "frames 60", "quit" }));
 		Assert.DoesNotContain("Exception:", output);
 		Assert.Contains("UI_VictoryBanner/label_victory \"Victory!\"", output);
@@ -105,7 +92,7 @@ public class LevelFlowTests
 		Assert.Contains("Pin Sector_2 Sector_1_2: Unlocked, stars 0", output);
 
 		// A restart reads the saved state back: the main menu's Play now goes to the cave.
-		string second = PlayerRun.RunWith(options, data, "frames 150", "click button_play", "frames 30", "quit");
+		string second = PlayerRun.Run(data, "frames 150", "click button_play", "frames 30", "quit");
 		Assert.Contains("StartZone Cave", second);
 		string save = Save(data);
 		Assert.Contains("\"m_basicCurrency\":\"600\"", save);
@@ -119,7 +106,7 @@ public class LevelFlowTests
 			"click UI_SectorPlayButton", "frames 60", "click button_game_menu", "frames 20", "show", "click UI_PauseMenu/button_resume", "frames 20", "show",
 			"click button_game_menu", "frames 20", "click UI_PauseMenu/button_exit", "frames 5", "show", "click UI_ChoiceMessageBox/button_yes", "frames 60", "quit" }));
 		Assert.DoesNotContain("Exception:", output);
-		Assert.Contains("UI_PauseMenu/label_objective \"Destroy every building in the town.\"", output);
+		Assert.Contains("UI_PauseMenu/label_objective \"Reach the far side of the town.\"", output);
 		// Resume closes the menu (and restores the sound settings on unpausing).
 		string resumed = output.Substring(output.IndexOf("> click UI_PauseMenu/button_resume"));
 		Assert.Contains("Volumes:", resumed.Substring(0, resumed.IndexOf("> show")));
@@ -151,9 +138,9 @@ public class LevelFlowTests
 	[Fact]
 	public void ADeadTeamDecliningTheReviveLosesTheLevelAndTheRetryWindowsRetryRestartsTheSector()
 	{
-		string data = PlayerRun.NewDataFolder();
-		string[] shows = Shows(PlayerRun.RunWith(new[] { "--assets", AssetsWithDeathWallAtStart() }, data, ToSector(NONE, PLAY, new[] {
-			"show", "click UI_ReviveMessageBox/button_no", "frames 40", "show", "click btn_retry", "frames 60", "show", "quit" })), 3);
+		// The second sector's death wall (25 behind the monster's start, 3 a second) reaches the team.
+		string[] shows = Shows(PlayerRun.Run(PlayerRun.NewDataFolder(), PlayerRun.TO_MAIN_MENU.Concat(PlayerRun.SectorWithTeam(1)).Concat(new[] {
+			"click UI_AbilitySlot_Rampage_Shockwave", "wait 10", "show", "click UI_ReviveMessageBox/button_no", "frames 40", "show", "click btn_retry", "frames 60", "show", "quit" }).ToArray()), 3);
 		// The revive is offered for the premium cost (10), with the ad, counting down from 10 s.
 		Assert.Contains("UI_ReviveMessageBox/label_title \"Revive your team?\"", shows[1]);
 		Assert.Contains("UI_ReviveMessageBox/button_yes/label_cost \"x10\"", shows[1]);
@@ -167,10 +154,8 @@ public class LevelFlowTests
 		Assert.Matches("UI_RetryWindowSmartTip/label_title \"(Bring more monsters\\.|Use your abilities often\\.)\"", shows[2]);
 		Assert.Contains("UI_RetryWindowSmartTip/btn_retry/label \"Retry\"", shows[2]);
 		Assert.Contains("UI_RetryWindowSmartTip/Cost/label_cost \"1\"", shows[2]);
-		string save = Save(data);
-		Assert.Contains("\"m_sceneName\":\"Sector_1_1\",\"m_sectorState\":\"Attempted\"", save);
 		// Retry loads the sector again, back in its preview.
-		Assert.Contains("StartZone Sector_1_1", shows[2]);
+		Assert.Contains("StartZone Sector_1_2", shows[2]);
 		Assert.Contains("Anchor_Bottom/UI_SectorPlayButton [button]", shows[3]);
 		Assert.DoesNotContain("UI_RetryWindow", shows[3]);
 	}

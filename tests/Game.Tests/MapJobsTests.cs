@@ -74,31 +74,49 @@ public class MapJobsTests
 		}
 	}
 
+	/// <summary>
+	/// From a sector's preview: Play with the saved team, a_tap sends the monster from its start (15,15) to the
+	/// sector's goal zone, then the victory's window (shown), its gift and on to the map.
+	/// </summary>
+	private static string[] WinAt(string a_tap)
+	{
+		return new[] { "click UI_SectorPlayButton", "frames 40", a_tap, "wait 12", "click UI_VictoryBanner/button_continue", "frames 90", "show", "click sprite_crate", "frames 60", "click btn_next", "frames 60" };
+	}
+
 	[Fact]
-	public void GatedZoneRefusesForWantOfFundsThenOpensForBasicCurrencyAfterARestart()
+	public void SectorsWonAtTheirGoalsOpenTheGatedZoneWhichRefusesForWantOfFundsThenOpensForBasicCurrencyAndItsSectorIsWon()
 	{
 		Server.GameServer server = PlayerRun.StartServer();
 		try
 		{
 			string data = NewDevice();
-			PlayerRun.Run(server, data, PlayerRun.TO_MAIN_MENU.Concat(new[] { "quit" }).ToArray());
-			SeedProgress(data);
-			string run = PlayerRun.Run(server, data, TO_MAP.Concat(new[] { "click Sector_3", "frames 10", "show",
+			string[] shows = PlayerRun.Run(server, data, PlayerRun.TO_MAIN_MENU.Concat(new[] { "click button_play", "frames 60", "click Grid/UI_CharacterPortrait_000", "frames 5" })
+				.Concat(WinAt("tap 319 97")).Concat(new[] { "click Sector_2", "frames 10", "show", "click UI_SectorOverviewWindow/button_play", "frames 60" })
+				.Concat(WinAt("tap 472 107")).Concat(new[] { "click Sector_3", "frames 10", "show",
 				"click button_premium", "frames 20", "click UI_PurchaseMessageBox/button_yes", "frames 5", "show",
-				"click UI_AlertLowFunds/button_no", "frames 5", "click button_basic", "frames 20", "click UI_PurchaseMessageBox/button_yes", "frames 10", "show", "quit" }).ToArray());
-			Assert.Contains("UI_PayGateWindow/button_basic/label_price \"300\"", run);
-			Assert.Contains("UI_PayGateWindow/button_premium/label_price \"50\"", run);
-			Assert.Contains("UI_PayGateWindow/label_auto_unlock_time \"23:59:", run);
+				"click UI_AlertLowFunds/button_no", "frames 5", "click button_basic", "frames 20", "click UI_PurchaseMessageBox/button_yes", "frames 10", "show", "quit" }).ToArray())
+				.Split("> show");
+			// The second sector (goal at (40,75)) says what it asks, shows its star rewards and is won at its goal.
+			Assert.Contains("UI_SectorOverviewWindow/label_objective \"Reach the far side of the harbour.\"", shows[2]);
+			Assert.Contains("UI_SectorOverviewWindow/StarRewards/reward_1/txt_amt \"x50\"", shows[2]);
+			Assert.Contains("UI_Victory/item_prize_anim_1/txt_amt \"x50\"", shows[3]);
+			Assert.Contains("Pin Sector_2 Sector_1_2: Completed, stars 1", shows[3]);
+			Assert.Contains("UI_PayGateWindow/button_basic/label_price \"300\"", shows[4]);
+			Assert.Contains("UI_PayGateWindow/button_premium/label_price \"50\"", shows[4]);
+			Assert.Contains("UI_PayGateWindow/label_auto_unlock_time \"23:59:", shows[4]);
 			// 20 gems held against a price of 50.
-			Assert.Contains("UI_AlertLowFunds/label_amount \"30\"", run);
-			Assert.Contains("Pay gate of zone 2 unlocked", run);
-			Assert.DoesNotContain("UI_PayGateWindow", run.Substring(run.IndexOf("Pay gate of zone 2 unlocked")));
+			Assert.Contains("UI_AlertLowFunds/label_amount \"30\"", shows[5]);
+			Assert.Contains("Pay gate of zone 2 unlocked", shows[5]);
+			Assert.DoesNotContain("UI_PayGateWindow", shows[6]);
 			Assert.Contains("zone2", File.ReadAllText(Path.Combine(data, "PlayerPrefs.json")));
 
-			// After a restart the zone is open: its sector opens the overview, not the gate.
-			string again = PlayerRun.Run(server, data, TO_MAP.Concat(new[] { "click Sector_3", "frames 10", "show", "quit" }).ToArray());
+			// After a restart the zone is open: its sector opens the overview, not the gate, and is won at its goal.
+			string again = PlayerRun.Run(server, data, TO_MAP.Concat(new[] { "click Sector_3", "frames 10", "show", "click UI_SectorOverviewWindow/button_play", "frames 60" })
+				.Concat(WinAt("tap 319 97")).Concat(new[] { "quit" }).ToArray());
 			Assert.Contains("UI_SectorOverviewWindow/label_sector_number \"SECTOR 3\"", again);
 			Assert.DoesNotContain("UI_PayGateWindow", again);
+			Assert.Contains("StartZone Sector_2_1", again);
+			Assert.Contains("Pin Sector_3 Sector_2_1: Completed, stars 1", again);
 		}
 		finally
 		{
@@ -187,7 +205,7 @@ public class MapJobsTests
 		string played = chosen.Substring(chosen.IndexOf("> click UI_SectorPlayButton"));
 		preview = preview.Substring(0, preview.IndexOf("> click Grid/"));
 		// The preview: the objective, the play button with the sector number, the player's monsters in the list and an empty team.
-		Assert.Contains("UI_PreviewObjective/label_objective \"Destroy every building in the town.\"", preview);
+		Assert.Contains("UI_PreviewObjective/label_objective \"Reach the far side of the town.\"", preview);
 		Assert.Contains("UI_SectorPlayButton/label_cityNumber \"1\"", preview);
 		Assert.Contains("UI_CharacterSelectionWindow/WindowContents/label_title \"Choose your monsters\"", preview);
 		Assert.Contains("ScrollView/Grid/UI_CharacterPortrait_000/ButtonTrans/level_contents/label_level \"1\"", preview);
