@@ -68,7 +68,8 @@ namespace UnityEngine
 			GameObject go = target as GameObject ?? (target is Component c ? c.gameObject : null);
 			if (go != null)
 			{
-				go.transform.root.gameObject.m_keepOnLoad = true;
+				// The object is kept; while it is a child it still goes with its root.
+				go.m_keepOnLoad = true;
 			}
 		}
 
