@@ -124,6 +124,8 @@ public class CaveJobsTests
 		Assert.Contains("UI_Monster_Level_Fanfare/label_title \"Evolution!\"", cave);
 		Assert.Contains("UI_Monster_Level_Fanfare/table_stats/Health/label_stat \"+1 \"", cave);
 		Assert.DoesNotContain("table_stats/Defense/label_stat", cave);
+		// Ice Roar's entry from level 5 is the tier's new ability.
+		Assert.Contains("UI_Monster_Level_Fanfare/ability/label_ability \"Ice Roar gained!\"", cave);
 		// The next level costs 500: 400 short, the low-funds box, the level stays.
 		Assert.Contains("UI_AlertLowFunds/label_amount \"400\"", cave);
 		Assert.DoesNotContain("level_contents/label_level \"6\"", cave);
