@@ -292,14 +292,14 @@ public class DataJobsTests
 	{
 		string mail = Path.Combine(PlayerRun.NewDataFolder(), "mail.json");
 		Directory.CreateDirectory(Path.GetDirectoryName(mail));
-		File.WriteAllText(mail, "[{\"to\":\"*\",\"category\":\"automatic\",\"subject\":\"log\",\"body\":\"-\",\"action\":{\"logLevel\":[{\"subsystem\":\"*\",\"level\":\"Error\"}]}}]");
+		File.WriteAllText(mail, "[{\"to\":\"*\",\"category\":\"automatic\",\"subject\":\"log\",\"body\":\"-\",\"action\":{\"logLevel\":[{\"subsystem\":\"PoolManager\",\"level\":\"Status\"}]}}]");
 		GameServer server = PlayerRun.StartServer(new ServerSettings { MailFile = mail });
 		try
 		{
 			string data = PlayerRun.NewDataFolder();
-			// The sector's missing art (the monster's tier icon) logs errors after login, once the mail has set the level.
+			// The sector's pool logs its status after login, once the mail has set the level for that subsystem.
 			string first = PlayerRun.Run(server, data, PlayerRun.TO_MAIN_MENU.Concat(new[] { "click button_play", "frames 60", "quit" }).ToArray());
-			Assert.Contains("[ERRO] MonsterDataTemp Unable to get circular icon", first);
+			Assert.Contains("[STAT] PoolManager     Preload complete", first);
 			string cid = OnlyCid(server);
 			lock (server.SyncRoot)
 			{
@@ -307,12 +307,12 @@ public class DataJobsTests
 			}
 			Assert.Contains("LogNetworkLevels", File.ReadAllText(Path.Combine(data, "PlayerPrefs.json")));
 
-			// Sent from the backup at the next start; that start's own errors are sent again without any mail.
+			// Sent from the backup at the next start; that start's own lines are sent again without any mail.
 			PlayerRun.Run(server, data, "frames 150", "click button_play", "frames 60", "quit");
 			AnalyticsEvent[] sent = EventsOf(server, cid, "LOGMESSAGE");
-			Assert.Contains(sent, a_e => (string)a_e.EventData["subsystem"] == "MonsterDataTemplate" && ((string)a_e.EventData["message"]).StartsWith("Unable to get circular icon"));
-			Assert.All(sent, a_e => Assert.True(Enum.Parse<LogLevel>((string)a_e.EventData["level"]) >= LogLevel.Error));
-			Assert.Contains(File.ReadAllLines(Path.Combine(data, "BackupAnalytics")), a_line => a_line.Contains("LOGMESSAGE") && a_line.Contains("MonsterDataTemplate"));
+			Assert.Contains(sent, a_e => (string)a_e.EventData["subsystem"] == "PoolManager" && ((string)a_e.EventData["message"]).StartsWith("Preload complete"));
+			Assert.All(sent, a_e => Assert.Equal("PoolManager", (string)a_e.EventData["subsystem"]));
+			Assert.Contains(File.ReadAllLines(Path.Combine(data, "BackupAnalytics")), a_line => a_line.Contains("LOGMESSAGE") && a_line.Contains("PoolManager"));
 		}
 		finally
 		{
