@@ -300,29 +300,16 @@ public class LevelPlayTests
 	}
 
 	/// <summary>
-	/// A copy of assets/ in which the roster holds a second monster, Twister (Rampage's basic attack and the Tornado
-	/// ability, 800 health), and the builder's first sector starts with it in Rampage's place or, a_benched, benches it
-	/// with that sector's teleporter giving two monster slots (one by default: the preview's team select would drop the
-	/// bench monster).
+	/// From a folder whose player bought Twister (Rampage's basic attack and the Tornado ability) in the shop: the
+	/// console's logdamage flag, then the first sector by the main menu's Play, with Twister alone or, a_benched, Rampage
+	/// and Twister on the bench (the sector's teleporter gives two monster slots), then a_commands.
 	/// </summary>
-	static string AssetsWithTwister(bool a_benched)
+	static string RunWithTwister(bool a_benched, params string[] a_commands)
 	{
-		const string RAMPAGE = "{\"asset\": \"Prefabs/Data/MonsterData/Monster_Rampage.prefab\"}";
-		const string TWISTER = "{\"asset\": \"Prefabs/Data/MonsterData/Monster_Twister.prefab\"}";
-		string assets = PlayerRun.CopyAssets("Prefabs/Data/MonsterData/Shared_Monster_Data.prefab",
-			s => s.Replace("\"m_monsterData\": [", "\"m_monsterData\": [" + TWISTER + ", "));
-		string levelSelect = System.IO.Path.Combine(assets, "Scenes/LevelSelect/UIRoot.prefab");
-		string text = System.IO.File.ReadAllText(levelSelect);
-		int first = text.IndexOf(RAMPAGE);
-		if (!a_benched)
-		{
-			System.IO.File.WriteAllText(levelSelect, text.Remove(first, RAMPAGE.Length).Insert(first, TWISTER));
-			return assets;
-		}
-		System.IO.File.WriteAllText(levelSelect, text.Insert(first + RAMPAGE.Length + 1, ", \"m_benchMonster1\": {\"m_monsterTemplate\": " + TWISTER + "}"));
-		string teleporter = System.IO.Path.Combine(assets, "Scenes/Sector_1_1/MonsterTeleporter.prefab");
-		System.IO.File.WriteAllText(teleporter, System.IO.File.ReadAllText(teleporter).Replace("\"m_cooldownTimer\": 10", "\"m_cooldownTimer\": 10, \"m_baseMonsterSlots\": 2"));
-		return assets;
+		string[] team = a_benched ? new[] { "click Grid/UI_CharacterPortrait_000", "frames 5", "click Grid/UI_CharacterPortrait_001", "frames 5" } : new[] { "click Grid/UI_CharacterPortrait_001", "frames 5" };
+		return PlayerRun.Run(GameFolders.WithTwister(), new[] { "frames 150" }.Concat(PlayerRun.OPEN_CONSOLE).Concat(new[] { "type CSR_Menu/input logdamage true",
+			"click CSR_Menu/button_close", "click UI_Options/button_close", "click button_play", "frames 60" }).Concat(team).Concat(new[] { "click UI_SectorPlayButton", "frames 60" })
+			.Concat(a_commands).ToArray());
 	}
 
 	[Fact]
@@ -333,8 +320,7 @@ public class LevelPlayTests
 		// 20 up) for 3 s, sinks towards Twister for 2 s, and is then killed, at full health (60), by KillObject's
 		// 99999999 damage, above the ground by Twister.
 		const string TORNADO = "UI_AbilitySlot_Twister_Tornado";
-		string output = PlayerRun.RunWith(new[] { "--assets", AssetsWithTwister(false) }, PlayerRun.NewDataFolder(), PlayerRun.TO_MAIN_MENU.Concat(PlayerRun.SectorWithTeam(0))
-			.Concat(new[] { "click " + TORNADO, "frames 30", "show", "frames 200", "quit" }).ToArray());
+		string output = RunWithTwister(false, "click " + TORNADO, "frames 30", "show", "frames 200", "quit");
 		Assert.DoesNotContain("Exception:", output);
 		string[] parts = output.Split("> frames 200");
 		Assert.Equal(2, parts.Length);
@@ -354,8 +340,8 @@ public class LevelPlayTests
 		// takes a press (8 s cooldown); a bench press 3 s later falls in the 10 s cooldown; one after it swaps Rampage
 		// back and starts the cooldown again.
 		const string BENCH = "panel_hud_bottom_left/UI_MonsterAvatars/bench_monster_1";
-		string output = PlayerRun.RunWith(new[] { "--assets", AssetsWithTwister(true) }, PlayerRun.NewDataFolder(), TO_SECTOR_WITH_TEAM.Concat(new[] {
-			"show", "click " + BENCH, "frames 30", "click UI_AbilitySlot_Twister_Tornado", "show", "frames 60", "click " + BENCH, "frames 30", "show", "frames 210", "click " + BENCH, "frames 5", "show", "quit" }).ToArray());
+		string output = RunWithTwister(true, "show", "click " + BENCH, "frames 30", "click UI_AbilitySlot_Twister_Tornado", "show", "frames 60", "click " + BENCH, "frames 30", "show",
+			"frames 210", "click " + BENCH, "frames 5", "show", "quit");
 		Assert.DoesNotContain("Exception:", output);
 		string[] shows = output.Split("> show");
 		Assert.Equal(5, shows.Length);
@@ -376,8 +362,8 @@ public class LevelPlayTests
 	{
 		// Rampage walks to the house (45,45) and hits it; Twister swapped in there draws the soldier (15,65) in with its
 		// tornado and kills it by the house, not by the start (15,15) where Twister was benched.
-		string output = PlayerRun.RunWith(new[] { "--assets", AssetsWithTwister(true) }, PlayerRun.NewDataFolder(), TO_SECTOR_WITH_TEAM.Concat(new[] {
-			"tap 450 227", "frames 75", "click panel_hud_bottom_left/UI_MonsterAvatars/bench_monster_1", "frames 5", "click UI_AbilitySlot_Twister_Tornado", "frames 200", "quit" }).ToArray());
+		string output = RunWithTwister(true, "tap 450 227", "frames 75", "click panel_hud_bottom_left/UI_MonsterAvatars/bench_monster_1", "frames 5", "click UI_AbilitySlot_Twister_Tornado",
+			"frames 200", "quit");
 		Assert.Contains("to Building_House(Clone)", output);
 		Match kill = Regex.Match(output, @"Monster dealt 100000000 \(60 after modification\) to Soldier\(Clone\) at position \(([-0-9.]+), [-0-9.]+, ([-0-9.]+)\)");
 		Assert.True(kill.Success, output);

@@ -85,6 +85,31 @@ public class ShopTests
 	}
 
 	[Fact]
+	public void AMonsterNotOwnedOpensTheMonsterPageWhereGemsBuyItForTheTeam()
+	{
+		// GameFolders.BUY_TWISTER with a show after each wait, then both monsters chosen.
+		string data = GameFolders.AtMainMenu();
+		string[] shows = GameFolders.Shows(PlayerRun.Run(data, new[] { "frames 150" }.Concat(GameFolders.BUY_TWISTER.SelectMany(c => c.StartsWith("frames") ? new[] { c, "show" } : new[] { c }))
+			.Concat(new[] { "click Grid/UI_CharacterPortrait_000", "frames 5", "click Grid/UI_CharacterPortrait_001", "frames 5", "show", "quit" }).ToArray()));
+		Assert.Equal(7, shows.Length);
+		Assert.DoesNotContain("Exception:", string.Concat(shows));
+		const string SLOT = "SelectedCharacters/UI_CharacterPortrait/ButtonTrans/level_contents/label_level";
+		// Its portrait opens the Monster page on Twister, with its catalogue price in gems and its abilities.
+		Assert.Contains(PRODUCT + "label_item_name \"Twister\"", shows[2]);
+		Assert.Contains(PRODUCT + "label_cost \"20\"", shows[2]);
+		Assert.Contains("UI_ShopWindow/SelectedAbilities/label_ability1 \"Tornado: draws nearby soldiers into its whirl.\"", shows[2]);
+		Assert.DoesNotContain(SLOT, shows[2]);
+		Assert.Contains("UI_PurchaseMessageBox/GameCurrency/label_currency \"x20\"", shows[3]);
+		Assert.Contains("UI_MessageBox/label_title \"Thank You\"", shows[4]);
+		Assert.Contains(PRODUCT + "ProductPurchased/label_purchased \"Purchased\"", shows[4]);
+		// Owned, it takes the second slot beside Rampage; the new player's 20 gems are spent and Twister is saved as bought.
+		Assert.Contains(SLOT + "#2 \"1\"", shows[6]);
+		Newtonsoft.Json.Linq.JObject saved = (Newtonsoft.Json.Linq.JObject)Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Directory.GetFiles(data, "Persist_*.json").Single()))["objects"];
+		Assert.Equal("0", (string)saved["UserData"]["data"]["Objects"]["m_premiumCurrency"]);
+		Assert.Equal("True", (string)saved["MonsterData"]["data"]["Objects"]["m_monsterDataMapValues"].Single(m => (string)m["m_monsterName"] == "Twister")["m_purchased"]);
+	}
+
+	[Fact]
 	public void PurchaseOutcomesMapToSuccessPendingOrFailure()
 	{
 		Store.Item item = new Store.Item();
@@ -150,16 +175,60 @@ public static class GameFolders
 		return data;
 	});
 
-	/// <summary>A fresh copy of the booted folder: its next run goes straight to the main menu.</summary>
-	public static string AtMainMenu()
+	/// <summary>
+	/// From the main menu: the first sector's preview, where Twister (not owned) opens the shop's Monster page, and
+	/// its 20 gems are paid; back in the preview.
+	/// </summary>
+	public static readonly string[] BUY_TWISTER = { "click button_play", "frames 60", "click Grid/UI_CharacterPortrait_001", "frames 60",
+		"click UI_ShopProduct(Clone)/button_purchase", "frames 5", "click UI_PurchaseMessageBox/button_yes", "frames 30",
+		"click UI_MessageBox/button_ok", "click UI_ShopWindow/button_close", "frames 30" };
+
+	/// <summary>
+	/// From the main menu: the first sector won with Rampage, sent by one tap to the goal (75,75); the victory
+	/// window's crate (a Crawler blueprint piece), the piece window, then on to the map.
+	/// </summary>
+	public static readonly string[] WIN_FIRST_SECTOR = { "click button_play", "frames 60", "click Grid/UI_CharacterPortrait_000", "frames 5",
+		"click UI_SectorPlayButton", "frames 30", "tap 320 100", "frames 450", "click UI_VictoryBanner/button_continue", "frames 90",
+		"click sprite_crate", "frames 60", "click UI_BlueprintPieceAdded/button_close", "frames 60", "click btn_next", "frames 60" };
+
+	static readonly Lazy<string> sm_withTwister = new Lazy<string>(() => Played(BUY_TWISTER));
+	static readonly Lazy<string> sm_firstWin = new Lazy<string>(() => Played(WIN_FIRST_SECTOR));
+
+	/// <summary>A booted folder in which a_commands were played from the main menu.</summary>
+	static string Played(string[] a_commands)
+	{
+		string data = AtMainMenu();
+		PlayerRun.Run(data, new[] { "frames 150" }.Concat(a_commands).Concat(new[] { "quit" }).ToArray());
+		return data;
+	}
+
+	static string CopyOf(string a_folder)
 	{
 		string data = PlayerRun.NewDataFolder();
 		Directory.CreateDirectory(data);
-		foreach (string file in Directory.GetFiles(sm_mainMenu.Value))
+		foreach (string file in Directory.GetFiles(a_folder))
 		{
 			File.Copy(file, Path.Combine(data, Path.GetFileName(file)));
 		}
 		return data;
+	}
+
+	/// <summary>A fresh copy of the booted folder: its next run goes straight to the main menu.</summary>
+	public static string AtMainMenu()
+	{
+		return CopyOf(sm_mainMenu.Value);
+	}
+
+	/// <summary>A fresh copy of a folder whose player bought Twister (BUY_TWISTER); its next run starts at the main menu.</summary>
+	public static string WithTwister()
+	{
+		return CopyOf(sm_withTwister.Value);
+	}
+
+	/// <summary>A fresh copy of a folder whose player won the first sector (WIN_FIRST_SECTOR): creeplings are unlocked.</summary>
+	public static string AfterFirstWin()
+	{
+		return CopyOf(sm_firstWin.Value);
 	}
 
 	/// <summary>A fresh copy of the booted folder, left as if the app was closed in the cave.</summary>
