@@ -253,20 +253,12 @@ public class CaveJobsTests
 	const string CLONE = "click UI_GridEquipmentWindow/page_grid/grid/UI_CloningSlot000/purchase_details/button_purchase";
 	const string CRAWLER_RANKS = "UI_CharacterRolloutWindow/table_contents/000UI_Zoom_Creepling_Description/";
 
-	/// <summary>Saves 5 of the 6 pieces of the Crawler's rank-2 blueprint, as gifts from levels would have.</summary>
-	static void SaveBlueprintPieces(string a_data)
-	{
-		string file = Directory.GetFiles(a_data, "Persist_*.json").Single();
-		JObject persist = JObject.Parse(File.ReadAllText(file));
-		persist["objects"]["CreeplingData"]["data"]["Objects"]["m_creeplingDataMapValues"][0]["m_blueprintPieces"] = new JArray("0", "1", "2", "3", "4");
-		File.WriteAllText(file, persist.ToString());
-	}
-
 	[Fact]
 	public void ClonerClonesForTheRankCostUpToItsCapacityAndTheBlueprintShowsCollectedPieces()
 	{
-		string data = CaveDataFolder();
-		string cave = PlayerRun.Run(data, "frames 200", TAP_CLONER, "frames 40", "show", CLONE, "frames 5", CLONE, "frames 5", "show", CLONE, "frames 5",
+		// The first sector's win gave a piece of the Crawler's rank-2 blueprint; the main menu's Play then leads to the cave.
+		string data = GameFolders.AfterFirstWin();
+		string cave = PlayerRun.Run(data, "frames 150", "click button_play", "frames 200", TAP_CLONER, "frames 40", "show", CLONE, "frames 5", CLONE, "frames 5", "show", CLONE, "frames 5",
 			"click UI_GridEquipmentWindow/tab_upgrade", "frames 5",
 			"click Tab_Upgrade_Parent/UI_Tab_Equipment_Upgrade/upgrade_ranks/rank_2/upgrade_parent/level_locked/UI_Equipment_Upgrade_Purchase/btn_levelup", "frames 20",
 			"click UI_GridEquipmentWindow/tab_grid", "frames 20", CLONE, "frames 5", "show", "quit");
@@ -275,17 +267,16 @@ public class CaveJobsTests
 		Assert.Contains("UI_CloningSlot000/purchase_details/label_purchase_cost \"50\"", cave);
 		// Rank 1 holds 2 Crawlers: two clones at 50 each, then the clone button is disabled.
 		Assert.Contains("UI_CloningSlot000/CharacterPortraitParent/UI_CharacterPortrait/ButtonTrans/amt_creepling_contents/label_amt \"2/2\"", cave);
-		Assert.Contains("UI_ResourceWindow/button_atomium/label_count \"400\"", cave);
+		Assert.Contains("UI_ResourceWindow/button_atomium/label_count \"450\"", cave);
 		Assert.Contains("error: no active object to click at UI_GridEquipmentWindow/page_grid/grid/UI_CloningSlot000/purchase_details/button_purchase", cave);
-		// Rank 2 (250) raises the capacity to 5: a third clone, 400 - 250 - 50.
+		// Rank 2 (250) raises the capacity to 5: a third clone, 450 - 250 - 50.
 		Assert.Contains("amt_creepling_contents/label_amt \"3/5\"", cave);
-		Assert.Contains("UI_ResourceWindow/button_atomium/label_count \"100\"", cave);
+		Assert.Contains("UI_ResourceWindow/button_atomium/label_count \"150\"", cave);
 
-		SaveBlueprintPieces(data);
 		GameFolders.ResumeInCave(data);
 		string again = PlayerRun.Run(data, "frames 200", TAP_CLONER, "frames 40", "show", "click " + CRAWLER_RANKS + "rank2/button_blueprint", "frames 10", "show", "quit");
 		Assert.Contains("amt_creepling_contents/label_amt \"3/5\"", again);
-		Assert.Contains(CRAWLER_RANKS + "rank2/label_amt \"5/6\"", again);
+		Assert.Contains(CRAWLER_RANKS + "rank2/label_amt \"1/6\"", again);
 		Assert.Contains(CRAWLER_RANKS + "rank3/label_amt \"0/6\"", again);
 		Assert.Contains("UI_Blueprint/label_name \"Crawler\"", again);
 		Assert.Contains("UI_Blueprint/label_rank \"[c0c0c0]Rank 2[-]\"", again);

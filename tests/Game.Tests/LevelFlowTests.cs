@@ -92,14 +92,15 @@ public class LevelFlowTests
 		string[] options = { "--assets", AssetsWithGoalAtStart() };
 		string output = PlayerRun.RunWith(options, data, ToSector(NONE, new[] {
 			"click UI_SectorPlayButton", "frames 300", "show", "click UI_VictoryBanner/button_continue", "frames 90", "show",
-			"click sprite_crate", "frames 60", "show", "click btn_next", "frames 60", "quit" }));
+			"click sprite_crate", "frames 60", "show", "click UI_BlueprintPieceAdded/button_close", "frames 60", "click btn_next", "frames 60", "quit" }));
 		Assert.DoesNotContain("Exception:", output);
 		Assert.Contains("UI_VictoryBanner/label_victory \"Victory!\"", output);
-		// Score 0 reaches the sector's one-star minimum: one star pays its bonus (50) and rolls one gift (coins, 50).
+		// Score 0 reaches the sector's one-star minimum: one star pays its bonus (50) and rolls one gift, in the first
+		// sector a piece of the Crawler's rank-2 blueprint, whose window follows the crate.
 		Assert.Contains("UI_Victory/txt_score \"Score: 0\"", output);
 		Assert.Contains("button_atomium/label_count \"550\"", output);
-		Assert.Contains("UI_Victory/prize1/transform_prize1/prize_atomium/label_amount \"x50\"", output);
-		Assert.Contains("button_atomium/label_count \"600\"", output);
+		Assert.Contains("UI_Victory/prize1/transform_prize1/prize_blueprint/label_amount \"1/6\"", output);
+		Assert.Contains("UI_BlueprintPieceAdded/label_title \"New pieces of the Crawler Rank 2 blueprint!\"", output);
 		Assert.Contains("StartZone GlobalMap", output);
 		Assert.Contains("Pin Sector_1 Sector_1_1: Completed, stars 1", output);
 		Assert.Contains("Pin Sector_2 Sector_1_2: Unlocked, stars 0", output);
@@ -108,7 +109,8 @@ public class LevelFlowTests
 		string second = PlayerRun.RunWith(options, data, "frames 150", "click button_play", "frames 30", "quit");
 		Assert.Contains("StartZone Cave", second);
 		string save = Save(data);
-		Assert.Contains("\"m_basicCurrency\":\"600\"", save);
+		Assert.Contains("\"m_basicCurrency\":\"550\"", save);
+		Assert.Contains("\"m_name\":\"Crawler\",\"m_unlocked\":\"True\",\"m_rank\":\"1\",\"m_ownedAmount\":\"0\",\"m_blueprintPieces\":[\"", save);
 		Assert.Contains("\"m_sceneName\":\"Sector_1_1\",\"m_sectorState\":\"Completed\"", save);
 	}
 

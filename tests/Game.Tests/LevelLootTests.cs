@@ -5,8 +5,8 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
-// Jobs 20 and 23 in a level reached by the builder level select: creeplings dropped from the HUD's
-// creepling slot, and the treasure chest of the second sector (tile (4,4), centre (45,45), 80 health,
+// Jobs 20 and 23: creeplings dropped from the HUD's creepling slot (the first sector by the map), and, in a
+// level reached by the builder level select, the treasure chest of the second sector (tile (4,4), centre (45,45), 80 health,
 // atomium only: 25 coins).
 public class LevelLootTests
 {
@@ -48,24 +48,19 @@ public class LevelLootTests
 	[Fact]
 	public void ASlotTapDropsAnOwnedCreeplingBesideTheMonsterOncePerCooldownAndTheLevelEndSavesTheCount()
 	{
-		string data = PlayerRun.NewDataFolder();
-		// The console's setresource has the new player's data saved.
-		Run(data, PlayerRun.TO_MAIN_MENU.Concat(PlayerRun.OPEN_CONSOLE).Concat(new[] {
-			"type CSR_Menu/input setresource RESOURCE_BASIC 500", "frames 5", "quit" }).ToArray());
-		// Creeplings unlocked, with 2 Crawlers owned (as the cloner would have made them).
-		string file;
-		JObject save = ReadSave(data, out file);
-		save["objects"]["UserData"]["data"]["Objects"]["m_creeplingsUnlocked"] = "True";
-		save["objects"]["CreeplingData"] = JObject.Parse("{'data': {'Objects': {'_Type': 'PlayerDataManager+CreeplingData', 'm_creeplingDataMapValues': ["
-			+ "{'_Type': 'CreeplingDataInstance', 'm_name': 'Crawler', 'm_unlocked': 'True', 'm_rank': '1', 'm_ownedAmount': '2'}]}}, 'version': 0, 'updated': 0, 'dirty': false}");
-		File.WriteAllText(file, save.ToString());
-
-		string output = Run(data, new[] { "frames 150" }.Concat(PlayerRun.SectorWithTeam(0)).Concat(new[] {
+		// The first sector's win unlocked creeplings: the cave's cloner (the main menu's Play leads there) clones two
+		// Crawlers, the map leads to the first sector, whose preview lists them, and Play takes them along.
+		const string CLONE = "click UI_GridEquipmentWindow/page_grid/grid/UI_CloningSlot000/purchase_details/button_purchase";
+		string data = GameFolders.AfterFirstWin();
+		string output = Run(data, "frames 150", "click button_play", "frames 200", "tap 1054 360", "frames 40", CLONE, "frames 5", CLONE, "frames 5",
+			"click UI_GridEquipmentWindow/button_close", "frames 10", "click button_map", "frames 120", "click Sector_1", "frames 10", "click UI_SectorOverviewWindow/button_play",
+			"frames 60", "show", "click UI_SectorPlayButton", "frames 60",
 			"show", "click " + SLOT, "frames 5", "show", "click " + SLOT, "frames 40", "show", "click " + SLOT, "frames 5", "show",
-			"click button_game_menu", "frames 20", "click UI_PauseMenu/button_exit", "frames 5", "click UI_ChoiceMessageBox/button_yes", "frames 60", "quit" }).ToArray());
+			"click button_game_menu", "frames 20", "click UI_PauseMenu/button_exit", "frames 5", "click UI_ChoiceMessageBox/button_yes", "frames 60", "quit");
 		Assert.DoesNotContain("Exception:", output);
-		string[] shows = output.Split("> show");
+		string[] shows = output.Split("> show").Skip(1).ToArray();
 		Assert.Equal(5, shows.Length);
+		Assert.Contains("UI_SectorCreeplingSelect/Slot_1/label_total \"2/2\"", shows[0]);
 		const string COUNT = SLOT + "/label_count ";
 		Assert.Contains(COUNT + "\"2\"", shows[1]);
 		// The tap spawns one (the cooldown of 1 s starts only once it is in the level) and the count falls.
@@ -78,6 +73,7 @@ public class LevelLootTests
 		Assert.Contains(COUNT + "\"0\"", shows[4]);
 		Assert.Contains(SLOT + "/purchase/label_currency \"1\"", shows[4]);
 		Assert.DoesNotContain("purchase", shows[3]);
+		string file;
 		Assert.Equal("0", (string)ReadSave(data, out file)["objects"]["CreeplingData"]["data"]["Objects"]["m_creeplingDataMapValues"][0]["m_ownedAmount"]);
 	}
 

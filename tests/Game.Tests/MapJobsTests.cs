@@ -215,7 +215,7 @@ public class MapJobsTests
 		{
 			string data = NewDevice();
 			string run = PlayerRun.Run(server, data, PlayerRun.TO_MAIN_MENU.Concat(TO_PREVIEW).Concat(new[] { "click UI_SectorPlayButton", "frames 10", "show", "click UI_MessageBox/button_ok",
-				"frames 2", "click SelectedCharacters/UI_CharacterPortrait#2", "frames 2", "show",
+				"frames 2", "click SelectedCharacters/UI_CharacterPortrait#3", "frames 2", "show",
 				"click Grid/UI_CharacterPortrait_000", "frames 5", "click Grid/UI_CharacterPortrait_000", "frames 5", "show",
 				"click SelectedCharacters/UI_CharacterPortrait/button_dynamic", "frames 5", "click UI_SectorPlayButton", "frames 10", "show",
 				"click UI_MessageBox/button_ok", "frames 2", "click Grid/UI_CharacterPortrait_000", "frames 60", "quit" }).ToArray());
@@ -224,9 +224,9 @@ public class MapJobsTests
 			Assert.Contains("UI_MessageBox/label_title \"No monster\"", shows[0]);
 			Assert.Contains("UI_MessageBox/label_body \"Choose a monster for your team first.\"", shows[0]);
 			Assert.Contains("UI_SectorCharacterSelect", shows[0]);
-			// With the teleporter's single slot, the second slot is locked: it shows why and takes nobody.
+			// With the teleporter's two slots, the third slot is locked: it shows why and takes nobody.
 			Assert.Contains("UI_Tooltip/label_text \"This slot is locked.\"", shows[1]);
-			Assert.DoesNotContain("UI_CharacterPortrait#2/ButtonTrans/level_contents", shows[2]);
+			Assert.DoesNotContain("UI_CharacterPortrait#3/ButtonTrans/level_contents", shows[2]);
 			// A second click on the chosen portrait changes nothing; the slot's clear button empties the team, and Play refuses again.
 			Assert.Contains(SLOT_1_LEVEL + " \"1\"", shows[2]);
 			Assert.DoesNotContain(SLOT_1_LEVEL, shows[3]);
@@ -285,31 +285,18 @@ public class MapJobsTests
 	[Fact]
 	public void PreviewClonesCreeplingsUpToTheCapacityForBasicCurrency()
 	{
-		Server.GameServer server = PlayerRun.StartServer();
-		try
-		{
-			string data = NewDevice();
-			PlayerRun.Run(server, data, PlayerRun.TO_MAIN_MENU.Concat(TO_PREVIEW).Concat(new[] { "quit" }).ToArray());
-			EditSave(data, a_objects =>
-			{
-				JObject user = (JObject)a_objects["UserData"]["data"]["Objects"];
-				user["m_creeplingsUnlocked"] = "True";
-				user["m_creeplingCapacity"] = "2";
-			});
-			string run = PlayerRun.Run(server, data, "frames 150", "click button_play", "frames 60", "show", "click Slot_1/Portrait/UI_CharacterPortrait", "frames 10",
-				"click Slot_1/Portrait/UI_CharacterPortrait", "frames 10", "click Slot_1/Portrait/UI_CharacterPortrait", "frames 10", "show", "quit");
-			string[] shows = run.Split("> show").Skip(1).ToArray();
-			Assert.Contains("UI_SectorCreeplingSelect/Slot_1/label_total \"0/2\"", shows[0]);
-			Assert.Contains("UI_SectorCreeplingSelect/Slot_1/Cost/Anim/label_cost \"50\"", shows[0]);
-			Assert.Contains("UI_SectorCreeplingSelect/EmptyBanner/label_empty \"Clone creeplings to take them along.\"", shows[0]);
-			// Two clones at 50 each fill the cloner's capacity; the third click only says so.
-			Assert.Contains("UI_SectorCreeplingSelect/Slot_1/label_total \"2/2\"", shows[1]);
-			Assert.Contains("UI_Tooltip/label_text \"You hold as many of this creepling as you can.\"", shows[1]);
-			Assert.Equal("400", (string)SavedUser(data)["m_basicCurrency"]);
-		}
-		finally
-		{
-			server.Stop();
-		}
+		// The first sector's win unlocked creeplings; the way to the map passes the cave, whose cloner sets the capacity.
+		string data = GameFolders.AfterFirstWin();
+		string run = PlayerRun.Run(data, TO_MAP.Concat(new[] { "click Sector_1", "frames 10", "click UI_SectorOverviewWindow/button_play", "frames 60", "show",
+			"click Slot_1/Portrait/UI_CharacterPortrait", "frames 10", "click Slot_1/Portrait/UI_CharacterPortrait", "frames 10", "click Slot_1/Portrait/UI_CharacterPortrait", "frames 10",
+			"show", "quit" }).ToArray());
+		string[] shows = run.Split("> show").Skip(1).ToArray();
+		Assert.Contains("UI_SectorCreeplingSelect/Slot_1/label_total \"0/2\"", shows[0]);
+		Assert.Contains("UI_SectorCreeplingSelect/Slot_1/Cost/Anim/label_cost \"50\"", shows[0]);
+		Assert.Contains("UI_SectorCreeplingSelect/EmptyBanner/label_empty \"Clone creeplings to take them along.\"", shows[0]);
+		// Two clones at 50 each fill the cloner's capacity; the third click only says so. The win left 550 coins.
+		Assert.Contains("UI_SectorCreeplingSelect/Slot_1/label_total \"2/2\"", shows[1]);
+		Assert.Contains("UI_Tooltip/label_text \"You hold as many of this creepling as you can.\"", shows[1]);
+		Assert.Equal("450", (string)SavedUser(data)["m_basicCurrency"]);
 	}
 }

@@ -174,7 +174,8 @@ public class OnlineJobsTests
 				"click UI_MessageBox/button_ok", "click UI_LoginWindow/button_cancel", "frames 5", "click UI_Options/CSR_BUTTON", "frames 5",
 				"type CSR_Menu/input loadscene LevelSelect", "frames 20", "click grid_zone1/UI_HackSectorButton(Clone)_0", "frames 60",
 				"click UI_SectorPlayButton", "frames 60", "tap 581 241", "frames 150", "tap 450 359", "frames 300",
-				"click UI_VictoryBanner/button_continue", "frames 90", "show", "click sprite_crate", "frames 60", "click btn_next", "frames 60",
+				"click UI_VictoryBanner/button_continue", "frames 90", "show", "click sprite_crate", "frames 60", "click UI_BlueprintPieceAdded/button_close", "frames 60",
+				"click btn_next", "frames 60",
 				"click Sector_1", "frames 30", "show", "quit" }).ToArray());
 			lock (server.SyncRoot)
 			{
