@@ -4,8 +4,9 @@ using Xunit;
 
 // Jobs 16-18: a sector reached by the game's own path (the main menu's Play while the first sector is not
 // completed), its scene built from assets/Scenes/Sector_1_1, the preview with its Play button and the HUD;
-// then played with the builder level select's team (CSR console: loadscene LevelSelect, first sector button),
-// the console's logdamage flag making DamageBehavior log each hit the monster deals. The HUD's
+// then played with the builder level select's team (CSR console: loadscene LevelSelect, first sector button) or,
+// with Twister bought in the shop, a team chosen in the preview, the console's logdamage flag making DamageBehavior
+// log each hit the monster deals. The HUD's
 // fills (health bar, stars, ability cooldown) show what the game computes for the monster's side.
 // Sector_1_1 holds a house, a soldier (HUMAN_LOGIC, shoots homing bullets) and a turret (TurretLayerLogic,
 // shells); Sector_1_2 (second builder button) holds the death wall.
