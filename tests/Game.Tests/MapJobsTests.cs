@@ -76,11 +76,11 @@ public class MapJobsTests
 
 	/// <summary>
 	/// From a sector's preview: Play with the saved team, a_tap sends the monster from its start (15,15) to the
-	/// sector's goal zone, then the victory's window (shown), its gift and on to the map.
+	/// sector's goal zone, then the victory's window (shown), its gift (the first win's blueprint piece window closed) and on to the map.
 	/// </summary>
 	private static string[] WinAt(string a_tap)
 	{
-		return new[] { "click UI_SectorPlayButton", "frames 40", a_tap, "wait 12", "click UI_VictoryBanner/button_continue", "frames 90", "show", "click sprite_crate", "frames 60", "click btn_next", "frames 60" };
+		return new[] { "click UI_SectorPlayButton", "frames 40", a_tap, "wait 12", "click UI_VictoryBanner/button_continue", "frames 90", "show", "click sprite_crate", "frames 60", "click UI_BlueprintPieceAdded/button_close", "frames 30", "click btn_next", "frames 60" };
 	}
 
 	[Fact]
