@@ -346,7 +346,8 @@ public class DataJobsTests
 		Assert.Equal("DBGL", new LogRecord("x", LogLevel.DebugLow, "m").LogLevelToString());
 	}
 
-	static readonly string[] PLAY_SECTOR_1 = { "click button_play", "frames 60", "click Grid/UI_CharacterPortrait_000", "frames 5", "click UI_SectorPlayButton", "frames 60" };
+	static readonly string[] PLAY_SECTOR_1 = { "click button_play", "frames 60", "click UI_DialogBoxInstructional/button_next", "frames 20",
+		"click UI_DialogBoxInstructional/button_next", "frames 20", "click Grid/UI_CharacterPortrait_000", "frames 5", "click UI_SectorPlayButton", "frames 60" };
 
 	[Fact]
 	public void SpendingAChargeSchedulesEnergyFullUnlessAnotherReminderIsTooClose()
@@ -388,8 +389,8 @@ public class DataJobsTests
 			string data = PlayerRun.NewDataFolder();
 			// The builder level select starts Sector_1_1 with its preset monster; the first tap starts the level.
 			string output = PlayerRun.Run(server, data, PlayerRun.TO_MAIN_MENU.Concat(new[] { "click button_options", "click UI_Options/CSR_BUTTON", "frames 5",
-				"type CSR_Menu/input loadscene LevelSelect", "frames 20", "click grid_zone1/UI_HackSectorButton(Clone)_0", "frames 60",
-				"click UI_SectorPlayButton", "frames 60", "tap 581 183", "frames 30", "quit" }).ToArray());
+				"type CSR_Menu/input skipdialogs true", "type CSR_Menu/input loadscene LevelSelect", "frames 20", "click grid_zone1/UI_HackSectorButton(Clone)_0",
+				"frames 60", "click UI_DialogBoxInstructional/button_skip", "frames 20", "click UI_SectorPlayButton", "frames 60", "tap 581 183", "frames 30", "quit" }).ToArray());
 			Assert.DoesNotContain("Invalid Event Format", output);
 			JObject start = File.ReadAllLines(Path.Combine(data, "BackupAnalytics")).Select(a_line => JObject.Parse(a_line.Trim('\uFEFF')))
 				.Single(a_event => (string)a_event["eventType"] == "LEVELSTART");

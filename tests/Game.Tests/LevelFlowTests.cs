@@ -38,19 +38,6 @@ public class LevelFlowTests
 		return File.ReadAllText(Directory.GetFiles(a_data, "Persist_*.json").Single()).Replace(" ", string.Empty);
 	}
 
-	/// <summary>A copy of the assets with the sector's goal zone moved onto the monsters' start point.</summary>
-	static string AssetsWithGoalAtStart()
-	{
-		string start = File.ReadAllText(Path.Combine(PlayerRun.ASSETS, "Scenes", "Sector_1_1", "MonsterStart.prefab"));
-		string position = start.Substring(start.IndexOf("\"position\""));
-		position = position.Substring(0, position.IndexOf(']') + 1);
-		return PlayerRun.CopyAssets(Path.Combine("Scenes", "Sector_1_1", "Objective_Goal.prefab"), a_text =>
-		{
-			int at = a_text.IndexOf("\"position\"");
-			return a_text.Substring(0, at) + position + a_text.Substring(a_text.IndexOf(']', at) + 1);
-		});
-	}
-
 	/// <summary>
 	/// A copy of the assets whose first sector has a death wall just behind the monsters' start (15,15),
 	/// running at them once the level is under way: the team dies within the first second.
@@ -65,14 +52,6 @@ public class LevelFlowTests
 			""children"": [{""name"": ""fx_cb_deathwall_blaster_left""}, {""name"": ""fx_cb_deathwall_blaster_right""}]}");
 	}
 
-	/// <summary>A copy of the assets whose first sector opens with the level-start dialog a_dialog (under Prefabs/Data/DialogData).</summary>
-	static string AssetsWithStartDialog(string a_dialog = "Dialog_Sector_1_1_Start")
-	{
-		const string SCORING = "{\"type\": \"ScoringController\"}";
-		return PlayerRun.CopyAssets(Path.Combine("Scenes", "Sector_1_1", "Level.prefab"), a_text => a_text.Replace(SCORING,
-			"{\"type\": \"DialogManagerBehaviorTemplate\", \"fields\": {\"m_levelStartDialog\": {\"asset\": \"Prefabs/Data/DialogData/" + a_dialog + ".prefab\"}}},\n" + SCORING));
-	}
-
 	/// <summary>A copy of the assets with three sheds (Building_Shed) on the tiles around the monsters' start, in the shockwave's reach.</summary>
 	static string AssetsWithShedsAtStart()
 	{
@@ -82,40 +61,50 @@ public class LevelFlowTests
 				"{\"m_coord\": {\"m_x\": " + xy + "}, \"m_tileOccupantTemplateID\": 1100002004, \"m_gameOccupantId\": " + (11 + i) + "},"))));
 	}
 
-	/// <summary>The team plays the first sector; the ability press gets the level under way.</summary>
-	static readonly string[] PLAY = { "click UI_SectorPlayButton", "frames 40", "click UI_AbilitySlot_Rampage_Shockwave", "frames 30" };
+	/// <summary>The first sector's start dialog (two lines, not skippable) ended by its next button.</summary>
+	static readonly string[] START_DIALOG = { "click UI_DialogBoxInstructional/button_next", "frames 20", "click UI_DialogBoxInstructional/button_next", "frames 20" };
+
+	/// <summary>After the start dialog the team plays the first sector; the ability press gets the level under way.</summary>
+	static readonly string[] PLAY = START_DIALOG.Concat(new[] { "click UI_SectorPlayButton", "frames 40", "click UI_AbilitySlot_Rampage_Shockwave", "frames 30" }).ToArray();
 
 	[Fact]
-	public void ReachingTheGoalWinsTheSectorWithStarsPayoutAndAGiftAndThePlayButtonThenGoesToTheCave()
+	public void ReachingTheGoalPlaysTheEndDialogsGiftsThenWinsTheSectorWithStarsPayoutAndAGiftAndThePlayButtonThenGoesToTheCave()
 	{
+		// The tap sends the monster across the town to the goal zone (75,75); reached, the sector's end dialog plays first.
 		string data = PlayerRun.NewDataFolder();
-		string[] options = { "--assets", AssetsWithGoalAtStart() };
-		string output = PlayerRun.RunWith(options, data, ToSector(NONE, new[] {
-			"click UI_SectorPlayButton", "frames 300", "show", "click UI_VictoryBanner/button_continue", "frames 90", "show",
+		string output = PlayerRun.Run(data, ToSector(NONE, START_DIALOG, new[] {
+			"click UI_SectorPlayButton", "frames 60", "tap 300 90", "frames 500", "show", "click UI_DialogBoxInstructional/button_next", "frames 20", "show",
+			"click UI_DialogBoxInstructional/button_next", "frames 150", "show", "click UI_VictoryBanner/button_continue", "frames 90", "show",
 			"click sprite_crate", "frames 60", "show", "click btn_next", "frames 60", "quit" }));
-		Assert.DoesNotContain("Exception:", output);
-		Assert.Contains("UI_VictoryBanner/label_victory \"Victory!\"", output);
-		// Score 0 reaches the sector's one-star minimum: one star pays its bonus (50) and rolls one gift (coins, 50).
-		Assert.Contains("UI_Victory/txt_score \"Score: 0\"", output);
-		Assert.Contains("button_atomium/label_count \"550\"", output);
+		string[] shows = Shows(output, 5);
+		Assert.Contains("UI_DialogBoxInstructional/contents/label_text \"Take these coins and healing charges.\"", shows[1]);
+		Assert.Contains("UI_DialogBoxInstructional/button_skip [button]", shows[1]);
+		Assert.Contains("UI_DialogBoxInstructional/contents/label_text \"The next sector is open, and gems wait in your mailbox.\"", shows[2]);
+		Assert.Contains("UI_VictoryBanner/label_victory \"Victory!\"", shows[3]);
+		// The dialog's 100 coins; then the sector's one-star minimum (0) is reached: one star pays its bonus (50)
+		// and rolls one gift (coins, 50).
+		Assert.Contains("button_atomium/label_count \"650\"", output);
 		Assert.Contains("UI_Victory/prize1/transform_prize1/prize_atomium/label_amount \"x50\"", output);
-		Assert.Contains("button_atomium/label_count \"600\"", output);
+		Assert.Contains("button_atomium/label_count \"700\"", output);
 		Assert.Contains("StartZone GlobalMap", output);
 		Assert.Contains("Pin Sector_1 Sector_1_1: Completed, stars 1", output);
 		Assert.Contains("Pin Sector_2 Sector_1_2: Unlocked, stars 0", output);
 
-		// A restart reads the saved state back: the main menu's Play now goes to the cave.
-		string second = PlayerRun.RunWith(options, data, "frames 150", "click button_play", "frames 30", "quit");
+		// A restart reads the saved state back: the main menu's Play now goes to the cave. A new player's 5 charges:
+		// the dialog's 2 more (one charge paid the play); its 5 gems wait in a mailbox message.
+		string second = PlayerRun.Run(data, "frames 150", "click button_play", "frames 30", "quit");
 		Assert.Contains("StartZone Cave", second);
 		string save = Save(data);
-		Assert.Contains("\"m_basicCurrency\":\"600\"", save);
+		Assert.Contains("\"m_basicCurrency\":\"700\"", save);
+		Assert.Contains("\"m_healingCharges\":\"6\"", save);
 		Assert.Contains("\"m_sceneName\":\"Sector_1_1\",\"m_sectorState\":\"Completed\"", save);
+		Assert.Contains("\"Title\":\"Agift\",\"Time\":\"-1\",\"Message\":\"Gemsfortheroad.\",\"Icon\":\"\",\"Category\":\"\",\"Gold\":\"0\",\"Gems\":\"5\"", save);
 	}
 
 	[Fact]
 	public void ThePauseMenuPausesResumesAndQuitsAfterConfirmation()
 	{
-		string output = PlayerRun.Run(PlayerRun.NewDataFolder(), ToSector(NONE, new[] {
+		string output = PlayerRun.Run(PlayerRun.NewDataFolder(), ToSector(NONE, START_DIALOG, new[] {
 			"click UI_SectorPlayButton", "frames 60", "click button_game_menu", "frames 20", "show", "click UI_PauseMenu/button_resume", "frames 20", "show",
 			"click button_game_menu", "frames 20", "click UI_PauseMenu/button_exit", "frames 5", "show", "click UI_ChoiceMessageBox/button_yes", "frames 60", "quit" }));
 		Assert.DoesNotContain("Exception:", output);
@@ -262,10 +251,9 @@ public class LevelFlowTests
 	}
 
 	[Fact]
-	public void TheLevelStartDialogPlaysItsLinesBeforeThePreviewAndTheConsolesSkipFlagLetsItBeSkipped()
+	public void TheLevelStartDialogPlaysItsLinesBeforeThePreviewTheConsolesSkipFlagLetsItBeSkippedAndOncePlayedItIsNotPlayedAgain()
 	{
-		string[] options = { "--assets", AssetsWithStartDialog() };
-		string[] shows = Shows(PlayerRun.RunWith(options, PlayerRun.NewDataFolder(), ToSector(new[] { "type CSR_Menu/input skipdialogs true" }, new[] {
+		string[] shows = Shows(PlayerRun.Run(PlayerRun.NewDataFolder(), ToSector(new[] { "type CSR_Menu/input skipdialogs true" }, new[] {
 			"show", "click UI_DialogBoxInstructional/button_next", "frames 20", "show", "click UI_DialogBoxInstructional/button_skip", "frames 20", "show", "quit" })), 3);
 		// The dialog holds the preview back: its first line, then (next) its second.
 		Assert.Contains("UI_DialogBoxInstructional/contents/label_text \"The town ahead is full of soldiers.\"", shows[1]);
@@ -277,11 +265,20 @@ public class LevelFlowTests
 		Assert.Contains("Anchor_Bottom/UI_SectorPlayButton [button]", shows[3]);
 
 		// Without the flag this dialog cannot be skipped; the last line's next ends it.
-		shows = Shows(PlayerRun.RunWith(options, PlayerRun.NewDataFolder(), ToSector(NONE, new[] {
-			"show", "click UI_DialogBoxInstructional/button_next", "frames 20", "click UI_DialogBoxInstructional/button_next", "frames 20", "show", "quit" })), 2);
+		string data = PlayerRun.NewDataFolder();
+		shows = Shows(PlayerRun.Run(data, ToSector(NONE, new[] {
+			"show", "click UI_DialogBoxInstructional/button_next", "frames 20", "click UI_DialogBoxInstructional/button_next", "frames 20", "show",
+			"click UI_SectorPlayButton", "frames 60", "click button_game_menu", "frames 20", "click UI_PauseMenu/button_exit", "frames 5",
+			"click UI_ChoiceMessageBox/button_yes", "frames 60", "quit" })), 2);
 		Assert.Contains("UI_DialogBoxInstructional/button_next [button]", shows[1]);
 		Assert.DoesNotContain("button_skip", shows[1]);
 		Assert.Contains("Anchor_Bottom/UI_SectorPlayButton [button]", shows[2]);
+
+		// Left after play, the sector is attempted rather than active: the next visit goes straight to the preview.
+		string second = PlayerRun.Run(data, new[] { "frames 150" }.Concat(PlayerRun.OPEN_CONSOLE).Concat(LEVEL_SELECT).Concat(new[] { "show", "quit" }).ToArray());
+		Assert.DoesNotContain("Exception:", second);
+		Assert.DoesNotContain("UI_DialogBoxInstructional", second);
+		Assert.Contains("Anchor_Bottom/UI_SectorPlayButton [button]", second);
 	}
 
 	[Fact]
@@ -319,34 +316,6 @@ public class LevelFlowTests
 		// 5 s without a kill end the combo: the window fades out and its meter is emptied; the score stays.
 		Assert.Contains("UI_Combo/sprite_combo_meter fill=0.00 (hidden)", shows[2]);
 		Assert.All(total, a_digit => Assert.Contains(a_digit, shows[2]));
-	}
-
-	[Fact]
-	public void ALevelStartDialogsActionsGiveCoinsEnergyTheNextSectorAndMailedGemsAndItIsNotPlayedAgain()
-	{
-		string data = PlayerRun.NewDataFolder();
-		string[] options = { "--assets", AssetsWithStartDialog("Dialog_Sector_1_1_Rewards") };
-		string[] shows = Shows(PlayerRun.RunWith(options, data, ToSector(NONE, new[] {
-			"show", "click UI_DialogBoxInstructional/button_next", "frames 20", "show", "click UI_DialogBoxInstructional/button_next", "frames 20",
-			"click UI_SectorPlayButton", "frames 60", "click button_game_menu", "frames 20", "click UI_PauseMenu/button_exit", "frames 5",
-			"click UI_ChoiceMessageBox/button_yes", "frames 60", "quit" })), 2);
-		Assert.Contains("UI_DialogBoxInstructional/contents/label_text \"Take these coins and healing charges.\"", shows[1]);
-		Assert.Contains("UI_DialogBoxInstructional/contents/label_text \"The next sector is open, and gems wait in your mailbox.\"", shows[2]);
-		// A new player's 500 coins and 5 charges: 100 coins and 2 charges more (one charge paid the play),
-		// the second sector unlocked, 5 gems in a mailbox message.
-		string save = Save(data);
-		Assert.Contains("\"m_basicCurrency\":\"600\"", save);
-		Assert.Contains("\"m_healingCharges\":\"6\"", save);
-		Assert.Contains("\"m_sceneName\":\"Sector_1_2\",\"m_sectorState\":\"Unlocked\"", save);
-		Assert.Contains("\"Title\":\"Agift\",\"Time\":\"-1\",\"Message\":\"Gemsfortheroad.\",\"Icon\":\"\",\"Category\":\"\",\"Gold\":\"0\",\"Gems\":\"5\"", save);
-
-		// Left after play, the sector is attempted rather than active: the next visit goes straight to the
-		// preview and gives nothing again.
-		string second = PlayerRun.RunWith(options, data, new[] { "frames 150" }.Concat(PlayerRun.OPEN_CONSOLE).Concat(LEVEL_SELECT).Concat(new[] { "show", "quit" }).ToArray());
-		Assert.DoesNotContain("Exception:", second);
-		Assert.DoesNotContain("UI_DialogBoxInstructional", second);
-		Assert.Contains("Anchor_Bottom/UI_SectorPlayButton [button]", second);
-		Assert.Contains("\"m_basicCurrency\":\"600\"", Save(data));
 	}
 
 	[Fact]

@@ -24,7 +24,9 @@ public class LevelPlayTests
 	[Fact]
 	public void MainMenuPlayOpensTheFirstSectorInPreviewWithTheHud()
 	{
-		string output = Run(PlayerRun.TO_MAIN_MENU.Concat(new[] { "click button_play", "frames 60", "show", "quit" }).ToArray());
+		// The sector's start dialog comes first: two lines, each ended by next.
+		string output = Run(PlayerRun.TO_MAIN_MENU.Concat(new[] { "click button_play", "frames 60", "click UI_DialogBoxInstructional/button_next", "frames 20",
+			"click UI_DialogBoxInstructional/button_next", "frames 20", "show", "quit" }).ToArray());
 		Assert.Contains("StartZone Sector_1_1", output);
 		Assert.Contains("Level loaded: Sector_1_1", output);
 		Assert.Contains("Anchor_Bottom/UI_SectorPlayButton [button]", output);
@@ -124,7 +126,8 @@ public class LevelPlayTests
 		// it leave the wall where it was): alive after 5 s, killed by 9 s, when the game offers a revive.
 		string[] commands = PlayerRun.TO_MAIN_MENU.Concat(new[] {
 			"click button_options", "click UI_Options/CSR_BUTTON", "frames 5", "type CSR_Menu/input loadscene LevelSelect", "frames 20",
-			"click grid_zone1/UI_HackSectorButton(Clone)_1", "frames 60", "click UI_SectorPlayButton", "frames 240", "show",
+			"click grid_zone1/UI_HackSectorButton(Clone)_1", "frames 60", "click UI_DialogBoxInstructional/button_next", "frames 20", "click UI_SectorPlayButton",
+			"frames 240", "show",
 			"click " + ABILITY, "frames 150", "show", "frames 120", "show", "quit" }).ToArray();
 		string output = Run(commands);
 		Assert.Contains("Level loaded: Sector_1_2", output);

@@ -44,6 +44,9 @@ public class MapJobsTests
 
 	private static readonly string[] TO_MAP = { "frames 150", "click button_play", "frames 120", "click button_map", "frames 120" };
 
+	/// <summary>The map's tutorial popup, shown on the first visit, closed.</summary>
+	private static readonly string[] CLOSE_TUTORIAL = { "click UI_InstructionPopup/contents/button_close", "frames 5" };
+
 	[Fact]
 	public void MapShowsSectorStatesHarvestsAndPlaysTheChosenSector()
 	{
@@ -53,7 +56,7 @@ public class MapJobsTests
 			string data = NewDevice();
 			PlayerRun.Run(server, data, PlayerRun.TO_MAIN_MENU.Concat(new[] { "quit" }).ToArray());
 			SeedProgress(data);
-			string run = PlayerRun.Run(server, data, TO_MAP.Concat(new[] { "show", "click Sector_1/button_harvest", "frames 5", "show",
+			string run = PlayerRun.Run(server, data, TO_MAP.Concat(CLOSE_TUTORIAL).Concat(new[] { "show", "click Sector_1/button_harvest", "frames 5", "show",
 				"click Sector_1", "frames 10", "show", "click UI_SectorOverviewWindow/button_play", "frames 30", "quit" }).ToArray());
 			Assert.Contains("StartZone GlobalMap", run);
 			Assert.Contains("Pin Sector_1 Sector_1_1: Completed, stars 3", run);
@@ -83,7 +86,7 @@ public class MapJobsTests
 			string data = NewDevice();
 			PlayerRun.Run(server, data, PlayerRun.TO_MAIN_MENU.Concat(new[] { "quit" }).ToArray());
 			SeedProgress(data);
-			string run = PlayerRun.Run(server, data, TO_MAP.Concat(new[] { "click Sector_3", "frames 10", "show",
+			string run = PlayerRun.Run(server, data, TO_MAP.Concat(CLOSE_TUTORIAL).Concat(new[] { "click Sector_3", "frames 10", "show",
 				"click button_premium", "frames 20", "click UI_PurchaseMessageBox/button_yes", "frames 5", "show",
 				"click UI_AlertLowFunds/button_no", "frames 5", "click button_basic", "frames 20", "click UI_PurchaseMessageBox/button_yes", "frames 10", "show", "quit" }).ToArray());
 			Assert.Contains("UI_PayGateWindow/button_basic/label_price \"300\"", run);
@@ -156,7 +159,9 @@ public class MapJobsTests
 		Assert.False(watched.WatchedAllAds);
 	}
 
-	private static readonly string[] TO_PREVIEW = { "click button_play", "frames 60" };
+	/// <summary>Play to the first sector's preview, while it is unplayed through its start dialog (two lines).</summary>
+	private static readonly string[] TO_PREVIEW = { "click button_play", "frames 60", "click UI_DialogBoxInstructional/button_next", "frames 20",
+		"click UI_DialogBoxInstructional/button_next", "frames 20" };
 
 	private static JObject SavedUser(string a_data)
 	{
@@ -234,7 +239,7 @@ public class MapJobsTests
 			Assert.DoesNotContain("panel_hud_top_left/label_level", run);
 
 			// After a restart the chosen monster is in its slot already, and Play goes straight to the level.
-			string again = PlayerRun.Run(server, data, "frames 150", "click button_play", "frames 60", "show", "click UI_SectorPlayButton", "frames 30", "show", "quit");
+			string again = PlayerRun.Run(server, data, new[] { "frames 150" }.Concat(TO_PREVIEW).Concat(new[] { "show", "click UI_SectorPlayButton", "frames 30", "show", "quit" }).ToArray());
 			string[] againShows = again.Split("> show").Skip(1).ToArray();
 			Assert.Contains(SLOT_1_LEVEL + " \"1\"", againShows[0]);
 			Assert.Contains("panel_hud_top_left/label_level \"1\"", againShows[1]);
@@ -261,8 +266,8 @@ public class MapJobsTests
 						new JProperty("m_unlocked", "True"), new JProperty("m_purchased", "False"))))));
 				((JObject)a_objects["UserData"]["data"]["Objects"])["m_healingCharges"] = "0";
 			});
-			string run = PlayerRun.Run(server, data, "frames 150", "click button_play", "frames 60", "show", "click Grid/UI_CharacterPortrait_000", "frames 10", "show",
-				"click UI_ShopWindow/button_close", "frames 10", "click UI_SectorPlayButton", "frames 10", "show", "quit");
+			string run = PlayerRun.Run(server, data, new[] { "frames 150" }.Concat(TO_PREVIEW).Concat(new[] { "show", "click Grid/UI_CharacterPortrait_000", "frames 10", "show",
+				"click UI_ShopWindow/button_close", "frames 10", "click UI_SectorPlayButton", "frames 10", "show", "quit" }).ToArray());
 			string[] shows = run.Split("> show").Skip(1).ToArray();
 			// The unowned monster is listed but dropped from the saved team, and its stats are not shown.
 			Assert.Contains("ScrollView/Grid/UI_CharacterPortrait_000/ButtonTrans/level_contents/label_level \"3\"", shows[0]);
@@ -296,8 +301,8 @@ public class MapJobsTests
 				user["m_creeplingsUnlocked"] = "True";
 				user["m_creeplingCapacity"] = "2";
 			});
-			string run = PlayerRun.Run(server, data, "frames 150", "click button_play", "frames 60", "show", "click Slot_1/Portrait/UI_CharacterPortrait", "frames 10",
-				"click Slot_1/Portrait/UI_CharacterPortrait", "frames 10", "click Slot_1/Portrait/UI_CharacterPortrait", "frames 10", "show", "quit");
+			string run = PlayerRun.Run(server, data, new[] { "frames 150" }.Concat(TO_PREVIEW).Concat(new[] { "show", "click Slot_1/Portrait/UI_CharacterPortrait", "frames 10",
+				"click Slot_1/Portrait/UI_CharacterPortrait", "frames 10", "click Slot_1/Portrait/UI_CharacterPortrait", "frames 10", "show", "quit" }).ToArray());
 			string[] shows = run.Split("> show").Skip(1).ToArray();
 			Assert.Contains("UI_SectorCreeplingSelect/Slot_1/label_total \"0/2\"", shows[0]);
 			Assert.Contains("UI_SectorCreeplingSelect/Slot_1/Cost/Anim/label_cost \"50\"", shows[0]);

@@ -13,7 +13,7 @@ public class MedalTests
 	public void AThreeStarredSectorShowsTheMedalIconAfterThePreviewAndLosingAMonsterHidesIt()
 	{
 		// A copy of the assets whose first sector gives three stars for any score; run 1 wins it at once
-		// (goal zone on the monsters' start), run 2 plays it with a death wall behind the start.
+		// (goal zone on the monsters' start; its end dialog skipped), run 2 plays it with a death wall behind the start.
 		string assets = PlayerRun.CopyAssets(Path.Combine("Prefabs", "Data", "SectorData", "Zone1_Sector001.prefab"),
 			a_text => a_text.Replace("\"m_threeStarMinimumScore\": 2500", "\"m_threeStarMinimumScore\": 0"));
 		string goal = Path.Combine(assets, "Scenes", "Sector_1_1", "Objective_Goal.prefab");
@@ -21,7 +21,7 @@ public class MedalTests
 		File.WriteAllText(goal, shippedGoal.Replace("[75, 0, 75]", "[15, 0, 15]"));
 		string data = PlayerRun.NewDataFolder();
 		string first = PlayerRun.RunWith(new[] { "--assets", assets }, data, PlayerRun.TO_MAIN_MENU.Concat(PlayerRun.SectorWithTeam(0))
-			.Concat(new[] { "frames 240", "click UI_VictoryBanner/button_continue", "frames 60", "quit" }).ToArray());
+			.Concat(new[] { "frames 240", "click UI_DialogBoxInstructional/button_skip", "frames 150", "click UI_VictoryBanner/button_continue", "frames 60", "quit" }).ToArray());
 		Assert.DoesNotContain("Exception:", first);
 		Assert.Contains("\"m_sceneName\":\"Sector_1_1\",\"m_sectorState\":\"Completed\",\"m_starsChanged\":\"True\",\"m_firstComplete\":\"True\",\"m_playedDialog\":\"False\",\"m_starCount\":\"3\"",
 			File.ReadAllText(Directory.GetFiles(data, "Persist_*.json").Single()).Replace(" ", string.Empty));

@@ -172,10 +172,10 @@ public class OnlineJobsTests
 				PlayerRun.NewDataFolder(), PlayerRun.TO_MAIN_MENU.Concat(new[] {
 				"click MainMenu/button_options", "frames 5", "click UI_Options/button_facebook", "frames 5", "click UI_LoginWindow/button_login", "frames 60",
 				"click UI_MessageBox/button_ok", "click UI_LoginWindow/button_cancel", "frames 5", "click UI_Options/CSR_BUTTON", "frames 5",
-				"type CSR_Menu/input loadscene LevelSelect", "frames 20", "click grid_zone1/UI_HackSectorButton(Clone)_0", "frames 60",
-				"click UI_SectorPlayButton", "frames 60", "tap 581 241", "frames 150", "tap 450 359", "frames 300",
-				"click UI_VictoryBanner/button_continue", "frames 90", "show", "click sprite_crate", "frames 60", "click btn_next", "frames 60",
-				"click Sector_1", "frames 30", "show", "quit" }).ToArray());
+				"type CSR_Menu/input skipdialogs true", "type CSR_Menu/input loadscene LevelSelect", "frames 20", "click grid_zone1/UI_HackSectorButton(Clone)_0",
+				"frames 60", "click UI_DialogBoxInstructional/button_skip", "frames 20", "click UI_SectorPlayButton", "frames 60", "tap 581 241", "frames 150",
+				"tap 450 359", "frames 300", "click UI_DialogBoxInstructional/button_skip", "frames 150", "click UI_VictoryBanner/button_continue", "frames 90",
+				"show", "click sprite_crate", "frames 60", "click btn_next", "frames 60", "click UI_InstructionPopup/contents/button_close", "frames 5", "click Sector_1", "frames 30", "show", "quit" }).ToArray());
 			lock (server.SyncRoot)
 			{
 				string cid = server.Accounts.Keys.Single();

@@ -30,13 +30,15 @@ public static class PlayerRun
 	}
 
 	/// <summary>
-	/// From the main menu: the console with the logdamage flag (DamageBehavior logs each hit the monster deals), the
-	/// builder level select's sector button a_button (0: Sector_1_1, 1: Sector_1_2), Play with the saved team.
+	/// From the main menu: the console with the logdamage and skipdialogs flags (DamageBehavior logs each hit the monster deals;
+	/// every dialog gets a skip button), the builder level select's sector button a_button (0: Sector_1_1, 1: Sector_1_2), the
+	/// sector's first dialog skipped (Sector_1_1's start dialog while unplayed, Sector_1_2's trigger till seen), Play with the saved team.
 	/// </summary>
 	public static string[] SectorWithTeam(int a_button)
 	{
-		return OPEN_CONSOLE.Concat(new[] { "type CSR_Menu/input logdamage true", "type CSR_Menu/input loadscene LevelSelect", "frames 20",
-			"click grid_zone1/UI_HackSectorButton(Clone)_" + a_button, "frames 60", "click UI_SectorPlayButton", "frames 60" }).ToArray();
+		return OPEN_CONSOLE.Concat(new[] { "type CSR_Menu/input logdamage true", "type CSR_Menu/input skipdialogs true", "type CSR_Menu/input loadscene LevelSelect",
+			"frames 20", "click grid_zone1/UI_HackSectorButton(Clone)_" + a_button, "frames 60", "click UI_DialogBoxInstructional/button_skip", "frames 20",
+			"click UI_SectorPlayButton", "frames 60" }).ToArray();
 	}
 
 	/// <summary>A copy of assets/ for one test; when given, a_file (relative to assets/, new or not) rewritten by a_edit.</summary>

@@ -5,52 +5,50 @@ using Xunit;
 // Job 22: a dialog trigger or a tutorial popup controller placed in a scene starts once the scene's objects are ready.
 public class SceneTutorialTests
 {
-	/// <summary>From the main menu: the first sector by the builder level select, shown in its preview.</summary>
-	static readonly string[] TO_SECTOR = PlayerRun.OPEN_CONSOLE.Concat(new[] { "type CSR_Menu/input loadscene LevelSelect", "frames 20",
-		"click grid_zone1/UI_HackSectorButton(Clone)_0", "frames 60", "show" }).ToArray();
+	/// <summary>From the main menu by the CSR console: the scene a_scene, or with a_button the builder level select's sector button a_button.</summary>
+	static string[] To(string a_scene, string a_button = null)
+	{
+		string[] commands = { "type CSR_Menu/input loadscene " + a_scene, a_button == null ? "frames 200" : "frames 20" };
+		if (a_button != null)
+		{
+			commands = commands.Concat(new[] { "click grid_zone1/UI_HackSectorButton(Clone)_" + a_button, "frames 60" }).ToArray();
+		}
+		return PlayerRun.OPEN_CONSOLE.Concat(commands).Concat(new[] { "show" }).ToArray();
+	}
 
 	/// <summary>
-	/// A first run on a_assets shows a_window with a_text in the sector; a_close ends it, which marks a_id seen and saves it at
-	/// once; a second run on the same data folder reaches the sector without it.
+	/// A first run by a_to shows a_window with a_text; a_close ends it, which marks a_id seen and saves it at once; a second
+	/// run on the same data folder reaches a_shown without it.
 	/// </summary>
-	static void ShowsOnceThenNotAgainAfterARestart(string a_assets, string a_window, string a_text, string[] a_close, int a_id)
+	static void ShowsOnceThenNotAgainAfterARestart(string[] a_to, string a_window, string a_text, string[] a_close, int a_id, string a_shown)
 	{
-		string[] options = { "--assets", a_assets };
 		string data = PlayerRun.NewDataFolder();
-		string first = PlayerRun.RunWith(options, data, PlayerRun.TO_MAIN_MENU.Concat(TO_SECTOR).Concat(a_close).Concat(new[] { "show", "quit" }).ToArray());
+		string first = PlayerRun.Run(data, PlayerRun.TO_MAIN_MENU.Concat(a_to).Concat(a_close).Concat(new[] { "show", "quit" }).ToArray());
 		Assert.DoesNotContain("Exception:", first);
 		string[] shows = first.Split("> show");
 		Assert.Contains(a_window + "/contents/label_text \"" + a_text + "\"", shows[1]);
 		Assert.DoesNotContain(a_window, shows[2]);
+		Assert.Contains(a_shown, shows[2]);
 		Assert.Contains("\"m_tutorialsSeen\":[\"" + a_id + "\"]", File.ReadAllText(Directory.GetFiles(data, "Persist_*.json").Single()).Replace(" ", string.Empty));
 
-		string second = PlayerRun.RunWith(options, data, new[] { "frames 150" }.Concat(TO_SECTOR).Concat(new[] { "quit" }).ToArray());
-		Assert.Contains("UI_SectorPlayButton [button]", second);
+		string second = PlayerRun.Run(data, new[] { "frames 150" }.Concat(a_to).Concat(new[] { "quit" }).ToArray());
+		Assert.Contains(a_shown, second);
 		Assert.DoesNotContain(a_window, second);
 	}
 
 	[Fact]
 	public void ASceneDialogTriggerPlaysItsDialogOnceAndASeenOneIsNotPlayedAgainAfterARestart()
 	{
-		// The first sector gets a trigger (id 77, the level-start dialog's two lines) with the dialog manager beside it.
-		string assets = PlayerRun.CopyAssets(Path.Combine("Scenes", "Sector_1_1", "TestDialogTrigger.prefab"), a_none => @"{
-			""name"": ""TestDialogTrigger"",
-			""components"": [{""type"": ""CoreObjectTemplate""}, {""type"": ""DialogManagerBehaviorTemplate""},
-				{""type"": ""DialogTrigger"", ""fields"": {""m_id"": 77, ""m_dialogToPlay"": {""asset"": ""Prefabs/Data/DialogData/Dialog_Sector_1_1_Start.prefab""}}}]}");
-		ShowsOnceThenNotAgainAfterARestart(assets, "UI_DialogBoxInstructional", "The town ahead is full of soldiers.",
-			new[] { "click UI_DialogBoxInstructional/button_next", "frames 20", "click UI_DialogBoxInstructional/button_next", "frames 20" }, 77);
+		// The second sector's trigger (id 1) plays its one line over the preview.
+		ShowsOnceThenNotAgainAfterARestart(To("LevelSelect", "1"), "UI_DialogBoxInstructional", "Helicopters patrol this sector. Watch the skies!",
+			new[] { "click UI_DialogBoxInstructional/button_next", "frames 20" }, 1, "UI_SectorPlayButton [button]");
 	}
 
 	[Fact]
 	public void ASceneTutorialPopupShowsItsTextAndClosedOnceIsNotShownAgainAfterARestart()
 	{
-		// The first sector gets a controller (id 78) that starts at once with one text step; its text key goes into the copy's strings.
-		string assets = PlayerRun.CopyAssets(Path.Combine("Scenes", "Sector_1_1", "TestTutorial.prefab"), a_none => @"{
-			""name"": ""TestTutorial"", ""components"": [{""type"": ""UIPopupController"", ""fields"": {""m_id"": 78,
-				""m_startConditions"": {""m_cache"": [""[{\""_Type\"": \""TimerCondition\""}]""]},
-				""m_steps"": [{""text"": {""m_localizationKey"": ""TUTORIAL_TEST""}, ""m_arrowDirection"": ""None""}]}}]}");
-		File.AppendAllText(Path.Combine(assets, "Strings", "Global.txt"), "TUTORIAL_TEST\n\nDrag to move your monster.\n");
-		ShowsOnceThenNotAgainAfterARestart(assets, "UI_InstructionPopup", "Drag to move your monster.",
-			new[] { "click UI_InstructionPopup/contents/button_close", "frames 20" }, 78);
+		// The global map's controller (id 2) starts at once with one text step.
+		ShowsOnceThenNotAgainAfterARestart(To("GlobalMap"), "UI_InstructionPopup", "Tap a sector to see what waits there and to play it.",
+			new[] { "click UI_InstructionPopup/contents/button_close", "frames 20" }, 2, "GlobalMapManager/Pins/Sector_1 [button]");
 	}
 }
