@@ -52,6 +52,15 @@ public class LevelFlowTests
 			""children"": [{""name"": ""fx_cb_deathwall_blaster_left""}, {""name"": ""fx_cb_deathwall_blaster_right""}]}");
 	}
 
+	/// <summary>
+	/// A copy of the assets whose first sector opens with the rewards dialog (Prefabs/Data/DialogData): shipped in no
+	/// scene, as a start or end dialog plays again on each visit or level end while the sector is not won yet.
+	/// </summary>
+	static string AssetsWithRewardsStartDialog()
+	{
+		return PlayerRun.CopyAssets(Path.Combine("Scenes", "Sector_1_1", "Level.prefab"), a_text => a_text.Replace("Dialog_Sector_1_1_Start", "Dialog_Sector_1_1_Rewards"));
+	}
+
 	/// <summary>A copy of the assets with three sheds (Building_Shed) on the tiles around the monsters' start, in the shockwave's reach.</summary>
 	static string AssetsWithShedsAtStart()
 	{
@@ -68,37 +77,33 @@ public class LevelFlowTests
 	static readonly string[] PLAY = START_DIALOG.Concat(new[] { "click UI_SectorPlayButton", "frames 40", "click UI_AbilitySlot_Rampage_Shockwave", "frames 30" }).ToArray();
 
 	[Fact]
-	public void ReachingTheGoalPlaysTheEndDialogsGiftsThenWinsTheSectorWithStarsPayoutAndAGiftAndThePlayButtonThenGoesToTheCave()
+	public void ReachingTheGoalPlaysTheEndDialogThenWinsTheSectorWithStarsPayoutAndAGiftAndThePlayButtonThenGoesToTheCave()
 	{
-		// The tap sends the monster across the town to the goal zone (75,75); reached, the sector's end dialog plays first.
+		// The tap sends the monster across the town to the goal zone (75,75); reached, the sector's end dialog (one line) plays first.
 		string data = PlayerRun.NewDataFolder();
 		string output = PlayerRun.Run(data, ToSector(NONE, START_DIALOG, new[] {
-			"click UI_SectorPlayButton", "frames 60", "tap 300 90", "frames 500", "show", "click UI_DialogBoxInstructional/button_next", "frames 20", "show",
-			"click UI_DialogBoxInstructional/button_next", "frames 150", "show", "click UI_VictoryBanner/button_continue", "frames 90", "show",
-			"click sprite_crate", "frames 60", "show", "click btn_next", "frames 60", "quit" }));
-		string[] shows = Shows(output, 5);
-		Assert.Contains("UI_DialogBoxInstructional/contents/label_text \"Take these coins and healing charges.\"", shows[1]);
+			"click UI_SectorPlayButton", "frames 60", "tap 300 90", "frames 500", "show", "click UI_DialogBoxInstructional/button_next", "frames 150", "show",
+			"click UI_VictoryBanner/button_continue", "frames 90", "show", "click sprite_crate", "frames 60", "show", "click btn_next", "frames 60", "quit" }));
+		string[] shows = Shows(output, 4);
+		Assert.Contains("UI_DialogBoxInstructional/contents/label_text \"The town has seen what a monster can do.\"", shows[1]);
 		Assert.Contains("UI_DialogBoxInstructional/button_skip [button]", shows[1]);
-		Assert.Contains("UI_DialogBoxInstructional/contents/label_text \"The next sector is open, and gems wait in your mailbox.\"", shows[2]);
-		Assert.Contains("UI_VictoryBanner/label_victory \"Victory!\"", shows[3]);
-		// The dialog's 100 coins; then the sector's one-star minimum (0) is reached: one star pays its bonus (50)
-		// and rolls one gift (coins, 50).
-		Assert.Contains("button_atomium/label_count \"650\"", output);
+		Assert.DoesNotContain("UI_VictoryBanner", shows[1]);
+		Assert.DoesNotContain("UI_DialogBoxInstructional", shows[2]);
+		Assert.Contains("UI_VictoryBanner/label_victory \"Victory!\"", shows[2]);
+		// The sector's one-star minimum (0) is reached: one star pays its bonus (50) and rolls one gift (coins, 50).
+		Assert.Contains("button_atomium/label_count \"550\"", output);
 		Assert.Contains("UI_Victory/prize1/transform_prize1/prize_atomium/label_amount \"x50\"", output);
-		Assert.Contains("button_atomium/label_count \"700\"", output);
+		Assert.Contains("button_atomium/label_count \"600\"", output);
 		Assert.Contains("StartZone GlobalMap", output);
 		Assert.Contains("Pin Sector_1 Sector_1_1: Completed, stars 1", output);
 		Assert.Contains("Pin Sector_2 Sector_1_2: Unlocked, stars 0", output);
 
-		// A restart reads the saved state back: the main menu's Play now goes to the cave. A new player's 5 charges:
-		// the dialog's 2 more (one charge paid the play); its 5 gems wait in a mailbox message.
+		// A restart reads the saved state back: the main menu's Play now goes to the cave.
 		string second = PlayerRun.Run(data, "frames 150", "click button_play", "frames 30", "quit");
 		Assert.Contains("StartZone Cave", second);
 		string save = Save(data);
-		Assert.Contains("\"m_basicCurrency\":\"700\"", save);
-		Assert.Contains("\"m_healingCharges\":\"6\"", save);
+		Assert.Contains("\"m_basicCurrency\":\"600\"", save);
 		Assert.Contains("\"m_sceneName\":\"Sector_1_1\",\"m_sectorState\":\"Completed\"", save);
-		Assert.Contains("\"Title\":\"Agift\",\"Time\":\"-1\",\"Message\":\"Gemsfortheroad.\",\"Icon\":\"\",\"Category\":\"\",\"Gold\":\"0\",\"Gems\":\"5\"", save);
 	}
 
 	[Fact]
@@ -142,7 +147,8 @@ public class LevelFlowTests
 	{
 		string data = PlayerRun.NewDataFolder();
 		string[] shows = Shows(PlayerRun.RunWith(new[] { "--assets", AssetsWithDeathWallAtStart() }, data, ToSector(NONE, PLAY, new[] {
-			"show", "click UI_ReviveMessageBox/button_no", "frames 40", "show", "click btn_retry", "frames 60", "show", "quit" })), 3);
+			"show", "click UI_ReviveMessageBox/button_no", "frames 40", "show", "click UI_DialogBoxInstructional/button_next", "frames 20", "show",
+			"click btn_retry", "frames 60", "show", "quit" })), 4);
 		// The revive is offered for the premium cost (10), with the ad, counting down from 10 s.
 		Assert.Contains("UI_ReviveMessageBox/label_title \"Revive your team?\"", shows[1]);
 		Assert.Contains("UI_ReviveMessageBox/button_yes/label_cost \"x10\"", shows[1]);
@@ -150,18 +156,21 @@ public class LevelFlowTests
 		Assert.Contains("panel_hud_top_left/sprite_main_avatar_health_bar fill=0.00", shows[1]);
 		// A single monster leaves the bench slots empty, hidden.
 		Assert.DoesNotContain("bench_monster_1", shows[1]);
-		// Declined: the level is lost. The sector recommends 2 monsters (one was taken), so the retry
-		// window is the one with a tip: the number-of-monsters text or the always-available one.
+		// Declined: the level is lost, and its end dialog plays first (a level end while attempted). Then, as the sector
+		// recommends 2 monsters (one was taken), the retry window is the one with a tip: the number-of-monsters text or the
+		// always-available one.
 		Assert.DoesNotContain("UI_ReviveMessageBox", shows[2]);
-		Assert.Matches("UI_RetryWindowSmartTip/label_title \"(Bring more monsters\\.|Use your abilities often\\.)\"", shows[2]);
-		Assert.Contains("UI_RetryWindowSmartTip/btn_retry/label \"Retry\"", shows[2]);
-		Assert.Contains("UI_RetryWindowSmartTip/Cost/label_cost \"1\"", shows[2]);
+		Assert.Contains("UI_DialogBoxInstructional/contents/label_text \"The town has seen what a monster can do.\"", shows[2]);
+		Assert.Matches("UI_RetryWindowSmartTip/label_title \"(Bring more monsters\\.|Use your abilities often\\.)\"", shows[3]);
+		Assert.Contains("UI_RetryWindowSmartTip/btn_retry/label \"Retry\"", shows[3]);
+		Assert.Contains("UI_RetryWindowSmartTip/Cost/label_cost \"1\"", shows[3]);
 		string save = Save(data);
 		Assert.Contains("\"m_sceneName\":\"Sector_1_1\",\"m_sectorState\":\"Attempted\"", save);
-		// Retry loads the sector again, back in its preview.
-		Assert.Contains("StartZone Sector_1_1", shows[2]);
-		Assert.Contains("Anchor_Bottom/UI_SectorPlayButton [button]", shows[3]);
-		Assert.DoesNotContain("UI_RetryWindow", shows[3]);
+		// Retry loads the sector again, back in its preview (the start dialog played only while the sector was active).
+		Assert.Contains("StartZone Sector_1_1", shows[3]);
+		Assert.Contains("Anchor_Bottom/UI_SectorPlayButton [button]", shows[4]);
+		Assert.DoesNotContain("UI_RetryWindow", shows[4]);
+		Assert.DoesNotContain("UI_DialogBoxInstructional", shows[4]);
 	}
 
 	[Fact]
@@ -316,6 +325,34 @@ public class LevelFlowTests
 		// 5 s without a kill end the combo: the window fades out and its meter is emptied; the score stays.
 		Assert.Contains("UI_Combo/sprite_combo_meter fill=0.00 (hidden)", shows[2]);
 		Assert.All(total, a_digit => Assert.Contains(a_digit, shows[2]));
+	}
+
+	[Fact]
+	public void ALevelStartDialogsActionsGiveCoinsEnergyTheNextSectorAndMailedGemsAndItIsNotPlayedAgain()
+	{
+		string data = PlayerRun.NewDataFolder();
+		string[] options = { "--assets", AssetsWithRewardsStartDialog() };
+		string[] shows = Shows(PlayerRun.RunWith(options, data, ToSector(NONE, new[] {
+			"show", "click UI_DialogBoxInstructional/button_next", "frames 20", "show", "click UI_DialogBoxInstructional/button_next", "frames 20",
+			"click UI_SectorPlayButton", "frames 60", "click button_game_menu", "frames 20", "click UI_PauseMenu/button_exit", "frames 5",
+			"click UI_ChoiceMessageBox/button_yes", "frames 60", "quit" })), 2);
+		Assert.Contains("UI_DialogBoxInstructional/contents/label_text \"Take these coins and healing charges.\"", shows[1]);
+		Assert.Contains("UI_DialogBoxInstructional/contents/label_text \"The next sector is open, and gems wait in your mailbox.\"", shows[2]);
+		// A new player's 500 coins and 5 charges: 100 coins and 2 charges more (one charge paid the play),
+		// the second sector unlocked, 5 gems in a mailbox message.
+		string save = Save(data);
+		Assert.Contains("\"m_basicCurrency\":\"600\"", save);
+		Assert.Contains("\"m_healingCharges\":\"6\"", save);
+		Assert.Contains("\"m_sceneName\":\"Sector_1_2\",\"m_sectorState\":\"Unlocked\"", save);
+		Assert.Contains("\"Title\":\"Agift\",\"Time\":\"-1\",\"Message\":\"Gemsfortheroad.\",\"Icon\":\"\",\"Category\":\"\",\"Gold\":\"0\",\"Gems\":\"5\"", save);
+
+		// Left after play, the sector is attempted rather than active: the next visit goes straight to the
+		// preview and gives nothing again.
+		string second = PlayerRun.RunWith(options, data, new[] { "frames 150" }.Concat(PlayerRun.OPEN_CONSOLE).Concat(LEVEL_SELECT).Concat(new[] { "show", "quit" }).ToArray());
+		Assert.DoesNotContain("Exception:", second);
+		Assert.DoesNotContain("UI_DialogBoxInstructional", second);
+		Assert.Contains("Anchor_Bottom/UI_SectorPlayButton [button]", second);
+		Assert.Contains("\"m_basicCurrency\":\"600\"", Save(data));
 	}
 
 	[Fact]
