@@ -52,12 +52,13 @@ public class LevelFlowTests
 			""children"": [{""name"": ""fx_cb_deathwall_blaster_left""}, {""name"": ""fx_cb_deathwall_blaster_right""}]}");
 	}
 
-	/// <summary>A copy of the assets whose first sector opens with the level-start dialog a_dialog (under Prefabs/Data/DialogData).</summary>
-	static string AssetsWithStartDialog(string a_dialog = "Dialog_Sector_1_1_Start")
+	/// <summary>
+	/// A copy of the assets whose first sector opens with the rewards dialog (Prefabs/Data/DialogData): shipped in no
+	/// scene, as a start or end dialog plays again on each visit or level end while the sector is not won yet.
+	/// </summary>
+	static string AssetsWithRewardsStartDialog()
 	{
-		const string SCORING = "{\"type\": \"ScoringController\"}";
-		return PlayerRun.CopyAssets(Path.Combine("Scenes", "Sector_1_1", "Level.prefab"), a_text => a_text.Replace(SCORING,
-			"{\"type\": \"DialogManagerBehaviorTemplate\", \"fields\": {\"m_levelStartDialog\": {\"asset\": \"Prefabs/Data/DialogData/" + a_dialog + ".prefab\"}}},\n" + SCORING));
+		return PlayerRun.CopyAssets(Path.Combine("Scenes", "Sector_1_1", "Level.prefab"), a_text => a_text.Replace("Dialog_Sector_1_1_Start", "Dialog_Sector_1_1_Rewards"));
 	}
 
 	/// <summary>A copy of the assets with three sheds (Building_Shed) on the tiles around the monsters' start, in the shockwave's reach.</summary>
@@ -69,19 +70,27 @@ public class LevelFlowTests
 				"{\"m_coord\": {\"m_x\": " + xy + "}, \"m_tileOccupantTemplateID\": 1100002004, \"m_gameOccupantId\": " + (11 + i) + "},"))));
 	}
 
-	/// <summary>The team plays the first sector; the ability press gets the level under way.</summary>
-	static readonly string[] PLAY = { "click UI_SectorPlayButton", "frames 40", "click UI_AbilitySlot_Rampage_Shockwave", "frames 30" };
+	/// <summary>The first sector's start dialog (two lines, not skippable) ended by its next button.</summary>
+	static readonly string[] START_DIALOG = { "click UI_DialogBoxInstructional/button_next", "frames 20", "click UI_DialogBoxInstructional/button_next", "frames 20" };
+
+	/// <summary>After the start dialog the team plays the first sector; the ability press gets the level under way.</summary>
+	static readonly string[] PLAY = START_DIALOG.Concat(new[] { "click UI_SectorPlayButton", "frames 40", "click UI_AbilitySlot_Rampage_Shockwave", "frames 30" }).ToArray();
 
 	[Fact]
-	public void ReachingTheGoalWinsTheSectorWithStarsPayoutAndAGiftAndThePlayButtonThenGoesToTheCave()
+	public void ReachingTheGoalPlaysTheEndDialogThenWinsTheSectorWithStarsPayoutAndAGiftAndThePlayButtonThenGoesToTheCave()
 	{
-		// The tap sends the monster from its start (15,15) to the goal zone at (75,75).
+		// The tap sends the monster across the town to the goal zone (75,75); reached, the sector's end dialog (one line) plays first.
 		string data = PlayerRun.NewDataFolder();
-		string output = PlayerRun.Run(data, ToSector(NONE, new[] {
-			"click UI_SectorPlayButton", "frames 40", "tap 319 97", "wait 12", "show", "click UI_VictoryBanner/button_continue", "frames 90", "show",
-			"click sprite_crate", "frames 60", "show", "click UI_BlueprintPieceAdded/button_close", "frames 60", "click btn_next", "frames 60", "quit" }));
-		Assert.DoesNotContain("Exception:", output);
-		Assert.Contains("UI_VictoryBanner/label_victory \"Victory!\"", output);
+		string output = PlayerRun.Run(data, ToSector(NONE, START_DIALOG, new[] {
+			"click UI_SectorPlayButton", "frames 60", "tap 300 90", "frames 500", "show", "click UI_DialogBoxInstructional/button_next", "frames 150", "show",
+			"click UI_VictoryBanner/button_continue", "frames 90", "show", "click sprite_crate", "frames 60", "show", "click UI_BlueprintPieceAdded/button_close", "frames 60",
+			"click btn_next", "frames 60", "quit" }));
+		string[] shows = Shows(output, 4);
+		Assert.Contains("UI_DialogBoxInstructional/contents/label_text \"The town has seen what a monster can do.\"", shows[1]);
+		Assert.Contains("UI_DialogBoxInstructional/button_skip [button]", shows[1]);
+		Assert.DoesNotContain("UI_VictoryBanner", shows[1]);
+		Assert.DoesNotContain("UI_DialogBoxInstructional", shows[2]);
+		Assert.Contains("UI_VictoryBanner/label_victory \"Victory!\"", shows[2]);
 		// Score 0 reaches the sector's one-star minimum: one star pays its bonus (50) and rolls one gift, in the first
 		// sector a piece of the Crawler's rank-2 blueprint, whose window follows the crate.
 		Assert.Contains("UI_Victory/txt_score \"Score: 0\"", output);
@@ -104,7 +113,7 @@ public class LevelFlowTests
 	[Fact]
 	public void ThePauseMenuPausesResumesAndQuitsAfterConfirmation()
 	{
-		string output = PlayerRun.Run(PlayerRun.NewDataFolder(), ToSector(NONE, new[] {
+		string output = PlayerRun.Run(PlayerRun.NewDataFolder(), ToSector(NONE, START_DIALOG, new[] {
 			"click UI_SectorPlayButton", "frames 60", "click button_game_menu", "frames 20", "show", "click UI_PauseMenu/button_resume", "frames 20", "show",
 			"click button_game_menu", "frames 20", "click UI_PauseMenu/button_exit", "frames 5", "show", "click UI_ChoiceMessageBox/button_yes", "frames 60", "quit" }));
 		Assert.DoesNotContain("Exception:", output);
@@ -249,10 +258,9 @@ public class LevelFlowTests
 	}
 
 	[Fact]
-	public void TheLevelStartDialogPlaysItsLinesBeforeThePreviewAndTheConsolesSkipFlagLetsItBeSkipped()
+	public void TheLevelStartDialogPlaysItsLinesBeforeThePreviewTheConsolesSkipFlagLetsItBeSkippedAndOncePlayedItIsNotPlayedAgain()
 	{
-		string[] options = { "--assets", AssetsWithStartDialog() };
-		string[] shows = Shows(PlayerRun.RunWith(options, PlayerRun.NewDataFolder(), ToSector(new[] { "type CSR_Menu/input skipdialogs true" }, new[] {
+		string[] shows = Shows(PlayerRun.Run(PlayerRun.NewDataFolder(), ToSector(new[] { "type CSR_Menu/input skipdialogs true" }, new[] {
 			"show", "click UI_DialogBoxInstructional/button_next", "frames 20", "show", "click UI_DialogBoxInstructional/button_skip", "frames 20", "show", "quit" })), 3);
 		// The dialog holds the preview back: its first line, then (next) its second.
 		Assert.Contains("UI_DialogBoxInstructional/contents/label_text \"The town ahead is full of soldiers.\"", shows[1]);
@@ -264,11 +272,20 @@ public class LevelFlowTests
 		Assert.Contains("Anchor_Bottom/UI_SectorPlayButton [button]", shows[3]);
 
 		// Without the flag this dialog cannot be skipped; the last line's next ends it.
-		shows = Shows(PlayerRun.RunWith(options, PlayerRun.NewDataFolder(), ToSector(NONE, new[] {
-			"show", "click UI_DialogBoxInstructional/button_next", "frames 20", "click UI_DialogBoxInstructional/button_next", "frames 20", "show", "quit" })), 2);
+		string data = PlayerRun.NewDataFolder();
+		shows = Shows(PlayerRun.Run(data, ToSector(NONE, new[] {
+			"show", "click UI_DialogBoxInstructional/button_next", "frames 20", "click UI_DialogBoxInstructional/button_next", "frames 20", "show",
+			"click UI_SectorPlayButton", "frames 60", "click button_game_menu", "frames 20", "click UI_PauseMenu/button_exit", "frames 5",
+			"click UI_ChoiceMessageBox/button_yes", "frames 60", "quit" })), 2);
 		Assert.Contains("UI_DialogBoxInstructional/button_next [button]", shows[1]);
 		Assert.DoesNotContain("button_skip", shows[1]);
 		Assert.Contains("Anchor_Bottom/UI_SectorPlayButton [button]", shows[2]);
+
+		// Left after play, the sector is attempted rather than active: the next visit goes straight to the preview.
+		string second = PlayerRun.Run(data, new[] { "frames 150" }.Concat(PlayerRun.OPEN_CONSOLE).Concat(LEVEL_SELECT).Concat(new[] { "show", "quit" }).ToArray());
+		Assert.DoesNotContain("Exception:", second);
+		Assert.DoesNotContain("UI_DialogBoxInstructional", second);
+		Assert.Contains("Anchor_Bottom/UI_SectorPlayButton [button]", second);
 	}
 
 	[Fact]
@@ -312,7 +329,7 @@ public class LevelFlowTests
 	public void ALevelStartDialogsActionsGiveCoinsEnergyTheNextSectorAndMailedGemsAndItIsNotPlayedAgain()
 	{
 		string data = PlayerRun.NewDataFolder();
-		string[] options = { "--assets", AssetsWithStartDialog("Dialog_Sector_1_1_Rewards") };
+		string[] options = { "--assets", AssetsWithRewardsStartDialog() };
 		string[] shows = Shows(PlayerRun.RunWith(options, data, ToSector(NONE, new[] {
 			"show", "click UI_DialogBoxInstructional/button_next", "frames 20", "show", "click UI_DialogBoxInstructional/button_next", "frames 20",
 			"click UI_SectorPlayButton", "frames 60", "click button_game_menu", "frames 20", "click UI_PauseMenu/button_exit", "frames 5",

@@ -44,6 +44,12 @@ public class MapJobsTests
 
 	private static readonly string[] TO_MAP = { "frames 150", "click button_play", "frames 120", "click button_map", "frames 120" };
 
+	/// <summary>The map's tutorial popup, shown on the first visit, closed.</summary>
+	private static readonly string[] CLOSE_TUTORIAL = { "click UI_InstructionPopup/contents/button_close", "frames 5" };
+
+	/// <summary>A dialog's next line (the last one closes it).</summary>
+	private static readonly string[] NEXT_LINE = { "click UI_DialogBoxInstructional/button_next", "frames 20" };
+
 	[Fact]
 	public void MapShowsSectorStatesHarvestsAndPlaysTheChosenSector()
 	{
@@ -53,7 +59,7 @@ public class MapJobsTests
 			string data = NewDevice();
 			PlayerRun.Run(server, data, PlayerRun.TO_MAIN_MENU.Concat(new[] { "quit" }).ToArray());
 			SeedProgress(data);
-			string run = PlayerRun.Run(server, data, TO_MAP.Concat(new[] { "show", "click Sector_1/button_harvest", "frames 5", "show",
+			string run = PlayerRun.Run(server, data, TO_MAP.Concat(CLOSE_TUTORIAL).Concat(new[] { "show", "click Sector_1/button_harvest", "frames 5", "show",
 				"click Sector_1", "frames 10", "show", "click UI_SectorOverviewWindow/button_play", "frames 30", "quit" }).ToArray());
 			Assert.Contains("StartZone GlobalMap", run);
 			Assert.Contains("Pin Sector_1 Sector_1_1: Completed, stars 3", run);
@@ -76,11 +82,12 @@ public class MapJobsTests
 
 	/// <summary>
 	/// From a sector's preview: Play with the saved team, a_tap sends the monster from its start (15,15) to the
-	/// sector's goal zone, then the victory's window (shown), its gift (the first win's blueprint piece window closed) and on to the map.
+	/// sector's goal zone, then the first sector's end dialog, the victory's window (shown), its gift (the first win's blueprint piece
+	/// window closed) and on to the map.
 	/// </summary>
 	private static string[] WinAt(string a_tap)
 	{
-		return new[] { "click UI_SectorPlayButton", "frames 40", a_tap, "wait 12", "click UI_VictoryBanner/button_continue", "frames 90", "show", "click sprite_crate", "frames 60", "click UI_BlueprintPieceAdded/button_close", "frames 30", "click btn_next", "frames 60" };
+		return new[] { "click UI_SectorPlayButton", "frames 40", a_tap, "wait 12", "click UI_DialogBoxInstructional/button_next", "frames 150", "click UI_VictoryBanner/button_continue", "frames 90", "show", "click sprite_crate", "frames 60", "click UI_BlueprintPieceAdded/button_close", "frames 30", "click btn_next", "frames 60" };
 	}
 
 	[Fact]
@@ -90,8 +97,10 @@ public class MapJobsTests
 		try
 		{
 			string data = NewDevice();
-			string[] shows = PlayerRun.Run(server, data, PlayerRun.TO_MAIN_MENU.Concat(new[] { "click button_play", "frames 60", "click Grid/UI_CharacterPortrait_000", "frames 5" })
-				.Concat(WinAt("tap 319 97")).Concat(new[] { "click Sector_2", "frames 10", "show", "click UI_SectorOverviewWindow/button_play", "frames 60" })
+			// The first sector's start dialog (two lines) and the second's trigger (one line) are read through.
+			string[] shows = PlayerRun.Run(server, data, PlayerRun.TO_MAIN_MENU.Concat(new[] { "click button_play", "frames 60" }).Concat(NEXT_LINE).Concat(NEXT_LINE)
+				.Concat(new[] { "click Grid/UI_CharacterPortrait_000", "frames 5" }).Concat(WinAt("tap 319 97")).Concat(CLOSE_TUTORIAL)
+				.Concat(new[] { "click Sector_2", "frames 10", "show", "click UI_SectorOverviewWindow/button_play", "frames 60" }).Concat(NEXT_LINE)
 				.Concat(WinAt("tap 472 107")).Concat(new[] { "click Sector_3", "frames 10", "show",
 				"click button_premium", "frames 20", "click UI_PurchaseMessageBox/button_yes", "frames 5", "show",
 				"click UI_AlertLowFunds/button_no", "frames 5", "click button_basic", "frames 20", "click UI_PurchaseMessageBox/button_yes", "frames 10", "show", "quit" }).ToArray())
@@ -174,7 +183,9 @@ public class MapJobsTests
 		Assert.False(watched.WatchedAllAds);
 	}
 
-	private static readonly string[] TO_PREVIEW = { "click button_play", "frames 60" };
+	/// <summary>Play to the first sector's preview, while it is unplayed through its start dialog (two lines).</summary>
+	private static readonly string[] TO_PREVIEW = { "click button_play", "frames 60", "click UI_DialogBoxInstructional/button_next", "frames 20",
+		"click UI_DialogBoxInstructional/button_next", "frames 20" };
 
 	private static JObject SavedUser(string a_data)
 	{
@@ -252,7 +263,7 @@ public class MapJobsTests
 			Assert.DoesNotContain("panel_hud_top_left/label_level", run);
 
 			// After a restart the chosen monster is in its slot already, and Play goes straight to the level.
-			string again = PlayerRun.Run(server, data, "frames 150", "click button_play", "frames 60", "show", "click UI_SectorPlayButton", "frames 30", "show", "quit");
+			string again = PlayerRun.Run(server, data, new[] { "frames 150" }.Concat(TO_PREVIEW).Concat(new[] { "show", "click UI_SectorPlayButton", "frames 30", "show", "quit" }).ToArray());
 			string[] againShows = again.Split("> show").Skip(1).ToArray();
 			Assert.Contains(SLOT_1_LEVEL + " \"1\"", againShows[0]);
 			Assert.Contains("panel_hud_top_left/label_level \"1\"", againShows[1]);
@@ -279,8 +290,8 @@ public class MapJobsTests
 						new JProperty("m_unlocked", "True"), new JProperty("m_purchased", "False"))))));
 				((JObject)a_objects["UserData"]["data"]["Objects"])["m_healingCharges"] = "0";
 			});
-			string run = PlayerRun.Run(server, data, "frames 150", "click button_play", "frames 60", "show", "click Grid/UI_CharacterPortrait_000", "frames 10", "show",
-				"click UI_ShopWindow/button_close", "frames 10", "click UI_SectorPlayButton", "frames 10", "show", "quit");
+			string run = PlayerRun.Run(server, data, new[] { "frames 150" }.Concat(TO_PREVIEW).Concat(new[] { "show", "click Grid/UI_CharacterPortrait_000", "frames 10", "show",
+				"click UI_ShopWindow/button_close", "frames 10", "click UI_SectorPlayButton", "frames 10", "show", "quit" }).ToArray());
 			string[] shows = run.Split("> show").Skip(1).ToArray();
 			// The unowned monster is listed but dropped from the saved team, and its stats are not shown.
 			Assert.Contains("ScrollView/Grid/UI_CharacterPortrait_000/ButtonTrans/level_contents/label_level \"3\"", shows[0]);
