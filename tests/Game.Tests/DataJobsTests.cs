@@ -297,8 +297,8 @@ public class DataJobsTests
 		try
 		{
 			string data = PlayerRun.NewDataFolder();
-			// The sector's pool logs its status after login, once the mail has set the level for that subsystem.
-			string first = PlayerRun.Run(server, data, PlayerRun.TO_MAIN_MENU.Concat(new[] { "click button_play", "frames 60", "quit" }).ToArray());
+			// The sector's pool logs its status after login (past the sector's start dialog), once the mail has set the level for that subsystem.
+			string first = PlayerRun.Run(server, data, PlayerRun.TO_MAIN_MENU.Concat(new[] { "click button_play", "frames 60" }).Concat(PlayerRun.START_DIALOG).Concat(new[] { "quit" }).ToArray());
 			Assert.Contains("[STAT] PoolManager     Preload complete", first);
 			string cid = OnlyCid(server);
 			lock (server.SyncRoot)
@@ -308,7 +308,7 @@ public class DataJobsTests
 			Assert.Contains("LogNetworkLevels", File.ReadAllText(Path.Combine(data, "PlayerPrefs.json")));
 
 			// Sent from the backup at the next start; that start's own lines are sent again without any mail.
-			PlayerRun.Run(server, data, "frames 150", "click button_play", "frames 60", "quit");
+			PlayerRun.Run(server, data, new[] { "frames 150", "click button_play", "frames 60" }.Concat(PlayerRun.START_DIALOG).Concat(new[] { "quit" }).ToArray());
 			AnalyticsEvent[] sent = EventsOf(server, cid, "LOGMESSAGE");
 			Assert.Contains(sent, a_e => (string)a_e.EventData["subsystem"] == "PoolManager" && ((string)a_e.EventData["message"]).StartsWith("Preload complete"));
 			Assert.All(sent, a_e => Assert.Equal("PoolManager", (string)a_e.EventData["subsystem"]));

@@ -70,18 +70,15 @@ public class LevelFlowTests
 				"{\"m_coord\": {\"m_x\": " + xy + "}, \"m_tileOccupantTemplateID\": 1100002004, \"m_gameOccupantId\": " + (11 + i) + "},"))));
 	}
 
-	/// <summary>The first sector's start dialog (two lines, not skippable) ended by its next button.</summary>
-	static readonly string[] START_DIALOG = { "click UI_DialogBoxInstructional/button_next", "frames 20", "click UI_DialogBoxInstructional/button_next", "frames 20" };
-
 	/// <summary>After the start dialog the team plays the first sector; the ability press gets the level under way.</summary>
-	static readonly string[] PLAY = START_DIALOG.Concat(new[] { "click UI_SectorPlayButton", "frames 40", "click UI_AbilitySlot_Rampage_Shockwave", "frames 30" }).ToArray();
+	static readonly string[] PLAY = PlayerRun.START_DIALOG.Concat(new[] { "click UI_SectorPlayButton", "frames 40", "click UI_AbilitySlot_Rampage_Shockwave", "frames 30" }).ToArray();
 
 	[Fact]
 	public void ReachingTheGoalPlaysTheEndDialogThenWinsTheSectorWithStarsPayoutAndAGiftAndThePlayButtonThenGoesToTheCave()
 	{
 		// The tap sends the monster across the town to the goal zone (75,75); reached, the sector's end dialog (one line) plays first.
 		string data = PlayerRun.NewDataFolder();
-		string output = PlayerRun.Run(data, ToSector(NONE, START_DIALOG, new[] {
+		string output = PlayerRun.Run(data, ToSector(NONE, PlayerRun.START_DIALOG, new[] {
 			"click UI_SectorPlayButton", "frames 60", "tap 300 90", "frames 500", "show", "click UI_DialogBoxInstructional/button_next", "frames 150", "show",
 			"click UI_VictoryBanner/button_continue", "frames 90", "show", "click sprite_crate", "frames 60", "show", "click UI_BlueprintPieceAdded/button_close", "frames 60",
 			"click btn_next", "frames 60", "quit" }));
@@ -113,7 +110,7 @@ public class LevelFlowTests
 	[Fact]
 	public void ThePauseMenuPausesResumesAndQuitsAfterConfirmation()
 	{
-		string output = PlayerRun.Run(PlayerRun.NewDataFolder(), ToSector(NONE, START_DIALOG, new[] {
+		string output = PlayerRun.Run(PlayerRun.NewDataFolder(), ToSector(NONE, PlayerRun.START_DIALOG, new[] {
 			"click UI_SectorPlayButton", "frames 60", "click button_game_menu", "frames 20", "show", "click UI_PauseMenu/button_resume", "frames 20", "show",
 			"click button_game_menu", "frames 20", "click UI_PauseMenu/button_exit", "frames 5", "show", "click UI_ChoiceMessageBox/button_yes", "frames 60", "quit" }));
 		Assert.DoesNotContain("Exception:", output);

@@ -311,14 +311,14 @@ public class LevelPlayTests
 
 	/// <summary>
 	/// From a folder whose player bought Twister (Rampage's basic attack and the Tornado ability) in the shop: the
-	/// console's logdamage flag, then the first sector by the main menu's Play, with Twister alone or, a_benched, Rampage
+	/// console's logdamage flag, then the first sector by the main menu's Play (its start dialog read), with Twister alone or, a_benched, Rampage
 	/// and Twister on the bench (the sector's teleporter gives two monster slots), then a_commands.
 	/// </summary>
 	static string RunWithTwister(bool a_benched, params string[] a_commands)
 	{
 		string[] team = a_benched ? new[] { "click Grid/UI_CharacterPortrait_000", "frames 5", "click Grid/UI_CharacterPortrait_001", "frames 5" } : new[] { "click Grid/UI_CharacterPortrait_001", "frames 5" };
 		return PlayerRun.Run(GameFolders.WithTwister(), new[] { "frames 150" }.Concat(PlayerRun.OPEN_CONSOLE).Concat(new[] { "type CSR_Menu/input logdamage true",
-			"click CSR_Menu/button_close", "click UI_Options/button_close", "click button_play", "frames 60" }).Concat(team).Concat(new[] { "click UI_SectorPlayButton", "frames 60" })
+			"click CSR_Menu/button_close", "click UI_Options/button_close", "click button_play", "frames 60" }).Concat(PlayerRun.START_DIALOG).Concat(team).Concat(new[] { "click UI_SectorPlayButton", "frames 60" })
 			.Concat(a_commands).ToArray());
 	}
 

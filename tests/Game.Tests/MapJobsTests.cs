@@ -98,7 +98,7 @@ public class MapJobsTests
 		{
 			string data = NewDevice();
 			// The first sector's start dialog (two lines) and the second's trigger (one line) are read through.
-			string[] shows = PlayerRun.Run(server, data, PlayerRun.TO_MAIN_MENU.Concat(new[] { "click button_play", "frames 60" }).Concat(NEXT_LINE).Concat(NEXT_LINE)
+			string[] shows = PlayerRun.Run(server, data, PlayerRun.TO_MAIN_MENU.Concat(new[] { "click button_play", "frames 60" }).Concat(PlayerRun.START_DIALOG)
 				.Concat(new[] { "click Grid/UI_CharacterPortrait_000", "frames 5" }).Concat(WinAt("tap 319 97")).Concat(CLOSE_TUTORIAL)
 				.Concat(new[] { "click Sector_2", "frames 10", "show", "click UI_SectorOverviewWindow/button_play", "frames 60" }).Concat(NEXT_LINE)
 				.Concat(WinAt("tap 472 107")).Concat(new[] { "click Sector_3", "frames 10", "show",

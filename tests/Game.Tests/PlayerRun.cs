@@ -13,6 +13,9 @@ public static class PlayerRun
 	/// <summary>Boot, privacy consent and anonymous login up to the main menu.</summary>
 	public static readonly string[] TO_MAIN_MENU = { "frames 30", "click UI_PrivacyPolicy(Clone)/button_accept", "frames 100", "click UI_Cutscene_Intro01/button_skip", "frames 150" };
 
+	/// <summary>The first sector's start dialog (two lines, played until the sector is played) read through.</summary>
+	public static readonly string[] START_DIALOG = { "click UI_DialogBoxInstructional/button_next", "frames 20", "click UI_DialogBoxInstructional/button_next", "frames 20" };
+
 	/// <summary>From the main menu: the options' CSR console.</summary>
 	public static readonly string[] OPEN_CONSOLE = { "click button_options", "click UI_Options/CSR_BUTTON", "frames 5" };
 

@@ -91,19 +91,19 @@ public class ShopTests
 		string data = GameFolders.AtMainMenu();
 		string[] shows = GameFolders.Shows(PlayerRun.Run(data, new[] { "frames 150" }.Concat(GameFolders.BUY_TWISTER.SelectMany(c => c.StartsWith("frames") ? new[] { c, "show" } : new[] { c }))
 			.Concat(new[] { "click Grid/UI_CharacterPortrait_000", "frames 5", "click Grid/UI_CharacterPortrait_001", "frames 5", "show", "quit" }).ToArray()));
-		Assert.Equal(7, shows.Length);
+		Assert.Equal(9, shows.Length);
 		Assert.DoesNotContain("Exception:", string.Concat(shows));
 		const string SLOT = "SelectedCharacters/UI_CharacterPortrait/ButtonTrans/level_contents/label_level";
 		// Its portrait opens the Monster page on Twister, with its catalogue price in gems and its abilities.
-		Assert.Contains(PRODUCT + "label_item_name \"Twister\"", shows[2]);
-		Assert.Contains(PRODUCT + "label_cost \"20\"", shows[2]);
-		Assert.Contains("UI_ShopWindow/SelectedAbilities/label_ability1 \"Tornado: draws nearby soldiers into its whirl.\"", shows[2]);
-		Assert.DoesNotContain(SLOT, shows[2]);
-		Assert.Contains("UI_PurchaseMessageBox/GameCurrency/label_currency \"x20\"", shows[3]);
-		Assert.Contains("UI_MessageBox/label_title \"Thank You\"", shows[4]);
-		Assert.Contains(PRODUCT + "ProductPurchased/label_purchased \"Purchased\"", shows[4]);
+		Assert.Contains(PRODUCT + "label_item_name \"Twister\"", shows[4]);
+		Assert.Contains(PRODUCT + "label_cost \"20\"", shows[4]);
+		Assert.Contains("UI_ShopWindow/SelectedAbilities/label_ability1 \"Tornado: draws nearby soldiers into its whirl.\"", shows[4]);
+		Assert.DoesNotContain(SLOT, shows[4]);
+		Assert.Contains("UI_PurchaseMessageBox/GameCurrency/label_currency \"x20\"", shows[5]);
+		Assert.Contains("UI_MessageBox/label_title \"Thank You\"", shows[6]);
+		Assert.Contains(PRODUCT + "ProductPurchased/label_purchased \"Purchased\"", shows[6]);
 		// Owned, it takes the second slot beside Rampage; the new player's 20 gems are spent and Twister is saved as bought.
-		Assert.Contains(SLOT + "#2 \"1\"", shows[6]);
+		Assert.Contains(SLOT + "#2 \"1\"", shows[8]);
 		Newtonsoft.Json.Linq.JObject saved = (Newtonsoft.Json.Linq.JObject)Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Directory.GetFiles(data, "Persist_*.json").Single()))["objects"];
 		Assert.Equal("0", (string)saved["UserData"]["data"]["Objects"]["m_premiumCurrency"]);
 		Assert.Equal("True", (string)saved["MonsterData"]["data"]["Objects"]["m_monsterDataMapValues"].Single(m => (string)m["m_monsterName"] == "Twister")["m_purchased"]);
