@@ -179,21 +179,19 @@ public static class GameFolders
 	/// From the main menu: the first sector's preview (its start dialog read), where Twister (not owned) opens the shop's Monster page, and
 	/// its 20 gems are paid; back in the preview.
 	/// </summary>
-	public static readonly string[] BUY_TWISTER = { "click button_play", "frames 60", "click UI_DialogBoxInstructional/button_next", "frames 20",
-		"click UI_DialogBoxInstructional/button_next", "frames 20", "click Grid/UI_CharacterPortrait_001", "frames 60",
-		"click UI_ShopProduct(Clone)/button_purchase", "frames 5", "click UI_PurchaseMessageBox/button_yes", "frames 30",
-		"click UI_MessageBox/button_ok", "click UI_ShopWindow/button_close", "frames 30" };
+	public static readonly string[] BUY_TWISTER = new[] { "click button_play", "frames 60" }.Concat(PlayerRun.START_DIALOG).Concat(new[] {
+		"click Grid/UI_CharacterPortrait_001", "frames 60", "click UI_ShopProduct(Clone)/button_purchase", "frames 5", "click UI_PurchaseMessageBox/button_yes", "frames 30",
+		"click UI_MessageBox/button_ok", "click UI_ShopWindow/button_close", "frames 30" }).ToArray();
 
 	/// <summary>
 	/// From the main menu: the first sector (its start dialog read) won with Rampage, sent by one tap to the goal (75,75);
 	/// its end dialog, the victory window's crate (a Crawler blueprint piece), the piece window, then on to the map, whose
 	/// tutorial is closed.
 	/// </summary>
-	public static readonly string[] WIN_FIRST_SECTOR = { "click button_play", "frames 60", "click UI_DialogBoxInstructional/button_next", "frames 20",
-		"click UI_DialogBoxInstructional/button_next", "frames 20", "click Grid/UI_CharacterPortrait_000", "frames 5",
+	public static readonly string[] WIN_FIRST_SECTOR = new[] { "click button_play", "frames 60" }.Concat(PlayerRun.START_DIALOG).Concat(new[] { "click Grid/UI_CharacterPortrait_000", "frames 5",
 		"click UI_SectorPlayButton", "frames 30", "tap 320 100", "frames 450", "click UI_DialogBoxInstructional/button_next", "frames 150",
 		"click UI_VictoryBanner/button_continue", "frames 90", "click sprite_crate", "frames 60", "click UI_BlueprintPieceAdded/button_close", "frames 60",
-		"click btn_next", "frames 60", "click UI_InstructionPopup/contents/button_close", "frames 5" };
+		"click btn_next", "frames 60", "click UI_InstructionPopup/contents/button_close", "frames 5" }).ToArray();
 
 	static readonly Lazy<string> sm_withTwister = new Lazy<string>(() => Played(BUY_TWISTER));
 	static readonly Lazy<string> sm_firstWin = new Lazy<string>(() => Played(WIN_FIRST_SECTOR));
