@@ -135,6 +135,7 @@ namespace Server
 			if (message == null)
 				return Error(Status.NOT_FOUND, "no message " + Field(a_fields, "messageKey"));
 			message["unread"] = "false";
+			SaveObjects();
 			return Result(Project(message, null));
 		}
 
@@ -152,6 +153,7 @@ namespace Server
 				MailOf(to).Add(message);
 				keys.Add(message["messageKey"]);
 			}
+			SaveObjects();
 			return Result(new JObject(new JProperty("messageKeys", keys)));
 		}
 
@@ -161,6 +163,7 @@ namespace Server
 			if (message == null)
 				return Error(Status.NOT_FOUND, "no message " + Field(a_fields, "messageKey"));
 			MailOf(Field(a_fields, "cid")).Remove(message);
+			SaveObjects();
 			return Reply();
 		}
 
@@ -175,6 +178,7 @@ namespace Server
 			if (consumed.Any(token => token.ToString() == action))
 				return Error(Status.ALREADY_CONSUMED, "action " + action + " was confirmed before");
 			consumed.Add(action);
+			SaveObjects();
 			return Reply();
 		}
 	}

@@ -63,7 +63,7 @@ namespace Server
 		public string CatalogFile = "data/catalog.json";
 		public string DailyRewardFile = "data/dailyRewards.json";
 		public int? RandomSeed;
-		/// <summary>When set, the persist objects are read from this file at start and written back on each change.</summary>
+		/// <summary>When set, the persist objects and the mailboxes are read from this file at start and written back on each change.</summary>
 		public string ObjectsFile;
 
 		public static ServerSettings Load(string a_path)
@@ -142,7 +142,12 @@ namespace Server
 			LoadStoreData();
 			LoadMail();
 			if (!string.IsNullOrEmpty(Settings.ObjectsFile) && File.Exists(Settings.ObjectsFile))
-				Objects = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, StoredObject>>>(File.ReadAllText(Settings.ObjectsFile)) ?? Objects;
+			{
+				JObject saved = JObject.Parse(File.ReadAllText(Settings.ObjectsFile));
+				Objects = saved["objects"].ToObject<Dictionary<string, Dictionary<string, StoredObject>>>();
+				foreach (KeyValuePair<string, List<JObject>> mailbox in saved["mail"].ToObject<Dictionary<string, List<JObject>>>())
+					Mail[mailbox.Key] = mailbox.Value;
+			}
 			m_endpoints = new Dictionary<string, Func<Dictionary<string, string>, JObject>>
 			{
 				{ "ping", f => Reply() }, { "optOut", OptOut },
@@ -508,7 +513,7 @@ namespace Server
 		void SaveObjects()
 		{
 			if (!string.IsNullOrEmpty(Settings.ObjectsFile))
-				File.WriteAllText(Settings.ObjectsFile, JsonConvert.SerializeObject(Objects));
+				File.WriteAllText(Settings.ObjectsFile, JsonConvert.SerializeObject(new { objects = Objects, mail = Mail }));
 		}
 
 		// ------------------------------------------------------------------ analytics, privacy
