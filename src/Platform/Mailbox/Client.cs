@@ -215,6 +215,8 @@ namespace Platform.Mailbox
 						continue;
 					if(!a_includeAutomatic && localMessage.Category == Message.AUTOMATIC_CATEGORY)
 						continue;
+					if(mailList.Contains(localMessage))
+						continue;
 
 					localMessage.ExpirationTime = 0;
 					localMessage.DaysUntilExpiration = -1;
