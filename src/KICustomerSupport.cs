@@ -4,8 +4,7 @@ using UnityEngine;
 
 /// <summary>
 /// Opens help-desk tickets through the support plug-in for the logged-in account. OnError fires
-/// when the help desk can't open or reports a failure after opening; OnClose(hasError) when its
-/// window closes.
+/// when the help desk reports a failure after opening; OnClose(hasError) when its window closes.
 /// </summary>
 public class KICustomerSupport : MonoSingleton<KICustomerSupport>
 {
@@ -27,12 +26,7 @@ public class KICustomerSupport : MonoSingleton<KICustomerSupport>
 		fields["appId"] = ClientConfig.Instance().Get<string>("AppID");
 		fields["appVersion"] = ClientConfig.Instance().Get<string>("AppVersion");
 		fields["supportId"] = PlayerPrefs.GetString("SupportID");
-		bool opened = SupportPlugin.OpenTicket(cid, fields, OnTicketClosed);
-		if (!opened && OnError != null)
-		{
-			OnError();
-		}
-		return opened;
+		return SupportPlugin.OpenTicket(cid, fields, OnTicketClosed);
 	}
 
 	private void OnTicketClosed(bool a_hasError)

@@ -1,5 +1,6 @@
 // Stand-in for the customer-support (help desk) plug-in: it keeps each ticket the game opens; the
-// ticket window closes at once, without error. The desk opens unless StandInSettings' support.available is false.
+// ticket window closes at once, without error unless StandInSettings' support.available is false: then it
+// closes with an error and no ticket.
 using System;
 using System.Collections.Generic;
 using StandIns;
@@ -22,7 +23,11 @@ public static class SupportPlugin
 	{
 		if (!StandInSettings.GetBool(StandInSettings.SUPPORT_AVAILABLE, true))
 		{
-			return false;
+			if (a_onClosed != null)
+			{
+				a_onClosed(true);
+			}
+			return true;
 		}
 		Tickets.Add(new Ticket { UserId = a_userId, Fields = a_fields });
 		UnityEngine.Debug.Log("[Support] ticket opened for user " + a_userId + " (" + Tickets.Count + " so far)");

@@ -290,6 +290,16 @@ public class BootJobsTests
 		Assert.Contains("Application.Quit", shows[2]);
 		Assert.DoesNotContain("OnCinematicStart", output);
 		Assert.DoesNotContain("Loaded scene", output);
+
+		// With the help desk unavailable, Support says so once and its OK brings back one ban prompt.
+		string settings = Path.GetTempFileName(), ban = Path.GetTempFileName();
+		File.WriteAllText(settings, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "StandIns.txt")).Replace("support.available=true", "support.available=false"));
+		File.WriteAllText(ban, "{\"bannedDeviceIds\": [\"player-device-1\"]}");
+		string[] down = PlayerRun.RunWith(new[] { "--port", GameServer.FreePort().ToString(), "--server-settings", ban, "--settings", settings }, PlayerRun.NewDataFolder(),
+			"frames 30", "click UI_PrivacyPolicy(Clone)/button_accept", "frames 60", "click button_two_1", "frames 10", "show", "click UI_MessageBox/button_ok", "frames 10", "show", "quit").Split("> show");
+		Assert.Contains("UI_MessageBox/label_title \"Support Unavailable\"", down[1]);
+		Assert.Contains("UI_MessageBoxPatching(Clone)/label_title \"Device Banned\"", down[2]);
+		Assert.DoesNotContain("#2", down[1] + down[2]);
 	}
 
 	[Fact]
