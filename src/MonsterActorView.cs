@@ -2507,7 +2507,7 @@ public class MonsterActorView : MonoBehaviour
 
 		// Move camera to new monster
 		m_followCamera.SetTransition( m_selectedMonsterObject.transform.position, 
-		                             m_selectedMonsterObject, null, null, null, null, true );
+		                             m_selectedMonsterObject, null, null, null, null, true, null, true );
 
 		// Unregister events
 		UnregisterMonsterEventHandlers();
