@@ -172,7 +172,7 @@ public static class Player
 		return true;
 	}
 
-	/// <summary>Prints each active object that shows text, a fill, a texture or takes clicks, with its label text.</summary>
+	/// <summary>Prints each active object that shows text, a fill, a texture (by an enabled widget) or takes clicks, with its label text.</summary>
 	public static void Show()
 	{
 		List<string> lines = new List<string>();
@@ -181,11 +181,12 @@ public static class Player
 		{
 			GameObject go = t.gameObject;
 			UILabel label = go.GetComponent<UILabel>();
+			label = label != null && label.enabled ? label : null;
 			bool button = go.GetComponent<UIButton>() != null || go.GetComponent<UIEventListener>() != null;
 			UISprite sprite = go.GetComponent<UISprite>();
-			bool filled = sprite != null && sprite.type == UISprite.Type.Filled;
+			bool filled = sprite != null && sprite.enabled && sprite.type == UISprite.Type.Filled;
 			UITexture texture = go.GetComponent<UITexture>();
-			if (!go.activeInHierarchy || (label == null && !button && !filled && (texture == null || texture.mainTexture == null)))
+			if (!go.activeInHierarchy || (label == null && !button && !filled && (texture == null || !texture.enabled || texture.mainTexture == null)))
 			{
 				continue;
 			}
