@@ -160,6 +160,7 @@ public static class Player
 					Host.RunFrames(1);
 					break;
 				}
+				case "pause": case "resume": Host.SendApplicationPause(words[0] == "pause"); break;
 				case "show": Show(); break;
 				case "quit": Application.Quit(); return false;
 				default: Console.WriteLine("error: unknown command " + words[0]); break;

@@ -321,6 +321,34 @@ public class DataJobsTests
 	}
 
 	[Fact]
+	public void TheStartsOwnServerHandsAMailFilesAutomaticMailOutOnceAcrossStarts()
+	{
+		string mail = Path.GetTempFileName(), settings = Path.GetTempFileName(), data = PlayerRun.NewDataFolder();
+		File.WriteAllText(mail, "[{\"to\":\"*\",\"category\":\"automatic\",\"subject\":\"log\",\"body\":\"-\",\"action\":{\"logLevel\":[{\"subsystem\":\"PoolManager\",\"level\":\"Status\"}]}}]");
+		File.WriteAllText(settings, new JObject(new JProperty("mailFile", mail)).ToString());
+		string[] options = { "--port", GameServer.FreePort().ToString(), "--server-settings", settings };
+		string output = PlayerRun.RunWith(options, data, PlayerRun.TO_MAIN_MENU.Concat(new[] { "quit" }).ToArray()) + PlayerRun.RunWith(options, data, "frames 150", "quit");
+		// The mail is confirmed and deleted once, with no error, and its log level is added once.
+		Assert.DoesNotContain("[ERRO]", output);
+		Assert.Single(JArray.Parse((string)JObject.Parse(File.ReadAllText(Path.Combine(data, "PlayerPrefs.json")))["LogNetworkLevels"]));
+	}
+
+	[Fact]
+	public void PausingTheAppSendsItsSaveToTheServer()
+	{
+		GameServer server = PlayerRun.StartServer();
+		try
+		{
+			PlayerRun.Run(server, PlayerRun.NewDataFolder(), PlayerRun.TO_MAIN_MENU.Concat(OPTIONS_MUTE).Concat(new[] { "pause", "resume", "frames 30", "quit" }).ToArray());
+			Assert.Equal("True", (string)ServerObject(server, OnlyCid(server), "UserData")["Objects"]["m_muteSound"]);
+		}
+		finally
+		{
+			server.Stop();
+		}
+	}
+
+	[Fact]
 	public void AReactorTakesTheSubsystemsLevelOverItsDefaultAndNeverItsOwnRecords()
 	{
 		LogDebugReactor reactor = new LogDebugReactor("DataJobsReactor", LogLevel.Status);
