@@ -22,13 +22,33 @@ public class FacebookSocialCreator : LoginClient.ISocialCreator
 	}
 
 	/// <summary>
-	/// The Facebook user; KIWrapLocalUser reads authToken from it by name.
+	/// The Facebook user; KIWrapLocalUser reads authToken from it by name. Its picture is what the
+	/// plug-in gives (a blank one here), as a friend's is.
 	/// </summary>
-	public class FacebookUser : LocalUser
+	public class FacebookUser : LocalUser, IUserProfileExt
 	{
 		public string authToken
 		{
 			get { return FB.AccessToken; }
+		}
+
+		public void ClearImage()
+		{
+			m_Image = null;
+		}
+
+		public void LoadImage(int a_width, int a_height, Action<bool> a_callback)
+		{
+			m_Image = new Texture2D(a_width, a_height) { name = "picture_" + id };
+			if (a_callback != null)
+			{
+				a_callback(true);
+			}
+		}
+
+		public bool IsImageLoaded(int a_width, int a_height)
+		{
+			return m_Image != null && m_Image.width == a_width && m_Image.height == a_height;
 		}
 	}
 

@@ -58,6 +58,7 @@ public class OnlineJobsTests
 		Assert.Contains("UI_Mailbox/ScrollView/Grid/UI_MailboxItem/label_description \"Welcome gift\"", shows[2]);
 		Assert.Contains("UI_Mailbox/ScrollView/Grid/UI_MailboxItem/label_description#2 \"News\"", shows[2]);
 		Assert.DoesNotContain("\"adjust\"", shows[2]);
+		Assert.DoesNotContain("UI_Mailbox/label_status", shows[2]);
 		// Opening the gift shows its body and attachments; Accept credits them once and removes it.
 		Assert.Contains(ZOOM + "label_message \"Some coins and gems.\"", shows[3]);
 		Assert.Contains(ZOOM + "Grid/label_gold \"x50\"", shows[3]);
@@ -193,7 +194,7 @@ public class OnlineJobsTests
 		Assert.Contains("UI_Victory/txt_score \"Score: 50\"", shows[1]);
 		Assert.Contains("Pin Sector_1 Sector_1_1: Completed, stars 1", output);
 		// The victory window and the sector's overview on the map rank the same: the stranger and the
-		// friend without a score are left out; each friend's row shows their picture.
+		// friend without a score are left out; each row shows its player's picture.
 		foreach (string show in shows.Skip(1))
 		{
 			string[] rows = show.Split('\n').Where(l => l.Contains("UI_SocialCompare_FriendScore/")).Select(l => l.Substring(l.IndexOf("entry_"))).ToArray();
@@ -202,7 +203,7 @@ public class OnlineJobsTests
 				"entry_0/UI_SocialCompare_FriendScore/label_name \"Friend One\"", "entry_0/UI_SocialCompare_FriendScore/label_place \"1\"",
 				"entry_0/UI_SocialCompare_FriendScore/label_score \"120\"", "entry_0/UI_SocialCompare_FriendScore/texture_icon texture=picture_friend-1",
 				"entry_1/UI_SocialCompare_FriendScore/label_name \"Player One\"", "entry_1/UI_SocialCompare_FriendScore/label_place \"2\"",
-				"entry_1/UI_SocialCompare_FriendScore/label_score \"50\"",
+				"entry_1/UI_SocialCompare_FriendScore/label_score \"50\"", "entry_1/UI_SocialCompare_FriendScore/texture_icon texture=picture_1001",
 				"entry_2/UI_SocialCompare_FriendScore/label_name \"Friend Two\"", "entry_2/UI_SocialCompare_FriendScore/label_place \"3\"",
 				"entry_2/UI_SocialCompare_FriendScore/label_score \"30\"", "entry_2/UI_SocialCompare_FriendScore/texture_icon texture=picture_friend-2",
 			}, rows);
