@@ -1,5 +1,6 @@
-// Stand-in for the NGUI plug-in: UIGrid and UITable, which lay their active children out in rows and
-// columns when Reposition() runs (at Start, and on the next Update after repositionNow is set).
+// Stand-in for the NGUI plug-in: UIGrid and UITable, which lay their children (only the active ones when hideInactive
+// is set, UITable's default) out in rows and columns when Reposition() runs (at Start, and on the next Update after
+// repositionNow is set).
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -16,7 +17,7 @@ public class UIGrid : MonoBehaviour
 	public float cellWidth = 200f;
 	public float cellHeight = 200f;
 	public bool animateSmoothly = false;
-	public bool hideInactive = true;
+	public bool hideInactive = false;
 	public bool keepWithinPanel = false;
 	[System.NonSerialized] public OnReposition onReposition;
 	[System.NonSerialized] public System.Comparison<Transform> onCustomSort;
