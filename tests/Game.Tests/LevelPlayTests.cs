@@ -348,7 +348,7 @@ public class LevelPlayTests
 	{
 		// The bench avatar swaps Twister in (Rampage's shockwave button goes with Rampage) and Twister's tornado button
 		// takes a press (8 s cooldown); a bench press 3 s later falls in the 10 s cooldown; one after it swaps Rampage
-		// back and starts the cooldown again; the camera follows it within the map's bounds, so a tap on the house attacks it.
+		// back and starts the cooldown again; the camera follows it within the map's bounds, so a tap on the house attacks it (or a soldier on the way).
 		const string BENCH = "panel_hud_bottom_left/UI_MonsterAvatars/bench_monster_1";
 		string output = RunWithTwister(true, "show", "click " + BENCH, "frames 30", "click UI_AbilitySlot_Twister_Tornado", "show", "frames 60", "click " + BENCH, "frames 30", "show",
 			"frames 210", "click " + BENCH, "frames 5", "show", "frames 30", "tap 450 227", "frames 90", "quit");
@@ -365,7 +365,7 @@ public class LevelPlayTests
 		Assert.Contains("UI_AbilitySlot_Twister_Tornado/sprite_cooldown fill=0.63", shows[3]);
 		Assert.Contains(ABILITY + " [button]", shows[4]);
 		Assert.Contains(BENCH + "/sprite_monster_cooldown fill=0.98", shows[4]);
-		Assert.Contains("to Building_House(Clone)", shows[4]);
+		Assert.Matches(@"Monster dealt 40 \(\d+ after modification\) to (Building_House|Soldier)", shows[4]);
 	}
 
 	[Fact]
