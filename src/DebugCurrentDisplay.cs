@@ -19,18 +19,22 @@ public class DebugCurrentDisplay : MonoBehaviour
     {   
         //keep this around to help determine what's going on
         GameObject.DontDestroyOnLoad(gameObject);
-
-        if (BaseClient.HasInstance && MonsterClient.Instance.ClientEventManager != null)
-        {
-            MonsterClient.Instance.ClientEventManager.RegisterForEvent(Events.EVENT_ON_SCENE_CHANGE, OnSceneChange);
-        }
     }
 
     /// <summary>
     /// Reattaches to the new scene's UI camera after each load, since OnSceneChange detaches it.
+    /// In the boot scene, before the client is made, it stays a root object that DontDestroyOnLoad keeps.
     /// </summary>
     void OnLevelWasLoaded()
     {
+        if (!BaseClient.HasInstance || MonsterClient.Instance.ClientEventManager == null)
+        {
+            return;
+        }
+        // Registered once, whichever scene it first attaches in.
+        MonsterClient.Instance.ClientEventManager.UnregisterEvent(Events.EVENT_ON_SCENE_CHANGE, OnSceneChange);
+        MonsterClient.Instance.ClientEventManager.RegisterForEvent(Events.EVENT_ON_SCENE_CHANGE, OnSceneChange);
+
         // Attach to the UI camera so it persists.
         UIUtils.AttachToUICamera(transform);
         transform.localScale = Vector3.one;
