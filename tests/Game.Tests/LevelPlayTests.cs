@@ -36,6 +36,25 @@ public class LevelPlayTests
 	}
 
 	[Fact]
+	public void TouchAloneBootsPlaysTheFirstSectorPausesAndQuitsTwiceWithOneDebugOverlay()
+	{
+		// Taps at each control's place: the policy's Accept, the intro's Skip, Play, the start dialog's two lines, the
+		// preview's first portrait and Play, the ability, the pause menu's sound and exit, its confirmation; then once more
+		// from the preview, where exit needs no confirmation.
+		string[] enter = { "tap 640 240", "frames 60", "tap 640 360", "frames 20", "tap 640 360", "frames 20" };
+		string[] pauseAndExit = { "tap 1220 660", "frames 10", "tap 640 260", "frames 5" };
+		string output = Run(new[] { "frames 30", "tap 790 100", "frames 100", "tap 1080 660", "frames 150" }.Concat(enter)
+			.Concat(new[] { "tap 70 320", "frames 5", "tap 640 70", "frames 40", "tap 1200 80", "frames 30", "show", "tap 1220 660", "frames 10", "tap 640 360", "frames 5",
+			"tap 640 260", "frames 5", "tap 510 210", "frames 150" }).Concat(enter).Concat(pauseAndExit).Concat(new[] { "frames 150", "show", "quit" }).ToArray());
+		string[] shows = output.Split("> show");
+		Assert.Matches(Regex.Escape(ABILITY + "/sprite_cooldown fill=") + "0\\.[1-9]", shows[1]);
+		Assert.Contains("Volumes: sound 0.00, music 0.00", shows[1]);
+		Assert.Equal(2, Regex.Matches(output, "StartZone MainMenu").Count);
+		Assert.Single(Regex.Matches(shows[2], "DEBUG_CurrentDisplay\\(Clone\\)/label_scene \"Scene = MainMenu\""));
+		Assert.DoesNotContain("id: DIALOG", output);
+	}
+
+	[Fact]
 	public void ATapOnTheGroundWalksTheMonsterToTheSoldierItThenAttacks()
 	{
 		// The soldier stands at (15,65), out of the monster's reach from the start (15,15); the tap
