@@ -53,7 +53,7 @@ public class DebugJobsTests
 		Assert.Contains("MonsterClient   Level loaded: LevelSelect", output);
 		Assert.Contains("LevelSelect/grid_zone1/UI_HackSectorButton(Clone)_0/label \"1\"", output);
 		Assert.Contains("LevelSelect/grid_zone1/UI_HackSectorButton(Clone)_1/label \"2\"", output);
-		// The main menu's debug overlay came along and names the new scene.
+		// The boot scene's debug overlay came along and names the new scene.
 		Assert.Contains("UICamera/DEBUG_CurrentDisplay(Clone)/label_scene \"Scene = LevelSelect\"", output);
 		Assert.Contains("StartZone Sector_1_1", output);
 		// The sector's preset monster is the selected one.
