@@ -52,6 +52,12 @@ public class CaveManager : MonoBehaviour
 		}
 		PlaceMonsters();
 		ManagerState = CaveManagerState.InitDone;
+		// A won sector that loads the cave on its first completion plays its unplayed completion dialog here.
+		SectorDataInstance dialogSector = DialogManagerBehavior.FindUnplayedSectorDialog(true);
+		if (dialogSector != null)
+		{
+			MonsterClient.Instance.DialogManager.StartDialog(dialogSector.SectorDataTemp.m_dialogOnComplete.gameObject, null, true, dialogSector);
+		}
 	}
 
 	/// <summary>

@@ -70,6 +70,12 @@ public class GlobalMapManager : MonoBehaviour
 	{
 		BuildPins();
 		WaitingOnDM = false;
+		// A won sector that comes back to the map plays its unplayed completion dialog here.
+		SectorDataInstance dialogSector = DialogManagerBehavior.FindUnplayedSectorDialog(false);
+		if (dialogSector != null)
+		{
+			MonsterClient.Instance.DialogManager.StartDialog(dialogSector.SectorDataTemp.m_dialogOnComplete.gameObject, null, true, dialogSector);
+		}
 	}
 
 	void OnDestroy()

@@ -264,7 +264,7 @@ public class CaveJobsTests
 	[Fact]
 	public void ClonerClonesForTheRankCostUpToItsCapacityAndTheBlueprintShowsCollectedPieces()
 	{
-		// The first sector's win gave a piece of the Crawler's rank-2 blueprint; the main menu's Play then leads to the cave.
+		// The first sector's win gave a piece of the Crawler's rank-2 blueprint (and 650 coins with the map's completion dialog); the main menu's Play then leads to the cave.
 		string data = GameFolders.AfterFirstWin();
 		string cave = PlayerRun.Run(data, "frames 150", "click button_play", "frames 200", TAP_CLONER, "frames 40", "show", CLONE, "frames 5", CLONE, "frames 5", "show", CLONE, "frames 5",
 			"click UI_GridEquipmentWindow/tab_upgrade", "frames 5",
@@ -275,11 +275,11 @@ public class CaveJobsTests
 		Assert.Contains("UI_CloningSlot000/purchase_details/label_purchase_cost \"50\"", cave);
 		// Rank 1 holds 2 Crawlers: two clones at 50 each, then the clone button is disabled.
 		Assert.Contains("UI_CloningSlot000/CharacterPortraitParent/UI_CharacterPortrait/ButtonTrans/amt_creepling_contents/label_amt \"2/2\"", cave);
-		Assert.Contains("UI_ResourceWindow/button_atomium/label_count \"450\"", cave);
+		Assert.Contains("UI_ResourceWindow/button_atomium/label_count \"550\"", cave);
 		Assert.Contains("error: no active object to click at UI_GridEquipmentWindow/page_grid/grid/UI_CloningSlot000/purchase_details/button_purchase", cave);
-		// Rank 2 (250) raises the capacity to 5: a third clone, 450 - 250 - 50.
+		// Rank 2 (250) raises the capacity to 5: a third clone, 550 - 250 - 50.
 		Assert.Contains("amt_creepling_contents/label_amt \"3/5\"", cave);
-		Assert.Contains("UI_ResourceWindow/button_atomium/label_count \"150\"", cave);
+		Assert.Contains("UI_ResourceWindow/button_atomium/label_count \"250\"", cave);
 
 		GameFolders.ResumeInCave(data);
 		string again = PlayerRun.Run(data, "frames 200", TAP_CLONER, "frames 40", "show", "click " + CRAWLER_RANKS + "rank2/button_blueprint", "frames 10", "show", "quit");

@@ -52,15 +52,6 @@ public class LevelFlowTests
 			""children"": [{""name"": ""fx_cb_deathwall_blaster_left""}, {""name"": ""fx_cb_deathwall_blaster_right""}]}");
 	}
 
-	/// <summary>
-	/// A copy of the assets whose first sector opens with the rewards dialog (Prefabs/Data/DialogData): shipped in no
-	/// scene, as a start or end dialog plays again on each visit or level end while the sector is not won yet.
-	/// </summary>
-	static string AssetsWithRewardsStartDialog()
-	{
-		return PlayerRun.CopyAssets(Path.Combine("Scenes", "Sector_1_1", "Level.prefab"), a_text => a_text.Replace("Dialog_Sector_1_1_Start", "Dialog_Sector_1_1_Rewards"));
-	}
-
 	/// <summary>A copy of the assets with three sheds (Building_Shed) on the tiles around the monsters' start, in the shockwave's reach.</summary>
 	static string AssetsWithShedsAtStart()
 	{
@@ -74,15 +65,15 @@ public class LevelFlowTests
 	static readonly string[] PLAY = PlayerRun.START_DIALOG.Concat(new[] { "click UI_SectorPlayButton", "frames 40", "click UI_AbilitySlot_Rampage_Shockwave", "frames 30" }).ToArray();
 
 	[Fact]
-	public void ReachingTheGoalPlaysTheEndDialogThenWinsTheSectorWithStarsPayoutAndAGiftAndThePlayButtonThenGoesToTheCave()
+	public void ReachingTheGoalPlaysTheEndDialogThenWinsTheSectorWithStarsPayoutAndAGiftTheMapPlaysItsCompletionDialogOnceAndPlayGoesToTheCave()
 	{
 		// The tap sends the monster across the town to the goal zone (75,75); reached, the sector's end dialog (one line) plays first.
 		string data = PlayerRun.NewDataFolder();
 		string output = PlayerRun.Run(data, ToSector(NONE, PlayerRun.START_DIALOG, new[] {
 			"click UI_SectorPlayButton", "frames 60", "tap 300 90", "frames 500", "show", "click UI_DialogBoxInstructional/button_next", "frames 150", "show",
 			"click UI_VictoryBanner/button_continue", "frames 90", "show", "click sprite_crate", "frames 60", "show", "click UI_BlueprintPieceAdded/button_close", "frames 60",
-			"click btn_next", "frames 60", "quit" }));
-		string[] shows = Shows(output, 4);
+			"click btn_next", "frames 60", "show", "click UI_DialogBoxInstructional/button_next", "frames 20", "show", "click UI_DialogBoxInstructional/button_next", "frames 20", "quit" }));
+		string[] shows = Shows(output, 6);
 		Assert.Contains("UI_DialogBoxInstructional/contents/label_text \"The town has seen what a monster can do.\"", shows[1]);
 		Assert.Contains("UI_DialogBoxInstructional/button_skip [button]", shows[1]);
 		Assert.DoesNotContain("UI_VictoryBanner", shows[1]);
@@ -97,12 +88,20 @@ public class LevelFlowTests
 		Assert.Contains("StartZone GlobalMap", output);
 		Assert.Contains("Pin Sector_1 Sector_1_1: Completed, stars 1", output);
 		Assert.Contains("Pin Sector_2 Sector_1_2: Unlocked, stars 0", output);
+		// The map plays the won sector's completion dialog, whose lines give 100 coins and 2 charges, then 5 gems by mail.
+		Assert.Contains("UI_DialogBoxInstructional/contents/label_text \"Take these coins and healing charges.\"", shows[5]);
+		Assert.Contains("UI_DialogBoxInstructional/contents/label_text \"The next sector is open, and gems wait in your mailbox.\"", shows[6]);
 
-		// A restart reads the saved state back: the main menu's Play now goes to the cave.
-		string second = PlayerRun.Run(data, "frames 150", "click button_play", "frames 30", "quit");
+		// A restart reads the saved state back: the main menu's Play now goes to the cave; the map does not play the dialog again.
+		string second = PlayerRun.Run(data, "frames 150", "click button_play", "frames 120", "click button_map", "frames 120", "show", "quit");
 		Assert.Contains("StartZone Cave", second);
+		Assert.Contains("StartZone GlobalMap", second);
+		Assert.DoesNotContain("UI_DialogBoxInstructional", second);
 		string save = Save(data);
-		Assert.Contains("\"m_basicCurrency\":\"550\"", save);
+		// 550 after the win, the dialog's 100 once; a new player's 5 charges, one paid the play, 2 given.
+		Assert.Contains("\"m_basicCurrency\":\"650\"", save);
+		Assert.Contains("\"m_healingCharges\":\"6\"", save);
+		Assert.Contains("\"Title\":\"Agift\",\"Time\":\"-1\",\"Message\":\"Gemsfortheroad.\",\"Icon\":\"\",\"Category\":\"\",\"Gold\":\"0\",\"Gems\":\"5\"", save);
 		Assert.Contains("\"m_name\":\"Crawler\",\"m_unlocked\":\"True\",\"m_rank\":\"1\",\"m_ownedAmount\":\"0\",\"m_blueprintPieces\":[\"", save);
 		Assert.Contains("\"m_sceneName\":\"Sector_1_1\",\"m_sectorState\":\"Completed\"", save);
 	}
@@ -320,34 +319,6 @@ public class LevelFlowTests
 		// 5 s without a kill end the combo: the window fades out and its meter is emptied; the score stays.
 		Assert.Contains("UI_Combo/sprite_combo_meter fill=0.00 (hidden)", shows[2]);
 		Assert.All(total, a_digit => Assert.Contains(a_digit, shows[2]));
-	}
-
-	[Fact]
-	public void ALevelStartDialogsActionsGiveCoinsEnergyTheNextSectorAndMailedGemsAndItIsNotPlayedAgain()
-	{
-		string data = PlayerRun.NewDataFolder();
-		string[] options = { "--assets", AssetsWithRewardsStartDialog() };
-		string[] shows = Shows(PlayerRun.RunWith(options, data, ToSector(NONE, new[] {
-			"show", "click UI_DialogBoxInstructional/button_next", "frames 20", "show", "click UI_DialogBoxInstructional/button_next", "frames 20",
-			"click UI_SectorPlayButton", "frames 60", "click button_game_menu", "frames 20", "click UI_PauseMenu/button_exit", "frames 5",
-			"click UI_ChoiceMessageBox/button_yes", "frames 60", "quit" })), 2);
-		Assert.Contains("UI_DialogBoxInstructional/contents/label_text \"Take these coins and healing charges.\"", shows[1]);
-		Assert.Contains("UI_DialogBoxInstructional/contents/label_text \"The next sector is open, and gems wait in your mailbox.\"", shows[2]);
-		// A new player's 500 coins and 5 charges: 100 coins and 2 charges more (one charge paid the play),
-		// the second sector unlocked, 5 gems in a mailbox message.
-		string save = Save(data);
-		Assert.Contains("\"m_basicCurrency\":\"600\"", save);
-		Assert.Contains("\"m_healingCharges\":\"6\"", save);
-		Assert.Contains("\"m_sceneName\":\"Sector_1_2\",\"m_sectorState\":\"Unlocked\"", save);
-		Assert.Contains("\"Title\":\"Agift\",\"Time\":\"-1\",\"Message\":\"Gemsfortheroad.\",\"Icon\":\"\",\"Category\":\"\",\"Gold\":\"0\",\"Gems\":\"5\"", save);
-
-		// Left after play, the sector is attempted rather than active: the next visit goes straight to the
-		// preview and gives nothing again.
-		string second = PlayerRun.RunWith(options, data, new[] { "frames 150" }.Concat(PlayerRun.OPEN_CONSOLE).Concat(LEVEL_SELECT).Concat(new[] { "show", "quit" }).ToArray());
-		Assert.DoesNotContain("Exception:", second);
-		Assert.DoesNotContain("UI_DialogBoxInstructional", second);
-		Assert.Contains("Anchor_Bottom/UI_SectorPlayButton [button]", second);
-		Assert.Contains("\"m_basicCurrency\":\"600\"", Save(data));
 	}
 
 	[Fact]

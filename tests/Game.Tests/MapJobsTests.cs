@@ -59,7 +59,7 @@ public class MapJobsTests
 			string data = NewDevice();
 			PlayerRun.Run(server, data, PlayerRun.TO_MAIN_MENU.Concat(new[] { "quit" }).ToArray());
 			SeedProgress(data);
-			string run = PlayerRun.Run(server, data, TO_MAP.Concat(CLOSE_TUTORIAL).Concat(new[] { "show", "click Sector_1/button_harvest", "frames 5", "show",
+			string run = PlayerRun.Run(server, data, TO_MAP.Concat(PlayerRun.REWARDS_DIALOG).Concat(CLOSE_TUTORIAL).Concat(new[] { "show", "click Sector_1/button_harvest", "frames 5", "show",
 				"click Sector_1", "frames 10", "show", "click UI_SectorOverviewWindow/button_play", "frames 30", "quit" }).ToArray());
 			Assert.Contains("StartZone GlobalMap", run);
 			Assert.Contains("Pin Sector_1 Sector_1_1: Completed, stars 3", run);
@@ -97,9 +97,9 @@ public class MapJobsTests
 		try
 		{
 			string data = NewDevice();
-			// The first sector's start dialog (two lines) and the second's trigger (one line) are read through.
+			// The first sector's start dialog (two lines), the map's completion dialog after its win (two lines) and the second's trigger (one line) are read through.
 			string[] shows = PlayerRun.Run(server, data, PlayerRun.TO_MAIN_MENU.Concat(new[] { "click button_play", "frames 60" }).Concat(PlayerRun.START_DIALOG)
-				.Concat(new[] { "click Grid/UI_CharacterPortrait_000", "frames 5" }).Concat(WinAt("tap 319 97")).Concat(CLOSE_TUTORIAL)
+				.Concat(new[] { "click Grid/UI_CharacterPortrait_000", "frames 5" }).Concat(WinAt("tap 319 97")).Concat(PlayerRun.REWARDS_DIALOG).Concat(CLOSE_TUTORIAL)
 				.Concat(new[] { "click Sector_2", "frames 10", "show", "click UI_SectorOverviewWindow/button_play", "frames 60" }).Concat(NEXT_LINE)
 				.Concat(WinAt("tap 472 107")).Concat(new[] { "click Sector_3", "frames 10", "show",
 				"click button_premium", "frames 20", "click UI_PurchaseMessageBox/button_yes", "frames 5", "show",
@@ -323,9 +323,9 @@ public class MapJobsTests
 		Assert.Contains("UI_SectorCreeplingSelect/Slot_1/label_total \"0/2\"", shows[0]);
 		Assert.Contains("UI_SectorCreeplingSelect/Slot_1/Cost/Anim/label_cost \"50\"", shows[0]);
 		Assert.Contains("UI_SectorCreeplingSelect/EmptyBanner/label_empty \"Clone creeplings to take them along.\"", shows[0]);
-		// Two clones at 50 each fill the cloner's capacity; the third click only says so. The win left 550 coins.
+		// Two clones at 50 each fill the cloner's capacity; the third click only says so. The win and the completion dialog left 650 coins.
 		Assert.Contains("UI_SectorCreeplingSelect/Slot_1/label_total \"2/2\"", shows[1]);
 		Assert.Contains("UI_Tooltip/label_text \"You hold as many of this creepling as you can.\"", shows[1]);
-		Assert.Equal("450", (string)SavedUser(data)["m_basicCurrency"]);
+		Assert.Equal("550", (string)SavedUser(data)["m_basicCurrency"]);
 	}
 }

@@ -175,8 +175,8 @@ public class OnlineJobsTests
 				"type CSR_Menu/input skipdialogs true", "type CSR_Menu/input loadscene LevelSelect", "frames 20", "click grid_zone1/UI_HackSectorButton(Clone)_0",
 				"frames 60", "click UI_DialogBoxInstructional/button_skip", "frames 20", "click UI_SectorPlayButton", "frames 60", "tap 581 241", "frames 150",
 				"tap 450 359", "frames 300", "click UI_DialogBoxInstructional/button_skip", "frames 150", "click UI_VictoryBanner/button_continue", "frames 90",
-				"show", "click sprite_crate", "frames 60", "click UI_BlueprintPieceAdded/button_close", "frames 60", "click btn_next", "frames 60",
-				"click UI_InstructionPopup/contents/button_close", "frames 5", "click Sector_1", "frames 30", "show", "quit" }).ToArray());
+				"show", "click sprite_crate", "frames 60", "click UI_BlueprintPieceAdded/button_close", "frames 60", "click btn_next", "frames 60" })
+				.Concat(PlayerRun.REWARDS_DIALOG).Concat(new[] { "click UI_InstructionPopup/contents/button_close", "frames 5", "click Sector_1", "frames 30", "show", "quit" }).ToArray());
 			lock (server.SyncRoot)
 			{
 				string cid = server.Accounts.Keys.Single();

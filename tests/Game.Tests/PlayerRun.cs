@@ -16,6 +16,9 @@ public static class PlayerRun
 	/// <summary>The first sector's start dialog (two lines, played until the sector is played) read through.</summary>
 	public static readonly string[] START_DIALOG = { "click UI_DialogBoxInstructional/button_next", "frames 20", "click UI_DialogBoxInstructional/button_next", "frames 20" };
 
+	/// <summary>The first sector's completion dialog (two lines, played once by the map after its first win) read through.</summary>
+	public static readonly string[] REWARDS_DIALOG = START_DIALOG;
+
 	/// <summary>From the main menu: the options' CSR console.</summary>
 	public static readonly string[] OPEN_CONSOLE = { "click button_options", "click UI_Options/CSR_BUTTON", "frames 5" };
 

@@ -186,12 +186,12 @@ public static class GameFolders
 	/// <summary>
 	/// From the main menu: the first sector (its start dialog read) won with Rampage, sent by one tap to the goal (75,75);
 	/// its end dialog, the victory window's crate (a Crawler blueprint piece), the piece window, then on to the map, whose
-	/// tutorial is closed.
+	/// completion dialog is read and tutorial closed.
 	/// </summary>
 	public static readonly string[] WIN_FIRST_SECTOR = new[] { "click button_play", "frames 60" }.Concat(PlayerRun.START_DIALOG).Concat(new[] { "click Grid/UI_CharacterPortrait_000", "frames 5",
 		"click UI_SectorPlayButton", "frames 30", "tap 320 100", "frames 450", "click UI_DialogBoxInstructional/button_next", "frames 150",
 		"click UI_VictoryBanner/button_continue", "frames 90", "click sprite_crate", "frames 60", "click UI_BlueprintPieceAdded/button_close", "frames 60",
-		"click btn_next", "frames 60", "click UI_InstructionPopup/contents/button_close", "frames 5" }).ToArray();
+		"click btn_next", "frames 60" }).Concat(PlayerRun.REWARDS_DIALOG).Concat(new[] { "click UI_InstructionPopup/contents/button_close", "frames 5" }).ToArray();
 
 	static readonly Lazy<string> sm_withTwister = new Lazy<string>(() => Played(BUY_TWISTER));
 	static readonly Lazy<string> sm_firstWin = new Lazy<string>(() => Played(WIN_FIRST_SECTOR));
