@@ -16,7 +16,7 @@ public class AnimalControlAcquireTargetLogic : AcquireTargetBehavior.AcquireTarg
 	public override void UpdateTarget()
 	{
 		GameObject currentTarget = GetCurrentTarget();
-		if (currentTarget != null && currentTarget.CompareTag(Constants.TAG_MINION) && !AcquireTargetBehavior.TargetIsKnockedBack(currentTarget))
+		if (currentTarget != null && currentTarget.CompareTag(Constants.TAG_MINION) && currentTarget.activeInHierarchy && !AcquireTargetBehavior.TargetIsKnockedBack(currentTarget))
 		{
 			return;
 		}

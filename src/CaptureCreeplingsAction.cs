@@ -61,6 +61,7 @@ public class CaptureCreeplingsAction : KeyFrameAction
             PoolManager.SetObjectParent(target.transform, sourceTransform);
 
             creeplingsData.Creeplings.Add(target);
+            LogAction(a_context, LogLevel.Status, "Captured " + target.name);
             // Oldest first: capturing a third one returns the first to the pool. For example, with
             // the list at [A,B], adding C leaves [B,C].
             while (creeplingsData.Creeplings.Count > 2)

@@ -33,6 +33,7 @@ public class ReleaseCreeplingsAction : KeyFrameAction
                     creeplingTransform.position = ownerTransform.position;
 
                     creepling.SetActive(true);
+                    LogAction(a_context, Platform.Logging.LogLevel.Status, "Released " + creepling.name);
                 }
 
                 capturedData.Creeplings.Clear();

@@ -1,13 +1,14 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
-// Jobs 20 and 23: creeplings dropped from the HUD's creepling slot (the first sector by the map), and, in a
-// level reached by the builder level select, the treasure chest of the second sector (tile (4,4), centre (45,45), 80 health,
-// atomium only: 25 coins).
+// Jobs 20 and 23: creeplings dropped from the HUD's creepling slot (the first sector by the map) and netted by the second
+// sector's animal control, and, in a level reached by the builder level select, the treasure chest of the second sector
+// (tile (4,4), centre (45,45), 80 health, atomium only: 25 coins).
 public class LevelLootTests
 {
 	const string SLOT = "UI_Creeplings/slot_1";
@@ -75,6 +76,25 @@ public class LevelLootTests
 		Assert.DoesNotContain("purchase", shows[3]);
 		string file;
 		Assert.Equal("0", (string)ReadSave(data, out file)["objects"]["CreeplingData"]["data"]["Objects"]["m_creeplingDataMapValues"][0]["m_ownedAmount"]);
+	}
+
+	[Fact]
+	public void TheSecondSectorsAnimalControlCapturesTheDroppedCreeplingsAndReleasesThemWhenKilled()
+	{
+		// Two Crawlers cloned after the first win go along into the second sector; the monster walks to (20,44), near
+		// enough for the animal control at (5,65) to net what drops beside it, and then a tap on the officer sends it in.
+		const string CLONE = "click UI_GridEquipmentWindow/page_grid/grid/UI_CloningSlot000/purchase_details/button_purchase";
+		string output = Run(GameFolders.AfterFirstWin(), "frames 150", "click button_play", "frames 200", "tap 1054 360", "frames 40", CLONE, "frames 5", CLONE, "frames 5",
+			"click UI_GridEquipmentWindow/button_close", "frames 10", "click button_map", "frames 120", "click Sector_2", "frames 10", "click UI_SectorOverviewWindow/button_play",
+			"frames 60", "click UI_DialogBoxInstructional/button_next", "frames 20", "click UI_SectorPlayButton", "frames 60", "tap 557 238", "frames 120",
+			"click " + SLOT, "frames 40", "click " + SLOT, "frames 150", "tap 628 146", "frames 200", "quit");
+		Assert.DoesNotContain("Exception:", output);
+		const string CAPTURED = "Type:CaptureCreeplingsAction|Data:Captured Crawler", RELEASED = "Type:ReleaseCreeplingsAction|Data:Released Crawler";
+		string beforeAttack = output.Substring(0, output.IndexOf("> tap 628 146"));
+		Assert.Equal(2, Regex.Matches(beforeAttack, Regex.Escape(CAPTURED)).Count);
+		Assert.DoesNotContain(RELEASED, beforeAttack);
+		// Three hits of 40 kill its 120 health; its death action lets both go.
+		Assert.Equal(2, Regex.Matches(output.Substring(beforeAttack.Length), Regex.Escape(RELEASED)).Count);
 	}
 
 	[Fact]
