@@ -315,6 +315,11 @@ public class MonsterClient : BaseClient
 			PreviouslyPlayedSector = m_gameManager.SectorData;
 			InitializeSceneObjects();
 		}
+		else if (m_levelLoadedName == Constants.GLOBAL_MAP)
+		{
+			// The map's dialog manager (its sector speakers, a scene dialog trigger's dialog) is a core object.
+			InitializeSceneObjects();
+		}
 
 		if (m_levelLoadedName != Constants.PATCHING)
 		{
