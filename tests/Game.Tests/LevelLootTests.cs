@@ -49,11 +49,11 @@ public class LevelLootTests
 	public void ASlotTapDropsAnOwnedCreeplingBesideTheMonsterOncePerCooldownAndTheLevelEndSavesTheCount()
 	{
 		// The first sector's win unlocked creeplings: the cave's cloner (the main menu's Play leads there) clones two
-		// Crawlers, the map leads to the first sector, whose preview lists them, and Play takes them along.
+		// Crawlers, the map (its warning of the second sector read) leads to the first sector, whose preview lists them, and Play takes them along.
 		const string CLONE = "click UI_GridEquipmentWindow/page_grid/grid/UI_CloningSlot000/purchase_details/button_purchase";
 		string data = GameFolders.AfterFirstWin();
 		string output = Run(data, "frames 150", "click button_play", "frames 200", "tap 1054 360", "frames 40", CLONE, "frames 5", CLONE, "frames 5",
-			"click UI_GridEquipmentWindow/button_close", "frames 10", "click button_map", "frames 120", "click Sector_1", "frames 10", "click UI_SectorOverviewWindow/button_play",
+			"click UI_GridEquipmentWindow/button_close", "frames 10", "click button_map", "frames 120", "click UI_DialogBoxInstructional/button_next", "frames 20", "click Sector_1", "frames 10", "click UI_SectorOverviewWindow/button_play",
 			"frames 60", "show", "click UI_SectorPlayButton", "frames 60",
 			"show", "click " + SLOT, "frames 5", "show", "click " + SLOT, "frames 40", "show", "click " + SLOT, "frames 5", "show",
 			"click button_game_menu", "frames 20", "click UI_PauseMenu/button_exit", "frames 5", "click UI_ChoiceMessageBox/button_yes", "frames 60", "quit");

@@ -133,20 +133,23 @@ public class LevelPlayTests
 		// it leave the wall where it was): alive after 5 s, killed by 9 s, when the game offers a revive.
 		string[] commands = PlayerRun.TO_MAIN_MENU.Concat(new[] {
 			"click button_options", "click UI_Options/CSR_BUTTON", "frames 5", "type CSR_Menu/input loadscene LevelSelect", "frames 20",
-			"click grid_zone1/UI_HackSectorButton(Clone)_1", "frames 60", "click UI_DialogBoxInstructional/button_next", "frames 20", "click UI_SectorPlayButton",
+			"click grid_zone1/UI_HackSectorButton(Clone)_1", "frames 60", "show", "click UI_SectorPlayButton",
 			"frames 240", "show",
 			"click " + ABILITY, "frames 150", "show", "frames 120", "show", "quit" }).ToArray();
 		string output = Run(commands);
 		Assert.Contains("Level loaded: Sector_1_2", output);
 		string[] shows = output.Split("> show");
-		Assert.Equal(4, shows.Length);
+		Assert.Equal(5, shows.Length);
 		Assert.DoesNotContain("Exception:", output);
-		Assert.Contains(HEALTH + "1.00", shows[1]);
-		string alive = shows[2].Substring(0, shows[2].IndexOf("> frames 120"));
+		// The preview shows no level HUD.
+		Assert.Contains("UI_SectorPlayButton [button]", shows[1]);
+		Assert.DoesNotContain(HEALTH, shows[1]);
+		Assert.Contains(HEALTH + "1.00", shows[2]);
+		string alive = shows[3].Substring(0, shows[3].IndexOf("> frames 120"));
 		Assert.Contains(HEALTH + "1.00", alive);
 		Assert.DoesNotContain("UI_ReviveMessageBox", alive);
-		Assert.Contains(HEALTH + "0.00", shows[3]);
-		Assert.Contains("UIRoot/UICamera/UI_ReviveMessageBox/button_yes [button]", shows[3]);
+		Assert.Contains(HEALTH + "0.00", shows[4]);
+		Assert.Contains("UIRoot/UICamera/UI_ReviveMessageBox/button_yes [button]", shows[4]);
 	}
 
 	[Fact]

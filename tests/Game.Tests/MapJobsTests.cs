@@ -47,9 +47,6 @@ public class MapJobsTests
 	/// <summary>The map's tutorial popup, shown on the first visit, closed.</summary>
 	private static readonly string[] CLOSE_TUTORIAL = { "click UI_InstructionPopup/contents/button_close", "frames 5" };
 
-	/// <summary>A dialog's next line (the last one closes it).</summary>
-	private static readonly string[] NEXT_LINE = { "click UI_DialogBoxInstructional/button_next", "frames 20" };
-
 	[Fact]
 	public void MapShowsSectorStatesHarvestsAndPlaysTheChosenSector()
 	{
@@ -82,12 +79,12 @@ public class MapJobsTests
 
 	/// <summary>
 	/// From a sector's preview: Play with the saved team, a_tap sends the monster from its start (15,15) to the
-	/// sector's goal zone, then the first sector's end dialog, the victory's window (shown), its gift (the first win's blueprint piece
+	/// sector's goal zone, then the first sector's end dialog, the victory's window, its gift (shown; the first win's blueprint piece
 	/// window closed) and on to the map.
 	/// </summary>
 	private static string[] WinAt(string a_tap)
 	{
-		return new[] { "click UI_SectorPlayButton", "frames 40", a_tap, "wait 12", "click UI_DialogBoxInstructional/button_next", "frames 150", "click UI_VictoryBanner/button_continue", "frames 90", "show", "click sprite_crate", "frames 60", "click UI_BlueprintPieceAdded/button_close", "frames 30", "click btn_next", "frames 60" };
+		return new[] { "click UI_SectorPlayButton", "frames 40", a_tap, "wait 12", "click UI_DialogBoxInstructional/button_next", "frames 150", "click UI_VictoryBanner/button_continue", "frames 90", "click sprite_crate", "frames 60", "show", "click UI_BlueprintPieceAdded/button_close", "frames 30", "click btn_next", "frames 60" };
 	}
 
 	[Fact]
@@ -97,10 +94,10 @@ public class MapJobsTests
 		try
 		{
 			string data = NewDevice();
-			// The first sector's start dialog (two lines) and the second's trigger (one line) are read through.
+			// The first sector's start dialog (two lines) is read through; the map's warning of the second sector waits for a later visit.
 			string[] shows = PlayerRun.Run(server, data, PlayerRun.TO_MAIN_MENU.Concat(new[] { "click button_play", "frames 60" }).Concat(PlayerRun.START_DIALOG)
 				.Concat(new[] { "click Grid/UI_CharacterPortrait_000", "frames 5" }).Concat(WinAt("tap 319 97")).Concat(CLOSE_TUTORIAL)
-				.Concat(new[] { "click Sector_2", "frames 10", "show", "click UI_SectorOverviewWindow/button_play", "frames 60" }).Concat(NEXT_LINE)
+				.Concat(new[] { "click Sector_2", "frames 10", "show", "click UI_SectorOverviewWindow/button_play", "frames 60" })
 				.Concat(WinAt("tap 472 107")).Concat(new[] { "click Sector_3", "frames 10", "show",
 				"click button_premium", "frames 20", "click UI_PurchaseMessageBox/button_yes", "frames 5", "show",
 				"click UI_AlertLowFunds/button_no", "frames 5", "click button_basic", "frames 20", "click UI_PurchaseMessageBox/button_yes", "frames 10", "show", "quit" }).ToArray())
@@ -126,6 +123,8 @@ public class MapJobsTests
 			Assert.DoesNotContain("UI_PayGateWindow", again);
 			Assert.Contains("StartZone Sector_2_1", again);
 			Assert.Contains("Pin Sector_3 Sector_2_1: Completed, stars 1", again);
+			// Its crate gives zone 2's one-star gift, coins.
+			Assert.Contains("UI_Victory/prize1/transform_prize1/prize_atomium/label_amount \"x50\"", again);
 		}
 		finally
 		{
@@ -316,7 +315,7 @@ public class MapJobsTests
 	{
 		// The first sector's win unlocked creeplings; the way to the map passes the cave, whose cloner sets the capacity.
 		string data = GameFolders.AfterFirstWin();
-		string run = PlayerRun.Run(data, TO_MAP.Concat(new[] { "click Sector_1", "frames 10", "click UI_SectorOverviewWindow/button_play", "frames 60", "show",
+		string run = PlayerRun.Run(data, TO_MAP.Concat(PlayerRun.MAP_DIALOG).Concat(new[] { "click Sector_1", "frames 10", "click UI_SectorOverviewWindow/button_play", "frames 60", "show",
 			"click Slot_1/Portrait/UI_CharacterPortrait", "frames 10", "click Slot_1/Portrait/UI_CharacterPortrait", "frames 10", "click Slot_1/Portrait/UI_CharacterPortrait", "frames 10",
 			"show", "quit" }).ToArray());
 		string[] shows = run.Split("> show").Skip(1).ToArray();

@@ -16,6 +16,9 @@ public static class PlayerRun
 	/// <summary>The first sector's start dialog (two lines, played until the sector is played) read through.</summary>
 	public static readonly string[] START_DIALOG = { "click UI_DialogBoxInstructional/button_next", "frames 20", "click UI_DialogBoxInstructional/button_next", "frames 20" };
 
+	/// <summary>The map's warning of the second sector (one line; once that sector is open, till seen) read through.</summary>
+	public static readonly string[] MAP_DIALOG = { "click UI_DialogBoxInstructional/button_next", "frames 20" };
+
 	/// <summary>From the main menu: the options' CSR console.</summary>
 	public static readonly string[] OPEN_CONSOLE = { "click button_options", "click UI_Options/CSR_BUTTON", "frames 5" };
 
@@ -35,7 +38,7 @@ public static class PlayerRun
 	/// <summary>
 	/// From the main menu: the console with the logdamage and skipdialogs flags (DamageBehavior logs each hit the monster deals;
 	/// every dialog gets a skip button), the builder level select's sector button a_button (0: Sector_1_1, 1: Sector_1_2), the
-	/// sector's first dialog skipped (Sector_1_1's start dialog while unplayed, Sector_1_2's trigger till seen), Play with the saved team.
+	/// sector's first dialog skipped (Sector_1_1's start dialog while unplayed), Play with the saved team.
 	/// </summary>
 	public static string[] SectorWithTeam(int a_button)
 	{
