@@ -136,6 +136,13 @@ public class CaveJobsTests
 		Assert.Contains("ButtonTrans/level_contents/label_level \"5\"", again);
 		Assert.Contains("UI_ResourceWindow/button_atomium/label_count \"100\"", again);
 		Assert.Equal("5", (string)SavedObjects(data)["MonsterData"]["data"]["Objects"]["m_monsterDataMapValues"][0]["m_level"]);
+
+		// Level 10 starts tier 3, whose new ability is Shockwave's level-10 entry.
+		string level9 = CaveDataFolder();
+		SaveRampage(level9, 9, 10);
+		string top = PlayerRun.Run(level9, "frames 200", "click HUD/button_options", "click UI_Options/CSR_BUTTON", "frames 5",
+			"type CSR_Menu/input setresource RESOURCE_BASIC 900", "click CSR_Menu/button_close", "frames 5", TAP_LEVELER, "frames 40", LEVEL_UP, "frames 60", "show", "quit");
+		Assert.Contains("UI_Monster_Level_Fanfare/ability/label_ability \"Shockwave gained!\"", top);
 	}
 
 	static MonsterDataInstance Monster(int a_level, int a_levels, params int[] a_tiers)
@@ -368,6 +375,20 @@ public class CaveJobsTests
 		Assert.Contains("UI_GridEquipmentWindow/label_equipment_name \"Leveler\"", shows[6]);
 		// The ad screen in the cave opens the free-gems offer.
 		Assert.Contains("UI_FreeGemsPopup/label_title \"Free gems\"", shows[7]);
+	}
+
+	[Fact]
+	public void BoughtTwisterHasItsAlmanacPageAndItsPlaceInTheCave()
+	{
+		// Twister, bought in the shop, is the almanac's next page, with its Tornado's texts, and stands in the cave on its own node.
+		string data = GameFolders.WithTwister();
+		GameFolders.ResumeInCave(data);
+		string[] shows = Shows(PlayerRun.Run(data, "frames 200", "click HUD/button_almanac", "frames 10", "click UI_Zoom_View/button_next", "frames 10", "show",
+			"click UI_Zoom_View/button_back", "frames 10", "tap 433 70", "frames 10", "show", "quit"));
+		Assert.Contains(ZOOM + "label_header_title \"Twister\"", shows[1]);
+		Assert.Contains(ZOOM + "scroll_view/page_stats/table_zoom_abilities/000UI_Zoom_Ability/label_ability_name \"Tornado\"", shows[1]);
+		Assert.Contains(ZOOM + "scroll_view/page_stats/table_zoom_abilities/000UI_Zoom_Ability/label_ability_upgrade \"At full strength from level 1.\"", shows[1]);
+		Assert.Contains(ZOOM + "label_header_title \"Twister\"", shows[2]);
 	}
 
 	/// <summary>Saves the healer as still locked.</summary>

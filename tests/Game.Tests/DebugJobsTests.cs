@@ -49,10 +49,13 @@ public class DebugJobsTests
 	{
 		string data = PlayerRun.NewDataFolder();
 		string output = PlayerRun.Run(data, PlayerRun.TO_MAIN_MENU.Concat(PlayerRun.OPEN_CONSOLE).Concat(new[] {
-			"type CSR_Menu/input loadscene LevelSelect", "frames 20", "show", "click grid_zone1/UI_HackSectorButton(Clone)_0", "frames 10", "quit" }).ToArray());
+			"type CSR_Menu/input loadscene LevelSelect", "frames 20", "show", "click LevelSelect/Button_Zone2", "frames 5", "show", "click LevelSelect/Button_Zone1", "frames 5",
+			"click grid_zone1/UI_HackSectorButton(Clone)_0", "frames 10", "quit" }).ToArray());
 		Assert.Contains("MonsterClient   Level loaded: LevelSelect", output);
 		Assert.Contains("LevelSelect/grid_zone1/UI_HackSectorButton(Clone)_0/label \"1\"", output);
 		Assert.Contains("LevelSelect/grid_zone1/UI_HackSectorButton(Clone)_1/label \"2\"", output);
+		// The Zone 2 page lists Sector_2_1, numbered on from 30.
+		Assert.Contains("LevelSelect/grid_zone2/UI_HackSectorButton(Clone)_0/label \"31\"", output.Split("> show")[2]);
 		// The main menu's debug overlay came along and names the new scene.
 		Assert.Contains("UICamera/DEBUG_CurrentDisplay(Clone)/label_scene \"Scene = LevelSelect\"", output);
 		Assert.Contains("StartZone Sector_1_1", output);

@@ -97,6 +97,8 @@ public class LevelFlowTests
 		Assert.Contains("StartZone GlobalMap", output);
 		Assert.Contains("Pin Sector_1 Sector_1_1: Completed, stars 1", output);
 		Assert.Contains("Pin Sector_2 Sector_1_2: Unlocked, stars 0", output);
+		// The first win posts the marketing level-complete event with the sector's number.
+		Assert.Contains("Event levelComplete 1", output);
 
 		// A restart reads the saved state back: the main menu's Play now goes to the cave.
 		string second = PlayerRun.Run(data, "frames 150", "click button_play", "frames 30", "quit");
@@ -175,6 +177,8 @@ public class LevelFlowTests
 		string output = PlayerRun.RunWith(new[] { "--assets", AssetsWithDeathWallAtStart() }, data, ToSector(NONE, PLAY, new[] {
 			"click UI_ReviveMessageBox/button_yes", "frames 30", "show", "quit" }));
 		Assert.DoesNotContain("Exception:", output);
+		// The revive's fanfares (bench icons, HUD) load.
+		Assert.DoesNotContain("Unable to load asset", output);
 		string shown = output.Substring(output.LastIndexOf("> show"));
 		Assert.Contains("panel_hud_top_left/sprite_main_avatar_health_bar fill=1.00", shown);
 		Assert.DoesNotContain("UI_ReviveMessageBox", shown);

@@ -110,6 +110,21 @@ public class ShopTests
 	}
 
 	[Fact]
+	public void ABlueprintPackBoughtWithGemsAddsThreePieces()
+	{
+		// After the first win (creeplings unlocked, one Crawler piece) the cave's shop sells the pack on the Monster page, after Twister.
+		string data = GameFolders.AfterFirstWin();
+		string output = PlayerRun.Run(data, "frames 150", "click button_play", "frames 200", "click HUD/button_shop", "frames 60", "click UI_ShopWindow/Tabs/UI_ShopTab(Clone)#4", "frames 5",
+			BUY + "#2", "frames 5", CONFIRM, "frames 30", "show", "quit");
+		Assert.DoesNotContain("Exception:", output);
+		Assert.Contains(PRODUCT + "label_item_name#2 \"Blueprint Pack\"", output);
+		Assert.Contains("UI_BlueprintPieceAdded/label_title \"New pieces of the Crawler Rank 2 blueprint!\"", output);
+		Assert.Contains("button_monsterite/label_count \"10\"", output);
+		Newtonsoft.Json.Linq.JObject saved = (Newtonsoft.Json.Linq.JObject)Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Directory.GetFiles(data, "Persist_*.json").Single()))["objects"];
+		Assert.Equal(4, saved["CreeplingData"]["data"]["Objects"]["m_creeplingDataMapValues"][0]["m_blueprintPieces"].Count());
+	}
+
+	[Fact]
 	public void PurchaseOutcomesMapToSuccessPendingOrFailure()
 	{
 		Store.Item item = new Store.Item();
