@@ -315,6 +315,11 @@ public class MonsterClient : BaseClient
 			PreviouslyPlayedSector = m_gameManager.SectorData;
 			InitializeSceneObjects();
 		}
+		else if (m_levelLoadedName == Constants.GLOBAL_MAP || m_levelLoadedName == Constants.CAVE)
+		{
+			// The map's and the cave's dialog manager (a won sector's completion dialog, a scene dialog trigger's dialog) is a core object.
+			InitializeSceneObjects();
+		}
 
 		if (m_levelLoadedName != Constants.PATCHING)
 		{

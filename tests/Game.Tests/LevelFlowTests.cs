@@ -91,6 +91,8 @@ public class LevelFlowTests
 		// The map plays the won sector's completion dialog, whose lines give 100 coins and 2 charges, then 5 gems by mail.
 		Assert.Contains("UI_DialogBoxInstructional/contents/label_text \"Take these coins and healing charges.\"", shows[5]);
 		Assert.Contains("UI_DialogBoxInstructional/contents/label_text \"The next sector is open, and gems wait in your mailbox.\"", shows[6]);
+		// The first win posts the marketing level-complete event with the sector's number.
+		Assert.Contains("Event levelComplete 1", output);
 
 		// A restart reads the saved state back: the main menu's Play now goes to the cave; the map does not play the dialog again.
 		string second = PlayerRun.Run(data, "frames 150", "click button_play", "frames 120", "click button_map", "frames 120", "show", "quit");
@@ -174,6 +176,8 @@ public class LevelFlowTests
 		string output = PlayerRun.RunWith(new[] { "--assets", AssetsWithDeathWallAtStart() }, data, ToSector(NONE, PLAY, new[] {
 			"click UI_ReviveMessageBox/button_yes", "frames 30", "show", "quit" }));
 		Assert.DoesNotContain("Exception:", output);
+		// The revive's fanfares (bench icons, HUD) load.
+		Assert.DoesNotContain("Unable to load asset", output);
 		string shown = output.Substring(output.LastIndexOf("> show"));
 		Assert.Contains("panel_hud_top_left/sprite_main_avatar_health_bar fill=1.00", shown);
 		Assert.DoesNotContain("UI_ReviveMessageBox", shown);
