@@ -110,6 +110,21 @@ public class ShopTests
 	}
 
 	[Fact]
+	public void ABlueprintPackBoughtWithGemsAddsThreePieces()
+	{
+		// After the first win (creeplings unlocked, one Crawler piece) the cave's shop sells the pack on the Monster page, after Twister.
+		string data = GameFolders.AfterFirstWin();
+		string output = PlayerRun.Run(data, "frames 150", "click button_play", "frames 200", "click HUD/button_shop", "frames 60", "click UI_ShopWindow/Tabs/UI_ShopTab(Clone)#4", "frames 5",
+			BUY + "#2", "frames 5", CONFIRM, "frames 30", "show", "quit");
+		Assert.DoesNotContain("Exception:", output);
+		Assert.Contains(PRODUCT + "label_item_name#2 \"Blueprint Pack\"", output);
+		Assert.Contains("UI_BlueprintPieceAdded/label_title \"New pieces of the Crawler Rank 2 blueprint!\"", output);
+		Assert.Contains("button_monsterite/label_count \"10\"", output);
+		Newtonsoft.Json.Linq.JObject saved = (Newtonsoft.Json.Linq.JObject)Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Directory.GetFiles(data, "Persist_*.json").Single()))["objects"];
+		Assert.Equal(4, saved["CreeplingData"]["data"]["Objects"]["m_creeplingDataMapValues"][0]["m_blueprintPieces"].Count());
+	}
+
+	[Fact]
 	public void PurchaseOutcomesMapToSuccessPendingOrFailure()
 	{
 		Store.Item item = new Store.Item();
@@ -186,12 +201,12 @@ public static class GameFolders
 	/// <summary>
 	/// From the main menu: the first sector (its start dialog read) won with Rampage, sent by one tap to the goal (75,75);
 	/// its end dialog, the victory window's crate (a Crawler blueprint piece), the piece window, then on to the map, whose
-	/// tutorial is closed.
+	/// completion dialog is read and tutorial closed.
 	/// </summary>
 	public static readonly string[] WIN_FIRST_SECTOR = new[] { "click button_play", "frames 60" }.Concat(PlayerRun.START_DIALOG).Concat(new[] { "click Grid/UI_CharacterPortrait_000", "frames 5",
 		"click UI_SectorPlayButton", "frames 30", "tap 320 100", "frames 450", "click UI_DialogBoxInstructional/button_next", "frames 150",
 		"click UI_VictoryBanner/button_continue", "frames 90", "click sprite_crate", "frames 60", "click UI_BlueprintPieceAdded/button_close", "frames 60",
-		"click btn_next", "frames 60", "click UI_InstructionPopup/contents/button_close", "frames 5" }).ToArray();
+		"click btn_next", "frames 60" }).Concat(PlayerRun.REWARDS_DIALOG).Concat(new[] { "click UI_InstructionPopup/contents/button_close", "frames 5" }).ToArray();
 
 	static readonly Lazy<string> sm_withTwister = new Lazy<string>(() => Played(BUY_TWISTER));
 	static readonly Lazy<string> sm_firstWin = new Lazy<string>(() => Played(WIN_FIRST_SECTOR));
