@@ -22,6 +22,24 @@ public class FacebookSocialCreator : LoginClient.ISocialCreator
 	}
 
 	/// <summary>
+	/// The picture the plug-in gives for a user id (a blank one here), of the asked size.
+	/// </summary>
+	private static Texture2D LoadPicture(string a_id, int a_width, int a_height, Action<bool> a_callback)
+	{
+		Texture2D picture = new Texture2D(a_width, a_height) { name = "picture_" + a_id };
+		if (a_callback != null)
+		{
+			a_callback(true);
+		}
+		return picture;
+	}
+
+	private static bool IsPictureLoaded(Texture2D a_picture, int a_width, int a_height)
+	{
+		return a_picture != null && a_picture.width == a_width && a_picture.height == a_height;
+	}
+
+	/// <summary>
 	/// The Facebook user; KIWrapLocalUser reads authToken from it by name. Its picture is what the
 	/// plug-in gives (a blank one here), as a friend's is.
 	/// </summary>
@@ -39,16 +57,12 @@ public class FacebookSocialCreator : LoginClient.ISocialCreator
 
 		public void LoadImage(int a_width, int a_height, Action<bool> a_callback)
 		{
-			m_Image = new Texture2D(a_width, a_height) { name = "picture_" + id };
-			if (a_callback != null)
-			{
-				a_callback(true);
-			}
+			m_Image = LoadPicture(id, a_width, a_height, a_callback);
 		}
 
 		public bool IsImageLoaded(int a_width, int a_height)
 		{
-			return m_Image != null && m_Image.width == a_width && m_Image.height == a_height;
+			return IsPictureLoaded(m_Image, a_width, a_height);
 		}
 	}
 
@@ -71,16 +85,12 @@ public class FacebookSocialCreator : LoginClient.ISocialCreator
 
 		public void LoadImage(int a_width, int a_height, Action<bool> a_callback)
 		{
-			m_Image = new Texture2D(a_width, a_height) { name = "picture_" + id };
-			if (a_callback != null)
-			{
-				a_callback(true);
-			}
+			m_Image = LoadPicture(id, a_width, a_height, a_callback);
 		}
 
 		public bool IsImageLoaded(int a_width, int a_height)
 		{
-			return m_Image != null && m_Image.width == a_width && m_Image.height == a_height;
+			return IsPictureLoaded(m_Image, a_width, a_height);
 		}
 	}
 

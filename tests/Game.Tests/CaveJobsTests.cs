@@ -141,7 +141,7 @@ public class CaveJobsTests
 		string level9 = CaveDataFolder();
 		SaveRampage(level9, 9, 10);
 		string top = PlayerRun.Run(level9, "frames 200", "click HUD/button_options", "click UI_Options/CSR_BUTTON", "frames 5",
-			"type CSR_Menu/input setresource RESOURCE_BASIC 900", "click CSR_Menu/button_close", "frames 5", TAP_LEVELER, "frames 40", LEVEL_UP, "frames 60", "show", "quit");
+			"type CSR_Menu/input setresource RESOURCE_BASIC 900", "click CSR_Menu/button_close", "click UI_Options/button_close", "frames 5", TAP_LEVELER, "frames 40", LEVEL_UP, "frames 60", "show", "quit");
 		Assert.Contains("UI_Monster_Level_Fanfare/ability/label_ability \"Shockwave gained!\"", top);
 	}
 
@@ -384,7 +384,7 @@ public class CaveJobsTests
 		string data = GameFolders.WithTwister();
 		GameFolders.ResumeInCave(data);
 		string[] shows = Shows(PlayerRun.Run(data, "frames 200", "click HUD/button_almanac", "frames 10", "click UI_Zoom_View/button_next", "frames 10", "show",
-			"click UI_Zoom_View/button_back", "frames 10", "tap 433 70", "frames 10", "show", "quit"));
+			"click UI_Zoom_View/button_back", "frames 10", "tap 433 153", "frames 10", "show", "quit"));
 		Assert.Contains(ZOOM + "label_header_title \"Twister\"", shows[1]);
 		Assert.Contains(ZOOM + "scroll_view/page_stats/table_zoom_abilities/000UI_Zoom_Ability/label_ability_name \"Tornado\"", shows[1]);
 		Assert.Contains(ZOOM + "scroll_view/page_stats/table_zoom_abilities/000UI_Zoom_Ability/label_ability_upgrade \"At full strength from level 1.\"", shows[1]);
