@@ -24,14 +24,13 @@ public class FacebookSocialCreator : LoginClient.ISocialCreator
 	/// <summary>
 	/// The picture the plug-in gives for a user id (a blank one here), of the asked size.
 	/// </summary>
-	private static Texture2D LoadPicture(string a_id, int a_width, int a_height, Action<bool> a_callback)
+	private static void LoadPicture(ref Texture2D a_picture, string a_id, int a_width, int a_height, Action<bool> a_callback)
 	{
-		Texture2D picture = new Texture2D(a_width, a_height) { name = "picture_" + a_id };
+		a_picture = new Texture2D(a_width, a_height) { name = "picture_" + a_id };
 		if (a_callback != null)
 		{
 			a_callback(true);
 		}
-		return picture;
 	}
 
 	private static bool IsPictureLoaded(Texture2D a_picture, int a_width, int a_height)
@@ -57,7 +56,7 @@ public class FacebookSocialCreator : LoginClient.ISocialCreator
 
 		public void LoadImage(int a_width, int a_height, Action<bool> a_callback)
 		{
-			m_Image = LoadPicture(id, a_width, a_height, a_callback);
+			LoadPicture(ref m_Image, id, a_width, a_height, a_callback);
 		}
 
 		public bool IsImageLoaded(int a_width, int a_height)
@@ -85,7 +84,7 @@ public class FacebookSocialCreator : LoginClient.ISocialCreator
 
 		public void LoadImage(int a_width, int a_height, Action<bool> a_callback)
 		{
-			m_Image = LoadPicture(id, a_width, a_height, a_callback);
+			LoadPicture(ref m_Image, id, a_width, a_height, a_callback);
 		}
 
 		public bool IsImageLoaded(int a_width, int a_height)
