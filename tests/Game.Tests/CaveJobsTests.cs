@@ -40,10 +40,10 @@ public class CaveJobsTests
 		Assert.Contains("UI_AlertLowFunds/label_amount \"250\"", cave);
 		Assert.DoesNotContain("UI_UpgradeEquipmentWindow/label_rank \"Rank 3\"", cave);
 
-		// The HUD's servo buttons open the healer's and the leveler's windows as well.
+		// The Upgrades panel's Healer (320,220) and Leveler (320,140) open the healer's and the leveler's windows as well.
 		GameFolders.ResumeInCave(data);
-		string again = PlayerRun.Run(data, "frames 200", "click CaveUpgrades/button_servo_healer", "frames 40", "show",
-			"click UI_UpgradeEquipmentWindow/button_close", "frames 40", "click CaveUpgrades/button_servo_leveler", "frames 40", "show", "quit");
+		string again = PlayerRun.Run(data, "frames 200", "tap 320 220", "frames 40", "show",
+			"click UI_UpgradeEquipmentWindow/button_close", "frames 40", "tap 320 140", "frames 40", "show", "quit");
 		Assert.Contains("UI_ResourceWindow/button_atomium/label_count \"250\"", again);
 		Assert.Contains("UI_UpgradeEquipmentWindow/label_rank \"Rank 2\"", again);
 		Assert.Contains("UI_GridEquipmentWindow/label_equipment_name \"Leveler\"", again);
@@ -338,15 +338,21 @@ public class CaveJobsTests
 
 	const string TAP_MONSTER_TIER1 = "tap 640 360";
 	const string ZOOM = "Cave_UIRoot/UICamera/UI_Zoom_View/";
+	// The almanac's controls: back at the top left, the arrows at the sides, the tabs above its pages, level-up and shop below.
+	const string TAP_ZOOM_BACK = "tap 80 650";
+	const string TAP_ZOOM_NEXT = "tap 1200 360";
+	const string TAP_ZOOM_BIO = "tap 880 530";
+	const string TAP_ZOOM_LEVELER = "tap 440 110";
+	const string TAP_ZOOM_SHOP = "tap 840 110";
 
 	[Fact]
 	public void AlmanacAndTappingTheMonsterOpenItsZoomViewAndBackReturnsToTheCave()
 	{
 		string data = CaveDataFolder();
-		string[] shows = Shows(PlayerRun.Run(data, "frames 200", "click HUD/button_almanac", "frames 10", "show",
-			"click UI_Zoom_View/tab_bio", "frames 3", "show", "click UI_Zoom_View/button_back", "frames 10", "show",
+		string[] shows = Shows(PlayerRun.Run(data, "frames 200", "tap 200 60", "frames 10", "show",
+			TAP_ZOOM_BIO, "frames 3", TAP_ZOOM_SHOP, "frames 60", "show", "tap 1100 690", "frames 30", TAP_ZOOM_BACK, "frames 10", "show",
 			TAP_MONSTER_TIER1, "frames 10", "show", "key Escape", "frames 10", "show",
-			TAP_MONSTER_TIER1, "frames 10", "click UI_Zoom_View/button_leveler", "frames 40", "show",
+			TAP_MONSTER_TIER1, "frames 10", TAP_ZOOM_LEVELER, "frames 40", "show",
 			"click UI_GridEquipmentWindow/button_close", "frames 40", "tap 224 360", "frames 10", "show", "quit"));
 		// The almanac opens on its start monster: name, level, its ability panels, tabs; the HUD is hidden.
 		Assert.Contains(ZOOM + "label_header_title \"Rampage\"", shows[1]);
@@ -363,6 +369,8 @@ public class CaveJobsTests
 		Assert.DoesNotContain(ZOOM + "button_next", shows[1]);
 		Assert.Contains(ZOOM + "scroll_view/page_bio/label_zoom_text_body \"A big green brute who loves knocking buildings down.\"", shows[2]);
 		Assert.DoesNotContain("page_stats", shows[2]);
+		// Its shop button opens the shop's Monster page.
+		Assert.Contains("UI_ShopWindow/Products/Grid/UI_ShopProduct(Clone)/label_item_name \"Twister\"", shows[2]);
 		// Back closes it and brings the HUD back.
 		Assert.DoesNotContain(ZOOM, shows[3]);
 		Assert.Contains("HUD/button_almanac [button]", shows[3]);
@@ -383,8 +391,8 @@ public class CaveJobsTests
 		// Twister, bought in the shop, is the almanac's next page, with its Tornado's texts, and stands in the cave on its own node.
 		string data = GameFolders.WithTwister();
 		GameFolders.ResumeInCave(data);
-		string[] shows = Shows(PlayerRun.Run(data, "frames 200", "click HUD/button_almanac", "frames 10", "click UI_Zoom_View/button_next", "frames 10", "show",
-			"click UI_Zoom_View/button_back", "frames 10", "tap 433 153", "frames 10", "show", "quit"));
+		string[] shows = Shows(PlayerRun.Run(data, "frames 200", "tap 200 60", "frames 10", TAP_ZOOM_NEXT, "frames 10", "show",
+			TAP_ZOOM_BACK, "frames 10", "tap 433 153", "frames 10", "show", "quit"));
 		Assert.Contains(ZOOM + "label_header_title \"Twister\"", shows[1]);
 		Assert.Contains(ZOOM + "scroll_view/page_stats/table_zoom_abilities/000UI_Zoom_Ability/label_ability_name \"Tornado\"", shows[1]);
 		Assert.Contains(ZOOM + "scroll_view/page_stats/table_zoom_abilities/000UI_Zoom_Ability/label_ability_upgrade \"At full strength from level 1.\"", shows[1]);
@@ -412,7 +420,7 @@ public class CaveJobsTests
 		SaveRampage(data, 5, 9);
 		SaveLockedHealer(data);
 		string[] shows = Shows(PlayerRun.Run(data, "frames 200", TAP_MONSTER_TIER1, "frames 10", "show", "tap 640 568", "frames 10", "show",
-			"click UI_Zoom_View/button_back", "frames 10", TAP_HEALER, "frames 40", "show", "click UI_MessageBox/button_ok", "frames 40", "show", "quit"));
+			TAP_ZOOM_BACK, "frames 10", TAP_HEALER, "frames 40", "show", "click UI_MessageBox/button_ok", "frames 40", "show", "quit"));
 		// Level 5 is tier 2: the monster stands on the second spot (10 units above the first), not the first.
 		Assert.DoesNotContain(ZOOM, shows[1]);
 		Assert.Contains(ZOOM + "label_header_sub \"Level 5\"", shows[2]);

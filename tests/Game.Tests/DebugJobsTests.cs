@@ -10,9 +10,10 @@ public class DebugJobsTests
 	public void TheConsoleRunsTypedCommandsAndTheirEffectsStay()
 	{
 		string data = PlayerRun.NewDataFolder();
-		string output = PlayerRun.Run(data, PlayerRun.TO_MAIN_MENU.Concat(PlayerRun.OPEN_CONSOLE).Concat(new[] {
+		// A tap on the input (640,50) focuses it, leaving the console open; the close (1230,670) is tapped too.
+		string output = PlayerRun.Run(data, PlayerRun.TO_MAIN_MENU.Concat(PlayerRun.OPEN_CONSOLE).Concat(new[] { "tap 640 50", "frames 2",
 			"type CSR_Menu/input skipdialogs", "type CSR_Menu/input /SetResource resource_basic 777", "type CSR_Menu/input setresource gold x",
-			"type CSR_Menu/input nope", "show", "click CSR_Menu/button_close", "frames 2", "show", "quit" }).ToArray());
+			"type CSR_Menu/input nope", "show", "tap 1230 670", "frames 2", "show", "quit" }).ToArray());
 		Assert.Contains("CSRConfig finished - CSRFileExists[Yes] CSREnabled[True] CommandCount[8]", output);
 		Assert.Contains("\"[00FF00]AlwaysSkipDialogs = True\"", output);
 		Assert.Contains("\"[00FF00]RESOURCE_BASIC = 777\"", output);

@@ -192,10 +192,10 @@ public class LevelFlowTests
 	{
 		string[] options = { "--assets", AssetsWithDeathWallAtStart() };
 		string output = PlayerRun.RunWith(options, PlayerRun.NewDataFolder(), ToSector(new[] { "type CSR_Menu/input setresource RESOURCE_PREMIUM 5" }, PLAY, new[] {
-			"click UI_ReviveMessageBox/button_yes", "frames 5", "show", "click UI_AlertLowFunds/button_no", "frames 5",
-			"click UI_ReviveMessageBox/button_ad", "frames 10", "show", "quit" }));
+			"tap 390 210", "frames 5", "show", "tap 790 210", "frames 5", "tap 640 210", "frames 10", "show", "quit" }));
 		string[] shows = Shows(output, 2);
-		// 5 of the 10 gems: the low-funds prompt over the still open revive box, the team still down.
+		// Tapped, the revive box's Yes (390,210) finds 5 of the 10 gems: the low-funds prompt over the still open revive box,
+		// the team still down. The prompt's No (790,210) leaves the revive box up, and its ad (640,210) is tapped.
 		Assert.Contains("UI_AlertLowFunds/label_amount \"5\"", shows[1]);
 		Assert.Contains("UI_ReviveMessageBox/button_yes [button]", shows[1]);
 		Assert.Contains("panel_hud_top_left/sprite_main_avatar_health_bar fill=0.00", shows[1]);

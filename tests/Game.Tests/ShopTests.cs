@@ -13,8 +13,10 @@ using Xunit;
 public class ShopTests
 {
 	const string PRODUCT = "UI_ShopWindow/Products/Grid/UI_ShopProduct(Clone)/";
-	const string BUY = "click UI_ShopProduct(Clone)/button_purchase";
-	const string CONFIRM = "click UI_PurchaseMessageBox/button_yes";
+	// Buy on the page's first and second cards, and the purchase box's Yes.
+	const string BUY = "tap 380 250";
+	const string BUY_SECOND = "tap 640 250";
+	const string CONFIRM = "tap 490 210";
 
 	[Fact]
 	public void ShopFromTheCaveBuysWithGemsRefusesLowFundsAndRealMoneyAndKeepsBalancesAfterARestart()
@@ -24,7 +26,7 @@ public class ShopTests
 			CONFIRM, "frames 30", "show", "click UI_MessageBox/button_ok_error", "frames 5",
 			"click UI_ShopWindow/Tabs/UI_ShopTab(Clone)#2", "frames 5", BUY, "frames 5", CONFIRM, "frames 30", "show", "click UI_MessageBox/button_ok", "frames 5",
 			"click UI_ShopWindow/Tabs/UI_ShopTab(Clone)#3", "frames 5", BUY, "frames 5", CONFIRM, "frames 30", "show", "click UI_MessageBox/button_ok", "frames 5",
-			"click UI_ShopWindow/Tabs/UI_ShopTab(Clone)#2", "frames 5", BUY + "#2", "frames 5", CONFIRM, "frames 5", "show",
+			"click UI_ShopWindow/Tabs/UI_ShopTab(Clone)#2", "frames 5", BUY_SECOND, "frames 5", CONFIRM, "frames 5", "show",
 			"click UI_AlertLowFunds/button_yes", "frames 10", "show", "click UI_ShopWindow/button_close", "frames 30", "show", "quit"));
 		// The gems page lists the catalogue's SKUs at the billing stand-in's prices; billing answers
 		// unpaid, so the real-money item is refused and nothing is granted.
@@ -115,7 +117,7 @@ public class ShopTests
 		// After the first win (creeplings unlocked, one Crawler piece) the cave's shop sells the pack on the Monster page, after Twister.
 		string data = GameFolders.AfterFirstWin();
 		string output = PlayerRun.Run(data, "frames 150", "click button_play", "frames 200", "click HUD/button_shop", "frames 60", "click UI_ShopWindow/Tabs/UI_ShopTab(Clone)#4", "frames 5",
-			BUY + "#2", "frames 5", CONFIRM, "frames 30", "show", "quit");
+			BUY_SECOND, "frames 5", CONFIRM, "frames 30", "show", "quit");
 		Assert.DoesNotContain("Exception:", output);
 		Assert.Contains(PRODUCT + "label_item_name#2 \"Blueprint Pack\"", output);
 		Assert.Contains("UI_BlueprintPieceAdded/label_title \"New pieces of the Crawler Rank 2 blueprint!\"", output);
@@ -195,7 +197,7 @@ public static class GameFolders
 	/// its 20 gems are paid; back in the preview.
 	/// </summary>
 	public static readonly string[] BUY_TWISTER = new[] { "click button_play", "frames 60" }.Concat(PlayerRun.START_DIALOG).Concat(new[] {
-		"click Grid/UI_CharacterPortrait_001", "frames 60", "click UI_ShopProduct(Clone)/button_purchase", "frames 5", "click UI_PurchaseMessageBox/button_yes", "frames 30",
+		"click Grid/UI_CharacterPortrait_001", "frames 60", "tap 380 250", "frames 5", "tap 490 210", "frames 30",
 		"click UI_MessageBox/button_ok", "click UI_ShopWindow/button_close", "frames 30" }).ToArray();
 
 	/// <summary>
