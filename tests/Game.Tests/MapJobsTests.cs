@@ -243,10 +243,10 @@ public class MapJobsTests
 		{
 			string data = NewDevice();
 			string run = PlayerRun.Run(server, data, PlayerRun.TO_MAIN_MENU.Concat(TO_PREVIEW).Concat(new[] { "click UI_SectorPlayButton", "frames 10", "show", "click UI_MessageBox/button_ok",
-				"frames 2", "click SelectedCharacters/UI_CharacterPortrait#3", "frames 2", "show",
-				"click Grid/UI_CharacterPortrait_000", "frames 5", "click Grid/UI_CharacterPortrait_000", "frames 5", "show",
-				"click SelectedCharacters/UI_CharacterPortrait/button_dynamic", "frames 5", "click UI_SectorPlayButton", "frames 10", "show",
-				"click UI_MessageBox/button_ok", "frames 2", "click Grid/UI_CharacterPortrait_000", "frames 60", "quit" }).ToArray());
+				"frames 2", "tap 290 70", "frames 2", "show",
+				"tap 70 320", "frames 5", "tap 70 320", "frames 5", "show",
+				"tap 170 170", "frames 5", "click UI_SectorPlayButton", "frames 10", "show",
+				"click UI_MessageBox/button_ok", "frames 2", "tap 70 320", "frames 60", "quit" }).ToArray());
 			string[] shows = run.Split("> show").Skip(1).ToArray();
 			// Play with nobody chosen opens the message box and the preview stays.
 			Assert.Contains("UI_MessageBox/label_title \"No monster\"", shows[0]);
@@ -255,17 +255,20 @@ public class MapJobsTests
 			// With the teleporter's two slots, the third slot is locked: it shows why and takes nobody.
 			Assert.Contains("UI_Tooltip/label_text \"This slot is locked.\"", shows[1]);
 			Assert.DoesNotContain("UI_CharacterPortrait#3/ButtonTrans/level_contents", shows[2]);
-			// A second click on the chosen portrait changes nothing; the slot's clear button empties the team, and Play refuses again.
+			// A second tap on the chosen portrait changes nothing; the slot's clear button empties the team, and Play refuses again.
 			Assert.Contains(SLOT_1_LEVEL + " \"1\"", shows[2]);
 			Assert.DoesNotContain(SLOT_1_LEVEL, shows[3]);
 			Assert.Contains("UI_MessageBox/label_title \"No monster\"", shows[3]);
 			Assert.DoesNotContain("panel_hud_top_left/label_level", run);
 
-			// After a restart the chosen monster is in its slot already, and Play goes straight to the level.
-			string again = PlayerRun.Run(server, data, new[] { "frames 150" }.Concat(TO_PREVIEW).Concat(new[] { "show", "click UI_SectorPlayButton", "frames 30", "show", "quit" }).ToArray());
+			// After a restart the chosen monster is in its slot already. With the list closed (off screen), a tap on the slot
+			// opens it again, the slot's clear button empties it, the list's portrait fills it, and Play goes straight to the level.
+			string again = PlayerRun.Run(server, data, new[] { "frames 150" }.Concat(TO_PREVIEW).Concat(new[] { "show", "tap 470 320", "wait 1", "tap 70 70", "wait 1",
+				"tap 170 170", "frames 5", "show", "tap 70 320", "frames 5", "click UI_SectorPlayButton", "frames 30", "show", "quit" }).ToArray());
 			string[] againShows = again.Split("> show").Skip(1).ToArray();
 			Assert.Contains(SLOT_1_LEVEL + " \"1\"", againShows[0]);
-			Assert.Contains("panel_hud_top_left/label_level \"1\"", againShows[1]);
+			Assert.DoesNotContain(SLOT_1_LEVEL, againShows[1]);
+			Assert.Contains("panel_hud_top_left/label_level \"1\"", againShows[2]);
 		}
 		finally
 		{
