@@ -31,15 +31,16 @@ public class OnlineJobsTests
 		Server.GameServer server = StartServer(@"[
 			{""to"":""*"",""subject"":""Welcome gift"",""body"":""Some coins and gems."",""action"":{""currency"":[{""KI-RAD-BASIC-1"":50}],""items"":[{""templateId"":""KI-RAD-PREMIUM-1"",""quantity"":5}]}},
 			{""to"":""*"",""subject"":""News"",""body"":""Read [url=http://example.test/news]our news[/url]""},
+			{""to"":""*"",""subject"":""Gems"",""body"":""Some gems."",""action"":{""items"":[{""templateId"":""KI-RAD-PREMIUM-1"",""quantity"":3}]}},
 			{""to"":""*"",""category"":""automatic"",""subject"":""adjust"",""body"":""-"",""action"":{""currencyAdjustment"":[{""KI-RAD-BASIC-1"":7}]}}]");
 		string data = GameFolders.InCave();
 		string[] shows;
 		try
 		{
-			shows = GameFolders.Shows(PlayerRun.Run(server, data, "frames 200", "show", "click HUD/button_mail", "frames 60", "show",
-				"click UI_MailboxItem#1", "frames 10", "show", "click UI_MailboxItemZoom/button_read", "frames 30", "show",
-				"click UI_MailboxItem#1", "frames 10", "click UI_MailboxItemZoom/label_solo_message", "frames 2", "show",
-				"click UI_MailboxItemZoom/button_read", "frames 30", "show", "click UI_Mailbox/button_close", "frames 30", "show", "quit"));
+			// Each row is tapped while the rows above it are there: the third (gems only), the second (the news), the first (the gift).
+			shows = GameFolders.Shows(PlayerRun.Run(server, data, "frames 200", "show", "tap 960 60", "frames 60", "show", "tap 240 410", "frames 30",
+				"tap 640 310", "frames 10", "show", "tap 390 160", "frames 30", "tap 640 410", "frames 10", "tap 640 410", "frames 2", "show",
+				"tap 390 160", "frames 30", "tap 640 510", "frames 10", "show", "tap 390 160", "frames 30", "show", "tap 990 610", "frames 30", "show", "quit"));
 			// Every message is gone from the server: the automatic one confirmed and deleted at login, the
 			// others deleted once downloaded (the game keeps them in its local cache).
 			lock (server.SyncRoot)
@@ -57,21 +58,27 @@ public class OnlineJobsTests
 		Assert.Contains("button_atomium/label_count \"507\"", shows[1]);
 		Assert.Contains("UI_Mailbox/ScrollView/Grid/UI_MailboxItem/label_description \"Welcome gift\"", shows[2]);
 		Assert.Contains("UI_Mailbox/ScrollView/Grid/UI_MailboxItem/label_description#2 \"News\"", shows[2]);
+		Assert.Contains("UI_Mailbox/ScrollView/Grid/UI_MailboxItem/label_description#3 \"Gems\"", shows[2]);
 		Assert.DoesNotContain("\"adjust\"", shows[2]);
 		Assert.DoesNotContain("UI_Mailbox/label_status", shows[2]);
-		// Opening the gift shows its body and attachments; Accept credits them once and removes it.
-		Assert.Contains(ZOOM + "label_message \"Some coins and gems.\"", shows[3]);
-		Assert.Contains(ZOOM + "Grid/label_gold \"x50\"", shows[3]);
-		Assert.Contains(ZOOM + "Grid/label_gems \"x5\"", shows[3]);
-		Assert.Contains(ZOOM + "button_read/label \"Accept\"", shows[3]);
-		Assert.Contains("button_atomium/label_count \"557\"", shows[4]);
-		Assert.Contains("button_monsterite/label_count \"25\"", shows[4]);
-		Assert.DoesNotContain("\"Welcome gift\"", shows[4]);
+		// A tap on the window's empty part reaches nothing behind it. The gems-only letter shows its gems and no other amount.
+		Assert.DoesNotContain("UI_FreeGemsPopup", shows[3]);
+		Assert.Contains(ZOOM + "label_title \"Gems\"", shows[3]);
+		Assert.Contains(ZOOM + "Grid/sprite_gems/label_gems \"x3\"", shows[3]);
+		Assert.DoesNotContain("\"x0\"", shows[3]);
 		// The news has no attachment: its link opens, and Delete removes it without crediting.
-		Assert.Contains("Application.OpenURL: http://example.test/news", shows[4]);
-		Assert.Contains(ZOOM + "button_read/label \"Delete\"", shows[5]);
-		Assert.DoesNotContain("UI_MailboxItem", shows[6]);
+		Assert.Contains("Application.OpenURL: http://example.test/news", shows[3]);
+		Assert.Contains("button_monsterite/label_count \"23\"", shows[4]);
+		Assert.Contains(ZOOM + "label_title \"News\"", shows[4]);
+		Assert.Contains(ZOOM + "button_read/label \"Delete\"", shows[4]);
+		// Opening the gift shows its body and attachments; Accept credits them once and removes it.
+		Assert.Contains(ZOOM + "label_message \"Some coins and gems.\"", shows[5]);
+		Assert.Contains(ZOOM + "Grid/sprite_gold/label_gold \"x50\"", shows[5]);
+		Assert.Contains(ZOOM + "Grid/sprite_gems/label_gems \"x5\"", shows[5]);
+		Assert.Contains(ZOOM + "button_read/label \"Accept\"", shows[5]);
 		Assert.Contains("button_atomium/label_count \"557\"", shows[6]);
+		Assert.Contains("button_monsterite/label_count \"28\"", shows[6]);
+		Assert.DoesNotContain("UI_MailboxItem", shows[6]);
 		Assert.Contains("UI_Mailbox/label_status \"Your mailbox is empty.\"", shows[6]);
 		Assert.DoesNotContain("UI_Mailbox", shows[7]);
 
@@ -96,8 +103,8 @@ public class OnlineJobsTests
 		string first, again;
 		try
 		{
-			first = PlayerRun.Run(server, data, "frames 200", "show", "click HUD/button_daily_reward", "wait 2.5", "show", "click UI_DailyBonusCard", "frames 30", "show",
-				"click UI_DailyRewardWindow/button_cancel", "wait 1", "show", "quit");
+			first = PlayerRun.Run(server, data, "frames 200", "show", "tap 440 60", "wait 2.5", "show", "tap 240 410", "frames 30", "tap 240 410", "frames 30", "show",
+				"tap 640 110", "wait 1", "show", "quit");
 			lock (server.SyncRoot)
 			{
 				Assert.Equal(DateTime.UtcNow.Date, server.DailyClaims[server.Accounts.Keys.Single()]);
@@ -121,6 +128,8 @@ public class OnlineJobsTests
 		Assert.Contains("UI_DailyBonusCard/label_amt \"x250\"", shows[3]);
 		Assert.Contains("UI_DailyBonusCard/label_amt#5 \"x", shows[3]);
 		Assert.Contains("button_atomium/label_count \"750\"", shows[3]);
+		// A second tap there (on the picked card, now shut) reaches nothing behind the window.
+		Assert.DoesNotContain("UI_FreeGemsPopup", shows[3]);
 		Assert.DoesNotContain("UI_DailyRewardWindow", shows[4]);
 		Assert.DoesNotContain("HUD/button_daily_reward", shows[4]);
 		Assert.Contains("HUD/button_mail [button]", shows[4]);
