@@ -107,8 +107,8 @@ public class PersistenceManager
 			{
 				PersistObjectWrap mine;
 				bool keepMine = a_local.Objects.TryGetValue(stored.Key, out mine) && mine.Dirty && mine.Version >= stored.Version;
-				// Changed here and, since, on the server too: the player is told the server's copy is used.
-				conflict |= mine != null && mine.Dirty && !keepMine;
+				// Changed here and, since, on the server too (not to the same data): the player is told the server's copy is used.
+				conflict |= mine != null && mine.Dirty && !keepMine && !JToken.DeepEquals(mine.Data, stored.Data);
 				chosen.Objects[stored.Key] = keepMine ? mine : stored;
 				if (a_local.Deleted.Contains(stored.Key) && !keepMine)
 				{

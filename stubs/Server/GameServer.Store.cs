@@ -74,6 +74,7 @@ namespace Server
 				notChosen.Add(new JObject(new JProperty("items", reward["items"].DeepClone())));
 			}
 			DailyClaims[cid] = DateTime.UtcNow.Date;
+			SaveObjects();
 			return Reply(new JObject(new JProperty("rewardKey", NextId("R")),
 				new JProperty("chosen", new JArray(new JObject(new JProperty("items", chosen["items"].DeepClone())))),
 				new JProperty("notChosen", notChosen)));

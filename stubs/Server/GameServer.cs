@@ -63,7 +63,7 @@ namespace Server
 		public string CatalogFile = "data/catalog.json";
 		public string DailyRewardFile = "data/dailyRewards.json";
 		public int? RandomSeed;
-		/// <summary>When set, the persist objects and the mailboxes are read from this file at start and written back on each change.</summary>
+		/// <summary>When set, the persist objects, the mailboxes and the daily claims are read from this file at start and written back on each change.</summary>
 		public string ObjectsFile;
 
 		public static ServerSettings Load(string a_path)
@@ -147,6 +147,8 @@ namespace Server
 				Objects = saved["objects"].ToObject<Dictionary<string, Dictionary<string, StoredObject>>>();
 				foreach (KeyValuePair<string, List<JObject>> mailbox in saved["mail"].ToObject<Dictionary<string, List<JObject>>>())
 					Mail[mailbox.Key] = mailbox.Value;
+				if (saved["dailyClaims"] != null)
+					DailyClaims = saved["dailyClaims"].ToObject<Dictionary<string, DateTime>>();
 			}
 			m_endpoints = new Dictionary<string, Func<Dictionary<string, string>, JObject>>
 			{
@@ -513,7 +515,7 @@ namespace Server
 		void SaveObjects()
 		{
 			if (!string.IsNullOrEmpty(Settings.ObjectsFile))
-				File.WriteAllText(Settings.ObjectsFile, JsonConvert.SerializeObject(new { objects = Objects, mail = Mail }));
+				File.WriteAllText(Settings.ObjectsFile, JsonConvert.SerializeObject(new { objects = Objects, mail = Mail, dailyClaims = DailyClaims }));
 		}
 
 		// ------------------------------------------------------------------ analytics, privacy

@@ -277,7 +277,7 @@ public class BootJobsTests
 	public void ABannedDeviceCanOnlyOpenASupportTicketOrQuit()
 	{
 		string output = RunWithServerSettings("{\"bannedDeviceIds\": [\"player-device-1\"]}",
-			"frames 30", "click UI_PrivacyPolicy(Clone)/button_accept", "frames 60", "show", "click button_two_1", "frames 10", "show", "click button_two_2", "frames 10", "quit");
+			"frames 30", "click UI_PrivacyPolicy(Clone)/button_accept", "frames 60", "show", "click button_two_1", "frames 10", "show", "tap 770 210", "frames 10", "quit");
 		string[] shows = output.Split("> show");
 
 		Assert.Contains("LoginComplete: Result=LR_BANNED", output);
@@ -288,6 +288,7 @@ public class BootJobsTests
 		Assert.Contains("[Support] ticket opened", shows[1]);
 		Assert.Contains("UI_MessageBoxPatching(Clone)/label_title \"Device Banned\"", shows[2]);
 		Assert.Contains("Application.Quit", shows[2]);
+		Assert.DoesNotContain("Exception", shows[2]);
 		Assert.DoesNotContain("OnCinematicStart", output);
 		Assert.DoesNotContain("Loaded scene", output);
 
@@ -309,17 +310,19 @@ public class BootJobsTests
 		string file = Path.GetTempFileName();
 		File.WriteAllText(file, "{\"minClientVersion\": \"1.0.1\"}");
 		string client = PlayerRun.RunWith(new[] { "--port", port.ToString(), "--server-settings", file }, PlayerRun.NewDataFolder(),
-			"frames 30", "click UI_PrivacyPolicy(Clone)/button_accept", "frames 60", "show", "click UI_MessageBox/button_ok", "frames 10", "quit");
+			"frames 30", "click UI_PrivacyPolicy(Clone)/button_accept", "frames 60", "show", "tap 640 210", "frames 10", "quit");
 		Assert.Contains("UI_MessageBox/label_title \"Update Required\"", client);
 		Assert.Contains("Application.OpenURL: http://127.0.0.1:" + port + "/update", client);
 		Assert.Contains("Application.Quit", client);
+		Assert.DoesNotContain("Exception", client);
 
 		string data = RunWithServerSettings("{\"minClientVersion\": \"1.0.0\", \"minDataVersion\": \"1.1\"}",
-			"frames 30", "click UI_PrivacyPolicy(Clone)/button_accept", "frames 60", "show", "click UI_MessageBox/button_ok", "frames 10", "quit");
+			"frames 30", "click UI_PrivacyPolicy(Clone)/button_accept", "frames 60", "show", "tap 640 210", "frames 10", "quit");
 		Assert.Contains("LoginComplete: Result=LR_DATA_OUT_OF_DATE", data);
 		Assert.Contains("UI_MessageBox/label_title \"New Data Available\"", data);
 		Assert.DoesNotContain("Application.OpenURL", data);
 		Assert.Contains("Application.Quit", data);
+		Assert.DoesNotContain("Exception", data);
 	}
 
 	[Fact]

@@ -334,13 +334,34 @@ public class DataJobsTests
 	}
 
 	[Fact]
+	public void TheStartsOwnServerKeepsTodaysDailyRewardClaimAcrossStarts()
+	{
+		string data = GameFolders.InCave();
+		string first = PlayerRun.Run(data, "frames 200", "click HUD/button_daily_reward", "wait 2.5", "click UI_DailyBonusCard", "frames 30",
+			"click UI_DailyRewardWindow/button_cancel", "wait 1", "quit");
+		Assert.Contains("DailyRewardCallback - success[True]", first);
+		GameFolders.ResumeInCave(data);
+		string again = PlayerRun.Run(data, "frames 200", "show", "quit");
+		Assert.Contains("HasDailyRewardWeb - [Success]", again);
+		Assert.DoesNotContain("HUD/button_daily_reward", again);
+	}
+
+	[Fact]
 	public void PausingTheAppSendsItsSaveToTheServer()
 	{
 		GameServer server = PlayerRun.StartServer();
 		try
 		{
-			PlayerRun.Run(server, PlayerRun.NewDataFolder(), PlayerRun.TO_MAIN_MENU.Concat(OPTIONS_MUTE).Concat(new[] { "pause", "resume", "frames 30", "quit" }).ToArray());
-			Assert.Equal("True", (string)ServerObject(server, OnlyCid(server), "UserData")["Objects"]["m_muteSound"]);
+			string data = PlayerRun.NewDataFolder();
+			PlayerRun.Run(server, data, PlayerRun.TO_MAIN_MENU.Concat(OPTIONS_MUTE).Concat(new[] { "pause", "resume", "frames 30", "quit" }).ToArray());
+			string cid = OnlyCid(server);
+			Assert.Equal("True", (string)ServerObject(server, cid, "UserData")["Objects"]["m_muteSound"]);
+
+			// Closed before the server's reply is read, the app leaves its copy unsent a version behind the server's
+			// one, which holds the same data: the next start finds no conflict.
+			EditLocal(data, cid, a_objects => a_objects["UserData"]["version"] = (long)a_objects["UserData"]["version"] - 1);
+			string second = PlayerRun.Run(server, data, "frames 20", "show", "quit");
+			Assert.DoesNotContain("UI_PersistenceConflictBox", second);
 		}
 		finally
 		{

@@ -90,6 +90,7 @@ public class LevelFlowTests
 		Assert.Contains("Pin Sector_2 Sector_1_2: Unlocked, stars 0", output);
 		// The map plays the won sector's completion dialog, whose lines give 100 coins and 2 charges, then 5 gems by mail.
 		Assert.Contains("UI_DialogBoxInstructional/contents/label_text \"Take these coins and healing charges.\"", shows[5]);
+		Assert.DoesNotContain("UI_DialogBoxInstructional/button_skip", shows[5]);
 		Assert.Contains("UI_DialogBoxInstructional/contents/label_text \"The next sector is open, and gems wait in your mailbox.\"", shows[6]);
 		// The first win posts the marketing level-complete event with the sector's number.
 		Assert.Contains("Event levelComplete 1", output);

@@ -73,14 +73,17 @@ namespace UnityEngine
 			}
 		}
 
-		/// <summary>Sends OnApplicationQuit to every behaviour and tells the host to stop.</summary>
+		/// <summary>Tells the host to stop; OnApplicationQuit goes to every behaviour as the current frame ends (at once between frames).</summary>
 		public static void Quit()
 		{
 			Debug.Log("Application.Quit");
 			if (!Host.QuitRequested)
 			{
 				Host.QuitRequested = true;
-				World.SendToAll("OnApplicationQuit");
+				if (!Host.InFrame)
+				{
+					World.SendToAll("OnApplicationQuit");
+				}
 			}
 		}
 

@@ -27,6 +27,9 @@ namespace UnityEngine
 		/// <summary>Set by Application.Quit.</summary>
 		public static bool QuitRequested { get; internal set; }
 
+		/// <summary>True while Frame runs: a quit asked for then takes effect as the frame ends, as the engine's does.</summary>
+		internal static bool InFrame { get; private set; }
+
 		/// <summary>Every address passed to Application.OpenURL.</summary>
 		public static List<string> OpenedUrls { get; } = new List<string>();
 
@@ -53,9 +56,14 @@ namespace UnityEngine
 			return sm_scenes.TryGetValue(a_name, out builder) ? builder : null;
 		}
 
-		/// <summary>Runs one frame.</summary>
+		/// <summary>Runs one frame; none after a quit.</summary>
 		public static void Frame()
 		{
+			if (QuitRequested)
+			{
+				return;
+			}
+			InFrame = true;
 			Time.Advance(FrameTime);
 			Input.BeginFrame();
 			SceneLoading.Update();
@@ -81,6 +89,11 @@ namespace UnityEngine
 				}
 			}
 			Scheduler.Run(Scheduler.Phase.EndOfFrame);
+			InFrame = false;
+			if (QuitRequested)
+			{
+				World.SendToAll("OnApplicationQuit");
+			}
 			World.RunDestroyQueue();
 			if (Paced)
 			{
