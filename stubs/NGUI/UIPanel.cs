@@ -1,5 +1,6 @@
 // Stand-in for the NGUI plug-in: UIPanel, UIRoot, UIAnchor, UIStretch, UIDrawCall and UIDragDropRoot.
-// Panels keep depth and alpha; anchoring, stretching and draw calls are plain (nothing is drawn).
+// Panels keep depth and alpha, and a clipping panel shows only the points in its clip region (moved by
+// clipOffset as its scroll view moves); anchoring, stretching and draw calls are plain (nothing is drawn).
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -14,6 +15,7 @@ public class UIPanel : MonoBehaviour
 	[SerializeField] Clipping mClipping = Clipping.None;
 	[SerializeField] Vector4 mClipRange = new Vector4(0f, 0f, 300f, 200f);
 	[SerializeField] Vector2 mClipSoftness = new Vector2(4f, 4f);
+	[SerializeField] Vector2 mClipOffset = Vector2.zero;
 
 	public int sortingOrder;
 	public int startingRenderQueue = 3000;
@@ -28,7 +30,7 @@ public class UIPanel : MonoBehaviour
 	public Vector4 baseClipRegion { get { return mClipRange; } set { mClipRange = value; } }
 	public Vector4 clipRange { get { return mClipRange; } set { mClipRange = value; } }
 	public Vector2 clipSoftness { get { return mClipSoftness; } set { mClipSoftness = value; } }
-	public Vector2 clipOffset { get { return Vector2.zero; } set { } }
+	public Vector2 clipOffset { get { return mClipOffset; } set { mClipOffset = value; } }
 
 	void OnEnable() { if (!list.Contains(this)) list.Add(this); }
 	void OnDisable() { list.Remove(this); }
@@ -38,6 +40,15 @@ public class UIPanel : MonoBehaviour
 	{
 		if (mClipping != Clipping.None) return new Vector2(mClipRange.z, mClipRange.w);
 		return new Vector2(Screen.width, Screen.height);
+	}
+
+	/// <summary>True when the world point lies in the clip region (always when not clipping).</summary>
+	public bool IsVisible(Vector3 worldPos)
+	{
+		if (mClipping == Clipping.None || mClipping == Clipping.ConstrainButDontClip) return true;
+		Vector3 pos = cachedTransform.InverseTransformPoint(worldPos);
+		return Mathf.Abs(pos.x - mClipRange.x - mClipOffset.x) <= mClipRange.z * 0.5f
+			&& Mathf.Abs(pos.y - mClipRange.y - mClipOffset.y) <= mClipRange.w * 0.5f;
 	}
 
 	public static int CompareFunc(UIPanel a, UIPanel b)

@@ -1,6 +1,7 @@
 // Stand-in for the NGUI plug-in: UIScrollView, UIDragScrollView and the progress bars (UIProgressBar,
 // UISlider, UIScrollBar). The scroll view moves its content by moving its transform and keeps its
-// horizontal/vertical bars in step; bars and sliders keep their value and fire onChange.
+// horizontal/vertical bars and its panel's clip offset in step; bars and sliders keep their value and fire
+// onChange.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -54,7 +55,7 @@ public class UIScrollView : MonoBehaviour
 	public void ResetPosition()
 	{
 		RememberStart();
-		transform.localPosition = mStartPos;
+		SetPosition(mStartPos);
 		currentMomentum = Vector3.zero;
 		UpdateScrollbars(true);
 	}
@@ -62,8 +63,16 @@ public class UIScrollView : MonoBehaviour
 	public void MoveRelative(Vector3 relative)
 	{
 		RememberStart();
-		transform.localPosition += relative;
+		SetPosition(transform.localPosition + relative);
 		UpdateScrollbars(false);
+	}
+
+	/// <summary>Moves the content; the panel's clip offset moves the other way, so the clip region stays in place.</summary>
+	void SetPosition(Vector3 pos)
+	{
+		UIPanel p = panel;
+		if (p != null) p.clipOffset -= new Vector2(pos.x - transform.localPosition.x, pos.y - transform.localPosition.y);
+		transform.localPosition = pos;
 	}
 
 	public void MoveAbsolute(Vector3 absolute)
@@ -106,7 +115,7 @@ public class UIScrollView : MonoBehaviour
 		Vector3 pos = mStartPos;
 		if (b.size.x > view.x) pos.x -= x * (b.size.x - view.x);
 		if (b.size.y > view.y) pos.y += y * (b.size.y - view.y);
-		transform.localPosition = pos;
+		SetPosition(pos);
 		if (updateScrollbars) UpdateScrollbars(false);
 	}
 
@@ -138,6 +147,12 @@ public class UIScrollView : MonoBehaviour
 public class UIDragScrollView : MonoBehaviour
 {
 	public UIScrollView scrollView;
+
+	/// <summary>With none set, the scroll view it lies under, as the plug-in finds it.</summary>
+	void Start()
+	{
+		if (scrollView == null) scrollView = NGUITools.FindInParents<UIScrollView>(transform);
+	}
 
 	void OnPress(bool pressed)
 	{

@@ -93,6 +93,26 @@ public class OnlineJobsTests
 		Assert.Contains("UI_MessageBox/label_title \"No Connection\"", offline[1]);
 		Assert.Contains("UI_Mailbox/label_status \"No connection to the mail server.\"", offline[1]);
 		Assert.DoesNotContain("UI_MailboxItem", offline[1]);
+
+		// With five letters the fifth row lies past the list's clip region, on Collect All: a tap there collects
+		// them all, and a swipe of the list brings the fifth into the region, where a tap opens it.
+		string five = "[" + string.Join(",", Enumerable.Range(1, 5).Select(i => "{\"to\":\"*\",\"subject\":\"Letter " + i + "\",\"body\":\"-\",\"action\":{\"currency\":[{\"KI-RAD-BASIC-1\":10}]}}")) + "]";
+		List<string> fiveShows = new List<string>();
+		foreach (string[] taps in new[] { new[] { "tap 640 110" }, new[] { "swipe 640 310 640 510", "tap 640 310" } })
+		{
+			Server.GameServer fiveServer = StartServer(five);
+			try
+			{
+				fiveShows.Add(PlayerRun.Run(fiveServer, GameFolders.InCave(), new[] { "frames 200", "tap 960 60", "frames 60" }.Concat(taps).Concat(new[] { "frames 30", "show", "quit" }).ToArray()));
+			}
+			finally
+			{
+				fiveServer.Stop();
+			}
+		}
+		Assert.Contains("button_atomium/label_count \"550\"", GameFolders.Shows(fiveShows[0])[1]);
+		Assert.DoesNotContain("UI_MailboxItem", GameFolders.Shows(fiveShows[0])[1]);
+		Assert.Contains(ZOOM + "label_title \"Letter 5\"", GameFolders.Shows(fiveShows[1])[1]);
 	}
 
 	[Fact]
