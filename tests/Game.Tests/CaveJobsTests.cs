@@ -14,7 +14,6 @@ public class CaveJobsTests
 	// With the cave camera at StartPoint (0,10,-30) looking along +z, the healer's camera point
 	// (10,10,0) is seen at this screen point of the 1280x720 screen.
 	const string TAP_HEALER = "tap 847 360";
-	const string HEALER_RANK_PATH = "page_upgrade/UI_Tab_Equipment_Upgrade/upgrade_ranks/rank_{0}/upgrade_parent/level_locked/UI_Equipment_Upgrade_Purchase/btn_levelup";
 
 	[Fact]
 	public void CaveTapOpensHealerUpgradeChargesTheRankAndRefusesShortFunds()
@@ -23,9 +22,9 @@ public class CaveJobsTests
 		PlayerRun.Run(data, PlayerRun.TO_MAIN_MENU.Concat(new[] { "quit" }).ToArray());
 		GameFolders.ResumeInCave(data);
 
+		// The upgrade window's rank rows stand apart: rank 2's button at (640,330), rank 3's at (640,200).
 		string cave = PlayerRun.Run(data, "frames 200", "show", TAP_HEALER, "frames 40", "click tab_upgrade",
-			"click " + string.Format(HEALER_RANK_PATH, 2), "frames 20", "show",
-			"click " + string.Format(HEALER_RANK_PATH, 3), "frames 5", "show", "quit");
+			"tap 640 330", "frames 20", "show", "tap 640 200", "frames 5", "show", "quit");
 		Assert.Contains("Level loaded: Cave", cave);
 		Assert.Contains("HUD/button_map [button]", cave);
 		Assert.Contains("UI_ResourceWindow/button_atomium/label_count \"500\"", cave);
@@ -40,13 +39,17 @@ public class CaveJobsTests
 		Assert.Contains("UI_AlertLowFunds/label_amount \"250\"", cave);
 		Assert.DoesNotContain("UI_UpgradeEquipmentWindow/label_rank \"Rank 3\"", cave);
 
-		// The Upgrades panel's Healer (320,220) and Leveler (320,140) open the healer's and the leveler's windows as well.
+		// The Upgrades panel starts closed; its button (320,60) brings in Healer (320,220) and Leveler (320,140), which open
+		// the healer's and the leveler's windows, and takes them out again.
 		GameFolders.ResumeInCave(data);
-		string again = PlayerRun.Run(data, "frames 200", "tap 320 220", "frames 40", "show",
-			"click UI_UpgradeEquipmentWindow/button_close", "frames 40", "tap 320 140", "frames 40", "show", "quit");
-		Assert.Contains("UI_ResourceWindow/button_atomium/label_count \"250\"", again);
-		Assert.Contains("UI_UpgradeEquipmentWindow/label_rank \"Rank 2\"", again);
-		Assert.Contains("UI_GridEquipmentWindow/label_equipment_name \"Leveler\"", again);
+		string[] again = Shows(PlayerRun.Run(data, "frames 200", "tap 320 220", "frames 40", "show", "tap 320 60", "frames 20", "tap 320 220", "frames 40", "show",
+			"click UI_UpgradeEquipmentWindow/button_close", "frames 40", "tap 320 140", "frames 40", "show",
+			"click UI_GridEquipmentWindow/button_close", "frames 40", "tap 320 60", "frames 20", "tap 320 220", "frames 40", "show", "quit"));
+		Assert.DoesNotContain("UI_UpgradeEquipmentWindow", again[1]);
+		Assert.Contains("UI_ResourceWindow/button_atomium/label_count \"250\"", again[2]);
+		Assert.Contains("UI_UpgradeEquipmentWindow/label_rank \"Rank 2\"", again[2]);
+		Assert.Contains("UI_GridEquipmentWindow/label_equipment_name \"Leveler\"", again[3]);
+		Assert.DoesNotContain("EquipmentWindow", again[4]);
 	}
 
 	[Fact]

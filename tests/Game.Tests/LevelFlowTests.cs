@@ -72,7 +72,7 @@ public class LevelFlowTests
 		string output = PlayerRun.Run(data, ToSector(NONE, PlayerRun.START_DIALOG, new[] {
 			"click UI_SectorPlayButton", "frames 60", "tap 300 90", "frames 500", "show", "click UI_DialogBoxInstructional/button_next", "frames 150", "show",
 			"click UI_VictoryBanner/button_continue", "frames 90", "show", "click sprite_crate", "frames 60", "show", "click UI_BlueprintPieceAdded/button_close", "frames 60",
-			"click btn_next", "frames 60", "show", "click UI_DialogBoxInstructional/button_next", "frames 20", "show", "click UI_DialogBoxInstructional/button_next", "frames 20", "quit" }));
+			"click btn_next", "frames 60", "show", "click UI_DialogBoxInstructional/button_next", "frames 20", "show", "quit" }));
 		string[] shows = Shows(output, 6);
 		Assert.Contains("UI_DialogBoxInstructional/contents/label_text \"The town has seen what a monster can do.\"", shows[1]);
 		Assert.Contains("UI_DialogBoxInstructional/button_skip [button]", shows[1]);
@@ -88,23 +88,25 @@ public class LevelFlowTests
 		Assert.Contains("StartZone GlobalMap", output);
 		Assert.Contains("Pin Sector_1 Sector_1_1: Completed, stars 1", output);
 		Assert.Contains("Pin Sector_2 Sector_1_2: Unlocked, stars 0", output);
-		// The map plays the won sector's completion dialog, whose lines give 100 coins and 2 charges, then 5 gems by mail.
+		// The map plays the won sector's completion dialog, whose first line gives 100 coins, 2 charges and 5 gems by mail.
 		Assert.Contains("UI_DialogBoxInstructional/contents/label_text \"Take these coins and healing charges.\"", shows[5]);
 		Assert.DoesNotContain("UI_DialogBoxInstructional/button_skip", shows[5]);
 		Assert.Contains("UI_DialogBoxInstructional/contents/label_text \"The next sector is open, and gems wait in your mailbox.\"", shows[6]);
 		// The first win posts the marketing level-complete event with the sector's number.
 		Assert.Contains("Event levelComplete 1", output);
 
-		// A restart reads the saved state back: the main menu's Play now goes to the cave; the map does not play the dialog again.
+		// Closed on its second line, the dialog is not played again: a restart reads the saved state back, the main menu's Play
+		// now goes to the cave, and the map does not play the dialog again.
 		string second = PlayerRun.Run(data, "frames 150", "click button_play", "frames 120", "click button_map", "frames 120", "show", "quit");
 		Assert.Contains("StartZone Cave", second);
 		Assert.Contains("StartZone GlobalMap", second);
 		Assert.DoesNotContain("UI_DialogBoxInstructional", second);
 		string save = Save(data);
-		// 550 after the win, the dialog's 100 once; a new player's 5 charges, one paid the play, 2 given.
+		// 550 after the win, the dialog's 100 once; a new player's 5 charges, one paid the play, 2 given; one gift letter.
 		Assert.Contains("\"m_basicCurrency\":\"650\"", save);
 		Assert.Contains("\"m_healingCharges\":\"6\"", save);
 		Assert.Contains("\"Title\":\"Agift\",\"Time\":\"-1\",\"Message\":\"Gemsfortheroad.\",\"Icon\":\"\",\"Category\":\"\",\"Gold\":\"0\",\"Gems\":\"5\"", save);
+		Assert.Equal(2, save.Split("Gemsfortheroad").Length);
 		Assert.Contains("\"m_name\":\"Crawler\",\"m_unlocked\":\"True\",\"m_rank\":\"1\",\"m_ownedAmount\":\"0\",\"m_blueprintPieces\":[\"", save);
 		Assert.Contains("\"m_sceneName\":\"Sector_1_1\",\"m_sectorState\":\"Completed\"", save);
 	}
