@@ -97,7 +97,7 @@ public class MapJobsTests
 			// The first sector's start dialog (two lines) and the map's completion dialog after its win (two lines) are read through; the map's warning of the second sector waits for a later visit.
 			string[] shows = PlayerRun.Run(server, data, PlayerRun.TO_MAIN_MENU.Concat(new[] { "click button_play", "frames 60" }).Concat(PlayerRun.START_DIALOG)
 				.Concat(new[] { "click Grid/UI_CharacterPortrait_000", "frames 5" }).Concat(WinAt("tap 319 97")).Concat(PlayerRun.REWARDS_DIALOG).Concat(CLOSE_TUTORIAL)
-				.Concat(new[] { "click Sector_2", "frames 10", "show", "click UI_SectorOverviewWindow/button_play", "frames 60" })
+				.Concat(new[] { "click Sector_2", "frames 10", "show", "click UI_SectorOverviewWindow/button_play", "frames 60", "tap 679 159", "frames 5", "show", "tap 679 320", "frames 5", "show" })
 				.Concat(WinAt("tap 472 107")).Concat(new[] { "click Sector_3", "frames 10", "show",
 				"click button_premium", "frames 20", "click UI_PurchaseMessageBox/button_yes", "frames 5", "show",
 				"click UI_AlertLowFunds/button_no", "frames 5", "click button_basic", "frames 20", "click UI_PurchaseMessageBox/button_yes", "frames 10", "show", "quit" }).ToArray())
@@ -105,15 +105,18 @@ public class MapJobsTests
 			// The second sector (goal at (40,75)) says what it asks, shows its star rewards and is won at its goal.
 			Assert.Contains("UI_SectorOverviewWindow/label_objective \"Reach the far side of the harbour.\"", shows[2]);
 			Assert.Contains("UI_SectorOverviewWindow/StarRewards/reward_1/txt_amt \"x50\"", shows[2]);
-			Assert.Contains("UI_Victory/item_prize_anim_1/txt_amt \"x50\"", shows[3]);
-			Assert.Contains("Pin Sector_2 Sector_1_2: Completed, stars 1", shows[3]);
-			Assert.Contains("UI_PayGateWindow/button_basic/label_price \"300\"", shows[4]);
-			Assert.Contains("UI_PayGateWindow/button_premium/label_price \"50\"", shows[4]);
-			Assert.Contains("UI_PayGateWindow/label_auto_unlock_time \"23:59:", shows[4]);
+			// In its preview a tap on the animal control officer, then on the depot, shows what each is.
+			Assert.Contains("label_description \"An animal control officer who throws nets at monsters.\"", shows[3]);
+			Assert.Contains("label_description \"A supply depot. Smash it to spill the coins inside.\"", shows[4]);
+			Assert.Contains("UI_Victory/item_prize_anim_1/txt_amt \"x50\"", shows[5]);
+			Assert.Contains("Pin Sector_2 Sector_1_2: Completed, stars 1", shows[5]);
+			Assert.Contains("UI_PayGateWindow/button_basic/label_price \"300\"", shows[6]);
+			Assert.Contains("UI_PayGateWindow/button_premium/label_price \"50\"", shows[6]);
+			Assert.Contains("UI_PayGateWindow/label_auto_unlock_time \"23:59:", shows[6]);
 			// 20 gems held against a price of 50.
-			Assert.Contains("UI_AlertLowFunds/label_amount \"30\"", shows[5]);
-			Assert.Contains("Pay gate of zone 2 unlocked", shows[5]);
-			Assert.DoesNotContain("UI_PayGateWindow", shows[6]);
+			Assert.Contains("UI_AlertLowFunds/label_amount \"30\"", shows[7]);
+			Assert.Contains("Pay gate of zone 2 unlocked", shows[7]);
+			Assert.DoesNotContain("UI_PayGateWindow", shows[8]);
 			Assert.Contains("zone2", File.ReadAllText(Path.Combine(data, "PlayerPrefs.json")));
 
 			// After a restart the zone is open: its sector opens the overview, not the gate, and is won at its goal.
@@ -207,7 +210,8 @@ public class MapJobsTests
 	public void PreviewShowsTheTeamChoiceAndPlaySpawnsTheChosenMonster()
 	{
 		string data = NewDevice();
-		string run = PlayerRun.Run(data, PlayerRun.TO_MAIN_MENU.Concat(TO_PREVIEW).Concat(new[] { "show", "click Grid/UI_CharacterPortrait_000", "frames 5", "show",
+		string run = PlayerRun.Run(data, PlayerRun.TO_MAIN_MENU.Concat(TO_PREVIEW).Concat(new[] { "show", "tap 500 225", "frames 5", "show", "tap 640 157", "frames 5", "show",
+			"click Grid/UI_CharacterPortrait_000", "frames 5", "show",
 			"click UI_SectorPlayButton", "frames 30", "show", "quit" }).ToArray());
 		Assert.Contains("StartZone Sector_1_1", run);
 		string preview = run.Substring(run.IndexOf("> show"));
@@ -221,6 +225,10 @@ public class MapJobsTests
 		Assert.Contains("ScrollView/Grid/UI_CharacterPortrait_000/ButtonTrans/level_contents/label_level \"1\"", preview);
 		Assert.Contains("MonsterStats/label_speed \"50\"", preview);
 		Assert.DoesNotContain(SLOT_1_LEVEL, preview);
+		// A tap on the house, then on the soldier, shows what each is.
+		int soldier = preview.IndexOf("> tap 640 157");
+		Assert.Contains("label_description \"A family home. Knock it down to fill your combo meter.\"", preview.Substring(0, soldier));
+		Assert.Contains("label_description \"A soldier who shoots at monsters from afar.\"", preview.Substring(soldier));
 		// Clicking Rampage's portrait puts it in the first slot, which offers to clear it again.
 		Assert.Contains(SLOT_1_LEVEL + " \"1\"", chosen);
 		Assert.Contains("SelectedCharacters/UI_CharacterPortrait/button_dynamic [button] sprite=UI_Cancel2", chosen);

@@ -86,8 +86,12 @@ public class MenuJobsTests
 		// The madlib parameters of the policy text are filled in the French string too.
 		Assert.Matches(@"notre \[url=http://127\.0\.0\.1:\d+/privacy/fr_FR/policy\.html\]politique de confidentialité\[/url\]", After(first, "click UI_Options/button_privacy"));
 
-		string second = PlayerRun.Run(data, "frames 150", "show", "quit");
+		string second = PlayerRun.Run(data, new[] { "frames 150", "show", "click button_play", "frames 60" }.Concat(PlayerRun.START_DIALOG)
+			.Concat(new[] { "tap 500 225", "frames 5", "show", "tap 640 157", "frames 5", "show", "quit" }).ToArray());
 		Assert.Contains("MainMenu/button_play/label_play \"Jouer\"", second);
+		// In the first sector's preview a tap on the house, then on the soldier, shows what each is in French.
+		Assert.Contains("label_description \"Une maison de famille. Démolissez-la pour remplir votre jauge de combo.\"", After(second, "tap 500 225"));
+		Assert.Contains("label_description \"Un soldat qui tire sur les monstres de loin.\"", After(second, "tap 640 157"));
 	}
 
 	[Fact]
