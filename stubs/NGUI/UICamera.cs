@@ -187,7 +187,7 @@ public class UICamera : MonoBehaviour
 	/// <summary>
 	/// The UI object under a screen point: the UI colliders (under a UIPanel or a UI camera) the ray of
 	/// each UI camera hits, the one with the highest panel and widget depth first, then the nearest; a hit
-	/// outside its panel's clip region is skipped.
+	/// outside its panel's clip region, or on a widget or panel faded out (alpha 0), is skipped.
 	/// Sets lastHit, lastWorldPosition, hoveredObject and currentCamera when something is hit.
 	/// </summary>
 	public static GameObject Raycast(Vector3 screenPos)
@@ -210,6 +210,7 @@ public class UICamera : MonoBehaviour
 				if (panel == null && !t.IsChildOf(uc.transform)) continue;
 				if (panel != null && !panel.IsVisible(h.point)) continue;
 				UIWidget w = NGUITools.FindInParents<UIWidget>(t);
+				if ((w != null ? w.alpha : 1f) * (panel != null ? panel.alpha : 1f) < 0.001f) continue;
 				int depth = (panel != null ? panel.depth * 1000 : 0) + (w != null ? w.depth : 0);
 				if (!found || depth > bestDepth || (depth == bestDepth && h.distance < best.distance))
 				{

@@ -97,7 +97,7 @@ public class MapJobsTests
 			// The first sector's start dialog (two lines) and the map's completion dialog after its win (two lines) are read through; the map's warning of the second sector waits for a later visit.
 			string[] shows = PlayerRun.Run(server, data, PlayerRun.TO_MAIN_MENU.Concat(new[] { "click button_play", "frames 60" }).Concat(PlayerRun.START_DIALOG)
 				.Concat(new[] { "click Grid/UI_CharacterPortrait_000", "frames 5" }).Concat(WinAt("tap 319 97")).Concat(PlayerRun.REWARDS_DIALOG).Concat(CLOSE_TUTORIAL)
-				.Concat(new[] { "click Sector_2", "frames 10", "show", "click UI_SectorOverviewWindow/button_play", "frames 60", "tap 679 159", "frames 5", "show", "tap 679 320", "frames 5", "show" })
+				.Concat(new[] { "click Sector_2", "frames 10", "show", "click UI_SectorOverviewWindow/button_play", "frames 60", "tap 679 320", "frames 5", "show", "tap 679 159", "frames 5", "show" })
 				.Concat(WinAt("tap 472 107")).Concat(new[] { "click Sector_3", "frames 10", "show",
 				"click button_premium", "frames 20", "click UI_PurchaseMessageBox/button_yes", "frames 5", "show",
 				"click UI_AlertLowFunds/button_no", "frames 5", "click button_basic", "frames 20", "click UI_PurchaseMessageBox/button_yes", "frames 10", "show", "quit" }).ToArray())
@@ -105,9 +105,9 @@ public class MapJobsTests
 			// The second sector (goal at (40,75)) says what it asks, shows its star rewards and is won at its goal.
 			Assert.Contains("UI_SectorOverviewWindow/label_objective \"Reach the far side of the harbour.\"", shows[2]);
 			Assert.Contains("UI_SectorOverviewWindow/StarRewards/reward_1/txt_amt \"x50\"", shows[2]);
-			// In its preview a tap on the animal control officer, then on the depot, shows what each is.
-			Assert.Contains("label_description \"An animal control officer who throws nets at monsters.\"", shows[3]);
-			Assert.Contains("label_description \"A supply depot. Smash it to spill the coins inside.\"", shows[4]);
+			// In its preview a tap on the depot (under the targeting ring, faded out), then on the animal control officer, shows what each is.
+			Assert.Contains("label_description \"A supply depot. Smash it to spill the coins inside.\"", shows[3]);
+			Assert.Contains("label_description \"An animal control officer who throws nets at monsters.\"", shows[4]);
 			Assert.Contains("UI_Victory/item_prize_anim_1/txt_amt \"x50\"", shows[5]);
 			Assert.Contains("Pin Sector_2 Sector_1_2: Completed, stars 1", shows[5]);
 			Assert.Contains("UI_PayGateWindow/button_basic/label_price \"300\"", shows[6]);
