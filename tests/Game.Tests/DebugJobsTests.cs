@@ -10,8 +10,9 @@ public class DebugJobsTests
 	public void TheConsoleRunsTypedCommandsAndTheirEffectsStay()
 	{
 		string data = PlayerRun.NewDataFolder();
-		// A tap on the input (640,50) focuses it, leaving the console open; the close (1230,670) is tapped too.
-		string output = PlayerRun.Run(data, PlayerRun.TO_MAIN_MENU.Concat(PlayerRun.OPEN_CONSOLE).Concat(new[] { "tap 640 50", "frames 2",
+		// A tap on the input (640,50) focuses it, leaving the console open; the close (1230,670) is tapped too. Taps on
+		// empty parts of the console (340,460 and 310,100) reach nothing behind it: not the options' sound and privacy buttons.
+		string output = PlayerRun.Run(data, PlayerRun.TO_MAIN_MENU.Concat(PlayerRun.OPEN_CONSOLE).Concat(new[] { "tap 640 50", "frames 2", "tap 340 460", "tap 310 100", "frames 5",
 			"type CSR_Menu/input skipdialogs", "type CSR_Menu/input /SetResource resource_basic 777", "type CSR_Menu/input setresource gold x",
 			"type CSR_Menu/input nope", "show", "tap 1230 670", "frames 2", "show", "quit" }).ToArray());
 		Assert.Contains("CSRConfig finished - CSRFileExists[Yes] CSREnabled[True] CommandCount[8]", output);
@@ -19,6 +20,8 @@ public class DebugJobsTests
 		Assert.Contains("\"[00FF00]RESOURCE_BASIC = 777\"", output);
 		Assert.Contains("\"[FF0000][ERROR][FFFFFF]Usage: setresource RESOURCE_BASIC|RESOURCE_PREMIUM|RESOURCE_ENERGY COUNT - set a balance\"", output);
 		Assert.Contains("\"[FF0000][ERROR][FFFFFF]No command for arg - nope\"", output);
+		Assert.DoesNotContain("icon_sound_off", output);
+		Assert.DoesNotContain("UI_PrivacyPolicy", output.Substring(output.IndexOf("> tap 340 460")));
 		// The main menu's frame rate overlay.
 		Assert.Contains("UICamera/FPSDisplay/label_current \"CUR = 30.00\"", output);
 		Assert.Contains("UICamera/FPSDisplay/label_scene \"Scene = MainMenu\"", output);

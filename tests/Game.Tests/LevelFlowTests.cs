@@ -71,9 +71,10 @@ public class LevelFlowTests
 		string data = PlayerRun.NewDataFolder();
 		string output = PlayerRun.Run(data, ToSector(NONE, PlayerRun.START_DIALOG, new[] {
 			"click UI_SectorPlayButton", "frames 60", "tap 300 90", "frames 500", "show", "click UI_DialogBoxInstructional/button_next", "frames 150", "show",
-			"click UI_VictoryBanner/button_continue", "frames 90", "show", "click sprite_crate", "frames 60", "show", "click UI_BlueprintPieceAdded/button_close", "frames 60",
+			"click UI_VictoryBanner/button_continue", "frames 90", "show", "tap 270 680", "frames 60", "tap 640 400", "click UI_ShopWindow/Tabs/UI_ShopTab(Clone)#2", "frames 5",
+			"tap 380 250", "frames 5", "tap 490 210", "frames 30", "show", "tap 640 210", "tap 1100 690", "frames 10", "click sprite_crate", "frames 60", "show", "click UI_BlueprintPieceAdded/button_close", "frames 60",
 			"click btn_next", "frames 60", "show", "click UI_DialogBoxInstructional/button_next", "frames 20", "show", "click UI_DialogBoxInstructional/button_next", "frames 20", "quit" }));
-		string[] shows = Shows(output, 6);
+		string[] shows = Shows(output, 7);
 		Assert.Contains("UI_DialogBoxInstructional/contents/label_text \"The town has seen what a monster can do.\"", shows[1]);
 		Assert.Contains("UI_DialogBoxInstructional/button_skip [button]", shows[1]);
 		Assert.DoesNotContain("UI_VictoryBanner", shows[1]);
@@ -85,13 +86,16 @@ public class LevelFlowTests
 		Assert.Contains("button_atomium/label_count \"550\"", output);
 		Assert.Contains("UI_Victory/prize1/transform_prize1/prize_blueprint/label_amount \"1/6\"", output);
 		Assert.Contains("UI_BlueprintPieceAdded/label_title \"New pieces of the Crawler Rank 2 blueprint!\"", output);
+		// The victory window's gem count opens the shop over it, where a tap on a card (640,400) leaves the crate shut and 1000 gold is bought.
+		Assert.Contains("UI_MessageBox/label_title \"Thank You\"", shows[4]);
+		Assert.DoesNotContain("transform_prize1", shows[4].Remove(shows[4].IndexOf("> tap")));
 		Assert.Contains("StartZone GlobalMap", output);
 		Assert.Contains("Pin Sector_1 Sector_1_1: Completed, stars 1", output);
 		Assert.Contains("Pin Sector_2 Sector_1_2: Unlocked, stars 0", output);
 		// The map plays the won sector's completion dialog, whose lines give 100 coins and 2 charges, then 5 gems by mail.
-		Assert.Contains("UI_DialogBoxInstructional/contents/label_text \"Take these coins and healing charges.\"", shows[5]);
-		Assert.DoesNotContain("UI_DialogBoxInstructional/button_skip", shows[5]);
-		Assert.Contains("UI_DialogBoxInstructional/contents/label_text \"The next sector is open, and gems wait in your mailbox.\"", shows[6]);
+		Assert.Contains("UI_DialogBoxInstructional/contents/label_text \"Take these coins and healing charges.\"", shows[6]);
+		Assert.DoesNotContain("UI_DialogBoxInstructional/button_skip", shows[6]);
+		Assert.Contains("UI_DialogBoxInstructional/contents/label_text \"The next sector is open, and gems wait in your mailbox.\"", shows[7]);
 		// The first win posts the marketing level-complete event with the sector's number.
 		Assert.Contains("Event levelComplete 1", output);
 
@@ -101,8 +105,8 @@ public class LevelFlowTests
 		Assert.Contains("StartZone GlobalMap", second);
 		Assert.DoesNotContain("UI_DialogBoxInstructional", second);
 		string save = Save(data);
-		// 550 after the win, the dialog's 100 once; a new player's 5 charges, one paid the play, 2 given.
-		Assert.Contains("\"m_basicCurrency\":\"650\"", save);
+		// 550 after the win, 1000 bought, the dialog's 100 once; a new player's 5 charges, one paid the play, 2 given.
+		Assert.Contains("\"m_basicCurrency\":\"1650\"", save);
 		Assert.Contains("\"m_healingCharges\":\"6\"", save);
 		Assert.Contains("\"Title\":\"Agift\",\"Time\":\"-1\",\"Message\":\"Gemsfortheroad.\",\"Icon\":\"\",\"Category\":\"\",\"Gold\":\"0\",\"Gems\":\"5\"", save);
 		Assert.Contains("\"m_name\":\"Crawler\",\"m_unlocked\":\"True\",\"m_rank\":\"1\",\"m_ownedAmount\":\"0\",\"m_blueprintPieces\":[\"", save);
@@ -150,7 +154,9 @@ public class LevelFlowTests
 	{
 		// The second sector's death wall (25 behind the monster's start, 3 a second) reaches the team.
 		string[] shows = Shows(PlayerRun.Run(PlayerRun.NewDataFolder(), PlayerRun.TO_MAIN_MENU.Concat(PlayerRun.SectorWithTeam(1)).Concat(new[] {
-			"click UI_AbilitySlot_Rampage_Shockwave", "wait 10", "show", "click UI_ReviveMessageBox/button_no", "frames 40", "show", "click btn_retry", "frames 60", "show", "quit" }).ToArray()), 3);
+			"click UI_AbilitySlot_Rampage_Shockwave", "wait 10", "show", "click UI_ReviveMessageBox/button_no", "frames 40", "show",
+			"tap 100 680", "frames 60", "tap 640 250", "frames 5", "tap 790 210", "tap 380 250", "frames 5", "tap 490 210", "frames 30", "show", "tap 640 210", "tap 1100 690", "frames 10",
+			"tap 440 680", "frames 5", "tap 640 240", "frames 10", "show", "click UI_RefillEnergy/button_close", "click btn_retry", "frames 60", "show", "quit" }).ToArray()), 5);
 		// The revive is offered for the premium cost (10), with the ad, counting down from 10 s.
 		Assert.Contains("UI_ReviveMessageBox/label_title \"Revive your team?\"", shows[1]);
 		Assert.Contains("UI_ReviveMessageBox/button_yes/label_cost \"x10\"", shows[1]);
@@ -164,10 +170,15 @@ public class LevelFlowTests
 		Assert.Matches("UI_RetryWindowSmartTip/label_title \"(Bring more monsters\\.|Use your abilities often\\.)\"", shows[2]);
 		Assert.Contains("UI_RetryWindowSmartTip/btn_retry/label \"Retry\"", shows[2]);
 		Assert.Contains("UI_RetryWindowSmartTip/Cost/label_cost \"1\"", shows[2]);
+		// Its coin count opens the shop over it: the second card's Buy (640,250) asks, No, then 1000 gold is bought; its energy
+		// count opens the refill window, whose video plays. Nothing behind them restarts the sector.
+		Assert.Contains("UI_MessageBox/label_title \"Thank You\"", shows[3]);
+		Assert.Contains("UI_RefillEnergy/button_video/label_cooldown \"29:5", shows[4]);
+		Assert.DoesNotContain("StartZone", shows[2] + shows[3]);
 		// Retry loads the sector again, back in its preview.
-		Assert.Contains("StartZone Sector_1_2", shows[2]);
-		Assert.Contains("Anchor_Bottom/UI_SectorPlayButton [button]", shows[3]);
-		Assert.DoesNotContain("UI_RetryWindow", shows[3]);
+		Assert.Contains("StartZone Sector_1_2", shows[4]);
+		Assert.Contains("Anchor_Bottom/UI_SectorPlayButton [button]", shows[5]);
+		Assert.DoesNotContain("UI_RetryWindow", shows[5]);
 	}
 
 	[Fact]
@@ -193,16 +204,21 @@ public class LevelFlowTests
 	{
 		string[] options = { "--assets", AssetsWithDeathWallAtStart() };
 		string output = PlayerRun.RunWith(options, PlayerRun.NewDataFolder(), ToSector(new[] { "type CSR_Menu/input setresource RESOURCE_PREMIUM 5" }, PLAY, new[] {
-			"tap 390 210", "frames 5", "show", "tap 790 210", "frames 5", "tap 640 210", "frames 10", "show", "quit" }));
-		string[] shows = Shows(output, 2);
+			"tap 390 210", "frames 5", "show", "tap 790 210", "frames 5", "tap 390 210", "frames 5", "tap 490 210", "frames 60", "click UI_ShopWindow/Tabs/UI_ShopTab(Clone)#3", "frames 5",
+			"tap 380 250", "frames 5", "tap 490 210", "frames 30", "show", "tap 640 210", "tap 1100 690", "frames 10", "tap 640 210", "frames 10", "show", "quit" }));
+		string[] shows = Shows(output, 3);
 		// Tapped, the revive box's Yes (390,210) finds 5 of the 10 gems: the low-funds prompt over the still open revive box,
-		// the team still down. The prompt's No (790,210) leaves the revive box up, and its ad (640,210) is tapped.
+		// the team still down. The prompt's No (790,210) leaves the revive box up; its Shop (490,210) opens the shop over it, where
+		// 5 healing charges are bought (a card's Buy, the purchase box's Yes and the result's OK reach nothing behind); then its ad (640,210) is tapped.
 		Assert.Contains("UI_AlertLowFunds/label_amount \"5\"", shows[1]);
 		Assert.Contains("UI_ReviveMessageBox/button_yes [button]", shows[1]);
 		Assert.Contains("panel_hud_top_left/sprite_main_avatar_health_bar fill=0.00", shows[1]);
+		Assert.Contains("UI_MessageBox/label_title \"Thank You\"", shows[2]);
+		Assert.Contains("UI_ReviveMessageBox/button_yes [button]", shows[2]);
+		Assert.Contains("panel_hud_top_left/sprite_main_avatar_health_bar fill=0.00", shows[2]);
 		// The ad plays (the stand-in finishes it at once) and the team is back.
-		Assert.Contains("panel_hud_top_left/sprite_main_avatar_health_bar fill=1.00", shows[2]);
-		Assert.DoesNotContain("UI_ReviveMessageBox", shows[2]);
+		Assert.Contains("panel_hud_top_left/sprite_main_avatar_health_bar fill=1.00", shows[3]);
+		Assert.DoesNotContain("UI_ReviveMessageBox", shows[3]);
 		Assert.DoesNotContain("UI_RetryWindow", output);
 	}
 

@@ -117,10 +117,12 @@ public class ShopTests
 		// After the first win (creeplings unlocked, one Crawler piece) the cave's shop sells the pack on the Monster page, after Twister.
 		string data = GameFolders.AfterFirstWin();
 		string output = PlayerRun.Run(data, "frames 150", "click button_play", "frames 200", "click HUD/button_shop", "frames 60", "click UI_ShopWindow/Tabs/UI_ShopTab(Clone)#4", "frames 5",
-			BUY_SECOND, "frames 5", CONFIRM, "frames 30", "show", "quit");
+			BUY_SECOND, "frames 5", CONFIRM, "frames 30", "tap 640 210", "frames 5", BUY_SECOND, "frames 5", "show", "quit");
 		Assert.DoesNotContain("Exception:", output);
 		Assert.Contains(PRODUCT + "label_item_name#2 \"Blueprint Pack\"", output);
 		Assert.Contains("UI_BlueprintPieceAdded/label_title \"New pieces of the Crawler Rank 2 blueprint!\"", output);
+		// With the result's OK tapped, the piece window keeps a tap beside its close off the card's Buy behind it.
+		Assert.DoesNotContain("UI_PurchaseMessageBox", output);
 		Assert.Contains("button_monsterite/label_count \"10\"", output);
 		Newtonsoft.Json.Linq.JObject saved = (Newtonsoft.Json.Linq.JObject)Newtonsoft.Json.Linq.JObject.Parse(File.ReadAllText(Directory.GetFiles(data, "Persist_*.json").Single()))["objects"];
 		Assert.Equal(4, saved["CreeplingData"]["data"]["Objects"]["m_creeplingDataMapValues"][0]["m_blueprintPieces"].Count());
