@@ -300,7 +300,7 @@ public class PreviewModeTooltipManager : MonoBehaviour
 		
 		KillTimers();
 		
-		if(a_removeRing)
+		if(a_removeRing && MonsterClient.Instance.MonsterActorView != null)
 			MonsterClient.Instance.MonsterActorView.RemoveTargetingArrow();
 		
 		TargetMarker.RemoveChainMarkers();

@@ -241,6 +241,16 @@ public class MapJobsTests
 		JObject user = SavedUser(data);
 		Assert.Equal("4", (string)user["m_healingCharges"]);
 		Assert.Equal(new[] { "Rampage" }, user["m_previousMonsters"].Select(n => (string)n).ToArray());
+
+		// The game menu's Exit leaves a preview after a tap on the house, and Sector_1_2's (from the builder level select) after a
+		// tap on its animal control officer: each time the main menu loads and nothing throws.
+		string[] exit = { "tap 1220 660", "frames 5", "tap 640 260", "frames 60" };
+		string left = PlayerRun.Run(NewDevice(), PlayerRun.TO_MAIN_MENU.Concat(TO_PREVIEW).Concat(new[] { "tap 500 225", "frames 5" }).Concat(exit)
+			.Concat(PlayerRun.OPEN_CONSOLE).Concat(new[] { "type CSR_Menu/input loadscene LevelSelect", "frames 20", "click grid_zone1/UI_HackSectorButton(Clone)_1",
+			"frames 60", "tap 679 159", "frames 5", "show" }).Concat(exit).Concat(new[] { "quit" }).ToArray());
+		Assert.Contains("label_description \"An animal control officer who throws nets at monsters.\"", left);
+		Assert.Equal(3, left.Split("Level loaded: MainMenu").Length - 1);
+		Assert.DoesNotContain("Exception:", left);
 	}
 
 	[Fact]
