@@ -28,7 +28,7 @@ public class AILogicBehavior : BehaviorInstance
     {
         // CanUpdate reads ActorData and AgentBehavior from the cache, so this call needs
         // MyDataCacheBehavior to be set by OnCoreObjectReady first.
-        if (!CanUpdate(MyDataCacheBehavior))
+        if (MyDataCacheBehavior == null || !CanUpdate(MyDataCacheBehavior))
         {
             return;
         }
@@ -173,11 +173,12 @@ public class AILogicBehavior : BehaviorInstance
             AILogic = new List<AILogic>();
             foreach (AILogic logic in aiLogicTemplate.m_aiLogic)
             {
-                if (logic.Initialize(MyDataCacheBehavior))
+                // Each routine is cloned so that per-monster state is not shared through the
+                // template's instances.
+                var clonedLogic = logic.Clone();
+                if (clonedLogic.Initialize(MyDataCacheBehavior))
                 {
-                    // Each routine is cloned so that per-monster state is not shared through the
-                    // template's instances.
-                    AILogic.Add(logic.Clone());
+                    AILogic.Add(clonedLogic);
                 }
             }
         }
