@@ -974,6 +974,7 @@ public class AbilityBehavior : BehaviorInstance
     {
         return (a_instance == m_basicAttackAbility ||
                 a_instance == m_groundAttackAbility ||
+                a_instance == m_aerialAttackAbility ||
                 a_instance == m_alternateBasicAttackAbility);
     }
 
@@ -1089,9 +1090,9 @@ public class AbilityBehavior : BehaviorInstance
 
     public void FireBasicAttack()
     {
-        // BasicAttack is never null-checked before this line, so a creature with no basic attack
-        // throws here.
-        if (!this.BasicAttack.Enabled)
+        // A creature with no basic attack skips this check; GetBasicAttack below handles that
+        // case.
+        if (this.BasicAttack != null && !this.BasicAttack.Enabled)
         {
             return;
         }
@@ -1240,10 +1241,10 @@ public class AbilityBehavior : BehaviorInstance
         {
             AbilityInstance pInstance = Abilities[i];
 
-            // The ground, basic and alternate basic attacks keep their own cooldowns; every other
-            // non-null ability gets the override.
+            // The ground, aerial, basic and alternate basic attacks keep their own cooldowns; every
+            // other non-null ability gets the override.
             if(pInstance != null && 
-                (pInstance != m_basicAttackAbility && pInstance != m_groundAttackAbility && pInstance != m_alternateBasicAttackAbility))
+                (pInstance != m_basicAttackAbility && pInstance != m_groundAttackAbility && pInstance != m_aerialAttackAbility && pInstance != m_alternateBasicAttackAbility))
             {
                 pInstance.CoolDownOverride = a_fCoolDownValue;
 
@@ -1635,6 +1636,7 @@ public class AbilityBehavior : BehaviorInstance
             // we don't really care about basic attacks from the event standpoint
             if (pAbilityInstance != m_basicAttackAbility
              && pAbilityInstance != m_alternateBasicAttackAbility
+             && pAbilityInstance != m_aerialAttackAbility
              && pAbilityInstance != m_groundAttackAbility)
             {
 	            EventParticipant pEventParticipant = new EventParticipant();
