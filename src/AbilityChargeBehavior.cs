@@ -79,7 +79,7 @@ public class AbilityChargeBehavior : BehaviorInstance
 
 		m_rotator = gameObject.transform.Find(m_abilChargeTemplate.m_rotatorTransformName);
 
-		if(m_dataCacheBehavior.MoveBehavior != null)
+		if(m_dataCacheBehavior != null && m_dataCacheBehavior.MoveBehavior != null)
 		{
 			m_dataCacheBehavior.MoveBehavior.SetRotationLock(m_abilChargeTemplate.m_followTargetWhileNotCharging);
 		}
@@ -117,7 +117,10 @@ public class AbilityChargeBehavior : BehaviorInstance
 			// m_currentCharge counts down to zero, and IsCharging is true only while it is above
 			// zero.
 			m_currentCharge -= Time.deltaTime;
-			m_lastRotation = m_rotator.rotation;
+			if(m_rotator != null)
+			{
+				m_lastRotation = m_rotator.rotation;
+			}
 
 			if((m_chargeEffectObject) && (m_abilChargeTemplate.m_chargeTime > 0.0f))
 			{
@@ -128,7 +131,8 @@ public class AbilityChargeBehavior : BehaviorInstance
 			}
 			
 			if(	(m_abilChargeTemplate.m_faceTargetWhileCharging) &&
-				(m_target != null) )
+				(m_target != null) &&
+				(m_rotator != null) )
 			{
 				float distance = Vector3.Distance(gameObject.transform.position, m_targetDataCache.Transform.position);
 
@@ -312,6 +316,7 @@ public class AbilityChargeBehavior : BehaviorInstance
 		if(m_chargeEffectObject)
 		{
 			MonoSingleton<BaseClient>.Instance.PoolManager.ReturnObject(m_chargeEffectObject);
+			m_chargeEffectObject = null;
 		}
 	}
 
@@ -326,6 +331,7 @@ public class AbilityChargeBehavior : BehaviorInstance
 		if(m_chargeEffectObject)
 		{
 			MonoSingleton<BaseClient>.Instance.PoolManager.ReturnObject(m_chargeEffectObject);
+			m_chargeEffectObject = null;
 		}
 	}
 
