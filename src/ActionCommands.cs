@@ -487,7 +487,7 @@ public class GameObjectContextData : ExtendedContextData, IPoolManagerListener
         set 
         {
             // Setting the same object again returns early, so the listener is not added twice.
-            if( m_object == value )
+            if( ReferenceEquals( m_object, value ) )
             {
                 return;
             }
