@@ -6,7 +6,7 @@ class AffectReinforcementRateResult : MonsterResult
 {
 	public float m_rateModifier;
 	
-	private bool m_undone = false;
+	private float m_totalModifier = 0.0f;
 	
 	public AffectReinforcementRateResult() { }
 
@@ -50,6 +50,7 @@ class AffectReinforcementRateResult : MonsterResult
 		if ( reinforcementProvider != null )
 		{
 			reinforcementProvider.RateModifier += m_rateModifier;			
+			m_totalModifier += m_rateModifier;
 		}
 		
 		return true;
@@ -59,12 +60,12 @@ class AffectReinforcementRateResult : MonsterResult
 	{
 		
 		ReinforcementWaveBehavior reinforcementProvider =  MonsterClient.Instance.ReinforcementWaveBehavior;
-		// The flag keeps repeated undo calls from subtracting the modifier more than once. It is
-		// never reset, so a later run is not undone.
-		if ( reinforcementProvider != null && !m_undone )
+		// The total accumulates over pulses, so a single undo removes every change, and repeated
+		// undo calls subtract nothing more.
+		if ( reinforcementProvider != null )
 		{
-			reinforcementProvider.RateModifier -= m_rateModifier;
-			m_undone = true;
+			reinforcementProvider.RateModifier -= m_totalModifier;
+			m_totalModifier = 0.0f;
 		}
 		
 		
