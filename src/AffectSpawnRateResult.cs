@@ -45,6 +45,10 @@ public class AffectSpawnRateResult : MonsterResult
 		}
 		GameObject pOwner = data.GetOwner();
 		GameObject pTarget = data.GetTarget();
+		if (pTarget == null)
+		{
+			return false;
+		}
 
 		
 		
@@ -71,7 +75,7 @@ public class AffectSpawnRateResult : MonsterResult
 		
 		// The key is either a literal number or a key looked up on the owner, which gives zero
 		// when the key is absent.
-		if(!float.TryParse(m_spawnRateAdjustmentKey, out amountToAdjust )   )
+		if(!float.TryParse(m_spawnRateAdjustmentKey, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out amountToAdjust )   )
 		{
 			amountToAdjust = KeyValueBehavior.GetValueOrZero(pOwner, m_spawnRateAdjustmentKey);
 		}

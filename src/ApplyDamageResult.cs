@@ -26,6 +26,10 @@ public class ApplyDamageResult : MonsterResult
 
 		GameObject owner = data.GetOwner();
 		GameObject target = data.GetTarget();
+		if (target == null)
+		{
+			return false;
+		}
 
 		float damage = m_fDamageAmount;
 		DamageFlag flags = m_eDamageFlags;

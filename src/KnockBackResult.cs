@@ -43,6 +43,10 @@ public class KnockBackResult : MonsterResult
 
 		GameObject owner = data.GetOwner();
 		GameObject target = data.GetTarget();
+		if (target == null)
+		{
+			return false;
+		}
 
 		DataCacheBehavior targetCache = target.GetComponentInChildren<DataCacheBehavior>();
 		if (!targetCache || !targetCache.AgentBehavior || (targetCache.ActorData && targetCache.ActorData.IsDead))
