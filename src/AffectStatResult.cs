@@ -53,6 +53,10 @@ public class AffectStatResult : MonsterResult
 		}
 		UnityEngine.GameObject pOwner = data.GetOwner();
 		UnityEngine.GameObject pTarget = data.GetTarget();
+		if (pTarget == null)
+		{
+			return false;
+		}
 
 		ActorData actorData = pTarget.GetComponentInChildren<ActorData>();	
 		if( !actorData )
@@ -69,7 +73,7 @@ public class AffectStatResult : MonsterResult
 
 		float amountToAdjust;
 		// A literal number is used as is; otherwise the value comes from the owner's key, or zero.
-		if(!float.TryParse(m_statAdjustmentKey, out amountToAdjust)   ) 
+		if(!float.TryParse(m_statAdjustmentKey, System.Globalization.NumberStyles.Float | System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out amountToAdjust)   ) 
 		{
 			amountToAdjust = KeyValueBehavior.GetValueOrZero(pOwner, m_statAdjustmentKey);
 		}
