@@ -414,8 +414,9 @@ public class AgentBehavior : BehaviorInstance, IRadarListener
 	{
 		if (m_pMoveDoneDelegate != null)
 		{
-			m_pMoveDoneDelegate(newLocation, damageActionType);
+			MoveDoneDelegate moveDoneDelegate = m_pMoveDoneDelegate;
 			m_pMoveDoneDelegate = null;
+			moveDoneDelegate(newLocation, damageActionType);
 		}
 		if (m_dataCacheBehavior != null && m_dataCacheBehavior.ActorData != null && !m_dataCacheBehavior.ActorData.IsDead)
 		{
@@ -467,8 +468,9 @@ public class AgentBehavior : BehaviorInstance, IRadarListener
 		}
 		if (m_pMoveDoneDelegate != null)
 		{
-			m_pMoveDoneDelegate(false);
+			MoveDoneDelegate moveDoneDelegate = m_pMoveDoneDelegate;
 			m_pMoveDoneDelegate = null;
+			moveDoneDelegate(false);
 		}
 	}
 
@@ -647,10 +649,6 @@ public class AgentBehavior : BehaviorInstance, IRadarListener
 					break;
 				}
 			}
-			if (m_currentState == AgentState.Confused && IsMoving())
-			{
-				StopMoving();
-			}
 			m_currentState = a_newState;
 		}
 	}
@@ -742,6 +740,11 @@ public class AgentBehavior : BehaviorInstance, IRadarListener
 		{
 			SwitchState(AgentState.Confused);
 			return;
+		}
+		// Leaving confusion ends the wander move before any queued order or target move starts.
+		if (m_currentState == AgentState.Confused)
+		{
+			StopMoving();
 		}
 		// m_bQueuedMove is consumed at most once per frame across all agents, because the frame
 		// stamp is static. Monsters skip this limit. Example: two non-monster agents both queue a
