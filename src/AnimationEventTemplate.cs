@@ -28,6 +28,11 @@ public class AnimationEventTemplate : BehaviorTemplate
         // they do not.
         foreach (AnimationAction action in m_ActionList)
         {
+            //Nulls can be added to the serialized list, so if we run across any, just skip
+            if (action == null)
+            {
+                continue;
+            }
             if ((previousAction != null) &&
                  (previousAction.Priority > action.Priority))
             {
