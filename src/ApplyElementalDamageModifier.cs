@@ -37,13 +37,14 @@ public class ApplyElementalDamageModifier : ApplyDamageModifierAction
     }
 
     /// <summary>
-    /// The element's duration overrides any configured m_duration on every run. m_element must have
-    /// been set by InitializeAction.
+    /// The element's duration overrides any configured m_duration on every run when m_element
+    /// was set by InitializeAction.
     /// </summary>
     public override bool RunCommand(GameActionContext a_pContext)
     {
         // Update the duration time.
-        m_duration = m_element.Duration;
+        if (m_element != null)
+            m_duration = m_element.Duration;
 
         // Handoff control to the super class.
         return base.RunCommand(a_pContext);
