@@ -45,7 +45,8 @@ public class ApplyElementalPrefabAction : ApplyPrefabAction
     public override bool RunCommand(GameActionContext a_pContext)
     {
         // Acquire the duration of the action.
-        m_effectLifetime = m_element.Duration;
+        if (m_element != null)
+            m_effectLifetime = m_element.Duration;
 
         // Handoff to the superclass.
         return base.RunCommand(a_pContext);
