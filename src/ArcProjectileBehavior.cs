@@ -83,12 +83,13 @@ public class ArcProjectileBehavior : ProjectileBehavior
         // The default control point is the horizontal midpoint, raised to m_fYDisplacement, which
         // gives a symmetric arc.
         Vector3 controlPoint = new Vector3((m_thisTransform.position.x + m_vTargetLocation.x) / 2.0f, m_fYDisplacement, (m_thisTransform.position.z + m_vTargetLocation.z) / 2.0f);
+        m_vStartPosition = m_thisTransform.position;
 
         if (m_bAdjustCP)
         {
             Vector3 impactDirection = m_vTargetLocation - m_thisTransform.position;
             float randOffset = UnityEngine.Random.Range(0, m_fYDisplacement);
-            Vector3 randVec = Vector3.Cross(impactDirection, m_vTargetLocation).normalized;
+            Vector3 randVec = Vector3.Cross(Vector3.up, impactDirection).normalized;
             if (MonsterClientUtility.RandomBoolean())
             {
                 randVec *= -1.0f;
@@ -108,9 +109,6 @@ public class ArcProjectileBehavior : ProjectileBehavior
         m_vPreviousPosition = m_thisTransform.position;
         m_fCurrentTime = 0;
         m_startOwner = m_owner;
-        // The start position is stored after the curve is built, so the random control point above
-        // uses the position from the previous shot.
-        m_vStartPosition = m_thisTransform.position;
 
         CreateFollowFX();
     }

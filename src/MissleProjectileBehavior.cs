@@ -34,6 +34,7 @@ public class MissleProjectileBehavior : ArcProjectileBehavior
 
 		m_vTargetLocation.y = m_fGroundHeight;    // we need to use the ground height specified by the enemy..... we will only ever collide on the TARGET point
 
+		m_vStartPosition = m_thisTransform.position;
 		float distance = Vector3.Distance(m_thisTransform.position, m_vTargetLocation);
 		m_fTimeToImpact = distance / m_fVelocity;
 
@@ -44,7 +45,7 @@ public class MissleProjectileBehavior : ArcProjectileBehavior
         float randOffset = UnityEngine.Random.Range(0, m_fYDisplacement);
 
 		// generate a random point which is normal to our missle path to feed into our cubic bezier curve
-		Vector3 normal = Vector3.Cross(impactDirection, m_vTargetLocation).normalized;
+		Vector3 normal = Vector3.Cross(Vector3.up, impactDirection).normalized;
 
         // now we choose one of the following points to use for our first control point
         Vector3 forward = m_owner.transform.forward;
@@ -84,7 +85,6 @@ public class MissleProjectileBehavior : ArcProjectileBehavior
 		m_vPreviousPosition = m_thisTransform.position;
 		m_fCurrentTime = 0;
 		m_startOwner = m_owner;
-		m_vStartPosition = m_thisTransform.position;
 
         CreateFollowFX();
 	}
