@@ -224,6 +224,7 @@ public class AreaEffectsHandler : MonoBehaviour
 	protected void ResetAOE()
 	{
 		SphereCollider.radius = MinRadius;
+		RemoveActiveEffects();
 		ClearInRange();
 		if (this.CyclePauseTime <= 0f)
 		{
@@ -694,7 +695,11 @@ public class AreaEffectsHandler : MonoBehaviour
 		{
 			RemoveEffects(dataByType.PreviousMonster);
 			this.m_inRange.Remove(dataByType.PreviousMonster);
-			if (this.m_inRange.Count == 0 && this.m_effectObject != null)
+			if (this.m_inRange.Count == 0)
+			{
+				RemoveActiveEffects();
+			}
+			if (this.m_inRange.Count == 0 && this.m_effectObject != null && !this.Effects.m_bAlwaysApplyEffectPrefab)
 			{
 				BaseClient.Instance.PoolManager.ReturnObject(this.m_effectObject);
 				this.m_effectObject = null;
