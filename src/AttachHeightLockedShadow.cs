@@ -25,6 +25,7 @@ public class AttachHeightLockedShadow : AttachPrefabToTransform
 	/////////////////////////////////////////
 	
 	Transform m_attachedPrefabTransform = null;
+	Transform m_attachTransform = null;
 	float m_clampedY = 0.0f;
 	bool m_validated = false;
 	
@@ -35,18 +36,18 @@ public class AttachHeightLockedShadow : AttachPrefabToTransform
 			return;
 		}
 		
-		m_myTransform = GetTransform();
+		m_attachTransform = GetTransform();
 		m_attachedPrefabTransform = AttachedPrefab.transform;
 		// Without a MonsterClient the ground is taken as zero, so the clamp is just the offset.
 		m_clampedY = MonoSingleton<BaseClient>.HasInstance && MonoSingleton<BaseClient>.Instance is MonsterClient ? MonsterClient.Instance.GroundHeight + m_walkableOffset : m_walkableOffset;
-		m_validated = m_attachedPrefabTransform != null && m_myTransform != null;
+		m_validated = m_attachedPrefabTransform != null && m_attachTransform != null;
 		// Attaching re-enables the component even if LateUpdate disabled it earlier.
 		enabled = true;
 	}
 	
 	protected override void OnPrefabDetached(GameObject a_instance)
 	{
-		m_myTransform = null;
+		m_attachTransform = null;
 		m_attachedPrefabTransform = null;
 		m_validated = false; 
 	}
@@ -59,14 +60,14 @@ public class AttachHeightLockedShadow : AttachPrefabToTransform
 			return;
 		}
 		
-		Vector3 pos = m_myTransform.position;
-		// The shadow moves only while the owner is above the clamp; below it the last clamped
-		// position is kept.
+		Vector3 pos = m_attachTransform.position;
+		// The shadow is clamped while the owner is above the clamp; below it the shadow follows
+		// the owner.
 		if(pos.y > m_clampedY)
 		{
 			pos.y = m_clampedY;
-			m_attachedPrefabTransform.position = pos;
 		}
+		m_attachedPrefabTransform.position = pos;
 		
 		if(updateOnce)
 			enabled = false;
