@@ -143,6 +143,7 @@ public class AttachPrefabToTransform : MonoBehaviour
 	
 	void OnDestroy()
     {
+		UnregisterEvents();
 		DetachPrefab();
     }
 
