@@ -180,9 +180,9 @@ public class BezierCurveMovement : AIMovementLogic
 		Vector3 startControl = a_start;
 		Vector3 endControl = a_end;
 
-		// The side offset is the cross product of the two positions, so it depends on where they
-		// lie relative to the world origin. Control points sit 100 units out along it.
-		Vector3 offsetNormalRight = Vector3.Cross (a_start, a_end).normalized;
+		// The side offset is horizontal and perpendicular to the direction from start to end.
+		// Control points sit 100 units out along it.
+		Vector3 offsetNormalRight = Vector3.Cross (Vector3.up, a_end - a_start).normalized;
 
 		startControl.y = a_start.y;
 		endControl.y = a_end.y;
@@ -201,7 +201,7 @@ public class BezierCurveMovement : AIMovementLogic
 		Vector3 startControl = a_start;
 		Vector3 endControl = a_end;
 		
-		Vector3 offsetNormalRight = Vector3.Cross (a_start, a_end).normalized;
+		Vector3 offsetNormalRight = Vector3.Cross (Vector3.up, a_end - a_start).normalized;
 		
 		startControl = a_start + offsetNormalRight * 100.0f;
 		// The end control is on the opposite side from the start control, which gives the S-shaped
@@ -219,7 +219,7 @@ public class BezierCurveMovement : AIMovementLogic
 		Vector3 startControl = a_start;
 		Vector3 endControl = a_end;
 		
-		Vector3 offsetNormalRight = Vector3.Cross (a_start, a_end).normalized;
+		Vector3 offsetNormalRight = Vector3.Cross (Vector3.up, a_end - a_start).normalized;
 		
 		// The start and end controls are swapped across the endpoints, which bends the path back
 		// on itself.
