@@ -442,7 +442,7 @@ public class CharacterSelectionWindow : MonoBehaviour
 		// Its collider is switched off so it takes no input.
 		m_monsterStatsRefs.CharacterPortrait = CreateCharacterPortraitButton(a_defaultMonsterToDisplay, m_monsterStatsRefs.m_characterStatsParent, PORTRAIT_DEFAULT_SCALE, null);
 		UpdateDynamicButton(m_monsterStatsRefs.CharacterPortrait, DynamicButtonType.None);
-		Collider component = m_monsterStatsRefs.CharacterPortrait.GetComponent<Collider>();
+		Collider component = (m_monsterStatsRefs.CharacterPortrait != null) ? m_monsterStatsRefs.CharacterPortrait.GetComponent<Collider>() : null;
 		if (component != null)
 		{
 			component.enabled = false;
