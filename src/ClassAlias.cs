@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Reflection;
 
 [AttributeUsage(AttributeTargets.Class, AllowMultiple = false, Inherited = false)]
@@ -7,6 +8,17 @@ public class ClassAlias : Attribute
 	public Type m_pMyType;
 	public Type m_pAliasParent;
 	public Type m_pAliasChild;
+
+	private static readonly Dictionary<Type, Type> sm_pAliasChildren = new Dictionary<Type, Type>();
+
+	private static Type GetAliasChild(Type a_pParent)
+	{
+		lock (sm_pAliasChildren)
+		{
+			Type child;
+			return sm_pAliasChildren.TryGetValue(a_pParent, out child) ? child : null;
+		}
+	}
 
 	public ClassAlias(Type a_pMyType, Type a_pAliasOf)
 	{
@@ -20,9 +32,14 @@ public class ClassAlias : Attribute
 		{
 			// A parent may be replaced by one class at most, so a second alias of the same parent
 			// throws.
-			if (parentAliases[0].m_pAliasChild != null)
+			lock (sm_pAliasChildren)
 			{
-				throw new Exception(string.Format("Type {0} is already aliased to another type", parentAliases[0].m_pAliasChild.ToString()));
+				Type existing;
+				if (sm_pAliasChildren.TryGetValue(m_pAliasParent, out existing) && existing != a_pMyType)
+				{
+					throw new Exception(string.Format("Type {0} is already aliased to another type", existing.ToString()));
+				}
+				sm_pAliasChildren[m_pAliasParent] = a_pMyType;
 			}
 			parentAliases[0].m_pAliasChild = a_pMyType;
 		}
@@ -63,11 +80,11 @@ public class ClassAlias : Attribute
 		{
 			ClassAlias[] aliases = (ClassAlias[])current.GetCustomAttributes(typeof(ClassAlias), false);
 			// The walk stops at the last replacement, the type with no child recorded.
-			if (aliases.Length == 0 || aliases[0].m_pAliasChild == null)
+			if (aliases.Length == 0 || GetAliasChild(current) == null)
 			{
 				break;
 			}
-			current = aliases[0].m_pAliasChild;
+			current = GetAliasChild(current);
 		}
 		return current;
 	}
