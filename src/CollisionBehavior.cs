@@ -73,7 +73,7 @@ public class CollisionBehavior : BehaviorInstance
             return;
 
         // ignore valid collision type check if both us and the guy we're colliding with are bit that use the "CollideAll" tag.
-        if (pTemplate.m_alsoCollideWithCollideAll == false || !(core.CompareTag(Constants.TAG_COLLIDEALL) && collidingObject.CompareTag(Constants.TAG_COLLIDEALL)))
+        if (pTemplate.m_alsoCollideWithCollideAll == false || !(gameObject.CompareTag(Constants.TAG_COLLIDEALL) && collidingObject.CompareTag(Constants.TAG_COLLIDEALL)))
         {
             ActorData actorData = core.GetComponent<ActorData>();
             // Dead targets are ignored, except buildings, which still count.
