@@ -84,12 +84,11 @@ public class ComboAction : KeyFrameAction
     protected virtual ActorType DoCombo(GameObject a_source, GameObject a_patternOrigin, TileCoord a_coord, int a_recursionDepth  )
     {
 
-        // The tile's occupant is added after the tagged actors. If it is also tagged, it appears
-        // twice and is attacked twice.
+        // The tile's occupant is added after the tagged actors, unless it is already among them.
         List<GameObject> actors = MonsterClient.Instance.TileMap.FindActors(a_coord, ww);
 
         GameObject occupant = MonsterClient.Instance.TileMap.GetOccupant(a_coord);
-        if (occupant != null)
+        if (occupant != null && !actors.Contains(occupant))
         {
             actors.Add(occupant);
         }
