@@ -298,6 +298,8 @@ public class ComboScoreWindow : MonoBehaviour {
 		// This flag is set even when a finishing state blocks the visual start, so ComboFinished
 		// can replay the start.
 		m_inActiveCombo = true;
+		//A new chain begins from the first level, even while the old one is still finishing.
+		if (m_inFinishingState) {m_actualComboLevel = 1; m_comboMeterDestValue = 0.0f;}
 		//Do not interrupt a finishing state for the combo.	
 		if (m_inFinishingState) {return;}		
 		
