@@ -63,7 +63,7 @@ public static class CommandProcessor
             // Searches from currentCharPtr + 1, so a quoted argument with nothing after its
             // opening quote runs to the end of the line, and a closing quote right after the
             // opening one is not matched.
-            int endIdx = a_string.IndexOf(quoteChar, currentCharPtr + 1);
+            int endIdx = a_string.IndexOf(quoteChar, Math.Min(currentCharPtr + 1, a_string.Length));
             string arg = endIdx == -1 ? a_string.Substring(currentCharPtr) : a_string.Substring(currentCharPtr, endIdx - currentCharPtr);
             argList.Add(arg);
             // The + 1 skips the closing quote or space; with no terminator this only has to pass
