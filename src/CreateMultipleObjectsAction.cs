@@ -40,9 +40,9 @@ public class CreateMultipleObjectsAction : CreateObjectAction
         }
         else
         {  
-            // Unity's integer Random.Range excludes the maximum. For example, min 1 and max 3
-            // gives 1 or 2, never 3.
-            numberToCreate = Random.Range(m_iMinObjects, m_iMaxObjects);
+            // Unity's integer Random.Range excludes the maximum, so one is added to it. For example,
+            // min 1 and max 3 gives 1, 2 or 3.
+            numberToCreate = Random.Range(m_iMinObjects, m_iMaxObjects + 1);
         }
 
         for (int i = 0; i < numberToCreate; ++i)
