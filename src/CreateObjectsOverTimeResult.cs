@@ -36,6 +36,9 @@ public class CreateObjectsOverTimeResult : MonsterResult
 
         result.m_objectPrefab = m_objectPrefab;
         result.m_fDelayTime = m_fDelayTime;
+        result.m_forwardedEvents = m_forwardedEvents;
+        result.m_bNotifyOwnerOnObjectCreation = m_bNotifyOwnerOnObjectCreation;
+        result.m_bEnableAnimator = m_bEnableAnimator;
 
         if (m_ResultRequirements != null)
         {
@@ -82,8 +85,14 @@ public class CreateObjectsOverTimeResult : MonsterResult
     // ---------------------------------------------------------
     protected void OnTimerEnd(TimerWheel.Timer a_timer)
     {
-        // The object is requested from the pool before the target is checked, so a missing cache
-        // still takes one object from the pool.
+        // The target is checked before the object is requested from the pool, so a missing cache
+        // takes no object from the pool.
+        if (!m_targetCache)
+        {
+            Platform.Logging.Logger.LogError("CreateObjectsOverTimeResult", "OnTimerEnd -- No target cache set");
+            return;
+        }
+
         PoolManager poolManager = MonsterClient.Instance.PoolManager;
 
         // Create the new gameobject.
@@ -91,12 +100,6 @@ public class CreateObjectsOverTimeResult : MonsterResult
 
         if (!newObject)
             return;
-
-        if (!m_targetCache)
-        {
-            Platform.Logging.Logger.LogError("CreateObjectsOverTimeResult", "OnTimerEnd -- No target cache set");
-            return;
-        }
 
         Transform newTransform = newObject.transform;
         // The position is read on each tick, so spawns follow the target as it moves.
