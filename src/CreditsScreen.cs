@@ -24,6 +24,7 @@ public class CreditsScreen : MonoBehaviour
 	public UIPanel m_creditsPanel;
 	public TweenPosition m_creditsTween;
 	public GameObject m_preloader;
+	private bool m_creditsClosed = false;
 
 	public void Start()
 	{
@@ -33,6 +34,7 @@ public class CreditsScreen : MonoBehaviour
 
 	public void OnBackButton()
 	{
+		m_creditsClosed = true;
 		MonsterClient.Instance.ClientEventManager.UnregisterEvent (Events.EVENT_ON_ANDROID_BACK_BUTTON, OnAndroidBackButton);
 		MonsterClient.Instance.StartZone (Constants.MAIN_MENU);
 	}
@@ -107,6 +109,10 @@ public class CreditsScreen : MonoBehaviour
 	
 	private void OnCreditsFinished()
 	{
+		if (m_creditsClosed)
+			return;
+		m_creditsClosed = true;
+		MonsterClient.Instance.ClientEventManager.UnregisterEvent (Events.EVENT_ON_ANDROID_BACK_BUTTON, OnAndroidBackButton);
 		MonsterClient.Instance.StartZone(Constants.MAIN_MENU);
 	}
 	
