@@ -181,6 +181,7 @@ public class DelayedAbilityInstance : AbilityInstance
 		{
 			TimerWheel.sm_Instance.KillTimer(m_iTimerId);
 			m_iTimerId = 0;
+			m_bDelayedCooldown = false;
 		}
 	}
 }
