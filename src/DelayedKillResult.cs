@@ -46,6 +46,7 @@ public class DelayedKillResult : MonsterResult
     {
         DelayedKillResult result = new DelayedKillResult();
         result.m_fKillDelay = this.m_fKillDelay;
+        result.m_fKillEffectLifetime = this.m_fKillEffectLifetime;
         result.m_killEffect = this.m_killEffect;
         result.m_bBypassDeathAction = this.m_bBypassDeathAction;
 
