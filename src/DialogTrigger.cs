@@ -17,6 +17,7 @@ public class DialogTrigger : MonoBehaviour
 	
 	private void Awake()
 	{
+		m_tutorialComponent = m_associatedTutorial == null ? null : m_associatedTutorial.GetComponent<UIPopupController>();
 		m_eventManager = gameObject.GetOrAddComponent<EventManager>();
 		m_eventManager.RegisterForEvent(Events.EVENT_ON_ALL_OBJECTS_READY, OnObjectsReady);
 	}
@@ -79,7 +80,7 @@ public class DialogTrigger : MonoBehaviour
 	
 	void OnObjectsReady(EventParticipant a_participant, Events a_events)
 	{
-		// This is looked up here rather than in Awake because ReadyToShow reads it, from this
+		// This is also looked up in Awake because ReadyToShow reads it, from this
 		// trigger and from others.
 		m_tutorialComponent = m_associatedTutorial == null ? null : m_associatedTutorial.GetComponent<UIPopupController>();
 
