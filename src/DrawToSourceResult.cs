@@ -89,7 +89,8 @@ public class DrawToSourceResult : MonsterResult
         AnimationBehavior animator = targetAgent.GetComponentInChildren<AnimationBehavior>();
         // Picks knockback variant 0, 1 or 2, since the int Random.Range excludes 3.
         int iType = Random.Range(0, 3);
-        animator.SetValue("Knockback", iType);
+        if (animator)
+            animator.SetValue("Knockback", iType);
 
         // Set before the jump ends, because MovementDone reads it when the callback fires.
         m_targetObject = targetObject;
