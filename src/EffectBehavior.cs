@@ -47,7 +47,7 @@ public class EffectBehavior : BehaviorInstance
     {
         ProcessQueues();
 
-        if ((m_activeEffects.Count == 0) && (m_inactiveEffects.Count == 0))
+        if ((m_activeEffects.Count == 0) && (m_inactiveEffects.Count == 0) && (m_addedEffects.Count == 0))
         {
             this.enabled = false;
             return;
