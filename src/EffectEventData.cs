@@ -39,7 +39,7 @@ public class EffectEventData : EventData
 
         m_pOwner = null;
         m_pTarget = null;
-        m_pTargetList.Clear();
+        m_pTargetList = null;
         m_pEffect = null;
     }
 
