@@ -145,16 +145,16 @@ public class FireMortarProjectileAction : FireProjectileActionBase
             ShieldProjectileManager targetShieldManager = a_behavior.gameObject.GetComponent<ShieldProjectileManager>();
             if (m_bAttachShieldProjectiles && targetShieldManager && shieldManager.ShieldCount > 0)
             {
-                ShieldProjectileBehavior projectile = shieldManager.RemoveProjectile();
-                // Moving stops when the caster runs out or the projectile's shield is full. The
-                // one removed on the final pass is not added back to the caster.
+                ShieldProjectileBehavior projectile = targetShieldManager.ShieldFull ? null : shieldManager.RemoveProjectile();
+                // Moving stops when the caster runs out or the projectile's shield is full. A
+                // shield is only taken from the caster while the projectile has room for it.
                 while (projectile != null && !targetShieldManager.ShieldFull)
                 {
                     if (projectile)
                     {
                         targetShieldManager.AddProjectile(projectile);
                     }
-                    projectile = shieldManager.RemoveProjectile();
+                    projectile = targetShieldManager.ShieldFull ? null : shieldManager.RemoveProjectile();
                 }
                 // Shields still left on the caster after the projectile fills up are cleared, so
                 // none stay with the caster after firing.
