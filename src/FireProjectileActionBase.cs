@@ -119,9 +119,14 @@ public abstract class FireProjectileActionBase : KeyFrameAction
             return true;
         }
 
-        // The result is ignored, so the projectile fires even when a subclass reports a failed
-        // setup, for example a homing shot with no target.
-        InitializeProjectile(behavior, a_pContext);
+        // The projectile is not fired when a subclass reports a failed setup, for example a
+        // homing shot with no target.
+        if (!InitializeProjectile(behavior, a_pContext))
+        {
+            LogAction(a_pContext, LogLevel.Error, "Projectile setup failed on object " + go.name);
+            poolMgr.ReturnObject(go);
+            return true;
+        }
 
         behavior.FireProjectile();
 

@@ -191,9 +191,13 @@ public class FireProjectileAnimAction : AnimationAction
             return;
         }
 
-        // The result is ignored. A failed setup still fires with whatever the behavior already
-        // held.
-        InitializeProjectile(behavior, a_participant);
+        // The projectile is not fired when a subclass reports a failed setup.
+        if (!InitializeProjectile(behavior, a_participant))
+        {
+            Logger.LogError("FireProjectileAnimAction", "Projectile setup failed on object " + projectileObject.name);
+            poolManager.ReturnObject(projectileObject);
+            return;
+        }
 
         behavior.FireProjectile();
 
