@@ -160,6 +160,19 @@ public class FireRandomProjectileAction : FireProjectileActionBase
             }
         }
 
+        // With no target left to shoot and nothing more to fire at random points, the repeating
+        // timer is killed on the same short delay used below.
+        if (a_onTimer && (!m_bFireAllProjectiles || a_numProjectiles <= 0))
+        {
+            TimerWheel.sm_Instance.AddTimer(m_fDelayBetweenStaggeredShots / 5.0f, false, false, delegate (TimerWheel.Timer timer)
+            {
+                this.RemoveTimer(m_staggerTimer);
+                TimerWheel.sm_Instance.KillTimer(m_staggerTimer);
+                m_staggerTimer = 0;
+            }, null, false);
+            return;
+        }
+
         // Fires the projectiles not used on real targets at random points; a point that fails the
         // LOS search is skipped but still counted.
         if (m_bFireAllProjectiles && a_numProjectiles > 0)
@@ -240,7 +253,11 @@ public class FireRandomProjectileAction : FireProjectileActionBase
             return;
         }
 
-        this.InitializeProjectile(behavior, a_context);
+        if (!this.InitializeProjectile(behavior, a_context))
+        {
+            a_poolManager.ReturnObject(projectileObj);
+            return;
+        }
 
         ArcProjectileBehavior arcBehavior = behavior as ArcProjectileBehavior;
         if (arcBehavior)
