@@ -226,7 +226,7 @@ public class FollowCamera : MonoBehaviour {
 								valuePct = .9f;
 							}
 							// do a smooth step between the lerp position and the edge
-							nextTransformX = Mathf.Lerp(thisTransform.position.x-targetLerpX, nextTransformX, 1f - valuePct);
+							nextTransformX = Mathf.Lerp(thisTransform.position.x+targetLerpX, nextTransformX, 1f - valuePct);
 							// don't let it go all the way
 							if (nextTransformX < m_targetPosition.x - m_shiftHeight) {
 								nextTransformX = m_targetPosition.x - m_shiftHeight;
@@ -265,7 +265,7 @@ public class FollowCamera : MonoBehaviour {
 								valuePct = .9f;
 							}
 							// do a smooth step between the lerp position and the edge
-							nextTransformZ = Mathf.SmoothStep(thisTransform.position.z-targetLerpZ, nextTransformZ, 1f - valuePct);
+							nextTransformZ = Mathf.SmoothStep(thisTransform.position.z+targetLerpZ, nextTransformZ, 1f - valuePct);
 							// don't let it go all the way
 							if (nextTransformZ < m_targetPosition.z - m_shiftWidth) {
 								nextTransformZ = m_targetPosition.z - m_shiftWidth;
@@ -304,7 +304,7 @@ public class FollowCamera : MonoBehaviour {
 			{
 				// m_panSpeed is a per-frame step and is not scaled by deltaTime.
 				Vector3 newPosition = Vector3.MoveTowards(thisTransform.position, m_targetPosition, m_panSpeed);
-				thisTransform.position = new Vector3(newPosition.x, 0, newPosition.z);
+				thisTransform.position = new Vector3(newPosition.x, m_currentZoomValue, newPosition.z);
 				break;
 			}
 			case FollowMode.Locked:
