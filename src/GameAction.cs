@@ -271,13 +271,6 @@ public class GameAction
             }
             else if( fKeyTime > a_pContext.LastActionTime )
             {
-                // A negative last time is clamped to 0 the first time a keyframe fires. After
-                // that, keyframes at scaled time 0 no longer satisfy the condition above.
-                if( a_pContext.LastActionTime < 0.0f )
-                {
-                    a_pContext.LastActionTime = 0.0f;
-                }
-
                 kf.ExecuteCommands( a_pContext );
             }
         }
