@@ -43,7 +43,8 @@ public class GameActionBehavior : BehaviorInstance
 			{
 				Scheduler.UnregisterBehavior(this);
 			}
-			else if (m_bBypassScheduler)
+
+			if (m_bBypassScheduler)
 			{
 				StartCoroutine(CoroutineUpdate());
 			}
@@ -298,12 +299,14 @@ public class GameActionBehavior : BehaviorInstance
 
 	public bool IsRunningAction()
 	{
-		if (m_currentContextList.Count > 0)
+		// Queued contexts count too: the scheduler asks GetNextContext, which dequeues, only of a
+		// behavior with no work waiting.
+		if (m_currentContextList.Count > 0 || m_queuedContextList.Count > 0)
 		{
-			return false;
+			return true;
 		}
 
-		return true;
+		return false;
 	}
 
 	public bool IsRunningMaxActions()
