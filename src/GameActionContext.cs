@@ -431,7 +431,11 @@ public class GameActionContext
 
         // Must come before m_pCurrentAction is cleared, because the callback may read Action from
         // this context.
-        CallDelegate();
+        if ( m_pCallback != null )
+        {
+            m_pCallback( this, true );
+            m_pCallback = null;
+        }
 
         m_pCurrentAction = null;
 
