@@ -102,6 +102,7 @@ public class ApplyPrefabAction : KeyFrameAction
 		if (dataBhvr == null)
 		{
 			MonoSingleton<BaseClient>.Instance.PoolManager.ReturnObject(effectObject);
+			m_appliedEffect = null;
 			LogAction(a_context,LogLevel.Error,"Unable to find Data Cache behavior");
 			return true;
 		}
@@ -145,8 +146,8 @@ public class ApplyPrefabAction : KeyFrameAction
 			// detaches after one second.
 			if (m_fReleaseTime > 0 && m_fReleaseTime < m_effectLifetime)
 			{
-				// The timer is created with null user data.
-				data.DetachTimerId = TimerWheel.sm_Instance.AddTimer( m_fReleaseTime, false, false, DetachFromParent, null, false);
+				// The timer carries the effect object as its user data.
+				data.DetachTimerId = TimerWheel.sm_Instance.AddTimer( m_fReleaseTime, false, false, DetachFromParent, effectObject, false);
 			}
 			dataBhvr.AddAttachedObject(effectObject);
 		}
