@@ -459,6 +459,8 @@ public class GiftManager
 			
 			for(int i=0; i<creeplingCount; i++)
 			{
+				value = UnityEngine.Random.Range(0, totalPercentage);
+				currentValue = 0;
 				for(var j=0; j<creeplingGiftData.Count; j++)
 				{					
 					currentValue +=  creeplingGiftData[j].m_creeplingPercentage;
@@ -536,6 +538,8 @@ public class GiftManager
 			
 			for(int i=0; i<humanCount; i++)
 			{	
+				value = UnityEngine.Random.Range(0, totalPercentage);
+				currentValue = 0;
 				for(var j=0; j<a_humanDataTable.Count; j++)
 				{
 					currentValue += a_humanDataTable[j].m_humanPercentage;
