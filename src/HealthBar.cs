@@ -20,7 +20,7 @@ public class HealthBar : MonoBehaviour
 	/// </summary>
 	void Update()
 	{
-		if(m_useHealthBarTimer && (MonsterClient.Instance != null && MonsterClient.Instance.ClientConstants != null && m_actor != null && m_hiding == false))
+		if(m_useHealthBarTimer && (MonsterClient.Instance != null && MonsterClient.Instance.SectorConstants != null && m_actor != null && m_hiding == false))
 		{
 			if(Time.time - m_lastDisplayTime > MonsterClient.Instance.SectorConstants.m_buildingHealthBarTimer)
 				Hide();
