@@ -229,10 +229,13 @@ public class HelicopterMovement : FollowTargetMovement
     }
 
     /// <summary>
-    /// Needs at least one entry in m_shiftMovement; an empty list makes the index lookup throw.
+    /// Needs at least one entry in m_shiftMovement; with an empty list no shift happens.
     /// </summary>
     protected void DoMovementShift()
     {
+        if(m_shiftMovement.Count == 0)
+            return;
+
         m_isShifting = true;
         
         int index = UnityEngine.Random.Range(0, m_shiftMovement.Count);
