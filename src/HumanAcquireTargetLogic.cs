@@ -94,6 +94,7 @@ public class HumanAcquireTargetLogic : AcquireTargetBehavior.AcquireTargetLogic
                 }
             }else{
                 SetTargetObject(priorityTarget);
+                return;
             }
         }
         //find closest target to attack
