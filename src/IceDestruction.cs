@@ -55,6 +55,8 @@ public class IceDestruction : MonoBehaviour {
 			m_animationKilled = true;
 		}
 
+		if (!Initialized) return;
+
 		if (m_lastPosition != null)
 		{
 			// Get current position 
