@@ -100,15 +100,16 @@ public class InGameMessageManager : MonoBehaviour
 	}
 	
 	/// <summary>
-	/// The next message is delayed by Invoke; m_displayingMessage stays false during the wait, so a
-	/// new QueueMessage call can display one at once.
+	/// The next message is delayed by Invoke; m_displayingMessage stays true during the wait, so a
+	/// new QueueMessage call waits its turn in the queue.
 	/// </summary>
 	private void OnMessageComplete()
 	{
-		m_displayingMessage = false;
 		m_currentMessage = null;
 		
 		if (m_messageQueue.Count > 0)
 			Invoke("DisplayNextGameMessage", m_waitTimeBetweenMessages);
+		else
+			m_displayingMessage = false;
 	}
 }
