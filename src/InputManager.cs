@@ -350,7 +350,10 @@ public class InputManager : MonoBehaviour
 	{
 		// While pinching, mouse input is skipped so a two-finger pinch is not read as a drag.
 		if(m_pinching)
+		{
+			m_pinchingMoving = true;
 			return;
+		}
 		
 		m_curMousePos = Input.mousePosition;
 		
