@@ -20,6 +20,8 @@ public class InstructionPopup : MonoBehaviour
 	protected bool m_closing = false;
 	private bool m_waiting = true;
 	private List<GameObject> m_highlightObjects = new List<GameObject>();
+	// Depths of panels that highlighted objects already had before highlighting
+	private Dictionary<GameObject, int> m_originalPanelDepths = new Dictionary<GameObject, int>();
 	public GameObject m_contents = null;
 
 	// Private variables set in Init for anchoring, placarding, and conditions that track the popup closing
@@ -171,6 +173,11 @@ public class InstructionPopup : MonoBehaviour
 				GameObject obj = GameObject.Find(objName);
 				if (obj)
 				{
+					UIPanel existingPanel = obj.GetComponent<UIPanel>();
+					if (existingPanel != null && !m_originalPanelDepths.ContainsKey(obj))
+					{
+						m_originalPanelDepths[obj] = existingPanel.depth;
+					}
 					UIPanel panel = obj.GetOrAddComponent<UIPanel>();
 					// Highlighted objects sit at TUTORIAL_PANEL_DEPTH, above the backdrop but
 					// below the popup at depth + 1.
@@ -265,9 +272,17 @@ public class InstructionPopup : MonoBehaviour
 					{
 						// Removing the panel from the highlighted objects
 						UIPanel panel = obj.GetComponent<UIPanel>();
-						// Removes the UIPanel even if the object already had one before
-						// highlighting.
-						Destroy(panel);
+						// Restores the depth of a UIPanel the object already had before
+						// highlighting, otherwise removes the added one.
+						int originalDepth;
+						if (panel != null && m_originalPanelDepths.TryGetValue(obj, out originalDepth))
+						{
+							panel.depth = originalDepth;
+						}
+						else
+						{
+							Destroy(panel);
+						}
 						if (obj.activeInHierarchy)
 						{
 							NGUITools.MarkParentAsChanged(obj);
@@ -286,6 +301,7 @@ public class InstructionPopup : MonoBehaviour
 					}
 				}
 				m_highlightObjects.Clear();
+				m_originalPanelDepths.Clear();
 			}
 		}
 
