@@ -196,11 +196,10 @@ namespace L10N
 					}
 				}
 				this.Replace( block.TagIndex, ( bestMatchOption == null ) ? string.Empty : bestMatchOption.Text );
-
-				// Turns escaped "\n" sequences into real newlines, once for each block, so with no
-				// blocks no conversion happens.
-				m_finalString = m_finalString.Replace("\\n", "\n");
 			}
+
+			// Turns escaped "\n" sequences into real newlines, once after all blocks are filled.
+			m_finalString = m_finalString.Replace("\\n", "\n");
 		}
 
 		public void Replace( int a_optionNumber, string a_optionText )
@@ -216,7 +215,7 @@ namespace L10N
 				&& m_finalString[ finalStringIndex - 1 ] == m_finalString[ finalStringIndex + i_tagBuilder.Length ]
 				)
 			{
-				a_optionText += m_finalString[ finalStringIndex + i_tagBuilder.Length ];
+				m_finalString = m_finalString.Remove( finalStringIndex + i_tagBuilder.Length, 1 );
 			}
 			// Replaces every occurrence of the tag, not just the first one.
 			m_finalString = m_finalString.Replace(i_tagBuilder, a_optionText);

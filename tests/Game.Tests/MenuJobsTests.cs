@@ -188,5 +188,8 @@ public class MenuJobsTests
 		Assert.Equal("2 x #COUNT#", table.FormatString("#R_COUNT# x #COUNT#", new MadlibBlock("R").AddArg("COUNT", 2)));
 		Assert.Equal("#NAME# left", table.FormatString("#NAME# left", (MadlibBlock)null));
 		Assert.Equal("#COUNT#", table.FormatString("\\#COUNT\\#", new MadlibBlock().AddArg("COUNT", 3)));
+		// An escaped newline becomes a line break with or without option blocks; an empty option leaves one space.
+		Assert.Equal("Line one\nLine two", table.FormatString("Line one\\nLine two", new MadlibBlock()));
+		Assert.Equal("A 1 dog", table.FormatString("A #COUNT# {[s]|[p]big} dog", new MadlibBlock().AddArg("COUNT", 1)));
 	}
 }
