@@ -110,7 +110,7 @@ public abstract class LogReactor
 			GameObject surrogateObject = new GameObject(Name);
 			surrogateObject.hideFlags = HideFlags.HideAndDontSave;
 			MonoBehaviour.DontDestroyOnLoad(surrogateObject);
-			m_surrogate = surrogateObject.AddComponent<MonoBehaviour>();
+			m_surrogate = surrogateObject.AddComponent<CoroutineSurrogate>();
 		}
 		return m_surrogate.StartCoroutine(a_routine);
 	}
@@ -163,4 +163,8 @@ public abstract class LogReactor
 	private string m_name							= string.Empty;
 	private LogLevel m_defaultTriggerLevel;
 	private MonoBehaviour m_surrogate;
+
+	private class CoroutineSurrogate : MonoBehaviour
+	{
+	}
 };
