@@ -283,9 +283,9 @@ public class MailboxItemZoom : MonoBehaviour
         // throws out of the UI event.
         try
         {
-            // Links are read only from SoloMessage, the label shown when the message has no
-            // attachments.
-            url = SoloMessage.GetUrlAtPosition(UICamera.lastWorldPosition);
+            // Links are read from the label that is shown: SoloMessage when the message has no
+            // attachments, Message otherwise.
+            url = (SoloMessage.gameObject.activeSelf ? SoloMessage : Message).GetUrlAtPosition(UICamera.lastWorldPosition);
             if (string.IsNullOrEmpty(url) == false)
             {
                 Application.OpenURL(url);
