@@ -100,9 +100,12 @@ public class MenuBackdrop : MonoBehaviour
 
 	private void RemoveBackdrop()
 	{
-		//Nothing to remove if the stack is empty or there is no backdrop
+		//Nothing more to do than leave the stack if it is empty or there is no backdrop
 		if ( m_backdropParentStack.Count == 0 || m_backdrop == null )
+		{
+			m_backdropParentStack.Remove( this );
 			return;
+		}
 
 		//Remove ourselves from the stack
 		m_backdropParentStack.Remove( this );
