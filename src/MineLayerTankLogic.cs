@@ -77,6 +77,11 @@ public class MineLayerTankLogic : AILogic
   /// </summary>
   protected bool PlaceMine(Vector3 a_position)
   {
+    if (TileMap == null)
+      TileMap = MonsterClient.Instance.TileMap;
+    if (TileMap == null)
+      return false;
+
     var tileInfo = TileMap.Template.GetTileInfo(a_position);
 
     // Positions off the map or on an occupied tile never get a mine.
