@@ -163,10 +163,8 @@ public static class MonsterClientUtility
 			Vector3 vContactNormal = Vector3.zero;
 			Vector3 vMoveForwardVect = moveObjectTransform.forward;
 			Vector3 vReflectWithForwardVect = Vector3.zero;
-			// This transforms the already world-space forward a second time, so it matches the
-			// real heading only when the rotation is a simple yaw of zero or the vectors happen to
-			// coincide.
-			Vector3 vMoveDirection = moveObjectTransform.TransformDirection(vMoveForwardVect);
+			// The forward is already in world space, so it is used as the heading directly.
+			Vector3 vMoveDirection = vMoveForwardVect;
 
 			RaycastHit hit;
 			// The raycast has no layer mask and a 100 unit limit, so any collider between the two
@@ -432,11 +430,11 @@ public static class MonsterClientUtility
 			Collider[] overlaps = Physics.OverlapSphere(pos, a_radius);
 			if (overlaps != null && overlaps.Length > 0)
 			{
-				// Overlaps have no hit point, so the target's position is used, making any tagged
-				// or layered overlap closer than the target count as blocking.
-				Vector3 hitPoint = a_target.transform.position;
+				// Overlaps have no hit point, so the nearest point of each overlap's bounds is used,
+				// making any tagged or layered overlap closer than the target count as blocking.
 				foreach (Collider overlap in overlaps)
 				{
+					Vector3 hitPoint = overlap.ClosestPointOnBounds(pos);
 					if (BlocksLOS(overlap, a_object, a_target, losDist, hitPoint, a_blockingTags, a_blockingLayers))
 					{
 						return false;
