@@ -142,7 +142,7 @@ public class MonsterEffect
 		m_failEffectResults = a_copy.m_failEffectResults.Clone();
 		m_ActivatingEventList.AddRange(a_copy.m_ActivatingEventList);
 		m_DeactivatingEventList.AddRange(a_copy.m_DeactivatingEventList);
-		m_effectStatus = a_copy.m_effectStatus;
+		m_effectStatus = EffectStatus.EFFECT_NOT_ACTIVE;
 		m_effectId = a_copy.m_effectId;
 		m_sEffectName = a_copy.m_sEffectName;
 		m_eValidTarget = a_copy.m_eValidTarget;
@@ -390,6 +390,8 @@ public class MonsterEffect
 		{
 			m_parentBehavior.MarkExpired(this);
 		}
+		// Set after MarkExpired, which reads the status to find the list that holds this effect.
+		m_effectStatus = EffectStatus.EFFECT_EXPIRED;
 	}
 
 	public bool IsEnabled()
