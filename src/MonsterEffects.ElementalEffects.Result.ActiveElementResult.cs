@@ -333,7 +333,7 @@ public class ActiveElementResult : MonsterResult
 	{
 		GameObject impact = null;
 		
-		if (m_targetCacheBehavior.ActorData.m_ActorType == ActorType.AT_HQBuilding && m_element.m_multiTileImpactFx != null)
+		if (m_targetCacheBehavior != null && m_targetCacheBehavior.ActorData != null && m_targetCacheBehavior.ActorData.m_ActorType == ActorType.AT_HQBuilding && m_element.m_multiTileImpactFx != null)
 		{
 			impact = MonsterClient.Instance.PoolManager.RequestObject(m_element.m_multiTileImpactFx);
 		}
