@@ -108,6 +108,10 @@ public class ElementalPowerResult : MonsterResult
 	{
 		ElementalPowerResult clone = new ElementalPowerResult();
 		clone.ElementPower = ElementPower;
+		if (m_ResultRequirements != null)
+		{
+			clone.m_ResultRequirements = (RequirementList)m_ResultRequirements.Clone();
+		}
 		return clone;
 	}
 	
