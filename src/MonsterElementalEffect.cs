@@ -21,6 +21,7 @@ public class MonsterElementalEffect : MonsterEffect
 	{	
 		m_fMaxDuration = a_copy.m_fMaxDuration;
 		m_fDurationPerHit = a_copy.m_fDurationPerHit;
+		m_bStackEffect = a_copy.m_bStackEffect;
 		m_eElementType = a_copy.m_eElementType;
 		m_iApplicationCount = a_copy.m_iApplicationCount;
 		m_fApplicationTime = a_copy.m_fApplicationTime;
