@@ -368,7 +368,7 @@ public class MonsterGameManager
         if( SectorData == null || MonsterClient.Instance.ScoringController == null )
             return 0f;
 
-        int maxScore = MonsterClient.Instance.ScoringController.ScoreTotal;
+        int maxScore = a_score;
 
         LevelScoringData scoringData = SectorData.SectorDataTemp.m_scoringData;
 
@@ -414,6 +414,8 @@ public class MonsterGameManager
             return 0;
 
         LevelScoringData scoringData = SectorData.SectorDataTemp.m_scoringData;
+        if( scoringData == null )
+            return 0;
         // Bonus Rewards
         int[] rewards = new int[] { scoringData.m_oneStarBonusReward, scoringData.m_twoStarBonusReward, scoringData.m_threeStarBonusReward, scoringData.m_monsterMedalBonus };
 
