@@ -291,6 +291,9 @@ public class MonsterInputHandler : MonoBehaviour {
 						occupant.LastAttackedDirection = defaultTargetDirection;
 					}
 
+					m_currentDirection = defaultTargetDirection;
+					m_currentLocation = null;
+
 					if( m_tempTarget.CompareTag( Constants.TAG_BUILDING ) )
 					{
 						if( UpdateTargetingArrowPathingState() )
@@ -306,9 +309,6 @@ public class MonsterInputHandler : MonoBehaviour {
 							m_tempTarget = null;
 						}
 					}
-
-					m_currentDirection = defaultTargetDirection;
-					m_currentLocation = null;
 				}
 			}
 
@@ -450,6 +450,7 @@ public class MonsterInputHandler : MonoBehaviour {
 					m_monsterDataCache.AcquireTargetBehavior.UnHighlightTarget( m_tempTarget );
 					m_tempTarget = hitTarget;
 					m_targetDataCache = hitTarget.GetComponent<DataCacheBehavior>();
+					occupant = m_tempTarget.GetComponent<TileOccupant>();
 					m_monsterDataCache.AcquireTargetBehavior.HighlightTarget( m_tempTarget, false );
 
 					Vector3 newTargetWorldPos = GetTargetWorldPosRaised();
@@ -467,8 +468,8 @@ public class MonsterInputHandler : MonoBehaviour {
 						{
 							occupant.LastAttackedDirection = defaultTargetDirection;
 						}
-						m_currentDirection = defaultTargetDirection;
 					}
+					m_currentDirection = defaultTargetDirection;
 					m_currentLocation = null;
 
 					if( UpdateTargetingArrowPathingState() )
