@@ -16,6 +16,10 @@ public class MoveContextData : GameObjectContextData
   /// Timer time of the previous tick, used to compute each tick's delta.
   /// </summary>
   private float LastTime { get; set; }
+  /// <summary>
+  /// Bumped by Reset so a timer from an earlier Start ends on its next tick.
+  /// </summary>
+  private int TimerGeneration { get; set; }
 
     /// <summary>
     /// Initializes a new instance of the <see cref="global::MoveContextData"/> class.
@@ -64,7 +68,14 @@ public class MoveContextData : GameObjectContextData
           // capture last time and begin our timer.
           LastTime = TimerWheel.sm_Instance.GetCurrentTime();
           // Recurring tick at 1/60 s. UpdateTick stops it once the queue is empty.
-          TimerID = TimerWheel.sm_Instance.AddTimer(1.0f / 60.0f, true, false, UpdateTick);
+          int generation = TimerGeneration;
+          TimerID = TimerWheel.sm_Instance.AddTimer(1.0f / 60.0f, true, false, t =>
+          {
+            if (generation == TimerGeneration)
+              UpdateTick(t);
+            else
+              t.m_bRecurring = false;
+          });
           // Self is held while moving and cleared when the queue empties.
           Self = this;
         }
@@ -79,10 +90,11 @@ public class MoveContextData : GameObjectContextData
 
   /// <summary>
   /// Clears the queue and restores MoveToBehavior. The timer is not stopped here; its next tick
-  /// sees an empty queue and ends.
+  /// sees a newer generation and ends.
   /// </summary>
   public void Reset()
   {
+    TimerGeneration++;
     Moves.Clear();
     Stopped = true;
     if (MoveToBehavior != null)
