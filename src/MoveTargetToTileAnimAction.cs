@@ -123,7 +123,7 @@ public class MoveTargetToTileAnimAction : AnimationAction
         target.transform.rotation = tileMap.Template.transform.rotation;
 
         // Get relative rotation between monster and direction and rotate the game object in that direction
-        target.transform.Rotate( tileMap.Template.RotationAxis, (-(int)targetOccupant.Orientation) * Mathf.PI / 2);
+        target.transform.Rotate( tileMap.Template.RotationAxis, (-(int)targetOccupant.Orientation) * 90.0f);
 
         // We have to rebuild our quad tree to account for the visible data
         // we may have deleted by calling this function
