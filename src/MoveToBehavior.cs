@@ -98,12 +98,11 @@ public class MoveToBehavior : BehaviorInstance
 				a_radius = 0f;
 			}
 			m_pPath.FindPath(a_quad, m_vStart, m_vEnd, a_bPathEndToStart, a_eFlags, a_radius, m_fY);
-			// An invalid search still returns true; only a missing quad returns false.
-			// m_fPathDistance and the lists keep their previous contents, so callers check
-			// PathValid().
+			// An invalid search returns false, as a missing quad does.
+			// m_fPathDistance and the lists keep their previous contents.
 			if (!m_pPath.IsValid)
 			{
-				return true;
+				return false;
 			}
 			m_fPathDistance = 0f;
 			m_fPathSteps.Clear();
@@ -1123,7 +1122,7 @@ public class MoveToBehavior : BehaviorInstance
 							GameTileMap tileMap = MonsterClient.Instance.TileMap;
 							TileCoord coord = tileMap.GetCoord(pointOnJump);
 							GameTileInfo tileInfo = MonsterClient.Instance.TileMap.Template.GetTileInfo(coord);
-							bool flag2 = tileInfo.IsMovementBlocked(ActiveMovementLayer, true);
+							bool flag2 = tileInfo == null || tileInfo.IsMovementBlocked(ActiveMovementLayer, true);
 							if (m_bKnockedBack)
 							{
 								GameObject occupant = MonsterClient.Instance.TileMap.GetOccupant(coord);
@@ -1419,9 +1418,9 @@ public class MoveToBehavior : BehaviorInstance
 				Vector3 vector = position - a_ourPosition;
 				float magnitude = vector.magnitude;
 				float num = m_fMyRadius + component.AgentBehavior.GetRadius() - magnitude;
-				if (component.MoveBehavior != null)
+				if (component.MoveBehavior != null && num > 0f)
 				{
-					component.MoveBehavior.Push(-vector * num);
+					component.MoveBehavior.Push(vector.normalized * num);
 				}
 			}
 		}
