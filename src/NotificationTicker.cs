@@ -78,6 +78,7 @@ public class NotificationTicker : MonoBehaviour {
 	
 	// State vars
 	private bool m_messageActive = false;
+	private UIEventListener.BoolDelegate m_buttonHandler;
 	/// <summary>
 	/// Seconds left before the next entry is tried; it counts down only while no message is open.
 	/// </summary>
@@ -134,11 +135,15 @@ public class NotificationTicker : MonoBehaviour {
 				
 				// Button listener
 				UIEventListener buttonListener = UIEventListener.Get(gameObject);
-				// A new handler is added each time a message shows and none is removed, so earlier
-				// handlers stay attached to the same object.
-				buttonListener.onPress += (GameObject go, bool p) => {
+				// The previous message's handler is removed before the new one is added, so only
+				// the current message's handler stays attached.
+				if(m_buttonHandler != null) {
+					buttonListener.onPress -= m_buttonHandler;
+				}
+				m_buttonHandler = (GameObject go, bool p) => {
 					OnButton(go, p, message.GetEquipment());
 				};
+				buttonListener.onPress += m_buttonHandler;
 				
 				// Freeze the update until the message is closed and we're ready for another message
 				m_messageActive = true;
