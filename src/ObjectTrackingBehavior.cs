@@ -101,6 +101,7 @@ public class ObjectTrackingBehavior : BehaviorInstance
 				if (childObject && (!m_trackedObjects.Contains(childObject)))
 				{
 					m_trackedObjects.Add(childObject);
+					RegisterForObjectEvents(childObject);
 				}
 			}
 		}
