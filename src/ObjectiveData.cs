@@ -41,8 +41,9 @@ public class ObjectiveData : ExtendedActorData
         {
             foreach (var objective in m_IDList)
             {
-                // Entries are not null-checked here, so a destroyed or null entry fails at
-                // GetComponent.
+                // Destroyed or null entries are skipped before GetComponent.
+                if (objective == null)
+                    continue;
                 var id = objective.GetComponent<ObjectiveID>();
                 if (id)
                 {
