@@ -96,6 +96,23 @@ public class ObjectiveTrackerBehavior : BehaviorInstance {
             em.UnregisterEvent(Events.EVENT_ON_OBJECTIVE_UPDATED, OnObjectiveUpdated);
             }
 
+        if(MonsterClient.Instance != null)
+            {
+            if(MonsterClient.Instance.MonsterTeleporter != null)
+                {
+                EventManager teleporterEm = MonsterClient.Instance.MonsterTeleporter.GetComponent<EventManager>();
+                if(teleporterEm)
+                    {
+                    teleporterEm.UnregisterEvent(Events.EVENT_ON_MONSTER_SWAP, OnMonsterSwap);
+                    }
+                }
+
+            if(MonsterClient.Instance.ScoringController != null)
+                {
+                MonsterClient.Instance.ScoringController.OnComboTimerExpiredEvent -= OnChainEnd;
+                }
+            }
+
         if(MonsterClient.Instance != null && MonsterClient.Instance.ClientEventManager != null)
             {
             MonsterClient.Instance.ClientEventManager.UnregisterEvent(Events.EVENT_ON_ALL_OBJECTS_READY, OnAllObjectsReady);
