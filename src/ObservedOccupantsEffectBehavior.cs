@@ -62,7 +62,7 @@ public class ObservedOccupantsEffectBehavior : BehaviorInstance
 		    }
             // An empty or null observing list leaves nothing applied, so a later RemoveEffects
             // returns at once.
-            if (m_occupant.ObservingOccupants != null && m_occupant.ObservingOccupants.Count > 0)
+            if (m_occupant != null && m_occupant.ObservingOccupants != null && m_occupant.ObservingOccupants.Count > 0)
 		    {
 			    List<GameObject> observing = m_occupant.GetObserving(MonsterClient.Instance.TileMap.Template);
 			    // Apply our effect to all observing occupants
