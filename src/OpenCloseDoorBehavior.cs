@@ -30,6 +30,11 @@ public class OpenCloseDoorBehavior : MonoBehaviour
         sm_registry.Add(GetInstanceID(), this);
     }
 
+    private void OnEnable()
+    {
+        sm_registry[GetInstanceID()] = this;
+    }
+
     private void OnDisable()
     {
         // Removed on disable, so a disabled door is left out of OpenAll and CloseAll until it is
