@@ -62,7 +62,7 @@ public class PiranhaAcquireTargetLogic : AcquireTargetBehavior.AcquireTargetLogi
 				// If we enter an AOI and don't have a target, recalculate target.
 				UpdateTarget();
 			}
-			else if(ValidateTarget(a_gameObject, Constants.TAG_HUMAN))
+			else if(!m_hitObjectsList.Contains(a_gameObject) && ValidateTarget(a_gameObject, Constants.TAG_HUMAN))
 			{
 				m_pParentBehavior.SetTargetObject(a_gameObject, null, Direction.Invalid, null);
 			}
