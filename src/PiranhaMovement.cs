@@ -62,6 +62,11 @@ public class PiranhaMovement : AIMovementLogic
 			}
 
 			var newPos = MyTransform.position + vecForward * m_fTileSize;
+			if (!TileMap)
+			{
+				m_dataCache.AgentBehavior.OnEventMoveTo (newPos, false );
+				return;
+			}
 			var tileCoord = TileMap.GetCoord(newPos);
 			// A blocked tile with no occupant destroys this actor. A blocked tile that has an
 			// occupant still allows the move.
