@@ -27,6 +27,7 @@ namespace Platform.Analytics
 		private bool m_submitting = false;
 		private List<Event> m_active = new List<Event>();
 		private List<Event> m_pending = new List<Event>();
+		private Batch m_inFlight = null;
 		private ServerConnection m_connection = null;
 					
 		// are we currently able to contact the analytics server?
@@ -58,9 +59,15 @@ namespace Platform.Analytics
 			m_quitting = true;
 			StopSubmission();
 			
-			// Stopping the coroutines can abandon a batch mid-request. Anything still queued in
-			// either list is then saved to the backup below.
+			// Stopping the coroutines can abandon a batch mid-request. That batch, and anything
+			// still queued in either list, is then saved to the backup below.
 			StopAllCoroutines();
+			
+			if(m_inFlight != null)
+			{
+				m_backup.Save(m_inFlight.m_originalBatch);
+				m_inFlight = null;
+			}
 			
 			// save off any remaining events that have not been submitted
 			if(m_active.Count > 0)
@@ -316,6 +323,7 @@ namespace Platform.Analytics
 			{
 				// make a batch from what we have queued
 				Batch batch = GetBatch();
+				m_inFlight = batch;
 				
 				// attempt to submit the batch to the server
 				if(ConnectionStatus)
@@ -329,6 +337,7 @@ namespace Platform.Analytics
 							LogSubmission(batch.m_submissionBatch, false);
 					}
 				}
+				m_inFlight = null;
 				
 				// if we didn't submit it (probably because we failed to connect to the server),
 				// we will back up the submission batch locally
