@@ -806,12 +806,12 @@ namespace Platform.Leaderboards
 		/// </summary>
 		private void LeaderboardRequestCB(LeaderboardResult a_result)
 		{
-			if (a_result.BoolCallback != null && a_result.BoolCallback.Target != null)
+			if (a_result.BoolCallback != null)
 			{
 				a_result.BoolCallback(a_result.Success);
 			}
 
-			if (a_result.ScoresCallback != null && a_result.ScoresCallback.Target != null)
+			if (a_result.ScoresCallback != null)
 			{
 				a_result.ScoresCallback(a_result.Leaderboard.scores);
 			}
@@ -845,7 +845,15 @@ namespace Platform.Leaderboards
 				return false;
 			}
 
-			JObject lResponse = JObject.Parse(a_request.text);
+			JObject lResponse = null;
+			try
+			{
+				lResponse = JObject.Parse(a_request.text);
+			}
+			catch (Exception)
+			{
+				lResponse = null;
+			}
 			if (lResponse == null)
 			{
 				Logger.LogWarning("Leaderboards", "Connected to server but no response received");
