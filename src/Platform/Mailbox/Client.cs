@@ -62,8 +62,16 @@ namespace Platform.Mailbox
 			m_serverBaseURL = ClientConfig.Instance().Get<string>("MailboxURL");
 			m_automaticCallback = null;
 
-			AddAutomaticActionHandler("currencyAdjustment", HandleCurrencyAdjustment);
-			AddAutomaticActionHandler("logLevel", HandleLogLevel);
+			AddDefaultActionHandler("currencyAdjustment", HandleCurrencyAdjustment);
+			AddDefaultActionHandler("logLevel", HandleLogLevel);
+		}
+
+		private void AddDefaultActionHandler(string a_actionType, AttachmentHandler a_handler)
+		{
+			List<AttachmentHandler> handlers;
+			if(m_automaticHandlers.TryGetValue(a_actionType, out handlers) && handlers.Contains(a_handler))
+				return;
+			AddAutomaticActionHandler(a_actionType, a_handler);
 		}
 
 
@@ -127,7 +135,7 @@ namespace Platform.Mailbox
 				//{"header":{"totalMessages":1},"status":0,"statusMessage":"SUCCESS","result":
 				//	[ ... message ... ]
 				//}
-				JObject responseJson = JObject.Parse(request.text);
+				JObject responseJson = request.json;
 				if(responseJson != null)
 				{
 					int status = (int)responseJson.Value<int>("status");
@@ -152,10 +160,6 @@ namespace Platform.Mailbox
 								if(newMessage.Body != null || newMessage.Attachments != null)
 								{
 									clientOnlyList.Add(newMessage);
-								}
-								else
-								{
-									mailList.Remove(newMessage);
 								}
 							}
 						}
@@ -286,7 +290,7 @@ namespace Platform.Mailbox
 			{
 				//structure:
 				//{"header":{"totalMessages":1},"status":0,"statusMessage":"SUCCESS","result":{ ... message ... }}
-				JObject responseJson = JObject.Parse(request.text);
+				JObject responseJson = request.json;
 				if(responseJson != null)
 				{
 					int status = responseJson.Value<int>("status");
@@ -367,7 +371,7 @@ namespace Platform.Mailbox
 			{
 				//structure:
 				//{"status":0,"statusMessage":"SUCCESS"}
-				JObject responseJson = JObject.Parse(request.text);
+				JObject responseJson = request.json;
 				if(responseJson != null)
 				{
 					int status = (int)responseJson.Value<int>("status");
@@ -446,7 +450,7 @@ namespace Platform.Mailbox
 			{
 				//structure:
 				//{"status":0,"statusMessage":"SUCCESS"}
-				JObject responseJson = JObject.Parse(request.text);
+				JObject responseJson = request.json;
 				if(responseJson != null)
 				{
 					int status = responseJson.Value<int>("status");
@@ -533,7 +537,7 @@ namespace Platform.Mailbox
 			}
 			if(request.Status == KIWWW.Status.Success)
 			{
-				JObject responseJson = JObject.Parse(request.text);
+				JObject responseJson = request.json;
 				if(responseJson != null)
 				{
 					int status = responseJson.Value<int>("status");
