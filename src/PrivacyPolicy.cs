@@ -116,6 +116,12 @@ public class PrivacyPolicy
 				yield return null;
 			}
 
+			if( !string.IsNullOrEmpty(www.error) )
+			{
+				Logger.LogError("PrivacyPolicy", "Failed to load " + privacySettingsURL + ": Error - " + www.error);
+				yield break;
+			}
+
 			try
 			{
 				byte[] fileData = www.bytes;
