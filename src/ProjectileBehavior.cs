@@ -356,6 +356,7 @@ public class ProjectileBehavior : BehaviorInstance
 		}
 		else
 		{
+			Target = null;
 			TargetLocation = m_thisTransform.position + (m_vStartPosition - m_vTargetLocation);
 		}
 
@@ -519,12 +520,13 @@ public class ProjectileBehavior : BehaviorInstance
 				if (col.isTrigger)
 					continue;
 
-				if (m_target == col.gameObject)
+				GameObject hitObject = CoreObject.GetCoreObject(col.gameObject);
+				if (a_target != null && a_target == hitObject)
 				{
 					hitTarget = true;
 				}
 
-				OnFinalCollision(CoreObject.GetCoreObject(col.gameObject));
+				OnFinalCollision(hitObject);
 			}
 		}
 
