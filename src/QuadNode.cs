@@ -255,6 +255,10 @@ public class QuadNode
             {
                 AssignZone();
             }
+            else
+            {
+                Zone = null;
+            }
         }
     }
 
