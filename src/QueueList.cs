@@ -47,7 +47,8 @@ public class BaseQueueList<T> : IEnumerable, IEnumerable<T>
 				Array.Clear(m_array, 0, m_size);
 			}
 
-			m_tail = m_head = m_size = m_endCount = 0;
+			m_tail = m_head = m_size = 0;
+			m_endCount = m_array.Length;
 		}
 	}
 
@@ -84,8 +85,8 @@ public class BaseQueueList<T> : IEnumerable, IEnumerable<T>
 
 	protected void Expand(int mustHold)
 	{
-		int capacity = m_array.Length;
-		// Doubles capacity until it reaches mustHold. A zero-length array never grows here.
+		int capacity = Math.Max(1, m_array.Length);
+		// Doubles capacity until it reaches mustHold. A zero-length array starts from 1.
 		for(;capacity < mustHold; capacity *= 2){}
 
 		T[] newArray = new T[capacity];
@@ -359,6 +360,7 @@ public class BaseQueueList<T> : IEnumerable, IEnumerable<T>
 		{
 			m_head = 0;
 			m_tail = 0;
+			m_endCount = m_array.Length;
 		}
 		
 		return result;
