@@ -103,6 +103,7 @@ public class ReinforcementWaveBehavior : BehaviorInstance
 				{
 					AudioManager.Instance().Play(MonsterClient.Instance.SectorConstants.m_reinforcementSpawnSoundGroup.m_soundGroup);
 					StartCoroutine(SpawnWave(wave_event.Wave, m_nextWaveToDrop, false));
+					m_nextWaveToDrop = null;
 				}
 			}
 
@@ -250,6 +251,10 @@ public class ReinforcementWaveBehavior : BehaviorInstance
 		AudioManager.Instance().Play(this, MonsterClient.Instance.SectorConstants.m_reinforcementSpawnSoundGroup.m_soundGroup);
 
 		WaveDrop drop_instance = GetWaveDrop(a_wave);
+		if (drop_instance == null)
+		{
+			yield break;
+		}
 		
 		// Each unit to drop is listed by name once per copy, so the doors only open after every
 		// copy has died or been mind controlled.
@@ -257,6 +262,10 @@ public class ReinforcementWaveBehavior : BehaviorInstance
 		{
 			foreach(WaveDropEntry entry in drop_instance.m_waveDropEntries)
 			{
+				if(entry.m_dropPrefab == null)
+				{
+					continue;
+				}
 				for(int i = 0; i < entry.m_amountToDrop; ++i)
 				{
 					bool added = false;
@@ -450,6 +459,15 @@ public class ReinforcementWaveBehavior : BehaviorInstance
 			}
 			
 			GameObject spawnPrefab = drop_entry.m_dropPrefab;
+			if (spawnPrefab == null)
+			{
+				// if we would have spawned something, we remove the spawn time
+				for (int i = 0; i < drop_entry.m_amountToDrop && a_spawnTimes.Count > 0; ++i)
+				{
+					a_spawnTimes.RemoveAt(0);
+				}
+				continue;
+			}
 			
 			SpawnObjectReference spawnObjectReference = spawnPrefab.GetComponent<SpawnObjectReference>();
 			if(spawnObjectReference != null && spawnObjectReference.m_objects != null && spawnObjectReference.m_objects.Count == 1)
