@@ -660,7 +660,7 @@ public class RemoteServerSession
 	                }
                 }
 				
-				return null;
+				return FromBinary(a_Binary);
 			}
 			else
 			{
