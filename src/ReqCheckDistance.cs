@@ -46,13 +46,19 @@ public class ReqCheckDistance : ReqNumeric
             EffectEventData a_effectEvent = a_participant.GetDataByType<EffectEventData>();
             if (a_effectEvent != null)
             {
-                // Target and owner are used without a null check, so both must exist when this
-                // runs.
+                // If the target or the owner is missing, the result is marked invalid.
                 GameObject a_target = a_effectEvent.GetTarget();
                 GameObject a_owner = a_effectEvent.GetOwner();
 				// For example, an owner at (0,0,0) and a target at (3,0,4) give 5, which passes
 				// the default "<= 20".
-				result = Vector3.Distance(a_target.transform.position, a_owner.transform.position);
+				if (a_target == null || a_owner == null)
+				{
+					a_valid = false;
+				}
+				else
+				{
+					result = Vector3.Distance(a_target.transform.position, a_owner.transform.position);
+				}
             }
         }
         return result;
