@@ -91,15 +91,16 @@ public class ReqDamageWillKillTarget : Requirement
 		}
 
 		// The same modifiers are applied to both the attack damage and the flat damage, and they
-		// may change the flags field in place.
+		// may change a local copy of the flags in place.
+		DamageFlag eDamageFlags = m_eDamageFlags;
 		if (a_ownerCache.ActorData)
 		{
 			a_ownerCache.ActorData.ApplyDamageModification(a_participant,
 														   ref attackDamage,
-														   ref m_eDamageFlags);
+														   ref eDamageFlags);
 			a_ownerCache.ActorData.ApplyDamageModification(a_participant,
 														   ref flatDamage,
-														   ref m_eDamageFlags);
+														   ref eDamageFlags);
 		}
 
 		return MonsterClientUtility.WillDamageKillTarget(a_participant, 
@@ -108,7 +109,7 @@ public class ReqDamageWillKillTarget : Requirement
 														 flatDamage,
 														 attackDamage,
 														 damageMultiplier,
-														 ref m_eDamageFlags);
+														 ref eDamageFlags);
 	}
 
 	[PropertyFlags(PropertyFlags.PF_SAVE)]
