@@ -183,16 +183,23 @@ public class RequirementList : Requirement
         // This flag records that a null was found. The return value is its inverse, so the method
         // returns true only when every entry is non-null.
         bool return_value = false;
+        int nullCount = 0;
 
         foreach (Requirement req in m_requirements)
         {
             if (req == null)
             {
-                // Null entries cannot be inferred from the surrounding code. Only the shown code
-                // tells us that an entry is removed while the list is being walked.
-                m_requirements.Remove(req);
+                // Null entries cannot be inferred from the surrounding code. They are counted here
+                // and removed after the list has been walked.
+                nullCount++;
                 return_value = true;
             }
+        }
+
+        Requirement nullReq = null;
+        for (int i = 0; i < nullCount; i++)
+        {
+            m_requirements.Remove(nullReq);
         }
 
         return (!return_value);
