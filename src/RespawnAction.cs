@@ -54,8 +54,8 @@ public class RespawnAction : MonoBehaviour
             }
             Transform effectTransform = effectObj.transform;
 
-            effectTransform.parent = effectObj.transform;
-            effectTransform.localPosition = gameObject.transform.localPosition;
+            effectTransform.parent = transform;
+            effectTransform.localPosition = Vector3.zero;
             effectTransform.localRotation = Quaternion.identity;
             effectTransform.localScale = Vector3.one;
             // The effect object is destroyed after m_effectsLifetime seconds, which is 5 by
