@@ -138,7 +138,8 @@ public class SceneLoader : MonoSingleton<SceneLoader>
 		Platform.Logging.Logger.LogStatus(SUB_SYSTEM, "Load scene: \"" + a_sceneName + "\" " + new string('=', 100));
 
         // Verify we have the required Asset Bundles.
-        BundleManifest bundles = AssetFactory_Patcher.Instance().Bundles;
+        AssetFactory_Patcher patcher = AssetFactory_Patcher.Instance();
+        BundleManifest bundles = patcher != null ? patcher.Bundles : null;
         // Without bundles, or for the patching scene itself, the scene is loaded as named;
         // otherwise an unknown scene or missing bundles fall back to the cave.
         if (bundles != null && AssetFactory_Patcher.UseBundles && a_sceneName != "PatchingScene")
@@ -220,7 +221,8 @@ public class SceneLoader : MonoSingleton<SceneLoader>
     {
        bool bPatchingNeededForScene = false;
 
-        BundleManifest bundles = AssetFactory_Patcher.Instance().Bundles;
+        AssetFactory_Patcher patcher = AssetFactory_Patcher.Instance();
+        BundleManifest bundles = patcher != null ? patcher.Bundles : null;
         if (bundles != null && AssetFactory_Patcher.UseBundles && a_sceneName != "PatchingScene")
         {
             string bundleName = bundles.GetBundleNameForScene(a_sceneName);
