@@ -83,11 +83,11 @@ public class ScheduledAbilityLogic : ExtendedAbilityLogic
         
         // The behavior and transform are looked up again only when the parent changes. A restart
         // with the same parent reuses the cached references.
-        if (m_parentInstance != a_parentInstance)
+        if (m_parentInstance != a_parentInstance || !m_abilityBehavior)
         {
             m_parentInstance = a_parentInstance;
             // Returning here leaves m_parentInstance set but m_abilityBehavior unset. A later call
-            // with the same parent then skips this block.
+            // with the same parent then looks the behavior up again.
             if (!m_parentInstance.ParentBehavior)
             {
                 return;
