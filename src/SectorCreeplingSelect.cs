@@ -340,7 +340,10 @@ public class SectorCreeplingSelect : MonoBehaviour
         foreach (CreeplingSelectData slot in m_creeplingSlots)
         {
             // Update the creepling slot (set total amount, creepling, portrait, etc.)
-            UpdateCreeplingSlot(slot);
+            if (slot.CreeplingInstance != null)
+            {
+                UpdateCreeplingSlot(slot);
+            }
         }
     }
 
