@@ -25,6 +25,7 @@ public class SelectTrigger : MonoBehaviour {
             return;
         }
 
+        CurrentObject = a_other.gameObject;
         gameObject.SendMessageUpwards("OnEventTriggerEnter", a_other.gameObject);
         return;
     }
