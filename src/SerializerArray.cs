@@ -339,7 +339,9 @@ public class SerializerArray : Serializer
 				cacheList.Add(array.Length.ToString());
 				foreach (object element in array)
 					if (element != null)
-						SaveProperty(element, cacheList, element.GetType(), flags);
+						SaveProperty(element, cacheList, typeof(UnityEngine.Object).IsAssignableFrom(GetContainedType(type)) ? GetContainedType(type) : element.GetType(), flags);
+					else
+						cacheList.Add("1");
 				return true;
 			}
 			if (data is IList)
@@ -349,7 +351,9 @@ public class SerializerArray : Serializer
 				cacheList.Add(list.Count.ToString());
 				foreach (object element in list)
 					if (element != null)
-						SaveProperty(element, cacheList, element.GetType(), flags);
+						SaveProperty(element, cacheList, typeof(UnityEngine.Object).IsAssignableFrom(GetContainedType(type)) ? GetContainedType(type) : element.GetType(), flags);
+					else
+						cacheList.Add("1");
 				return true;
 			}
 			if (type == typeof(Transform))
