@@ -346,13 +346,22 @@ public class SerializerBinary : Serializer
 	{
 		if(a_pData == null)
 		{
-			// A null value is replaced with a default instance so something of the field's type is
-			// still written. This throws for types without a public parameterless constructor.
-			a_pData = Activator.CreateInstance(a_pType); // ok, so just create what we can
+			// A null string is written as empty, and null arrays and assets write their own empty
+			// markers below. Other null values are replaced with a default instance so something of
+			// the field's type is still written. This throws for types without a public
+			// parameterless constructor.
+			if(a_pType == typeof(string))
+			{
+				a_pData = String.Empty;
+			}
+			else if(!a_pType.IsArray && !typeof(UnityEngine.Object).IsAssignableFrom(a_pType))
+			{
+				a_pData = Activator.CreateInstance(a_pType); // ok, so just create what we can
+			}
 		}
 
 		// try general BinaryBuffer.Write
-		if( !m_Buffer.Write(a_pData) )
+		if( a_pData == null || !m_Buffer.Write(a_pData) )
 		{
 			///////////////////////////////////////////////
 			// if its an array
@@ -365,7 +374,7 @@ public class SerializerBinary : Serializer
 					m_Buffer.WriteContainerSize( (uint)pData.Length );
 					foreach(System.Object pValue in pData)
 					{
-						SaveProperty(a_pObject,a_sPropertyName,pValue.GetType(),pValue,a_nFlags);
+						SaveProperty(a_pObject,a_sPropertyName,(pValue != null) ? pValue.GetType() : a_pType.GetElementType(),pValue,a_nFlags);
 					}
 				}else
 				{
@@ -382,7 +391,7 @@ public class SerializerBinary : Serializer
 				m_Buffer.WriteContainerSize( (uint)pData.Count );
 				foreach(System.Object pValue in pData)
 				{
-					SaveProperty(a_pObject,a_sPropertyName,pValue.GetType(),pValue,a_nFlags);
+					SaveProperty(a_pObject,a_sPropertyName,(pValue != null) ? pValue.GetType() : GetContainedType(a_pType),pValue,a_nFlags);
 				}
 			}
 			
@@ -593,6 +602,10 @@ public class SerializerBinary : Serializer
 				// all we can do with this result is skip it...
 				///////////////////////////////////////////////
 				if(	( (pProperty.m_eFlags&a_nFlags) != a_nFlags) )
+				{
+					continue;
+				}
+				if( ((pProperty.m_eFlags&PropertyFlags.PF_DEPRECATED) != 0) )
 				{
 					continue;
 				}
