@@ -58,7 +58,7 @@ public class SerializerXML : Serializer
 			// The document is reused and cleared, so only the latest save remains.
 			m_XML.RemoveAll();
 		}
-		XmlNode pObjectsElement = m_XML.CreateElement("element", "Objects", string.Empty);
+		XmlNode pObjectsElement = m_XML.CreateNode("element", "Objects", string.Empty);
 		m_XML.AppendChild(pObjectsElement);			
 		SaveObject(pObjectsElement, a_Object, a_nFlags);
 	}
@@ -292,7 +292,7 @@ public class SerializerXML : Serializer
 				{
 					if (pElement != null)
 					{
-						SaveProperty(a_Parent, a_sPropertyName, pElement.GetType(), pElement, a_nFlags);
+						SaveProperty(a_Parent, a_sPropertyName, typeof(UnityEngine.Object).IsAssignableFrom(GetContainedType(a_pType)) ? GetContainedType(a_pType) : pElement.GetType(), pElement, a_nFlags);
 					}
 				}
 			}
@@ -304,7 +304,7 @@ public class SerializerXML : Serializer
 			{
 				if (pElement != null)
 				{
-					SaveProperty(a_Parent, a_sPropertyName, pElement.GetType(), pElement, a_nFlags);
+					SaveProperty(a_Parent, a_sPropertyName, typeof(UnityEngine.Object).IsAssignableFrom(GetContainedType(a_pType)) ? GetContainedType(a_pType) : pElement.GetType(), pElement, a_nFlags);
 				}
 			}
 		}
