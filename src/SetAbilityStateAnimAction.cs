@@ -27,9 +27,9 @@ public class SetAbilityStateAnimAction : AnimationAction
 		if (eventData.AbilityInstance == null)
 			return;
 
-		// The direct cast throws if the instance is not a MultiStateAbilityInstance. The null
-		// check after it only catches a null result.
-		MultiStateAbilityInstance inst = (MultiStateAbilityInstance)eventData.AbilityInstance;
+		// The cast yields null if the instance is not a MultiStateAbilityInstance. The null
+		// check after it returns in that case.
+		MultiStateAbilityInstance inst = eventData.AbilityInstance as MultiStateAbilityInstance;
 		if (inst == null)
 			return;
 		inst.SetNextState(m_sNewStateName);
