@@ -49,6 +49,7 @@ public class SetAnimationValueResult : MonsterResult
 		clone.m_variableName = m_variableName;
 		clone.m_bPostToTarget = m_bPostToTarget;
 		clone.m_bPostToOwner = m_bPostToOwner;
+		clone.m_fResetTime = m_fResetTime;
 		
 		return clone;
 	}
