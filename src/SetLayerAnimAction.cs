@@ -18,7 +18,7 @@ public class SetLayerAnimAction : AnimationAction
 			return;
 
 		GameActionContext context = eventAction.AbilityInstance.Context;
-		if (context == null)
+		if (context == null || context.SourceGameObject == null)
 			return;
 
         // Only the source object itself gets the new layer. Its children keep theirs.
