@@ -21,7 +21,8 @@ public class SetRenderQueue : MonoBehaviour
             {
                 // Iterating the Transform visits only direct children, not deeper descendants.
                 foreach (Transform child in transform)
-                    child.renderer.sharedMaterial.renderQueue = queue;
+                    if (child.renderer && child.renderer.sharedMaterial)
+                        child.renderer.sharedMaterial.renderQueue = queue;
             }
             else
             {
