@@ -152,7 +152,13 @@ public class ShopManager
 			return null;
 
 		// Returns a clone, so changes to the result never reach the shared catalogue data.
-		// m_shopData must be loaded.
+		// Returns null when m_shopData is not loaded.
+		if (m_shopData == null)
+		{
+			Logger.LogError("ShopManager", "GetMonsterProduct - ShopData is null. Cannot find MonsterProduct for Store.Product[" + a_product.itemId + "]");
+			return null;
+		}
+
 		foreach(MonsterProduct product in m_shopData.m_monsterProducts)
 		{
 			if (product != null && product.m_debugName == a_product.itemId)
