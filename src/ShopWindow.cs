@@ -642,7 +642,8 @@ public class ShopWindow : MonoBehaviour
 
 		SetSelectedMonsterData(a_product as MonsterProduct);
 		m_selectedProductData = GetProductData(a_product);
-		SetProductButtonSelection(m_selectedProductData.m_productButton, true);
+		if (m_selectedProductData != null)
+			SetProductButtonSelection(m_selectedProductData.m_productButton, true);
 	}
 
 	private void SelectProduct(string a_sku, bool a_center = false)
