@@ -129,6 +129,9 @@ public class SkinBehavior : BehaviorInstance
         {
             m_defaultMaterial = m_renderers[0].material;
         }
+        m_defaultMaterials = new Material[m_renderers.Length];
+        for (int i = 0; i < m_renderers.Length; i++)
+            m_defaultMaterials[i] = m_renderers[i].material;
     }
 
     //-----------------------------------------------------------------------------
@@ -219,9 +222,9 @@ public class SkinBehavior : BehaviorInstance
     {
         // m_renderers is set only when a swap material exists, and this is only called on those
         // paths.
-        foreach(SkinnedMeshRenderer renderer in m_renderers)
+        for (int i = 0; i < m_renderers.Length; i++)
         {
-            renderer.material = material;
+            m_renderers[i].material = (material == m_defaultMaterial && m_defaultMaterials != null) ? m_defaultMaterials[i] : material;
         }
     }
 
@@ -231,6 +234,7 @@ public class SkinBehavior : BehaviorInstance
     protected SkinBehaviorTemplate m_skinBehTemplate;
     protected GameObject m_skinObject;            
     protected Material m_defaultMaterial;                            // Material to be used as default
+    private Material[] m_defaultMaterials;                           // Default material of each renderer
     protected SkinnedMeshRenderer[] m_renderers;   // The mesh renderers
     protected SectorConstants m_sectorConstants;
 	// Material swapping variables
