@@ -15,9 +15,11 @@ public class SoftParticleKillBehavior : MonoBehaviour
 		/// turned it off.
 		/// </summary>
 		public bool				m_isLooping;
+		public bool				m_isEmitting;
 
 		public void Reset()
 		{
+			m_particleSystem.enableEmission = m_isEmitting;
 			if( m_isLooping )
 			{
 				m_particleSystem.loop = true;
@@ -122,6 +124,7 @@ public class SoftParticleKillBehavior : MonoBehaviour
 				ParticleSystemData newData = new ParticleSystemData();
 				newData.m_particleSystem = particleSystem;
 				newData.m_isLooping = particleSystem.loop;
+				newData.m_isEmitting = particleSystem.enableEmission;
 				m_particleSystems.Add( newData );
 			}
 		}
