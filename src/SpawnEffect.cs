@@ -24,7 +24,7 @@ public class SpawnEffect : MonoBehaviour
             // gives (1,0.5,2).
             Vector3 transformPos = new Vector3(gameObject.transform.localPosition.x + m_xAdjustment, gameObject.transform.localPosition.y + m_yAdjustment, gameObject.transform.localPosition.z + m_zAdjustment);
             Transform effectTransform = effectInstance.transform;
-            effectTransform.parent = effectInstance.transform;
+            effectTransform.parent = transform.parent;
             effectTransform.localPosition = transformPos;
             effectTransform.localRotation = Quaternion.identity;
             effectTransform.localScale = Vector3.one;
