@@ -324,15 +324,19 @@ public class SpawnManagerBehavior : BehaviorInstance, IPoolManagerListener
 				GameObject newObject = null;
 				
 				// The tag hash for a template is learned only by pulling a real object once. That
-				// object is reused below, or handed back if the limits refuse it. If the request
-				// fails, the empty tag's hash is cached for good.
+				// object is handed back before the limits are checked, so it is not counted. If the
+				// request fails, the empty tag's hash is cached for good.
 				if(m_tagDictionary.TryGetValue(a_templateId, out tagId) == false)
 				{
 					string tagForObject = string.Empty;
 					
 					newObject = m_poolManager.RequestObject((uint)a_templateId, null, a_vLocation, false, a_ignoreLimit);
 					if(newObject)
+					{
 						tagForObject = newObject.tag;
+						m_poolManager.ReturnObject(newObject);
+						newObject = null;
+					}
 					
 					tagId = (int)HashAlgorithms.DJBHash(tagForObject);
 					
