@@ -84,7 +84,7 @@ class SpriteInstructionPopup : InstructionPopup
 
         // Each bounce cycle schedules the next after m_repeatDelay. ResetAnimation replays the
         // group, and the same last-tween callback fires again.
-        UIUtils.SetLastTweenCallback(m_currentSprite.sprite, TG_DEFAULT, ()=>{Invoke("ResetAnimation", m_currentSprite.m_repeatDelay);}, false);
+        UIUtils.SetLastTweenCallback(m_currentSprite.sprite, TG_DEFAULT, ()=>{if (!m_closing) Invoke("ResetAnimation", m_currentSprite.m_repeatDelay);}, false);
         UIUtils.ReenableTweens(m_currentSprite.sprite, TG_DEFAULT, false, true, true, true);
     }
 
@@ -100,6 +100,7 @@ class SpriteInstructionPopup : InstructionPopup
     /// </summary>
     protected override void OnClose()
     {
+        CancelInvoke("ResetAnimation");
         UIUtils.SetLastTweenCallback(m_currentSprite.sprite, TG_DEFAULT, StartCloseAnimation, false);
         if (!UIUtils.IsTweenPlaying(m_currentSprite.sprite, TG_DEFAULT))
         {
@@ -113,7 +114,7 @@ class SpriteInstructionPopup : InstructionPopup
         UIUtils.StopTweens(m_currentSprite.sprite, TG_DEFAULT, false, true, true, false);
 
         //Start close animation
-        UIUtils.SetLastTweenCallback(m_starObject, 
+        UIUtils.SetLastTweenCallback(m_currentSprite.m_useStarOnClose ? m_starObject : m_currentSprite.sprite, 
             m_currentSprite.m_useStarOnClose ? TG_STAR : TG_CLOSE, DestroyPopup, false);
         UIUtils.ReenableTweens(m_currentSprite.sprite, TG_CLOSE, false, true, true, true);
 
