@@ -85,9 +85,8 @@ public class DailyRewardClient
 
 		if ( pRequest.Status == KIWWW.Status.Success)
 		{
-			// JObject.Parse throws on malformed text rather than returning null, so a bad body
-			// ends the coroutine with an exception and the callback is never called.
-			JObject responseJson = JObject.Parse( pRequest.text );
+			// A body that is not a JSON object gives null, and the failure is reported below.
+			JObject responseJson = pRequest.json;
 			if ( responseJson != null )
 			{
 				// A status of 0 means success, and any other value is an error code reported
@@ -162,7 +161,7 @@ public class DailyRewardClient
 
 		if ( pRequest.Status == KIWWW.Status.Success)
 		{
-			JObject responseJson = JObject.Parse( pRequest.text );
+			JObject responseJson = pRequest.json;
 			if ( responseJson != null )
 			{
 				int status = responseJson.Value<int>("status");

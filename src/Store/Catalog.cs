@@ -229,7 +229,15 @@ namespace Store
                 yield return null;
             if ( request.Status == KIWWW.Status.Success )
             {
-                Response response = string.IsNullOrEmpty(request.text) ? null : Response.FromJObject(JObject.Parse(request.text));
+                Response response = null;
+                try
+                {
+                    response = string.IsNullOrEmpty(request.text) ? null : Response.FromJObject(JObject.Parse(request.text));
+                }
+                catch (JsonReaderException ex)
+                {
+                    Logger.LogWarning(Analytics.Category, "KIWWW request for getCatalog returned unparsable data: " + ex.Message);
+                }
                 if (response != null)
                 {
                     // A response with a nonzero status only gets logged; the cached catalog stays
