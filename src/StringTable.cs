@@ -43,8 +43,8 @@ public class StringTable : Singleton<StringTable>
 		public Dictionary<string, string> Dict { get { return m_sectionStrings; } }
 		
 		/// <summary>
-		/// Reading a missing key gives an empty string; setting a key already present throws,
-		/// because Add refuses duplicates.
+		/// Reading a missing key gives an empty string; setting a key already present replaces
+		/// its value.
 		/// </summary>
 		public string this[string a_key] 
 		{
@@ -59,7 +59,7 @@ public class StringTable : Singleton<StringTable>
 			}
 			set 
 			{
-				m_sectionStrings.Add(a_key, value);
+				m_sectionStrings[a_key] = value;
 			}
 		}
 		
