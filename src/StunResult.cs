@@ -23,8 +23,9 @@ public class StunResult : MonsterResult
 	public override MonsterResult Clone()
 	{
 		StunResult clone = new StunResult();
-		// Only the prefab is copied; the attach transform name is left empty on the clone.
+		// The prefab and the attach transform name are copied to the clone.
 		clone.m_stunPrefab = m_stunPrefab;
+		clone.m_sStunAttachTransform = m_sStunAttachTransform;
 		return clone;
 	}
 	
