@@ -429,8 +429,8 @@ public class ArcTargetLogic : AbilityTargetLogic
         rightFacingVector.y = 0.0f;
         rightFacingVector.z = -leftVector.x;
         
-        // Past 180 degrees the inner side flips, so the normal is negated. Targets are then tested
-        // against the reflex side.
+        // Past 180 degrees the inner side flips, so the normal is negated. Targets on the inner
+        // side of both negated normals lie in the excluded wedge.
         if (coneAngle > 180.0f)
             rightFacingVector *= -1.0f;
         //for left facing vector -------
@@ -485,8 +485,10 @@ public class ArcTargetLogic : AbilityTargetLogic
                         gos.Add(go);
                     }
                 }
-                else if(Vector3.Dot(rightFacingVector, toTarget) >= 0.0f && 
-                        Vector3.Dot(leftFacingVector, toTarget) >= 0.0f)
+                else if(coneAngle > 180.0f ?
+                        !(Vector3.Dot(rightFacingVector, toTarget) > 0.0f && Vector3.Dot(leftFacingVector, toTarget) > 0.0f) :
+                        (Vector3.Dot(rightFacingVector, toTarget) >= 0.0f && 
+                        Vector3.Dot(leftFacingVector, toTarget) >= 0.0f))
                 { // test for all angles below 180 deg to ensure target is within the 2 vector directions
                   // 180 deg is special case
                     gos.Add(go);
