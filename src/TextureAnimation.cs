@@ -82,6 +82,11 @@ public class TextureAnimation : MonoBehaviour
 		{
 			Destroy(this);
 		}
+		// Scale starts from the material's current scale
+		else if (m_animationType == TextureAnimationType.Scale)
+		{
+			m_UVOffset = renderer.materials[m_materialIndex].GetTextureScale(m_propertyName);
+		}
 	}
 	
 	// Update is called once per frame

@@ -57,6 +57,7 @@ namespace UnityEngine
 		public float GetFloat(string propertyName) { object v; return m_properties.TryGetValue(propertyName, out v) && v is float f ? f : 0f; }
 		public void SetTextureOffset(string propertyName, Vector2 offset) { m_properties[propertyName + "_Offset"] = offset; }
 		public void SetTextureScale(string propertyName, Vector2 scale) { m_properties[propertyName + "_Scale"] = scale; }
+		public Vector2 GetTextureScale(string propertyName) { object v; return m_properties.TryGetValue(propertyName + "_Scale", out v) ? (Vector2)v : Vector2.one; }
 	}
 
 	public class Renderer : Component
