@@ -177,6 +177,13 @@ public class TimerWheel
 				pTimer.m_Delegate(pTimer);
 			}
 			
+			// The callback may have killed its own timer, which leaves the node detached.
+			if (pNode.List == null)
+			{
+				pNode = m_Timers.First;
+				continue;
+			}
+			
 			LinkedListNode<Timer> pDelNode = pNode;
 			
 			// Advance before removing, since a removed node can no longer give its successor.
