@@ -41,9 +41,8 @@ public class ToggleAnimationControllerDialogAction : DialogAction
             return;
         }
 
-        // The object is always looked up as "cave_power_cables"; the configured name is checked
-        // for null and used only in log messages.
-        GameObject cablesDude = GameObject.Find("cave_power_cables");
+        // The object is looked up by the configured name, which is checked for null above.
+        GameObject cablesDude = GameObject.Find(m_animationControllerName);
         if (cablesDude == null)
         {
             Logger.LogError("Dialog", "ToggleAnimationControllerDialogAction - no GameObject found for " + m_animationControllerName);
