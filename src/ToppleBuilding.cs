@@ -64,9 +64,8 @@ public class ToppleBuilding : KeyFrameAction
 		}
 		else if (componentInChildren.ContainsData(Constants.FALL))
 		{
-			// With no direction parameter, FALL is set to 0 here, while the fall override sets it
-			// to true.
-			componentInChildren.SetValue(Constants.FALL, 0);
+			// With no direction parameter, FALL is set to true here, as the fall override does.
+			componentInChildren.SetValue(Constants.FALL, true);
 		}
 		return true;
 	}
