@@ -115,7 +115,7 @@ public class TurretLogic
                     }
 
                     // If we have an ability, check to see if we need LOS
-                    if(AbilityInstance.Template.RequiresLOS && ! MonsterClientUtility.HasLineOfSight(ParentDCB.gameObject, obj,
+                    if(AbilityInstance != null && AbilityInstance.Template.RequiresLOS && ! MonsterClientUtility.HasLineOfSight(ParentDCB.gameObject, obj,
                                                          3f,
                                                          Constants.ACTOR_MASK | Constants.COLLIDER_MASK | Constants.OBSTACLE_MASK,
                                                          new string[] {Constants.TAG_BUILDING},
@@ -126,11 +126,9 @@ public class TurretLogic
                     // If this is a closer target that also has higher priority, save it for now
                     Vector3 offsetFromMonster = obj.transform.position - MyTransform.position;
                     float distanceSqr = offsetFromMonster.sqrMagnitude;
-                    // Lower index means higher priority, yet a closer target replaces the saved
-                    // one even when its priority is worse, and a better-priority one replaces it
-                    // at any distance. The winner can depend on list order, e.g. priorities 0 at
-                    // 10m, 1 at 5m gives the priority-1 object if seen second.
-                    if(theOne == null || distanceSqr < lastDistanceSqr || lastPriority > objPriority) {
+                    // Lower index means higher priority; a better-priority target replaces the
+                    // saved one at any distance, and among equal priorities the closer one wins.
+                    if(theOne == null || objPriority < lastPriority || (objPriority == lastPriority && distanceSqr < lastDistanceSqr)) {
                         theOne = obj;
                         lastDistanceSqr = distanceSqr;
                         lastPriority = objPriority;
@@ -352,7 +350,7 @@ public class TurretLogic
     {
         int priority;
         if(IsValidTarget(a_object, out priority) && IsInFiringArc(a_object)) {
-            // Lower index wins here, unlike the distance-first rule in Update; an equal priority
+            // Lower index wins here, as in Update; an equal priority
             // does not replace the current target.
             if(Target == null || priority < GetPriority(Target)) {
                 SetTarget(a_object);
