@@ -385,11 +385,10 @@ public class UIPatching_Monster : UIPatching
 
     // We need the store to be initialized
     DateTime start = DateTime.Now;
-    // TimeSpan.Seconds is only the seconds part (0 to 59), not total elapsed time. A timeout of 60
-    // or more can therefore never trigger.
+    // TimeSpan.TotalSeconds is the whole elapsed time, so a timeout of any length can trigger.
     while ( !Store.Manager.IsOpen )
     {
-      if ( (DateTime.Now - start).Seconds > m_storeTimeout )
+      if ( (DateTime.Now - start).TotalSeconds > m_storeTimeout )
       {
         Logger.LogWarning( SUB_SYSTEM, "Store initialization appears stalled, moving on" );
         break;
