@@ -169,6 +169,10 @@ public class UIPopupController : MonoBehaviour
   {
     if ( m_portrait.atlas != null )
     {
+      if ( m_portraitObject )
+      {
+        Destroy( m_portraitObject );
+      }
       m_portraitObject = UIUtils.InstantiateFromString( "UI/UI_PortraitPopup" );
       UIUtils.AttachToUICamera( m_portraitObject.transform );
 
