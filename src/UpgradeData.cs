@@ -101,6 +101,15 @@ public class UpgradeData : ExtendedActorData
 		// leaves the old one in place.
 		if( !tileMap.RegisterOccupant(newOccupant, newOccupantInfo, true) )
 		{
+			if((BaseClient.Instance != null) && (BaseClient.Instance.PoolManager.IsPooledObject(newPrefab)))
+			{
+				BaseClient.Instance.PoolManager.ReturnObject(newPrefab);
+			}
+			else
+			{
+				UnityEngine.Object.Destroy(newPrefab);
+			}
+
 			return false;
 		}
 		
