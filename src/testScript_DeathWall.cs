@@ -62,11 +62,11 @@ public class testScript_DeathWall : MonoBehaviour {
 			transform.Translate(new Vector3(10,0,0));
 		}
 
-		// This check runs every frame while the monster is within 5 units, because bWallCanKill is
-		// never cleared.
+		// This check kills the monster once when it comes within 5 units, then clears bWallCanKill.
 		if (MonsterClient.Instance.CurrentMonster.transform.position.x - transform.position.x < 5.0f
 		    && bWallCanKill)
 		{
+			bWallCanKill = false;
 			KillPlayer();	
 		}
 	}
