@@ -79,7 +79,8 @@ public class ChargeForwardAction : KeyFrameAction
             DataCacheBehavior dataCacheBehavior = a_chargingObject.GetComponent<DataCacheBehavior>();
             if ( dataCacheBehavior && dataCacheBehavior.ActorData )
             {
-                // Undoes the += in ApplyCharge. On the timer-only path this step does not run.
+                // Undoes the += in ApplyCharge. The timer path reaches here too, through
+                // MoveBehavior.Stop.
                 dataCacheBehavior.ActorData.ModifySpeedValue -= m_fSpeedBoost;
             }
 
@@ -178,8 +179,8 @@ public class ChargeForwardAction : KeyFrameAction
                 if ( source )
                 {
                     DataCacheBehavior dataCacheBehavior = source.GetComponent<DataCacheBehavior>();
-                    // Stopping the action halts movement directly. The speed boost is not removed
-                    // here.
+                    // Stopping the action halts movement directly. MoveBehavior.Stop fires the
+                    // move-done overload, which kills the timer and removes the speed boost.
                     dataCacheBehavior.MoveBehavior.Stop();
                 }
         }
