@@ -112,8 +112,8 @@ public class CreeplingDataInstance : CharacterDataInstance
     {
         get
         {
-            Accounting.Currency BoterCake = Accounting.Exchange.GetCurrency(CreeplingDataTemp.ResourceId);
-            return BoterCake != null ? (int)BoterCake.Balance : 0;
+            Accounting.Currency currency = Accounting.Exchange.GetCurrency(CreeplingDataTemp.ResourceId);
+            return currency != null ? (int)currency.Balance : 0;
         }
     }
     
@@ -123,20 +123,20 @@ public class CreeplingDataInstance : CharacterDataInstance
     /// </summary>
     public void SetNumOwned(int a_count, Accounting.Ledger.Reason a_reason, string a_gameDetail)
     {
-        Accounting.Currency BoterCake = Accounting.Exchange.GetCurrency(CreeplingDataTemp.ResourceId);
-        if(BoterCake != null)
+        Accounting.Currency currency = Accounting.Exchange.GetCurrency(CreeplingDataTemp.ResourceId);
+        if(currency != null)
         {
             Accounting.PurchaseInfo purchaseInfo = new Accounting.PurchaseInfo( a_reason );
-            purchaseInfo.templateId = HashAlgorithms.DJBHash(BoterCake.ID);
+            purchaseInfo.templateId = HashAlgorithms.DJBHash(currency.ID);
             purchaseInfo.gameDetails = a_gameDetail;
-            decimal delta = a_count - BoterCake.Balance;
+            decimal delta = a_count - currency.Balance;
             if( delta > 0 )
             {
-                BoterCake.Add(delta, purchaseInfo);
+                currency.Add(delta, purchaseInfo);
             }
             else if( delta < 0 )
             {
-                BoterCake.Subtract(delta, purchaseInfo);
+                currency.Subtract(delta, purchaseInfo);
             }
         }
     }   
@@ -198,21 +198,21 @@ public class CreeplingDataInstance : CharacterDataInstance
         SharedCreeplingDataTemp = a_sharedTemplate; 
         //Run through saved data, if empty use the defaults
 
-        Accounting.Currency BoterCake = Accounting.Exchange.GetCurrency(a_dataTemplate.ResourceId);
+        Accounting.Currency currency = Accounting.Exchange.GetCurrency(a_dataTemplate.ResourceId);
 
         if (a_useDefaults)
         {
-            if(BoterCake != null)
+            if(currency != null)
             {
-                BoterCake.SetToDefault();
+                currency.SetToDefault();
             }
 
             CurrentRank = a_dataTemplate.m_playerDataDefaults.m_rank;
             Unlocked = a_dataTemplate.m_playerDataDefaults.m_unlocked;
         }
-        else if(BoterCake != null)
+        else if(currency != null)
         {
-            BoterCake.LoadFromStorage((decimal)m_ownedAmount);
+            currency.LoadFromStorage((decimal)m_ownedAmount);
             m_ownedAmount = -1;
         }
 
@@ -228,10 +228,10 @@ public class CreeplingDataInstance : CharacterDataInstance
     {
         if (m_initialized)
         {
-            Accounting.Currency BoterCake = Accounting.Exchange.GetCurrency(CreeplingDataTemp.ResourceId);
-            if (BoterCake != null)
+            Accounting.Currency currency = Accounting.Exchange.GetCurrency(CreeplingDataTemp.ResourceId);
+            if (currency != null)
             {
-                m_ownedAmount = (int)BoterCake.Balance;
+                m_ownedAmount = (int)currency.Balance;
             }
         }
     }
@@ -330,10 +330,10 @@ public class CreeplingDataInstance : CharacterDataInstance
     /// </summary>
     public void CloneCreepling(string a_reason)
     {
-        Accounting.Currency BoterCake = Accounting.Exchange.GetCurrency(CreeplingDataTemp.ResourceId);
-        if (BoterCake != null)
+        Accounting.Currency currency = Accounting.Exchange.GetCurrency(CreeplingDataTemp.ResourceId);
+        if (currency != null)
         {
-            int numOwned = (int)BoterCake.Balance;
+            int numOwned = (int)currency.Balance;
             SetNumOwned(numOwned + 1, Accounting.Ledger.Reason.Purchase, a_reason);
         }
 
