@@ -10,7 +10,7 @@ using StandIns;
 using UnityEngine;
 using Xunit;
 
-// Jobs 1-4 beyond the plain boot (BootTests): asset bundles and the patching scene, declining the privacy
+// Beyond the plain boot (BootTests): asset bundles and the patching scene, declining the privacy
 // policy and its links, linking to Facebook and logging out, a banned device, a forced update and an
 // invalid session token. Bundle runs use a copy of assets/ that the test changes.
 public class BootJobsTests

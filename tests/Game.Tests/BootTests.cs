@@ -1,7 +1,7 @@
 using System.Linq;
 using Xunit;
 
-// Jobs 1-3 and 5: boot and patching, privacy consent, anonymous login, the intro, the main menu.
+// Boot and patching, privacy consent, anonymous login, the intro, the main menu.
 public class BootTests
 {
 	[Fact]

@@ -5,9 +5,9 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
-// Jobs 9-10: the cave hub (scene, tapping equipment through the cave camera, the HUD) and equipment
+// The cave hub (scene, tapping equipment through the cave camera, the HUD) and equipment
 // upgrades (rank cost through Accounting, the low-funds box, the rank kept after a restart).
-// Jobs 11-13: monster levelling and evolution through the leveler, blueprints and creepling cloning,
+// Monster levelling and evolution through the leveler, blueprints and creepling cloning,
 // energy (healing charges, their timer, the refill window, free gems).
 public class CaveJobsTests
 {

@@ -1,6 +1,6 @@
 using Xunit;
 
-// Job 33 (CSR console): typed commands reach the registered delegate with their arguments.
+// The CSR console: typed commands reach the registered delegate with their arguments.
 public class CommandProcessorTests
 {
 	[Fact]

@@ -7,7 +7,7 @@ using Platform.Security;
 using Server;
 using Xunit;
 
-// Jobs 30-32: saving and loading player data (version fixing, conflicts), notifications, analytics,
+// Saving and loading player data (version fixing, conflicts), notifications, analytics,
 // the ledger and logging; the encrypted-file path of SecureFile (the game only reads such files: the CSR
 // command file and the Serializer* SetData calls; nothing in it writes one).
 // The server stand-in runs in this process on a free port for both runs of a test, so the account and

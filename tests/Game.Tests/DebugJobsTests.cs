@@ -2,7 +2,7 @@ using System.IO;
 using System.Linq;
 using Xunit;
 
-// Job 33: the CSR console (enabled by StreamingAssets/CSRCommands.xml, opened from the options' CSR button)
+// The CSR console (enabled by StreamingAssets/CSRCommands.xml, opened from the options' CSR button)
 // and the builder level select (HackSectorList in the LevelSelect scene).
 public class DebugJobsTests
 {

@@ -4,7 +4,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-// Job 17, elements and effects: the team's monster (Rampage) carries an ice element (ElementBehavior with
+// Elements and effects: the team's monster (Rampage) carries an ice element (ElementBehavior with
 // Prefabs/Elements/Element_Ice.prefab: 4 s, a x1.5 modifier on the damage it deals, spread on its hits) and
 // the element ability Rampage_IceRoar in the HUD's elemental slot (ActivateElementAction). The modifier is a
 // constant effect on the monster that the element removes again when it ends. Sector_1_2 holds an elemental

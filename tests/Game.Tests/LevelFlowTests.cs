@@ -5,7 +5,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
-// Jobs 19-25: the level flow of a sector reached by the builder level select (objectives, combos and score,
+// The level flow of a sector reached by the builder level select (objectives, combos and score,
 // dialogs, victory, rewards, pause and quit).
 public class LevelFlowTests
 {

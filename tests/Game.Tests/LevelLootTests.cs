@@ -6,7 +6,7 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
-// Jobs 20 and 23: creeplings dropped from the HUD's creepling slot (the first sector by the map) and netted by the second
+// Creeplings dropped from the HUD's creepling slot (the first sector by the map) and netted by the second
 // sector's animal control, and, in a level reached by the builder level select, the treasure chest of the second sector
 // (tile (4,4), centre (45,45), 80 health, atomium only: 25 coins).
 public class LevelLootTests

@@ -2,7 +2,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using Xunit;
 
-// Jobs 16-18: a sector reached by the game's own path (the main menu's Play while the first sector is not
+// A sector reached by the game's own path (the main menu's Play while the first sector is not
 // completed), its scene built from assets/Scenes/Sector_1_1, the preview with its Play button and the HUD;
 // then played with the builder level select's team (CSR console: loadscene LevelSelect, first sector button) or,
 // with Twister bought in the shop, a team chosen in the preview, the console's logdamage flag making DamageBehavior

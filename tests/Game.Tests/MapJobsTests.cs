@@ -5,7 +5,7 @@ using Newtonsoft.Json.Linq;
 using UnityEngine;
 using Xunit;
 
-// Jobs 14-15: the global map and sector choice, pay gates, sector harvest, and the way to Play.
+// The global map and sector choice, pay gates, sector harvest, and the way to Play.
 public class MapJobsTests
 {
 	/// <summary>

@@ -2,7 +2,7 @@ using System.IO;
 using System.Linq;
 using Xunit;
 
-// Job 21, the monster medal: the first sector's medal (an AllForOneObjective marked m_isMonsterMedal, "Finish
+// The monster medal: the first sector's medal (an AllForOneObjective marked m_isMonsterMedal, "Finish
 // without losing a monster") opens once the sector holds three stars. Its HUD icon (MonsterMedalIcon) appears
 // after the preview and goes when the medal fails (EVENT_ON_MONSTER_MEDAL_FAILED), with the in-game message.
 public class MedalTests

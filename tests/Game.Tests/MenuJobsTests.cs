@@ -4,7 +4,7 @@ using System.Linq;
 using L10N;
 using Xunit;
 
-// Jobs 5-8: main menu, options (and job 30's saved settings on a second run), localisation,
+// Main menu, options (and the saved settings on a second run), localisation,
 // credits and the intro cinematic.
 public class MenuJobsTests
 {

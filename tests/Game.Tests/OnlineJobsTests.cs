@@ -6,7 +6,7 @@ using Platform.Leaderboards;
 using UnityEngine;
 using Xunit;
 
-// Jobs 27-29 (mailbox, daily reward, leaderboards and friend scores), run from the start program against a
+// The mailbox, daily reward, leaderboards and friend scores, run from the start program against a
 // server stand-in of the test's own passed with --port, so that its state can be read back: the mailbox and
 // daily reward in the cave (resumed there by the game's own path), the leaderboards from a won sector.
 public class OnlineJobsTests

@@ -2,7 +2,7 @@ using System.IO;
 using System.Linq;
 using Xunit;
 
-// Job 22: a dialog trigger or a tutorial popup controller placed in a scene starts once the scene's objects are ready.
+// A dialog trigger or a tutorial popup controller placed in a scene starts once the scene's objects are ready.
 public class SceneTutorialTests
 {
 	/// <summary>From the main menu by the CSR console: the scene a_scene.</summary>

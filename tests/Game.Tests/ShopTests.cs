@@ -7,7 +7,7 @@ using System.Runtime.Loader;
 using UnityEngine;
 using Xunit;
 
-// Job 26 (shop and purchases): the shop window on the store catalogue (server stand-in's getCatalog,
+// The shop and purchases: the shop window on the store catalogue (server stand-in's getCatalog,
 // native prices from the billing stand-in), virtual purchases paid from the Accounting balances,
 // the low-funds box, and real-money purchases through Store.Purchasing to the billing stand-in.
 public class ShopTests

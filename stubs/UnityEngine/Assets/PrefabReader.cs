@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: reads a prefab written in the stand-in's JSON format (shared/PLAN.md) into a
+// Stand-in for the Unity engine: reads a prefab written in the stand-in's JSON format into a
 // template hierarchy (no life cycle runs on it; Instantiate makes live copies). Fields are set by name:
 // numbers, strings, bools, enums by name, [x,y,z(,w)] for vectors, quaternions and colours, arrays and lists,
 // nested [Serializable] objects, {"ref": "path/in/prefab", "component": "Type"} and {"asset": "path/under/assets"}.
