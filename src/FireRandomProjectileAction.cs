@@ -164,12 +164,7 @@ public class FireRandomProjectileAction : FireProjectileActionBase
         // timer is killed on the same short delay used below.
         if (a_onTimer && (!m_bFireAllProjectiles || a_numProjectiles <= 0))
         {
-            TimerWheel.sm_Instance.AddTimer(m_fDelayBetweenStaggeredShots / 5.0f, false, false, delegate (TimerWheel.Timer timer)
-            {
-                this.RemoveTimer(m_staggerTimer);
-                TimerWheel.sm_Instance.KillTimer(m_staggerTimer);
-                m_staggerTimer = 0;
-            }, null, false);
+            KillStaggerTimerSoon();
             return;
         }
 
@@ -193,18 +188,23 @@ public class FireRandomProjectileAction : FireProjectileActionBase
                     // own callback.
                     if (a_numProjectiles == 0)
                     {
-                        TimerWheel.sm_Instance.AddTimer(m_fDelayBetweenStaggeredShots / 5.0f, false, false, delegate (TimerWheel.Timer timer)
-                        {
-                            this.RemoveTimer(m_staggerTimer);
-                            TimerWheel.sm_Instance.KillTimer(m_staggerTimer);
-                            m_staggerTimer = 0;
-                        }, null, false);
+                        KillStaggerTimerSoon();
                     }
 
                     return;
                 }
             }
         }
+    }
+
+    private void KillStaggerTimerSoon()
+    {
+        TimerWheel.sm_Instance.AddTimer(m_fDelayBetweenStaggeredShots / 5.0f, false, false, delegate (TimerWheel.Timer timer)
+        {
+            this.RemoveTimer(m_staggerTimer);
+            TimerWheel.sm_Instance.KillTimer(m_staggerTimer);
+            m_staggerTimer = 0;
+        }, null, false);
     }
 
     /// <summary>
