@@ -83,14 +83,20 @@ public class LevelLootTests
 	{
 		// Two Crawlers cloned after the first win go along into the second sector; the monster walks to (20,44), near
 		// enough for the animal control at (5,65) to net what drops beside it, and then a tap on the officer sends it in.
+		// Where a dropped creepling lands is drawn from the game's random numbers, seeded by the clock's second at the start: now
+		// and then one lands beyond the net's reach, so the run is played again, three times at most.
 		const string CLONE = "click UI_GridEquipmentWindow/page_grid/grid/UI_CloningSlot000/purchase_details/button_purchase";
-		string output = Run(GameFolders.AfterFirstWin(), "frames 150", "click button_play", "frames 200", "tap 1054 360", "frames 40", CLONE, "frames 5", CLONE, "frames 5",
-			"click UI_GridEquipmentWindow/button_close", "frames 10", "click button_map", "frames 120", "click Sector_2", "frames 10", "click UI_SectorOverviewWindow/button_play",
-			"frames 60", "click UI_DialogBoxInstructional/button_next", "frames 20", "click UI_SectorPlayButton", "frames 60", "tap 557 238", "frames 120",
-			"click " + SLOT, "frames 40", "click " + SLOT, "frames 150", "tap 628 146", "frames 200", "quit");
-		Assert.DoesNotContain("Exception:", output);
 		const string CAPTURED = "Type:CaptureCreeplingsAction|Data:Captured Crawler", RELEASED = "Type:ReleaseCreeplingsAction|Data:Released Crawler";
-		string beforeAttack = output.Substring(0, output.IndexOf("> tap 628 146"));
+		string output = null, beforeAttack = null;
+		for (int attempt = 0; attempt < 3 && (beforeAttack == null || Regex.Matches(beforeAttack, Regex.Escape(CAPTURED)).Count != 2); attempt++)
+		{
+			output = Run(GameFolders.AfterFirstWin(), "frames 150", "click button_play", "frames 200", "tap 1054 360", "frames 40", CLONE, "frames 5", CLONE, "frames 5",
+				"click UI_GridEquipmentWindow/button_close", "frames 10", "click button_map", "frames 120", "click Sector_2", "frames 10", "click UI_SectorOverviewWindow/button_play",
+				"frames 60", "click UI_DialogBoxInstructional/button_next", "frames 20", "click UI_SectorPlayButton", "frames 60", "tap 557 238", "frames 120",
+				"click " + SLOT, "frames 40", "click " + SLOT, "frames 150", "tap 628 146", "frames 200", "quit");
+			beforeAttack = output.Substring(0, output.IndexOf("> tap 628 146"));
+		}
+		Assert.DoesNotContain("Exception:", output);
 		Assert.Equal(2, Regex.Matches(beforeAttack, Regex.Escape(CAPTURED)).Count);
 		Assert.DoesNotContain(RELEASED, beforeAttack);
 		// Three hits of 40 kill its 120 health; its death action lets both go.
