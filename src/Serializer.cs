@@ -240,6 +240,16 @@ public abstract class Serializer
 	}
 
 	/// <summary>
+	/// The type an element of a container of type a_pType is saved as: the declared element type when that is an asset
+	/// type, else the element's own type.
+	/// </summary>
+	public static Type GetElementSaveType(Type a_pType, object a_pElement)
+	{
+		Type pContainedType = GetContainedType(a_pType);
+		return typeof(UnityEngine.Object).IsAssignableFrom(pContainedType) ? pContainedType : a_pElement.GetType();
+	}
+
+	/// <summary>
 	/// Makes an instance to load into: a component on the game object for MonoBehaviours (null without one),
 	/// a ScriptableObject instance, or a plain object; null for abstract types.
 	/// </summary>

@@ -339,7 +339,7 @@ public class SerializerArray : Serializer
 				cacheList.Add(array.Length.ToString());
 				foreach (object element in array)
 					if (element != null)
-						SaveProperty(element, cacheList, typeof(UnityEngine.Object).IsAssignableFrom(GetContainedType(type)) ? GetContainedType(type) : element.GetType(), flags);
+						SaveProperty(element, cacheList, GetElementSaveType(type, element), flags);
 					else
 						cacheList.Add("1");
 				return true;
@@ -351,7 +351,7 @@ public class SerializerArray : Serializer
 				cacheList.Add(list.Count.ToString());
 				foreach (object element in list)
 					if (element != null)
-						SaveProperty(element, cacheList, typeof(UnityEngine.Object).IsAssignableFrom(GetContainedType(type)) ? GetContainedType(type) : element.GetType(), flags);
+						SaveProperty(element, cacheList, GetElementSaveType(type, element), flags);
 					else
 						cacheList.Add("1");
 				return true;

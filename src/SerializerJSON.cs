@@ -328,7 +328,7 @@ public class SerializerJSON : Serializer
 					{
 						// Null elements are skipped, so a saved array can come back shorter than
 						// it was and indices shift.
-						SaveProperty(pNode, a_sPropertyName, typeof(UnityEngine.Object).IsAssignableFrom(a_pType.GetElementType()) ? a_pType.GetElementType() : pElement.GetType(), pElement, a_nFlags);
+						SaveProperty(pNode, a_sPropertyName, GetElementSaveType(a_pType, pElement), pElement, a_nFlags);
 					}
 				}
 			}
@@ -349,7 +349,7 @@ public class SerializerJSON : Serializer
 				{
 					if (pElement != null)
 					{
-						SaveProperty(pNode, a_sPropertyName, typeof(UnityEngine.Object).IsAssignableFrom(GetContainedType(a_pType)) ? GetContainedType(a_pType) : pElement.GetType(), pElement, a_nFlags);
+						SaveProperty(pNode, a_sPropertyName, GetElementSaveType(a_pType, pElement), pElement, a_nFlags);
 					}
 				}
 			}

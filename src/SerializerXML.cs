@@ -292,7 +292,7 @@ public class SerializerXML : Serializer
 				{
 					if (pElement != null)
 					{
-						SaveProperty(a_Parent, a_sPropertyName, typeof(UnityEngine.Object).IsAssignableFrom(GetContainedType(a_pType)) ? GetContainedType(a_pType) : pElement.GetType(), pElement, a_nFlags);
+						SaveProperty(a_Parent, a_sPropertyName, GetElementSaveType(a_pType, pElement), pElement, a_nFlags);
 					}
 				}
 			}
@@ -304,7 +304,7 @@ public class SerializerXML : Serializer
 			{
 				if (pElement != null)
 				{
-					SaveProperty(a_Parent, a_sPropertyName, typeof(UnityEngine.Object).IsAssignableFrom(GetContainedType(a_pType)) ? GetContainedType(a_pType) : pElement.GetType(), pElement, a_nFlags);
+					SaveProperty(a_Parent, a_sPropertyName, GetElementSaveType(a_pType, pElement), pElement, a_nFlags);
 				}
 			}
 		}
