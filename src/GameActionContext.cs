@@ -136,11 +136,11 @@ public class GameActionContext
 	/// The callback is cleared after it fires, so Stop after a completed Update does not call it a
 	/// second time.
 	/// </summary>
-	public void CallDelegate()
+	public void CallDelegate(bool a_wasStopped = false)
 	{
 		if ( m_pCallback != null )
 		{
-			m_pCallback( this, false );
+			m_pCallback( this, a_wasStopped );
 			m_pCallback = null;
 		}
 	}
@@ -431,11 +431,7 @@ public class GameActionContext
 
         // Must come before m_pCurrentAction is cleared, because the callback may read Action from
         // this context.
-        if ( m_pCallback != null )
-        {
-            m_pCallback( this, true );
-            m_pCallback = null;
-        }
+        CallDelegate(true);
 
         m_pCurrentAction = null;
 
