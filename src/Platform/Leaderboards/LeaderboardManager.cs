@@ -845,15 +845,7 @@ namespace Platform.Leaderboards
 				return false;
 			}
 
-			JObject lResponse = null;
-			try
-			{
-				lResponse = JObject.Parse(a_request.text);
-			}
-			catch (Exception)
-			{
-				lResponse = null;
-			}
+			JObject lResponse = a_request.json;
 			if (lResponse == null)
 			{
 				Logger.LogWarning("Leaderboards", "Connected to server but no response received");
