@@ -424,10 +424,13 @@ public class CaveView : MonoBehaviour
     /// </summary>
     public void OnZoomInEnd()
     {
-        if (MonsterClient.Instance.CaveMan.CaveInputHandler.CurrentState == CaveInputHandler.CaveInputState.ZoomedOut && m_currentEquipment)
+        if (MonsterClient.Instance.CaveMan.CaveInputHandler.CurrentState == CaveInputHandler.CaveInputState.ZoomedOut)
         {
-            m_currentEquipment.StopSound();
-            m_currentEquipment = null;
+            if (m_currentEquipment)
+            {
+                m_currentEquipment.StopSound();
+                m_currentEquipment = null;
+            }
             ShowButtons();
         }
     }

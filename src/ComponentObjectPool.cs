@@ -71,7 +71,7 @@ public class ComponentObjectPool<T, TD> where T : Component
 				go.transform.localPosition = Vector3.zero;
 
 				Instance = go.GetComponent<T>();
-				if(Instance == null)	// if there is no component (when using a null source)
+				if(Instance == null)	// if there is no component (a null source, or a prefab without T)
 				{
 					Instance = go.AddComponent<T>();
 				}
@@ -206,12 +206,9 @@ public class ComponentObjectPool<T, TD> where T : Component
 		}
 		else if(!m_sourcePool.TryGetValue(a_prefab, out pool))
 		{
-			// Only prefabs that carry a T get a pool entry; for others pool is left null.
-			if(a_prefab.GetComponent<T>() != null)
-			{
-				pool = new ItemPool();
-				m_sourcePool.Add(a_prefab, pool);
-			}
+			// Every prefab gets a pool entry; a copy of one that carries no T gets T added.
+			pool = new ItemPool();
+			m_sourcePool.Add(a_prefab, pool);
 		}
 
 		Item item = new Item(this, a_prefab, a_host, pool);

@@ -38,6 +38,7 @@ public class DamageBehavior : BehaviorInstance
     public DamageResolver DamageResolver { get; private set; }
 
     public bool BypassDeathAction { get; set; }
+    public GameAction DeathAction { get { return m_deathAction; } set { m_deathAction = value; } }
     public float DelayDestroyOverride { get; set; }
 
     public override void InitBehavior(BehaviorTemplate a_pTemplate)

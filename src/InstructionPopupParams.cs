@@ -10,12 +10,12 @@ public class InstructionPopupParams
 
 	public InstructionPopupType GetPopupType()
 	{
-		// Sprite wins over Dialog when both flags are set; neither set means Message.
+		// Sprite wins over Dialog when both flags are set; neither set means Text.
 		return m_imagePopup ? InstructionPopupType.Sprite : m_dialogPopup ? InstructionPopupType.Dialog : InstructionPopupType.Text;
 	}
 
 	/// <summary>
-	/// Sets both flags so that GetPopupType returns the given type; Message clears both.
+	/// Sets both flags so that GetPopupType returns the given type; Text clears both.
 	/// </summary>
 	public void SetPopupType(InstructionPopupType a_type)
 	{

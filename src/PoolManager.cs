@@ -246,6 +246,15 @@ public class PoolManager
 		return a_object != null && m_poolOfObject.ContainsKey(a_object);
 	}
 
+	/// <summary>
+	/// The prefab a_object was copied from; null for an object the pool did not make.
+	/// </summary>
+	public GameObject GetPrefab(GameObject a_object)
+	{
+		Pool pool;
+		return a_object != null && m_poolOfObject.TryGetValue(a_object, out pool) ? pool.m_prefab : null;
+	}
+
 	public bool IsCurrentlyInPool(GameObject a_object)
 	{
 		Pool pool;

@@ -31,6 +31,7 @@ public class RequirementList : Requirement
     /// </summary>
     /// <param name="a_copy">Compound event to copy</param>
     public RequirementList(RequirementList a_copy)
+        : base(a_copy)
     {
         // Null entries are skipped, so the copy can be shorter than the source and later entries
         // move up one place.

@@ -262,7 +262,8 @@ public class TargetMarker : MonoBehaviour
 
 	public static bool IsTargetMarker(GameObject a_object)
 	{
-		// Loop through all the types.  If a_object is a child of the given marker type, return true.
+		// Loop through all the types.  If a_object is a pooled copy of the given marker type, or a
+		// child of one, return true.
 		for (int i = 0; i < MarkerTypes.Length; ++i)
 		{
 			MarkerType type = MarkerTypes[i];
@@ -272,11 +273,12 @@ public class TargetMarker : MonoBehaviour
 			}
 
 			GameObject prefab = Instance[type];
-			// Checks against the prefab transform, so only objects parented under a prefab root
-			// count, not pooled copies.
-			if (prefab && a_object.transform.IsChildOf(prefab.transform))
+			for (Transform parent = a_object.transform; prefab && parent != null; parent = parent.parent)
 			{
-				return true;
+				if (BaseClient.Instance.PoolManager.GetPrefab(parent.gameObject) == prefab)
+				{
+					return true;
+				}
 			}
 		}
 

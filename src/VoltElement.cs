@@ -201,19 +201,30 @@ public class VoltElement : Element
         ElementData element = new ElementData();
         element.SetElement(this);
 
+        DamageBehavior targetDamage = null;
+        GameAction ownDeathAction = null;
         if (m_blastDeathAction != null)
         {
             // The death action is replaced before the attack is sent, so a killing blast already
-            // sees it.
-            DamageBehavior targetDamage = a_target.GetComponentInChildren<DamageBehavior>();
+            // sees it; a unit that survives the blast gets its own back below.
+            targetDamage = a_target.GetComponentInChildren<DamageBehavior>();
             if (targetDamage)
+            {
+                ownDeathAction = targetDamage.DeathAction;
                 targetDamage.ReplaceDeathAction(m_blastDeathAction);
+            }
         }
 
 		EventManager.NotifyEvent(
 			a_target,
 			Events.EVENT_ON_PULSE_ATTACK,
 			new EventData[] { attack, result, element });
+
+        ActorData targetData = a_target.GetComponent<ActorData>();
+        if (targetDamage && targetData && !targetData.IsDead)
+        {
+            targetDamage.DeathAction = ownDeathAction;
+        }
     }
 
     public static bool ImmuneToBlast(GameObject a_targetObject)

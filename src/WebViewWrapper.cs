@@ -80,9 +80,9 @@ public class WebViewWrapper
 			return false;
 		}
 		
-		// PostDataList is created only when the first item is added, so AddPostData or
-		// AddDefaultPostData must run before loading.
-		for (int i = 0; i < ViewData.PostDataList.Count; ++i)
+		// PostDataList is created only when the first item is added, so without AddPostData or
+		// AddDefaultPostData the page loads with no post data.
+		for (int i = 0; ViewData.PostDataList != null && i < ViewData.PostDataList.Count; ++i)
 		{
 			WebViewData.PostData postData = ViewData.PostDataList[i];
 			WebView.AddPostData(postData.m_fieldName, postData.m_value);
